@@ -1,0 +1,35 @@
+using System;
+using System.Threading.Tasks;
+using SOLRELIO.Common;
+using Constants = SOLRELIO.Common.Constants;
+
+namespace SOLRELIO.DortaTro.WPFCore
+{
+    /// <summary>
+    /// Shared base for executable tasks; status is only readable from outside and is set by
+    /// subclasses through _TaskStatus.
+    /// </summary>
+    public abstract class SnapOnTask : ISnapOnTask
+    {
+        protected SOLRELIOTaskStatus _TaskStatus;
+
+        public abstract Boolean Start();
+        public abstract Boolean Stop();
+        public abstract Boolean Pause();
+        public abstract Boolean Resume();
+
+        public ISnapOnTaskDefinition TaskDefinition { get; set; }
+        public SOLRELIOTaskStatus TaskStatus { get { return _TaskStatus; } }
+
+        public Boolean Inprogress { get; set; }
+        public String Name { get; set; }
+        public String ID { get; set; }
+        public Int32 ErrorCode { get; set; }
+        public Boolean Enabled { get; set; }
+        public TriggerItem Trigger { get; set; }
+        /// <summary>
+        /// Throws NullReferenceException while Trigger or its inner Trigger is null.
+        /// </summary>
+        public DateTime TriggerTime { get { return Trigger.Trigger.TriggerTime; } }
+    }
+}

@@ -1,0 +1,30 @@
+using SOLRELIO;
+
+using SOLRELIO.Common;
+using SOLRELIO.Data;
+using SOLRELIO.Network;
+using SOLRELIO.Configuration;
+
+namespace SOLRELIO.HART
+{
+    /// <summary>
+    /// Represents the channel base for hart.
+    /// </summary>
+    /// <CreatedDate> 07-May-12</CreatedDate>
+    public class HARTChannelBase : SOLRELIO.DataAccess.ChannelBase
+    {
+        /// <summary>
+        /// Adds no behaviour; exists so HART channels have their own type over ChannelBase.
+        /// </summary>
+        public HARTChannelBase()
+            : base()        
+        {
+        }
+
+        public HARTChannelBase(NamedProperties connectionProperties)
+            : base(connectionProperties)
+        {
+        }
+        
+    }
+}

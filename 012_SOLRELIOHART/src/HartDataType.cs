@@ -1,0 +1,24 @@
+using System;
+namespace SOLRELIO.HART
+{
+	/// <summary>
+	/// String constants naming HART data types; only derived classes can construct it.
+	/// </summary>
+	public abstract class HartDataType
+	{
+		public const string Bool = "Bool";
+		public const string Byte = "Byte";
+		public const string Int16 = "Int16";
+		public const string Int24 = "Int24";
+		public const string Int32 = "Int32";
+		public const string Float = "Float";
+		public const string Packed = "Packed";
+		public const string String = "String";
+		public const string Date = "Date";
+		public const string UInt16 = "UInt16";
+		public const string UInt32 = "UInt32";
+		protected HartDataType()
+		{
+		}
+	}
+}

@@ -1,0 +1,18 @@
+using SOLRELIO.Network;
+using SOLRELIO.Data;
+using SOLRELIO.Common;
+using Opc;
+using Opc.Da;
+using DPI.Util;
+
+namespace SOLRELIO.DortaTro
+{
+    /// <summary>
+    /// Query result that carries back the OPC group, with its updated item values and result IDs,
+    /// from the channel master.
+    /// </summary>
+    public class AMSAsyncQueryResult : AsyncQueryResult
+    {
+        public OPCClientGroup OPCClientGroup { get; set; }
+    }
+}
