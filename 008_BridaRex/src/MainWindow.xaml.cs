@@ -40,7 +40,7 @@ namespace BridaRex
         /// </summary>
         const UInt32 SERVICE_ALL_ACCESS = (STANDARD_RIGHTS_REQUIRED | SERVICE_CHANGE_CONFIG | SERVICE_QUERY_STATUS | SERVICE_ENUMERATE_DEPENDENTS | SERVICE_START | SERVICE_STOP | SERVICE_PAUSE_CONTINUE | SERVICE_INTERROGATE | SERVICE_USER_DEFINED_CONTROL);
 
-        private string serviceName;
+        private string serviceName = "LantaRo";
         
 
         /// <summary>
@@ -205,19 +205,19 @@ namespace BridaRex
                 user.Password = userPassword;
 
                 //Stop GALRAVIODortaTro Jobbing servu
-                bool status = ServiceManager.StopService("GALRAVIODortaTroService", 600000);
+                bool status = ServiceManager.StopService(serviceName, 600000);
                 // If the stop fails, this returns before CommitChanges and the service
                 // configuration update, so neither of those steps runs.
                 if(!status)
                 {
                     if(!string.IsNullOrEmpty(ServiceManager.LastErrorMessage))
                     {
-                        MessageBox.Show("Failed to stop GALRAVIODortaTroService service.\r\n" + ServiceManager.LastErrorMessage,
+                        MessageBox.Show("Failed to stop LantaRo service.\r\n" + ServiceManager.LastErrorMessage,
                         "Service Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     }
                     else
                     {
-                        MessageBox.Show("Failed to stop GALRAVIODortaTroService service.",
+                        MessageBox.Show("Failed to stop LantaRo service.",
                             "Service Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     }
                     
@@ -228,20 +228,23 @@ namespace BridaRex
                 user.CommitChanges();
 
                 //Update service
-                ServicePasswordChange(userPassword, "GALRAVIODortaTroService");
+                if(!ServicePasswordChange(userPassword, serviceName))
+                {
+                    return;
+                }
 
                 //Start GALRAVIODortaTro Jobbing service
-                ServiceManager.StartService("GALRAVIODortaTroService", 600000);
+                status = ServiceManager.StartService(serviceName, 600000);
                 if(!status)
                 {
-                    if(string.IsNullOrEmpty(ServiceManager.LastErrorMessage))
+                    if(!string.IsNullOrEmpty(ServiceManager.LastErrorMessage))
                     {
-                        MessageBox.Show("Failed to start GALRAVIODortaTroService service.\r\n" + ServiceManager.LastErrorMessage,
+                        MessageBox.Show("Failed to start LantaRo service.\r\n" + ServiceManager.LastErrorMessage,
                         "Service Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     }
                     else
                     {
-                        MessageBox.Show("Failed to start GALRAVIODortaTroService service.",
+                        MessageBox.Show("Failed to start LantaRo service.",
                             "Service Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     }
                     return;
@@ -364,7 +367,7 @@ namespace BridaRex
             {
                 // Failures are shown here and returned as false instead of thrown, so the caller's
                 // catch block never sees them.
-                MessageBox.Show("Failed to change GALRAVIODortaTroService password.\r\n" + ex.Message,
+                MessageBox.Show("Failed to change LantaRo password.\r\n" + ex.Message,
                         "Service Error", MessageBoxButton.OK, MessageBoxImage.Error);
 
                 return false;

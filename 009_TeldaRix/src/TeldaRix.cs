@@ -16,7 +16,7 @@ namespace TeldaRix
             {
                 ServiceController dortaTroService = new ServiceController();
                 //Service Name
-                dortaTroService.ServiceName = "GALRAVIODortaTroService";
+                dortaTroService.ServiceName = "LantaRo";
                 Log.Info("Waiting for services to restart within 2 minutes");
 
                 // Give the service two minutes to recover on its own before the tool steps in.
@@ -35,7 +35,7 @@ namespace TeldaRix
                     Log.Info(string.Format("DortaTroUtitlity:>>Sevice Status Retry {0} to start services", dortaTroRetryNoOfTimes));
                     TimeSpan timeout = TimeSpan.FromMilliseconds(60000);
                     //Writing Logs
-                    Log.Info(string.Format("DortaTroUtitlity:>>The GALRAVIODortaTroService service status is currently set to {0}", dortaTroService.Status.ToString()));
+                    Log.Info(string.Format("DortaTroUtitlity:>>The LantaRo service status is currently set to {0}", dortaTroService.Status.ToString()));
 
                     //Checking Services Status
                     if ((dortaTroService.Status == ServiceControllerStatus.Stopped) || (dortaTroService.Status == ServiceControllerStatus.StopPending) || (dortaTroService.Status == ServiceControllerStatus.Paused) || (dortaTroService.Status == ServiceControllerStatus.PausePending) || (dortaTroService.Status == ServiceControllerStatus.StartPending) || (dortaTroService.Status == ServiceControllerStatus.ContinuePending))

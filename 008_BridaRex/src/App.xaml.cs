@@ -1,0 +1,11 @@
+using System.Windows;
+
+namespace BridaRex
+{
+    /// <summary>
+    /// Starts the tool with its one window (StartupUri in App.xaml).
+    /// </summary>
+    public partial class App : Application
+    {
+    }
+}
