@@ -5,7 +5,7 @@ namespace SOLRELIO.DortaTro.WPFCore
     public interface IDortaTroTask
     {
         IDortaTroTaskDefinition TaskDefinition { get; set; }
-        SOLRELIOTaskStatus TaskStatus { get; }
+        DPITaskStatus TaskStatus { get; }
         bool Inprogress { get; set; }
         bool Start();
         bool Stop();

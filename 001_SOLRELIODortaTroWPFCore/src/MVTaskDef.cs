@@ -276,7 +276,7 @@ namespace SOLRELIO.DortaTro.WPFCore
     [DataContract]
     [KnownType(typeof(MeterVerificationTaskDefinition))]
     [KnownType(typeof(MeterVerificationGroupTaskDefinition))]
-    public class SnapOnTaskDefinition : ISnapOnTaskDefinition
+    public class SnapOnTaskDefinition : IDortaTroTaskDefinition
     {
         [DataMember]
         public AppConstants.TaskType Type { get; set; }
@@ -328,13 +328,6 @@ namespace SOLRELIO.DortaTro.WPFCore
     [DataContract]
     public class MeterVerificationTaskDefinition : SnapOnTaskDefinition, ICloneable, IDisposable
     {
-        /// <summary>
-        /// Hides the base Type, so a caller holding a base-class reference reads a separate value
-        /// that the constructor does not set.
-        /// </summary>
-        [DataMember]
-        new public AppConstants.TaskType Type { get; set; }
-
         [DataMember]
         public Int32 MVOutputType { get; set; }
 

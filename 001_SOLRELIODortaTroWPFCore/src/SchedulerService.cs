@@ -1,6 +1,5 @@
 using System.ServiceModel;
 using System.Runtime.Serialization;
-using IXVAVAN.SOLRELIO.DortaTro;
 using SOLRELIO.Common;
 
 namespace SOLRELIO.DortaTro.WPFCore
@@ -84,19 +83,19 @@ namespace SOLRELIO.DortaTro.WPFCore
         AMSDeviceInfoList GetAvailableDeviceList();
 
         [OperationContract]
-        DortaTroTaskDefinition GetTask(string taskID);
+        SnapOnTaskDefinition GetTask(string taskID);
 
         [OperationContract]
-        bool AddTask(DortaTroTaskDefinition mvTask);
+        bool AddTask(SnapOnTaskDefinition mvTask);
 
         [OperationContract]
         bool RemoveTask(string taskID);
 
         [OperationContract]
-        bool UpdateTask(DortaTroTaskDefinition mvTask);
+        bool UpdateTask(SnapOnTaskDefinition mvTask);
 
         [OperationContract]
-        DortaTroTaskDefinitionList GetTasksList();
+        SnapOnTaskDefinitionList GetTasksList();
 
         [OperationContract]
         bool RegisterCallback();
@@ -129,7 +128,7 @@ namespace SOLRELIO.DortaTro.WPFCore
         void SetAMSUserName(string amsUserName);
 
         [OperationContract]
-        bool AddOrUpdateTaskList(DortaTroTaskDefinitionList taskDefList);
+        bool AddOrUpdateTaskList(SnapOnTaskDefinitionList taskDefList);
 
         [OperationContract]
         bool TestSaveReportToFolder(string FilePath, int Source, out string ExceptionMessage);
@@ -157,7 +156,7 @@ namespace SOLRELIO.DortaTro.WPFCore
         void MVStatusUpdate(MeterVerificationTaskDefinition mvTaskDef, string message, int progress, int status);
 
         [OperationContract(IsOneWay = true)]
-        void MVCurrentTabRefresh(DortaTroTaskDefinitionList TaskList);
+        void MVCurrentTabRefresh(SnapOnTaskDefinitionList TaskList);
     }
 
     /// <summary>

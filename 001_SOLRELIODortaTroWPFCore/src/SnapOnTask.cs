@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using SOLRELIO.Common;
-using Constants = SOLRELIO.Common.Constants;
 
 namespace SOLRELIO.DortaTro.WPFCore
 {
@@ -9,17 +8,17 @@ namespace SOLRELIO.DortaTro.WPFCore
     /// Shared base for executable tasks; status is only readable from outside and is set by
     /// subclasses through _TaskStatus.
     /// </summary>
-    public abstract class SnapOnTask : ISnapOnTask
+    public abstract class SnapOnTask : IDortaTroTask
     {
-        protected SOLRELIOTaskStatus _TaskStatus;
+        protected DPITaskStatus _TaskStatus;
 
         public abstract Boolean Start();
         public abstract Boolean Stop();
         public abstract Boolean Pause();
         public abstract Boolean Resume();
 
-        public ISnapOnTaskDefinition TaskDefinition { get; set; }
-        public SOLRELIOTaskStatus TaskStatus { get { return _TaskStatus; } }
+        public IDortaTroTaskDefinition TaskDefinition { get; set; }
+        public DPITaskStatus TaskStatus { get { return _TaskStatus; } }
 
         public Boolean Inprogress { get; set; }
         public String Name { get; set; }

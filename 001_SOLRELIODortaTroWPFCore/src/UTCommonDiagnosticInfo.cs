@@ -2,7 +2,7 @@ namespace SOLRELIO.DortaTro.WPFCore
 {
     using System;
     using System.Runtime.Serialization;
-    using SOLRELIO.Util;
+    using DPI.Util;
     using System.Collections.Generic;
     using System.Linq;
     using SOLRELIO.Common;

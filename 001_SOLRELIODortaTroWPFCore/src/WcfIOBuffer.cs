@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.Serialization;
+using DataAccess = DPI.DataAccess;
 
 namespace SOLRELIO.DortaTro.WPFCore
 {

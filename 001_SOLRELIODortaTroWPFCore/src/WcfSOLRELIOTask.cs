@@ -67,9 +67,9 @@ namespace SOLRELIO.DortaTro.WPFCore
         /// The name is passed to the constructor and then assigned again by the initializer; the
         /// status is mapped through WcfStatus.
         /// </summary>
-        public SOLRELIO.UI.SOLRELIOTask CloneToSOLRELIOTask()
+        public SOLRELIO.UI.DPITask CloneToSOLRELIOTask()
         {
-            return new UI.SOLRELIOTask(Name)
+            return new UI.DPITask(Name)
             {
                 Name = this.Name,
                 ID = this.ID,
@@ -83,7 +83,7 @@ namespace SOLRELIO.DortaTro.WPFCore
         /// <summary>
         /// Throws when task is null.
         /// </summary>
-        static public WcfSOLRELIOTask CloneToWcfSOLRELIOTask(SOLRELIO.UI.SOLRELIOTask task)
+        static public WcfSOLRELIOTask CloneToWcfSOLRELIOTask(SOLRELIO.UI.DPITask task)
         {
             return new WcfSOLRELIOTask(task.Name)
             {

@@ -9,15 +9,15 @@ namespace SOLRELIO.DortaTro.WPFCore
     static public class WcfStatus
     {
 
-        public static WcfSOLRELIOTaskStatus WcfSOLRELIOTaskStatus(Common.SOLRELIOTaskStatus status)
+        public static WcfSOLRELIOTaskStatus WcfSOLRELIOTaskStatus(Common.DPITaskStatus status)
         {
             // An unmatched value is not rejected; it passes through as an undefined enum value.
             return (WcfSOLRELIOTaskStatus)status;
         }
 
-        public static Common.SOLRELIOTaskStatus SOLRELIOTaskStatus(WcfSOLRELIOTaskStatus status)
+        public static Common.DPITaskStatus SOLRELIOTaskStatus(WcfSOLRELIOTaskStatus status)
         {
-            return (Common.SOLRELIOTaskStatus)status;
+            return (Common.DPITaskStatus)status;
         }
  
     }

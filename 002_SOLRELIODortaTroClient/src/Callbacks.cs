@@ -17,7 +17,7 @@ namespace SOLRELIO.DortaTro.Client
         /// <summary>
         /// Only the task name is printed; message, progress and status are ignored.
         /// </summary>
-        public void MVProgressUpdate(MeterVerificationTaskDefinition mvTaskDef, string message, int progress, int status)
+        public void MVStatusUpdate(MeterVerificationTaskDefinition mvTaskDef, string message, int progress, int status)
             {
             System.Console.WriteLine("Callback Received: {0}",
                 mvTaskDef.Name);
@@ -27,7 +27,7 @@ namespace SOLRELIO.DortaTro.Client
         /// cause all client applications to refresh the tasks in the specified tasklist
         /// </summary>
         /// <param name="tasklist">tasklist whose tasks will get refreshed</param>
-        public void MVCurrentTabRefresh(DortaTroTaskDefinitionList tasklist)
+        public void MVCurrentTabRefresh(SnapOnTaskDefinitionList tasklist)
             {
             }
 

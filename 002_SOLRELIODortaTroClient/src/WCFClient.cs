@@ -69,6 +69,7 @@ namespace SOLRELIO.DortaTro.Client
                         ((IClientChannel)_ChannelProxy).Opened += new EventHandler(WcfNetworkService_Opened);
 
                         ((IClientChannel)_ChannelProxy).Open();
+                        _ChannelProxy.RegisterCallback();
                         _RetryCount = 0;
                         }
                     catch (Exception ex)

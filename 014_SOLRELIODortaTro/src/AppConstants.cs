@@ -13,7 +13,8 @@ namespace SOLRELIO.DortaTro
         public enum TaskType
         {
             Device = 0,
-            Group = 1
+            Group = 1,
+            MaxEV = 2
         }
 
         /// <summary>
