@@ -44,7 +44,7 @@ namespace SOLRELIO.DortaTro.Service
             }
             catch (Exception ex)
             {
-                SOLRELIO.Log.Error(string.Format("Exception while saving AMSDeviceList.xml file, {0}", ex));
+                DPI.Log.Error(string.Format("Exception while saving AMSDeviceList.xml file, {0}", ex));
                 status = false;
             }
 

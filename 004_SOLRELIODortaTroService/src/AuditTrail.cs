@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using System.IO;
-using System.Net.FtpClient;
 
 using DPI;
 using SOLRELIO.DortaTro.WPFCore.COMWrapper;

@@ -4,8 +4,6 @@ using System.Xml;
 using System.Collections.Generic;
 using System.IO;
 using SOLRELIO.DortaTro.WPFCore;
-using UTT.SOLRELIO;
-using UTT.SOLRELIO.DortaTro;
 
 namespace SOLRELIO.DortaTro.Service
 {
@@ -29,7 +27,7 @@ namespace SOLRELIO.DortaTro.Service
         {
             // Returns early if any migrated or new file exists, so a second run never re-adds
             // tasks; one leftover renamed file is enough to skip the whole migration.
-            SOLRELIO.Log.Debug("ConvertOldXMLFile() entered");
+            DPI.Log.Debug("ConvertOldXMLFile() entered");
 
             //Ignore old Task definition if any new xml files are present
             if (File.Exists(Global.GetCommonAppDataPath("TaskDefinitions.xml")) ||
@@ -51,7 +49,7 @@ namespace SOLRELIO.DortaTro.Service
             // used here; any other ISchedulerService implementation skips migration.
             if (_SchedulerService == null)
             {
-                SOLRELIO.Log.Debug("ConvertOldXmlFiles : Scheduler Service is null");
+                DPI.Log.Debug("ConvertOldXmlFiles : Scheduler Service is null");
                 return;
             }
             // Must be filled before GetMVTaskDefintion runs, which queries this list without a
@@ -65,7 +63,7 @@ namespace SOLRELIO.DortaTro.Service
             {
                 if (File.Exists(Global.GetCommonAppDataPath("ScheduleDeviceTaskInformation.xml")))
                 {
-                    SOLRELIO.Log.Debug("ScheduleDeviceTaskInformation.xml exists");
+                    DPI.Log.Debug("ScheduleDeviceTaskInformation.xml exists");
                     xmlDoc.Load(Global.GetCommonAppDataPath("ScheduleDeviceTaskInformation.xml"));
 
                     XmlNode groupNodes = xmlDoc.SelectSingleNode("/ScheduledInformation/Groups");
@@ -137,7 +135,7 @@ namespace SOLRELIO.DortaTro.Service
                                 // Only the exact string "1" enables report generation; "true" or
                                 // "01" become false.
                                 testInfo.GenerateReport = attribute.Value == "1" ? true : false;
-                                SOLRELIO.Log.Info(string.Format("ConvertOldXMLFile->>Setting Generate Report state to : {0} in Initialize", testInfo.GenerateReport));
+                                DPI.Log.Info(string.Format("ConvertOldXMLFile->>Setting Generate Report state to : {0} in Initialize", testInfo.GenerateReport));
                             }
                             groupTask.MeterVerificationTestInfo = testInfo;
 
@@ -187,12 +185,12 @@ namespace SOLRELIO.DortaTro.Service
                 }
                 else
                 {
-                    SOLRELIO.Log.Error(string.Format("2.4 xml files not exists"));
+                    DPI.Log.Error(string.Format("2.4 xml files not exists"));
                 }
             }
             catch (Exception exception)
             {
-                SOLRELIO.Log.Error(string.Format("Failed to load 2.4 task definition file {0}", exception.Message, exception));
+                DPI.Log.Error(string.Format("Failed to load 2.4 task definition file {0}", exception.Message, exception));
             }
 
             //Update Global Settings information
@@ -217,7 +215,7 @@ namespace SOLRELIO.DortaTro.Service
             }
             catch (Exception exception)
             {
-                SOLRELIO.Log.Error(string.Format("Failed to update 2.4 Global settings data {0}", exception.Message, exception));
+                DPI.Log.Error(string.Format("Failed to update 2.4 Global settings data {0}", exception.Message, exception));
             }
 
             // Releases the device list, which is needed only while building device tasks during
@@ -289,7 +287,7 @@ namespace SOLRELIO.DortaTro.Service
             if (attribute != null)
             {
                 testInfo.GenerateReport = attribute.Value == "1" ? true : false;
-                SOLRELIO.Log.Info(string.Format("ConvertOldXMLFile->>Setting Generate Report state to : {0} in MVTaskDefinition", testInfo.GenerateReport));
+                DPI.Log.Info(string.Format("ConvertOldXMLFile->>Setting Generate Report state to : {0} in MVTaskDefinition", testInfo.GenerateReport));
             }
 
             mvTaskDef.MeterVerificationTestInfo = testInfo;
@@ -324,7 +322,7 @@ namespace SOLRELIO.DortaTro.Service
                 // Missing file yields null, which callers treat as no customer data.
                 if (!File.Exists(Global.GetCommonAppDataPath("customerinformation.xml")))
                 {
-                    SOLRELIO.Log.Error(string.Format("customerinformation.xml files not exists"));
+                    DPI.Log.Error(string.Format("customerinformation.xml files not exists"));
                     return temp;
                 }
 
@@ -398,7 +396,7 @@ namespace SOLRELIO.DortaTro.Service
             }
             catch (Exception exception)
             {
-                SOLRELIO.Log.Error("Exception occurred in DortaTroService:GetMVCustomerInfoList ", exception);
+                DPI.Log.Error("Exception occurred in DortaTroService:GetMVCustomerInfoList ", exception);
             }
             return temp;
         }
@@ -495,7 +493,7 @@ namespace SOLRELIO.DortaTro.Service
             }
             catch (Exception exception)
             {
-                SOLRELIO.Log.Error("Exception occurred in DortaTroService:GetEmailInfoList", exception);
+                DPI.Log.Error("Exception occurred in DortaTroService:GetEmailInfoList", exception);
             }
 
             return temp;

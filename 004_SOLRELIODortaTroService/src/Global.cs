@@ -5,8 +5,7 @@ using System.Text;
 using System.Reflection;
 using SOLRELIO.Configuration;
 using SOLRELIO.Core;
-using SOLRELIO.Util;
-using UTT.SOLRELIO.SnapOn;
+using DPI.Util;
 
 
 namespace SOLRELIO.DortaTro.Service
@@ -109,7 +108,7 @@ namespace SOLRELIO.DortaTro.Service
 
         #endregion
 
-        private static SOLRELIOContainer solrelioContainer = new SOLRELIOContainer();
+        private static DPIContainer solrelioContainer = new DPIContainer();
     }
 
 

@@ -73,7 +73,7 @@ namespace SOLRELIO.DortaTro.Service
             }
             catch (System.Exception exception)
             {
-                SOLRELIO.Log.Debug(string.Format("Error Occurred while saving file {0} exception - {1}", fileName, exception));
+                DPI.Log.Debug(string.Format("Error Occurred while saving file {0} exception - {1}", fileName, exception));
             }
         }
 
@@ -100,7 +100,7 @@ namespace SOLRELIO.DortaTro.Service
             }
             catch (Exception e)
             {
-                SOLRELIO.Log.Error(string.Format("Exception at FromXMLFile {0}", e));
+                DPI.Log.Error(string.Format("Exception at FromXMLFile {0}", e));
                 GlobalSettings = new GlobalSettings();
             }
             return GlobalSettings;

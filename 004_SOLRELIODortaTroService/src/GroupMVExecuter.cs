@@ -5,7 +5,6 @@ namespace SOLRELIO.DortaTro.Service
     using System.Threading;
     using SOLRELIO.DortaTro.WPFCore;
     using SOLRELIO.Configuration;
-    using UTT.SOLRELIO.SnapOn;
 
     /// <summary>
     /// Runs the meter-verification task of each device in the group in list order on one background

@@ -8,7 +8,7 @@ using NLog;
 using System.Timers;
 using Timer = System.Timers.Timer;
 using System.IO;
-using SOLRELIO.Util;
+using DPI.Util;
 using System.Diagnostics;
 using SOLRELIO.Network;
 using System.Configuration;

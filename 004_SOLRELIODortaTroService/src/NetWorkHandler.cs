@@ -1,7 +1,6 @@
 using System ;
 using System.Linq ;
 using NLog;
-using UTT.SOLRELIO.SnapOn;
 
 namespace SOLRELIO.DortaTro.Service
 {
@@ -120,7 +119,7 @@ namespace SOLRELIO.DortaTro.Service
 
         public bool UpdateDevicesPhysicalPathCollection()
         { 
-            SOLRELIO.Log.Debug( "Started: UpdateDevicesPhysicalPathCollection");
+            DPI.Log.Debug( "Started: UpdateDevicesPhysicalPathCollection");
             SchedulerService schedulerService = Global.Container.Resolve<SchedulerService>();
             amsDevInfoList = schedulerService.GetAvailableDeviceList();
 

@@ -1,7 +1,7 @@
 using System;
 using System.Reflection;
 using SOLRELIO.DortaTro.WPFCore;
-using SOLRELIO.Util;
+using DPI.Util;
 using System.Linq;
 
 using SOLRELIO.Core;
@@ -14,7 +14,7 @@ namespace SOLRELIO.DortaTro.Service
     /*
         This is the class implements the SOLRELIO's Application Class 
     */
-    internal class SOLRELIOServiceApplication : SOLRELIOApplication
+    internal class SOLRELIOServiceApplication : DPIApplication
     {
         private int _ReferenceCount = 0;
 
@@ -54,7 +54,7 @@ namespace SOLRELIO.DortaTro.Service
 
             if (objectType == null)
             {
-                SOLRELIO.Log.WriteErrorMessage(String.Format("MeterVerificationApplication::BuildDevice: Failed to get the object type for {0}", clientDeviceType));
+                DPI.Log.WriteErrorMessage(String.Format("MeterVerificationApplication::BuildDevice: Failed to get the object type for {0}", clientDeviceType));
                 return success;
             }
 

@@ -4,7 +4,6 @@ using System.Threading;
 using System.Collections.Generic;
 using C5;
 using SOLRELIO.Core;
-using DPI.Services;
 using SOLRELIO.DortaTro.Service.Task;
 using SOLRELIO.Client;
 using System;
@@ -488,7 +487,7 @@ namespace SOLRELIO.DortaTro.Service
         }
 
         // Added for Services
-        public Dictionary<string, DPIServiceApplication> _DPIApplications = new Dictionary<string, DPIServiceApplication>();
+        public Dictionary<string, SOLRELIOServiceApplication> _DPIApplications = new Dictionary<string, SOLRELIOServiceApplication>();
 
         public WcfDiagnosticInfo Connect(WcfOperationContext context, string connectionString, out string connectionId)
         {
@@ -504,7 +503,7 @@ namespace SOLRELIO.DortaTro.Service
             }
             AMSChannelMaster channel = null;
 
-            DPIServiceApplication app = new DPIServiceApplication(Global.Path, 1033);
+            SOLRELIOServiceApplication app = new SOLRELIOServiceApplication(Global.Path, 1033);
             app.AMSDeviceTag = properties["AMSTag"];
 
             AMSDeviceIdentity identity = new AMSDeviceIdentity();
@@ -584,7 +583,7 @@ namespace SOLRELIO.DortaTro.Service
                 _Log.Error(string.Format("SchedulerService->Disconnect: Connection id {0} is not available in app dictionary",connectionId));
                 return new WcfDiagnosticInfo(-1);
             }
-            DPIServiceApplication app = _DPIApplications[connectionId];
+            SOLRELIOServiceApplication app = _DPIApplications[connectionId];
             if (app.ReferenceCount == 1)
             {
                 _DPIApplications.Remove(connectionId);
@@ -600,7 +599,7 @@ namespace SOLRELIO.DortaTro.Service
 
         public WcfStatusCode Read(string connectionID, WcfOperationContext context, WcfItemCollection itemsToRead, out WcfItemValueResultCollection values, out WcfDiagnosticInfoCollection diagnosticInfo)
         {
-            DPIServiceApplication dpiApplication;
+            SOLRELIOServiceApplication dpiApplication;
             StatusCode statusCode = (StatusCode)5100;
             values = null;
             diagnosticInfo = null;
@@ -636,7 +635,7 @@ namespace SOLRELIO.DortaTro.Service
 
         public WcfStatusCode Read(string connectionID, WcfOperationContext context, WcfItemCollection itemsToRead, out WcfItemValueResult[] values, out WcfDiagnosticInfo[] diagnosticInfos)
         {
-            DPIServiceApplication dpiApplication;
+            SOLRELIOServiceApplication dpiApplication;
             StatusCode statusCode = (StatusCode)5100;
             values = null;
             diagnosticInfos = null;
@@ -681,7 +680,7 @@ namespace SOLRELIO.DortaTro.Service
 
         public WcfStatusCode Read(string connectionID, WcfOperationContext context, WcfItem itemToRead, out WcfItemValueResult resultValue, out WcfDiagnosticInfo diagnosticInfo)
         {
-            DPIServiceApplication dpiApplication;
+            SOLRELIOServiceApplication dpiApplication;
             StatusCode statusCode = (StatusCode)5100;
             resultValue = null;
             diagnosticInfo = null;
@@ -713,7 +712,7 @@ namespace SOLRELIO.DortaTro.Service
 
         public WcfStatusCode Write(string connectionID, WcfOperationContext context, WcfItemValueCollection itemsToWrite, ref WcfItemResult[] results, ref WcfDiagnosticInfo[] diagnosticInfos)
         {
-            DPIServiceApplication dpiApplication;
+            SOLRELIOServiceApplication dpiApplication;
             StatusCode statusCode = (StatusCode)5100;
             results = null;
             diagnosticInfos = null;
@@ -759,7 +758,7 @@ namespace SOLRELIO.DortaTro.Service
 
         public WcfStatusCode Write(string connectionID, WcfOperationContext context, WcfItemValue itemToWrite, out WcfItemResult result, out WcfDiagnosticInfo diagnosticInfo)
         {
-            DPIServiceApplication dpiApplication;
+            SOLRELIOServiceApplication dpiApplication;
             StatusCode statusCode = (StatusCode)5100;
             result = null;
             diagnosticInfo = null;
@@ -796,7 +795,7 @@ namespace SOLRELIO.DortaTro.Service
         private StatusCode Read(string connectionID, OperationContext context, ItemCollection itemsToRead, out ItemValueResultCollection values, out DiagnosticInfoCollection diagnosticInfoCollection)
 
         {
-            DPIServiceApplication app = null;
+            SOLRELIOServiceApplication app = null;
             StatusCode statusCode = (StatusCode)5100;
             values = null;
             diagnosticInfoCollection = null;
@@ -825,7 +824,7 @@ namespace SOLRELIO.DortaTro.Service
 
         private StatusCode Read(string connectionID, OperationContext context, Item itemToRead, out ItemValueResult resultValue, out DiagnosticInfo diagnosticInfo)
         {
-            DPIServiceApplication app = null;
+            SOLRELIOServiceApplication app = null;
             StatusCode statusCode = (StatusCode)5100;
             resultValue = null;
             diagnosticInfo = null;
@@ -849,7 +848,7 @@ namespace SOLRELIO.DortaTro.Service
 
         private StatusCode Write(string connectionID, OperationContext context, ItemValue itemToWrite, out ItemResult result, out DiagnosticInfo diagnosticInfo)
         {
-            DPIServiceApplication app = null;
+            SOLRELIOServiceApplication app = null;
             StatusCode statusCode = (StatusCode)5100;
             result = null;
             diagnosticInfo = null;
@@ -873,7 +872,7 @@ namespace SOLRELIO.DortaTro.Service
 
         private StatusCode Write(string connectionID, OperationContext context, ItemValueCollection itemsToWrite, ref ItemResult[] results, ref DiagnosticInfo[] diagnosticInfos)
         {
-            DPIServiceApplication app = null;
+            SOLRELIOServiceApplication app = null;
             StatusCode statusCode = (StatusCode)5100;
             results = null;
             diagnosticInfos = null;
@@ -906,7 +905,7 @@ namespace SOLRELIO.DortaTro.Service
         public IDevice GetDevice(string connectionID)
         {
             IDevice device = null;
-            DPIServiceApplication app = null;
+            SOLRELIOServiceApplication app = null;
             if (_DPIApplications.TryGetValue(connectionID, out app))
             {
                 device = app.Device;
@@ -1316,7 +1315,7 @@ namespace SOLRELIO.DortaTro.Service
             }
             if (ex is UnauthorizedAccessException)
             {
-                if (ErrorType == (int)FileStorage.Folder)
+                if (ErrorType == (int)AppConstants.SourceType.Local)
                 {
                     ExceptionMsg = "AccessDeniedpath";
                 }
@@ -1329,13 +1328,13 @@ namespace SOLRELIO.DortaTro.Service
             {
                 switch (ErrorType)
                 {
-                    case (int)FileStorage.Folder:
+                    case (int)AppConstants.SourceType.Local:
                         ExceptionMsg = "VerifyFilePath";
                         break;
-                    case (int)FileStorage.Network:
+                    case (int)AppConstants.SourceType.Network:
                         ExceptionMsg = "VerifyNetworkSettings";
                         break;
-                    case (int)FileStorage.FTP:
+                    case (int)AppConstants.SourceType.FTP:
                         ExceptionMsg = "VerifyFTPSettings";
                         break;
                 }

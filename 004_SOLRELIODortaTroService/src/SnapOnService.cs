@@ -5,12 +5,13 @@ namespace SOLRELIO.DortaTro.Service
     using System.ComponentModel;
     using System.Configuration;
     using System.ServiceModel;
+    using System.ServiceModel.Channels;
     using System.ServiceModel.Configuration;
     using System.ServiceProcess;
     using NLog;
 
         /// <summary>
-        /// Windows service host that exposes the scheduler over a named pipe endpoint taken from
+        /// Windows service host that exposes the scheduler over the endpoint taken from
         /// the exe configuration.
         /// </summary>
         public class SnapOnService : ServiceBase
@@ -31,7 +32,7 @@ namespace SOLRELIO.DortaTro.Service
 
         protected override void OnStart(string[] args)
         {
-            SOLRELIO.Log.Debug("OnStart method called!");
+            DPI.Log.Debug("OnStart method called!");
 
             // Its return value is ignored; startup failures are only logged, so the service still
             // reports as running.
@@ -76,9 +77,14 @@ namespace SOLRELIO.DortaTro.Service
 		   _Log.Debug("StartSchedulerWPFServer function entry 7!");
             		ServiceBehaviorAttribute smb = _ServiceHost.Description.Behaviors.Find<ServiceBehaviorAttribute>();
 			_Log.Debug("StartSchedulerWPFServer function entry 8!");
+           		// The address's scheme picks the binding: net.pipe as on Windows, net.tcp (security
+           		// none) where named pipes are not available.
+           		Binding binding = currentService.Endpoints[0].Address.Scheme == Uri.UriSchemeNetTcp
+           		    ? (Binding)new NetTcpBinding(SecurityMode.None) { ReceiveTimeout = TimeSpan.MaxValue }
+           		    : new NetNamedPipeBinding { ReceiveTimeout = TimeSpan.MaxValue };
            		_ServiceHost.AddServiceEndpoint(
 
-                	typeof(ISchedulerService), new NetNamedPipeBinding { ReceiveTimeout = TimeSpan.MaxValue }, currentService.Endpoints[0].Address.AbsolutePath);
+                	typeof(ISchedulerService), binding, currentService.Endpoints[0].Address.AbsolutePath);
 		   _Log.Debug("StartSchedulerWPFServer function entry 9!");
 	
            		_Log.Debug("Starting wpf service");

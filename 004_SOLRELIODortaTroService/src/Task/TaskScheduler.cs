@@ -541,7 +541,7 @@ namespace SOLRELIO.DortaTro.Service.Task
             {
                 // Add requires a non-null value with a non-null Trigger, because this log line
                 // dereferences both.
-                SOLRELIO.Log.Debug(string.Format("TaskScheduler: Adding Task to list, Name: {0}, Task Executer Name: {1}, Trigger Time: {2}", value.Name, value.TaskExecuterName, value.Trigger.ToString()));
+                DPI.Log.Debug(string.Format("TaskScheduler: Adding Task to list, Name: {0}, Task Executer Name: {1}, Trigger Time: {2}", value.Name, value.TaskExecuterName, value.Trigger.ToString()));
                 return (List.Add(value));
             }
 
