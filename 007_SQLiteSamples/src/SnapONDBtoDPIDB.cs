@@ -47,11 +47,14 @@ namespace SQLiteSamples
                 string queryCountReport = "SELECT COUNT (*) FROM MVDeviceInfo";
                 SQLiteCommand cmd = new SQLiteCommand(queryCountReport, dbConnection);
                 Int64 reportCount = (Int64)cmd.ExecuteScalar();
-                // If MVDeviceInfo already has rows, the method returns at once. This skips both
-                // the migration and the schema upgrade further down.
+                // If MVDeviceInfo already has rows, the migration is skipped; the schema upgrade
+                // further down still runs.
                 if (reportCount > 0)
                 {
-                    return;
+                    dbConnection.Close();
+                    dbConnection.Dispose();
+                    m_LogFile.Close();
+                    goto SchemaUpgrade;
                 }
                 // This maps Access column names to the new item names. Dictionary.Add throws on a
                 // key that already exists, so this block can fill the dictionary only once for
@@ -300,7 +303,6 @@ namespace SQLiteSamples
                 var connectionStringBuilder = new OleDbConnectionStringBuilder();
                 connectionStringBuilder.Provider = "Microsoft.Jet.OLEDB.4.0";
                 connectionStringBuilder.DataSource = accessPath;
-                cmd.ExecuteReader();
                 SQLiteCommand Insertcmd = dbConnection.CreateCommand();
                 SQLiteTransaction sqlTransaction =dbConnection.BeginTransaction();
                 // Every mapped column gets one name/value row here, keyed by the report GUID. This
@@ -513,6 +515,7 @@ namespace SQLiteSamples
             }
             #region
 
+            SchemaUpgrade:
             if (File.Exists(oldversionDbPath))
             {
                 // The upgrade logs to its own file, separate from the migration log. The writer is
