@@ -355,7 +355,8 @@ namespace SOLRELIO.DortaTro.Service
                 }
                 // The device's start response code is turned into a task status code through the
                 // table built in the constructor. For example, response 9 becomes task code 17.
-                MVTaskStatusCode = this._StartMVResponseToTaskErrCode[startStatus.Code];
+                int taskErrorCode;
+                MVTaskStatusCode = this._StartMVResponseToTaskErrCode.TryGetValue(startStatus.SpecErrorCode, out taskErrorCode) ? taskErrorCode : 9;
                 string startFailMessage = Service.ResourceProvider.GetString("MV_failed_to_Start");
                 startFailMessage = startFailMessage + " " + Service.ResourceProvider.GetString(startStatus.Message);
                 _AuditTrail.WriteEventLog("82A7A793-91C7-11d5-A5B6-006008AF8E7D", "2A41ADC0-9266-11d5-A5B7-006008AF8E7D", startFailMessage);
@@ -878,7 +879,7 @@ namespace SOLRELIO.DortaTro.Service
                                         TimeSpan timeElapsed = DateTime.UtcNow - timeOut;
                                         /// Fix - AlgorithmProgress value zero issue for 5700 PPU device
                                         /// Check if NoProgress(value = 0) target time(8 mins) or Poll AlgorithmProgress more than 25
-                                        if (timeElapsed.Minutes >= 8 || nRetryCount >= 25)
+                                        if (timeElapsed.TotalMinutes >= 8 || nRetryCount >= 25)
                                         {
                                             Log.Error($"MVTaskExecuter->Run(state:Started): ReadAlgorithmProgress returns zero. Ams Tag = {MVDefinition.Name}, Time Ealpsed = {timeElapsed.Minutes}, No of Retries = {nRetryCount}, Max Timeout = {8}, Max No of Retry = {25}");
                                             ///Check if 5700JAKA device is aborted by device
@@ -902,7 +903,7 @@ namespace SOLRELIO.DortaTro.Service
                                 {
                                     nRetryCount++;
                                     TimeSpan timeElapsed = DateTime.UtcNow - timeOut;
-                                    if (timeElapsed.Minutes >= 8)
+                                    if (timeElapsed.TotalMinutes >= 8)
                                     {
                                         Log.Error($"MVTaskExecuter->Run: Communication error occurred while reading algorithm progress(state:Started), AMSTag - {MVDefinition.Name},  Schedule Time - {MVDefinition.Trigger.LastTriggerTime}, No of Retry {nRetryCount}");
                                         _MVState = MVState.CommError;
@@ -923,7 +924,7 @@ namespace SOLRELIO.DortaTro.Service
                                 {
                                     nRetryCount++;
                                     TimeSpan timeElapsed = DateTime.UtcNow - timeOut;
-                                    if (timeElapsed.Minutes >= 8)
+                                    if (timeElapsed.TotalMinutes >= 8)
                                     {
                                         Log.Error($"MVTaskExecuter->Run: Communication error occurred while reading algorithm progress(state:InProgress), AMSTag - {MVDefinition.Name},  Schedule Time - {MVDefinition.Trigger.LastTriggerTime}, No of Retry {nRetryCount}");
                                         _MVState = MVState.Started_CommErrorOccurred;
@@ -941,9 +942,9 @@ namespace SOLRELIO.DortaTro.Service
                                         // Idle and then Started.
                                         _MVState = GetMVResultStatus();
 
-                                        // A finished result found above is replaced by NoProgress
-                                        // once the run is 5 minutes old.
-                                        if ((DateTime.UtcNow - timeOut).Minutes >= 5)
+                                        // Without a finished result, the run counts as NoProgress
+                                        // once it is 5 minutes old.
+                                        if ((_MVState == MVState.Idle || _MVState == MVState.InProgress) && (DateTime.UtcNow - timeOut).TotalMinutes >= 5)
                                         {
                                             _MVState = MVState.NoProgress;
                                             Log.Error($"MVTaskExecuter->Run: ReadAlogrithmProgress returns zero for more than 5 minutes, thereby setting the state to no progress. AMSTag - {MVDefinition.Name},  Schedule Time - {MVDefinition.Trigger.LastTriggerTime}");
@@ -2267,7 +2268,7 @@ namespace SOLRELIO.DortaTro.Service
                         break;
                     }
                     TimeSpan timeElapsed = DateTime.UtcNow - communicationStartTime;
-                    if (timeElapsed.Minutes >= AppConstants.MAX_COMMUNICATION_TIMEOUT || timeoutCount >= AppConstants.MAX_COMMUNICATION_RETRY)
+                    if (timeElapsed.TotalMinutes >= AppConstants.MAX_COMMUNICATION_TIMEOUT || timeoutCount >= AppConstants.MAX_COMMUNICATION_RETRY)
                     {
                         Log.Error(
                             $"MVTaskExecuter->MsgRead: Communication error occurred, Time elasped = {timeElapsed.Minutes}, Retry Count = {timeoutCount}, Max Timeout = {AppConstants.MAX_COMMUNICATION_TIMEOUT}, Max Retry = {AppConstants.MAX_COMMUNICATION_RETRY}, breaking loop.");
@@ -2318,7 +2319,7 @@ namespace SOLRELIO.DortaTro.Service
                         break;
                     }
                     TimeSpan timeElapsed = DateTime.UtcNow - communicationStartTime;
-                    if (timeElapsed.Minutes >= AppConstants.MAX_COMMUNICATION_TIMEOUT || timeoutCount >= AppConstants.MAX_COMMUNICATION_RETRY)
+                    if (timeElapsed.TotalMinutes >= AppConstants.MAX_COMMUNICATION_TIMEOUT || timeoutCount >= AppConstants.MAX_COMMUNICATION_RETRY)
                     {
                         Log.Error(
                             $"MVTaskExecuter->MsgRead(collection): Communication error occurred, Time elasped = {timeElapsed.Minutes}, Retry Count = {timeoutCount}, Max Timeout = {AppConstants.MAX_COMMUNICATION_TIMEOUT}, Max Retry = {AppConstants.MAX_COMMUNICATION_RETRY}, breaking loop.");
@@ -2351,7 +2352,7 @@ namespace SOLRELIO.DortaTro.Service
                         break;
                     }
                     TimeSpan timeElapsed = DateTime.UtcNow - communicationStartTime;
-                    if (timeElapsed.Minutes >= AppConstants.MAX_COMMUNICATION_TIMEOUT || timeoutCount >= AppConstants.MAX_COMMUNICATION_RETRY)
+                    if (timeElapsed.TotalMinutes >= AppConstants.MAX_COMMUNICATION_TIMEOUT || timeoutCount >= AppConstants.MAX_COMMUNICATION_RETRY)
                     {
                         Log.Error(
                             $"MVTaskExecuter->MsgWrite: Communication error occurred, Time elasped = {timeElapsed.Minutes}, Retry Count = {timeoutCount}, Max Timeout = {AppConstants.MAX_COMMUNICATION_TIMEOUT}, Max Retry = {AppConstants.MAX_COMMUNICATION_RETRY}, breaking loop.");
@@ -2382,7 +2383,7 @@ namespace SOLRELIO.DortaTro.Service
                         break;
                     }
                     TimeSpan timeElapsed = DateTime.UtcNow - communicationStartTime;
-                    if (timeElapsed.Minutes >= AppConstants.MAX_COMMUNICATION_TIMEOUT || timeoutCount >= AppConstants.MAX_COMMUNICATION_RETRY)
+                    if (timeElapsed.TotalMinutes >= AppConstants.MAX_COMMUNICATION_TIMEOUT || timeoutCount >= AppConstants.MAX_COMMUNICATION_RETRY)
                     {
                         Log.Error(
                             $"MVTaskExecuter->MsgWrite(collection): Communication error occurred, Time elasped = {timeElapsed.Minutes}, Retry Count = {timeoutCount}, Max Timeout = {AppConstants.MAX_COMMUNICATION_TIMEOUT}, Max Retry = {AppConstants.MAX_COMMUNICATION_RETRY}, breaking loop.");

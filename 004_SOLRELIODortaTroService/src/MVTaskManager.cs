@@ -118,6 +118,8 @@ namespace SOLRELIO.DortaTro.Service
         public void AddItem(SnapOnTaskDefinition task)
         {
             Monitor.Enter(_QueuedSnapOnTaskList);
+            try
+            {
             SnapOnTaskDefinition clonedTask = null;
             clonedTask = (SnapOnTaskDefinition)(task as MeterVerificationTaskDefinition).Clone();
             SnapOnTaskDefinition lSnapOnTaskDefinition = _QueuedSnapOnTaskList.Where<SnapOnTaskDefinition>(I => I.Name == task.Name).FirstOrDefault();
@@ -126,7 +128,11 @@ namespace SOLRELIO.DortaTro.Service
                 _QueuedSnapOnTaskList.Add(clonedTask);
                 Log.Debug(string.Format("MVTaskManager->AddItem: MV Task added to queue, AMSTag: {0}, Trigger Settings: {1}, Queue Count: {2}", clonedTask.Name, clonedTask.Trigger,_QueuedSnapOnTaskList.Count));
             }
-            Monitor.Exit(_QueuedSnapOnTaskList);
+            }
+            finally
+            {
+                Monitor.Exit(_QueuedSnapOnTaskList);
+            }
         }
 
         public void DeleteItem(SnapOnTaskDefinition task)
@@ -462,7 +468,7 @@ namespace SOLRELIO.DortaTro.Service
         {
             if (_CurrentTask != null)
             {
-                if (_CurrentTask.Name == amsTag)
+                if (_CurrentTask.MVDefinition != null && _CurrentTask.MVDefinition.Name == amsTag)
                 {
                     _SchedulerService.MVStatusUpdate((_CurrentTask as MVTaskExecuter).CallBackMVStatus);
                     return;

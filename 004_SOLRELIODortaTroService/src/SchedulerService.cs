@@ -11,7 +11,6 @@ using System.ServiceModel;
 using SOLRELIO.DortaTro.WPFCore;
 using SOLRELIO.Network;
 using SOLRELIO.Common;
-using AMSAtTLib;
 using System.Xml;
 using System.ComponentModel;
 using System.Xml.XPath;
@@ -103,6 +102,8 @@ namespace SOLRELIO.DortaTro.Service
             _CallBackTimer.Stop();
             lock (_RequestQueueLock)
             {
+                try
+                {
                 if (_RequestQueue != null)
                 {
                     while (_RequestQueue.Count > 0)
@@ -125,7 +126,11 @@ namespace SOLRELIO.DortaTro.Service
                         }
                     }
                 }
-                _CallBackTimer.Start();
+                }
+                finally
+                {
+                    _CallBackTimer.Start();
+                }
             }
         }
 
@@ -230,12 +235,6 @@ namespace SOLRELIO.DortaTro.Service
 
                     if (CallbackList.Contains(callback))
                         CallbackList.Remove(callback);
-
-                    foreach (Prio<CallbackMVStatusUpdate> r in _RequestQueue)
-                    {
-                        if (r != null)
-                            _RequestQueue.Delete(r.Handle);
-                    }
                 }
                 catch (Exception)
                 { return false; }
@@ -991,7 +990,7 @@ namespace SOLRELIO.DortaTro.Service
 
                 if (mvAccountInfo.NotificationType == (int)EmailNotificationType.FailNotification)
                 {
-                    if (resultCode == (int)PM_ServiceNotes.eSERVICE_NOTE_PASS)
+                    if (resultCode == (int)TaskResultCodes.MVPassed)
                     {
                         return;
                     }
