@@ -1,0 +1,24 @@
+// Stands in for DbLinq's DbLinq.Vendor.IVendor: the SQL dialect a DataContext speaks.
+using System.Data;
+
+namespace DbLinq.Vendor
+{
+    public interface IVendor
+    {
+        string VendorName { get; }
+
+        /// <summary>Connection for the string forms of the DataContext constructors.</summary>
+        IDbConnection CreateConnection(string connectionString);
+
+        /// <summary>Table or column name quoted for SQL text.</summary>
+        string GetSqlFieldSafeName(string name);
+
+        /// <summary>Name of the hidden row identity every mapped table has (rows are updated and deleted by it).</summary>
+        string RowIdName { get; }
+
+        /// <summary>Query that returns the row identity of the row the last INSERT created.</summary>
+        string LastInsertIdSql { get; }
+
+        string GetParameterName(int index);
+    }
+}
