@@ -27,10 +27,9 @@ namespace SOLRELIO.DortaTro.Service
                 if (string.IsNullOrEmpty(_Path))
                 {
                     // Directory path of the current exe.
-                    _Path = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+                    _Path = System.IO.Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
 
-                    // CodeBase is a URI, so GetDirectoryName leaves a "file:\" prefix that must be
-                    // stripped to get a plain file system path.
+                    // CodeBase is a URI; its local path has no "file:\" prefix left to strip.
                     if (_Path.Contains("file:\\"))
                     {
                         _Path = _Path.Replace("file:\\", "");

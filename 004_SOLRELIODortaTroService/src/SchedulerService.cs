@@ -61,7 +61,7 @@ namespace SOLRELIO.DortaTro.Service
             {
                 if (_ResourceProvider == null)
                 {
-                    string strAppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+                    string strAppPath = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
                     if (strAppPath.Contains("file:\\"))
                     {
                         strAppPath = strAppPath.Replace("file:\\", "");

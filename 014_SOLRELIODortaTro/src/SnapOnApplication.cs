@@ -27,9 +27,8 @@ namespace SOLRELIO.DortaTro
             {
                 if (string.IsNullOrEmpty(_Path))
                 {
-                    // CodeBase is a URI, so GetDirectoryName leaves a "file:\" prefix that has to
-                    // be removed to get a usable file path.
-                    _Path = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+                    // CodeBase is a URI; its local path has no "file:\" prefix left to remove.
+                    _Path = System.IO.Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
                     if (_Path.Contains("file:\\"))
                     {
                         _Path = _Path.Replace("file:\\", "");
@@ -74,7 +73,7 @@ namespace SOLRELIO.DortaTro
         /// </summary>
         public static string GetAbsoultePath(string relativePath)
         {
-            Util.Guard.StringNotNullOrEmpty(relativePath, "relativePath");
+            DPI.Util.Guard.StringNotNullOrEmpty(relativePath, "relativePath");
             // remove leading \\.
             if (relativePath.StartsWith("\\"))
             {
@@ -88,7 +87,7 @@ namespace SOLRELIO.DortaTro
         /// </summary>
         public static string GetCommonAppDataPath(string relativePath)
         {
-            string appDataPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\Fabrikam\AMS Snap-On\Meter Verification";
+            string appDataPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\GALRAVIO\AMS Snap-On\Meter Verification";
             if (!string.IsNullOrEmpty(relativePath))
             {
                 // remove leading \\.
