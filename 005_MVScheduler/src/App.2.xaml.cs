@@ -101,7 +101,7 @@ namespace MVScheduler
                 }
             }
 
-            if (Global.launchMethod == Global.LaunchMethod.StandAlone)
+            if (Global.launchMethod == Global.LaunchMethod.COMInterface)
             {
                 AMSComServer.Instance.Run();
             }

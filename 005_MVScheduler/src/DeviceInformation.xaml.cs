@@ -25,7 +25,7 @@ namespace MVScheduler
                 //Bind the device information
                 TxtAMSID.Text = amsDeviceInfo.AMSId;
                 TxtAMSTag.Text = amsDeviceInfo.AMSTag;
-                DalraLor.Text = amsDeviceInfo.PlantServer;
+                TxtPlantServer.Text = amsDeviceInfo.PlantServer;
                 TxtManufacture.Text = amsDeviceInfo.Manufacturer;
                 TxtDeviceType.Text = amsDeviceInfo.DevType;
                 TxtDeviceRev.Text = amsDeviceInfo.DevRev;

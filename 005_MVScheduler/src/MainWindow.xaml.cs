@@ -970,7 +970,7 @@ namespace MVScheduler
 
             //to pipe from the MV App
             Log.Debug("MainWindow:Initialize- Initializing the LaunchSchedulerFromMVPipe!!");
-            _pipeServer.PipeMessage += new DelegateMessage(this.PipesMessageHandler);
+            _pipeServer.PipeMessage += new PipeServer.DelegateMessage(this.PipesMessageHandler);
             _pipeServer.Listen("LaunchSchedulerFromMVPipe");
 
             _MSGBoxTitle = Global.GetString("MVSchedulerTitle");

@@ -228,8 +228,8 @@ namespace MVScheduler
                     }
                     catch (Exception ex)
                     {
-                        // Failures in Open or RegisterCallback are logged and swallowed, and
-                        // Connect then returns false.
+                        // Failures in Open or RegisterCallback are logged and swallowed; Connect
+                        // then returns the connection state.
                         DPI.Log.Error(ex.Message, ex);
                     }
                 }
@@ -244,7 +244,7 @@ namespace MVScheduler
             }
 
             DPI.Log.Debug("Exit Connect!");
-            return false;
+            return this.ServerConnection;
         }
 
         /// <summary>
