@@ -1,8 +1,5 @@
 using System;
 using System.Collections.Generic;
-using SOLRELIO.Common;
-using SOLRELIO.Data;
-using SOLRELIO.Network;
 
 namespace SOLRELIO.HART
 {

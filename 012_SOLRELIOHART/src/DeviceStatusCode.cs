@@ -1,6 +1,3 @@
-using System.IO.Ports;
-using SOLRELIO.Network;
-
 namespace SOLRELIO.HART
 {
     /// <summary>

@@ -1,7 +1,7 @@
 using SOLRELIO.Common;
 using SOLRELIO.Data;
 using SOLRELIO.Network;
-using SOLRELIO.Util;
+using DPI.Util;
 
 namespace SOLRELIO.HART
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using SOLRELIO.Common;
 using SOLRELIO.Data;
 using SOLRELIO.Network;
-using SOLRELIO.Util;
+using DPI.Util;
 
 namespace SOLRELIO.HART
 {

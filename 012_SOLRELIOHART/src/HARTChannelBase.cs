@@ -11,7 +11,7 @@ namespace SOLRELIO.HART
     /// Represents the channel base for hart.
     /// </summary>
     /// <CreatedDate> 07-May-12</CreatedDate>
-    public class HARTChannelBase : SOLRELIO.DataAccess.ChannelBase
+    public abstract class HARTChannelBase : DPI.DataAccess.ChannelBase
     {
         /// <summary>
         /// Adds no behaviour; exists so HART channels have their own type over ChannelBase.

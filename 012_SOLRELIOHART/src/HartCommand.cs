@@ -1,11 +1,10 @@
 using System;
-using SOLRELIO;
-
+using DPI;
 using SOLRELIO.Common;
 using SOLRELIO.Data;
 using SOLRELIO.Network;
 using SOLRELIO.Configuration;
-using SOLRELIO.Util;
+using DPI.Util;
 
 namespace SOLRELIO.HART
 {
@@ -75,9 +74,13 @@ namespace SOLRELIO.HART
         }
         #endregion
 
-        public abstract StatusCode Write(OperationContext context, ItemValueCollection itemsToWrite, out ItemResultCollection results, out DiagnosticInfoCollection diagnosticInfo);
-        public abstract StatusCode Read(OperationContext context, ItemCollection itemsToRead, out ItemValueResultCollection values, out DiagnosticInfoCollection diagnosticInfo);
-        public abstract StatusCode Write(OperationContext context, ItemValue itemToWrite, out ItemResult result, out DiagnosticInfo diagnosticInfo);
+        // Commands that do not support an operation leave it out and answer Bad.
+        public virtual StatusCode Write(OperationContext context, ItemValueCollection itemsToWrite, out ItemResultCollection results, out DiagnosticInfoCollection diagnosticInfo)
+        { results = new ItemResultCollection(); diagnosticInfo = new DiagnosticInfoCollection(); return StatusCode.Bad; }
+        public virtual StatusCode Read(OperationContext context, ItemCollection itemsToRead, out ItemValueResultCollection values, out DiagnosticInfoCollection diagnosticInfo)
+        { values = new ItemValueResultCollection(); diagnosticInfo = new DiagnosticInfoCollection(); return StatusCode.Bad; }
+        public virtual StatusCode Write(OperationContext context, ItemValue itemToWrite, out ItemResult result, out DiagnosticInfo diagnosticInfo)
+        { result = null; diagnosticInfo = null; return StatusCode.Bad; }
 	
 		private int _Number;
 		public int Number {

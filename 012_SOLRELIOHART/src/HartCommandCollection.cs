@@ -1,5 +1,3 @@
-using SOLRELIO.Util;
-
 namespace SOLRELIO.HART
 {
     /// <summary>

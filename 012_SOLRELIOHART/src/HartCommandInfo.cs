@@ -1,4 +1,4 @@
-using SOLRELIO.Util;
+using DPI.Util;
 
 namespace SOLRELIO.HART
 {

@@ -3,10 +3,10 @@ using SOLRELIO.Configuration;
 using SOLRELIO.Core;
 using SOLRELIO.Data;
 using SOLRELIO.Network;
+using DPI;
 using DPI.Util;
 using System;
 using System.Collections.Generic;
-using System.ComponentModel.Design;
 using System.Linq;
 namespace SOLRELIO.HART
 {
@@ -203,8 +203,7 @@ namespace SOLRELIO.HART
 			}
 		}
 		/// <summary>
-		/// First() throws when neither Modbus data source is defined; that exception is logged, and
-		/// the Modbus configuration then stays null.
+		/// When neither Modbus data source is defined, the Modbus configuration stays null.
 		/// </summary>
 		private void LoadModbusConfiguration()
 		{
@@ -216,7 +215,7 @@ namespace SOLRELIO.HART
 				select new
 				{
 					Name = item.Name
-				}).First().Name;
+				}).FirstOrDefault()?.Name;
 				if (name != null)
 				{
 					this._ModbusConfiguration = new SOLRELIO.Configuration.Configuration();
@@ -296,7 +295,7 @@ namespace SOLRELIO.HART
 					{
 						return StatusCode.Bad;
 					}
-					HartParamInfo readCommandNameForItem = this._Configuration.GetReadCommandNameForItem(item3.Name);
+					HartCommandInfo readCommandNameForItem = this._Configuration.GetReadCommandNameForItem(item3.Name);
 					if (readCommandNameForItem == null || string.IsNullOrEmpty(readCommandNameForItem.CommandName))
 					{
 						Log.Error("Item not available " + item3.Name);
@@ -392,7 +391,7 @@ namespace SOLRELIO.HART
 					{
 						return StatusCode.Bad;
 					}
-					HartParamInfo readCommandNameForItem = this._Configuration.GetReadCommandNameForItem(item3.Name);
+					HartCommandInfo readCommandNameForItem = this._Configuration.GetReadCommandNameForItem(item3.Name);
 					if (readCommandNameForItem == null || string.IsNullOrEmpty(readCommandNameForItem.CommandName))
 					{
 						Log.Error("Item not available " + item3.Name);
@@ -485,10 +484,10 @@ namespace SOLRELIO.HART
 						Log.Error("HartDataSource->Write(collection): _Configuration is null 1");
 						return StatusCode.Bad;
 					}
-					HartParamInfo writeCommandNameForItem = this._Configuration.GetWriteCommandNameForItem(item3.Name);
+					HartCommandInfo writeCommandNameForItem = this._Configuration.GetWriteCommandNameForItem(item3.Name);
 					if (writeCommandNameForItem == null)
 					{
-						Log.Error(string.Format("HartDataSource->Write(collection): Write HartParamInfo is NULL for item {0}", item3.Name));
+						Log.Error(string.Format("HartDataSource->Write(collection): Write HartCommandInfo is NULL for item {0}", item3.Name));
 						return StatusCode.Bad;
 					}
 					if (dictionary.ContainsKey(writeCommandNameForItem.CommandName))
@@ -573,10 +572,10 @@ namespace SOLRELIO.HART
 						Log.Error("HartDataSource->Write(coll array): _Configuration is null 1");
 						return StatusCode.Bad;
 					}
-					HartParamInfo writeCommandNameForItem = this._Configuration.GetWriteCommandNameForItem(item2.Name);
+					HartCommandInfo writeCommandNameForItem = this._Configuration.GetWriteCommandNameForItem(item2.Name);
 					if (writeCommandNameForItem == null)
 					{
-						Log.Error(string.Format("HartDataSource->Write(coll array): Write HartParamInfo is NULL for item {0}", item2.Name));
+						Log.Error(string.Format("HartDataSource->Write(coll array): Write HartCommandInfo is NULL for item {0}", item2.Name));
 						// An item with no write command returns 5104 here, where the collection
 						// overload returns Bad.
 						return (StatusCode)5104;
@@ -668,7 +667,7 @@ namespace SOLRELIO.HART
 				{
 					return dictionary;
 				}
-				HartParamInfo hartParamInfo = cmdType.Equals(CommandType.READ) ? this._Configuration.GetReadCommandNameForItem(item.Name) : this._Configuration.GetWriteCommandNameForItem(item.Name);
+				HartCommandInfo hartParamInfo = cmdType.Equals(CommandType.READ) ? this._Configuration.GetReadCommandNameForItem(item.Name) : this._Configuration.GetWriteCommandNameForItem(item.Name);
 				if (hartParamInfo == null || string.IsNullOrEmpty(hartParamInfo.CommandName))
 				{
 					Log.Error("Item not available " + item.Name);

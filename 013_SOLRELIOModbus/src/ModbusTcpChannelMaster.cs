@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Net.Sockets;
 using SOLRELIO.Common;
-using SOLRELIO.Core;
+using DPI;
 using DPI.Util;
 using SOLRELIO.Network;
 using DPI.DataAccess;
@@ -83,15 +83,12 @@ namespace SOLRELIO.Modbus
 		public override void Initialize(NamedProperties connectionProperties)
 		{
 			base.Initialize(connectionProperties);
-			if (string.IsNullOrEmpty(_Host))
-			{
-				Guard.ArgumentNotNull(connectionProperties, "connectionProperties");
-				Guard.CollectionNotNullOrEmpty(connectionProperties, "connectionProperties");
-				Guard.ExpectedKeysPresentInDictionary(connectionProperties, "connectionProperties", "IPADDRESS", "PORT");
-				_Host = _ConnectionProperties.GetFailSafeString("IPADDRESS");
-				_Port = _ConnectionProperties.GetAsInteger("PORT");
-				_TimeoutPeriod = 3000;
-			}
+			Guard.ArgumentNotNull(connectionProperties, "connectionProperties");
+			Guard.CollectionNotNullOrEmpty(connectionProperties, "connectionProperties");
+			Guard.ExpectedKeysPresentInDictionary(connectionProperties, "connectionProperties", "IPADDRESS", "PORT");
+			_Host = _ConnectionProperties.GetFailSafeString("IPADDRESS");
+			_Port = _ConnectionProperties.GetAsInteger("PORT");
+			_TimeoutPeriod = 3000;
 		}
 		/// <summary>
 		/// Connects this instance.
@@ -175,7 +172,7 @@ namespace SOLRELIO.Modbus
 							break;
 						case ModbusMasterRequestState.Ready:
 							CurrentRequest = GetNextRequest();
-							_SendState = ModbusMasterRequestState.Send;
+							_SendState = CurrentRequest == null ? ModbusMasterRequestState.Ready : ModbusMasterRequestState.Send;
 							break;
 						case ModbusMasterRequestState.Send:
 							{
@@ -418,7 +415,7 @@ namespace SOLRELIO.Modbus
 							_FrameState = _FrameEnum.Current;
 							return FrameProcessStatus.More;
 						}
-						break;
+						return FrameProcessStatus.NotEnoughData;
 					}
 				case ModbusFrameState.Protocol:
 					{
@@ -433,7 +430,7 @@ namespace SOLRELIO.Modbus
 							_FrameState = _FrameEnum.Current;
 							return FrameProcessStatus.More;
 						}
-						break;
+						return FrameProcessStatus.NotEnoughData;
 					}
 				case ModbusFrameState.MessageLength:
 					{
@@ -448,7 +445,7 @@ namespace SOLRELIO.Modbus
 							_FrameState = _FrameEnum.Current;
 							return FrameProcessStatus.More;
 						}
-						break;
+						return FrameProcessStatus.NotEnoughData;
 					}
 				case ModbusFrameState.SlaveAddress:
 					{
@@ -479,8 +476,8 @@ namespace SOLRELIO.Modbus
 								Log.Error(string.Format("Invalid modbus function code {0}", ex));
 								return FrameProcessStatus.Error;
 							}
-							if (_ResponseFrame.FunctionCode == (byte)ModbusDeviceFunctionCode.WriteCoil ||
-								_ResponseFrame.FunctionCode == (byte)ModbusDeviceFunctionCode.WriteHoldingRegisters)
+							if (_ResponseFrame.FunctionCode == (byte)ModbusFunctionCode.WriteSingleCoil ||
+								_ResponseFrame.FunctionCode == (byte)ModbusFunctionCode.WriteSingleRegister)
 							{
 								_ResponseFrame.DataCount = 2;
 							}
@@ -564,7 +561,7 @@ namespace SOLRELIO.Modbus
 				case ModbusFrameState.CheckByte:
 					{
 						var request = (CurrentRequest.Data as byte[]);
-						if (request[7] != _ResponseFrame.FunctionCode)
+						if (request[7] != (_ResponseFrame.FunctionCode & 0x7F))
 						{
 							_FrameState = ModbusFrameState.Error;
 							return FrameProcessStatus.Error;

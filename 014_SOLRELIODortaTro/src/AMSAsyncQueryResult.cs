@@ -1,9 +1,4 @@
 using SOLRELIO.Network;
-using SOLRELIO.Data;
-using SOLRELIO.Common;
-using Opc;
-using Opc.Da;
-using DPI.Util;
 
 namespace SOLRELIO.DortaTro
 {

@@ -10,6 +10,7 @@ using Net = SOLRELIO.Network;
 using HiPerfTimer = DPI.Util.HiPerfTimer;
 using Guard = DPI.Util.Guard;
 using System.Runtime.InteropServices;
+using DPI;
 
 namespace SOLRELIO.DortaTro
 {
@@ -43,8 +44,8 @@ namespace SOLRELIO.DortaTro
         private string _AMSTag;
         public OPCProxyServer _Server;
         /// <summary>
-        /// Set to true only while ExecuteQuerySync has passed its timer and is still waiting;
-        /// cleared again before it returns.
+        /// Set to true when ExecuteQuerySync stops waiting because its timer expired; cleared again
+        /// before it returns.
         /// </summary>
         public bool DelayedResponse = false;
         #endregion Public Variables
@@ -95,7 +96,7 @@ namespace SOLRELIO.DortaTro
             }
             else {                
                 responseStatus = Common.StatusCode.Bad;
-                if (hresult == -2147807235L)
+                if (hresult == AMSErrorCode.HART_RAWCOMMAND_COMM_ERROR1)
                     responseStatus = new Common.StatusCode((ushort)5101); // Request is invalid one or more parameters are missing or invalid
             }
             result.Response.StatusCode = responseStatus;
@@ -121,7 +122,7 @@ namespace SOLRELIO.DortaTro
             }
             else {
                 responseStatus = Common.StatusCode.Bad;
-                if (hresult == -2147807235L)
+                if (hresult == AMSErrorCode.HART_RAWCOMMAND_COMM_ERROR1)
                     responseStatus = new Common.StatusCode((ushort)5101); // Request is invalid one or more parameters are missing or invalid
 
                 if (hresult == -2147024891L)
@@ -152,7 +153,7 @@ namespace SOLRELIO.DortaTro
                 }
                 // The wait is capped at two minutes, polled every 300 ms. If the thread is still
                 // alive, teardown goes ahead anyway and _MasterThread is left non-null.
-                if ((DateTime.UtcNow - timeout).Minutes >= 2)
+                if ((DateTime.UtcNow - timeout).TotalMinutes >= 2)
                 {
                     Log.Error("CRITICAL ERROR: Channel Master thread not terminated!!!!");
                     Log.Error("CRITICAL ERROR: Terminating channel master worker thread!!!!");
@@ -303,7 +304,7 @@ namespace SOLRELIO.DortaTro
                     //
                     // Process Response code and assign result status...
                     //
-                    int hartResponseStatus = (int)response[8];
+                    int hartResponseStatus = (int)response[command.Length >= 14 ? 8 : 4]; // behind the rebuilt header (ProcessResponseData)
                     if (hartResponseStatus != 0)
                         result.Response.StatusCode = (Common.StatusCode)hartResponseStatus;
                 }
@@ -364,7 +365,7 @@ namespace SOLRELIO.DortaTro
                             OPCClientChannelData opcChannelData = CurrentRequest.Data as OPCClientChannelData;
 
                             // Every access type other than Read is treated as a write.
-                            if (opcChannelData.AccessType == OPCAccessType.Read)
+                            if (opcChannelData.AccessType == AccessType.Read)
                             {
                                 CurrentRequest.AsyncResult = ReadItems(opcChannelData.OPCClientGroup);
                             }
@@ -509,12 +510,17 @@ namespace SOLRELIO.DortaTro
             // frozen by the blocking calls...
             //
             HiPerfTimer timer = new HiPerfTimer();
-            // An expired timer does not end the wait; it only sets DelayedResponse and logs. The
-            // check runs only while messages are being dispatched.
+            // An expired timer ends the wait with DelayedResponse set and the pending result.
             timer.Start(300000);  // 300 seconds...
             MSG msg = new MSG();
             while(!query.AsyncResult.IsCompleted && !_StopMaster)
             {
+                if (timer.IsExpired)
+                {
+                    DelayedResponse = true;
+                    Log.Error("Response Delayed Error!");
+                    break;
+                }
                 // hwnd 0 takes messages for every window of the calling thread plus thread
                 // messages. PM_REMOVE removes each one before it is dispatched.
                 while (PeekMessage(ref msg, 0, 0, 0, PeekMessageOption.PM_REMOVE))
@@ -522,14 +528,8 @@ namespace SOLRELIO.DortaTro
                     TranslateMessage(ref msg);
                     DispatchMessage(ref msg);
 
-                    if (query.AsyncResult.IsCompleted || _StopMaster)
+                    if (query.AsyncResult.IsCompleted || _StopMaster || timer.IsExpired)
                         break;
-
-                    if (timer.IsExpired)
-                    {                        
-                        DelayedResponse = true;
-                        Log.Error("Response Delayed Error!");
-                    }
                 }
 
                 // Keeps the wait loop from spinning when no messages arrive.
@@ -538,9 +538,12 @@ namespace SOLRELIO.DortaTro
 
             if (timer.IsExpired)
                 Log.Error("Time expired while waiting");
+            if (!query.AsyncResult.IsCompleted)
+                result.Response.StatusCode = new StatusCode(StatusCode.BadTimoutError);
 
             DelayedResponse = false;
-            return result.Response;            
+            // Run replaces the query's AsyncResult with the completed one.
+            return ((Net.AsyncQueryResult)query.AsyncResult).Response;
         }
 
         #endregion Private Methods

@@ -1,11 +1,10 @@
 using System;
 using SOLRELIO.Common;
-using SOLRELIO.Configuration;
 using SOLRELIO.Core;
 using SOLRELIO.Data;
-using DPI.Diagnostics;
 using SOLRELIO.Network;
 using DPI.Util;
+using DPI;
 
 namespace SOLRELIO.DortaTro
 {

@@ -1,20 +1,12 @@
 using System;
-using System.Windows;
 using System.Collections.Generic;
-using SOLRELIO.Configuration;
 using Common = SOLRELIO.Common;
 using HART = SOLRELIO.HART;
-using StatusCode = SOLRELIO.Common.StatusCode;
-using DataAccess = DPI.DataAccess;
 using Net = SOLRELIO.Network;
-using StringX = DPI.Util.StringX;
+using DPI;
 
 namespace SOLRELIO.DortaTro
 {
-    public interface IAMSDataSource
-    {
-        string ConfigurationPath { get; set; }
-    }
     /// <summary>
     /// HART data source for the AMS channel that also owns the DD configuration and an OPC group
     /// collection.

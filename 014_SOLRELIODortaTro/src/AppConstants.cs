@@ -96,11 +96,73 @@ namespace SOLRELIO.DortaTro
             MV_SEND_EMAIL_START,
             MV_SEND_EMAIL_SUCCESS,
 
-            MV_EVERYTHING_COMPLETED
+            MV_EVERYTHING_COMPLETED,
+
+            // Scheduler run states (004 MVTaskExecuter)
+            ConnectToService,
+            ConnectToServiceDone,
+            ConnectToServiceFail,
+            IdentifyDeviceInformation,
+            IdentifyDeviceInformationDone,
+            IdentifyDeviceInformationFail,
+            MVStart,
+            MVStartDone,
+            MVStartFail,
+            MVProgressing,
+            MVProgressingFail,
+            MVDoneNoError,
+            MVDoneResultFail,
+            MVDoneManualAbort,
+            MVDoneDeviceAbort
 
         } //Meter Verification Device Error states
 
-        public enum MVOutputState { OutputsHeldatLMV = 0, OutputsatFault, ContinueMeasuring }
+        /// <summary>
+        /// Output state during verification; the names of each value are the wizard's (003), the
+        /// service's (004) and the device's words for the same state.
+        /// </summary>
+        public enum MVOutputState
+        {
+            OutputsHeldatLMV = 0, OutputsatFault, ContinueMeasuring,
+            HoldOutput = OutputsHeldatLMV, LMV = OutputsHeldatLMV, Analog = OutputsHeldatLMV,
+            OutputatFault = OutputsatFault, Min = OutputsatFault,
+            MaintainOutput = ContinueMeasuring, FLOW_OUTPUT = ContinueMeasuring, OOS = ContinueMeasuring
+        }
+
+        /// <summary>
+        /// Device type codes of the 5700 family ({8006, 8007, 22272} = GalravioTransmitter
+        /// TYPE_5700_Analog, TYPE_5700_ISOUTPUT, TYPE_5700_FIELDBUS). The PA and MV-only codes are
+        /// not known: their values match no device.
+        /// </summary>
+        public enum DeviceType
+        {
+            CODE_5700 = GalravioTransmitter.TYPE_5700_FIELDBUS,
+            CODE_5700HART = GalravioTransmitter.TYPE_5700_Analog,
+            CODE_Special5700 = GalravioTransmitter.TYPE_5700_ISOUTPUT,
+            CODE_5700PA = -1,
+            CODE_MV_ONLY = -2
+        }
+
+        /// <summary>
+        /// MVSchedulerHistory.TaskStatusCode of a run the device aborted (TaskResultCodes.MVDeviceAborted).
+        /// </summary>
+        public enum MVStatus { MVAborted = 4 }
+
+        /// <summary>
+        /// Value of the MVCalType data item.
+        /// </summary>
+        public enum MVCalTypeInfo { MVCalTypePrimaryElement = 1 }
+
+        /// <summary>
+        /// Value of the MC_Support data item.
+        /// </summary>
+        public enum MVMCSupportInfo { MVMCNotSupported = 0, MVMCSupported = 1 }
+
+        /// <summary>
+        /// Report SourceType: 3 = started by the scheduler (DalraLor InitiatedFromMVScheduler); 1, the
+        /// one source value nothing else uses, for device diagnostics.
+        /// </summary>
+        public enum Meter_Verification_Source { MVDevDiag = 1, MVScheduled = 3 }
 
         public enum SourceType
         {
@@ -112,7 +174,7 @@ namespace SOLRELIO.DortaTro
 
         public enum FrequencyType { Daily = 0, Weekly, Monthly, MonthlyTwice, Once, Hourly }
 
-        public enum SMVLicenseType { Basic = 0, Professional, NotApplicable }
+        public enum SMVLicenseType { Basic = 0, Professional, NotApplicable, FULL, FFLicense, SMVNone, SMVException, ERROR }
 
        
         public enum MVFeatureKeyCode
@@ -204,6 +266,28 @@ namespace SOLRELIO.DortaTro
         public const int MAX_DEVICE_PROGRESS_TIMEOUT_MINUTES = 5;   //5 minutes
         public const int MAX_IO_COMRETRY_COUNT = 30;
         public const int MAX_IO_COMRETRY_TIMEOUT_MINUTES = 30;     //30 minutes
+        public const int MAX_COMMUNICATION_RETRY = MAX_IO_COMRETRY_COUNT;
+        public const int MAX_COMMUNICATION_TIMEOUT = MAX_IO_COMRETRY_TIMEOUT_MINUTES;
+
+        /// <summary>
+        /// Status codes of a failed AMS transaction: 5101 the device did not answer (retried),
+        /// 5113 the OPC server ended the connection.
+        /// </summary>
+        public const int StatusCodeCommError = 5101;
+        public const int StatusCodeTCOMCommError = 5113;
+
+        /// <summary>
+        /// Device types that keep the licence in FeatureKeyCodeLicense/FeatureKeyCodePermanentLicense
+        /// (GalravioTransmitter codes; Jakarta is the 5700 FF). CM/CMF and DP codes are not known:
+        /// their values match no device.
+        /// </summary>
+        public const int Analog5700TripleVariableDeviceTypeCode = GalravioTransmitter.TYPE_5700_Analog;
+        public const int OCD20mADeviceTypeCode = GalravioTransmitter.TYPE_5700_ISOUTPUT;
+        public const int JakartaConfigurationDeviceTypeCode = GalravioTransmitter.TYPE_5700_FIELDBUS;
+        public const int Analog4200TripleVariableDeviceTypeCode = GalravioTransmitter.TYPE_4200;
+        public const int TUFSwirlDeviceTypeCode = GalravioTransmitter.TYPE_4700;
+        public const int CM_CMF_DeviceTypeCode = -3;
+        public const int DP_DeviceTypeCode = -4;
 
         public const string DEVICE_ONLINE = "Online";
         public const string DEVICE_OFFLINE = "Offline";

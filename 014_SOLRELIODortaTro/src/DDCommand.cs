@@ -6,6 +6,7 @@ using DPI.Util;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using DPI;
 
 namespace SOLRELIO.DortaTro
 {

@@ -1,13 +1,7 @@
 using System;
 using System.Linq;
 using SOLRELIO.Configuration;
-using SOLRELIO.HART;
-using DPI.Text;
-using DPI.Util;
-using DPI.Execution;
-using DPI.Resources;
-using SOLRELIO.Common;
-using DPI.Devices;
+using DPI;
 
 namespace SOLRELIO.DortaTro
 {

@@ -6,6 +6,7 @@ using Opc.Da;
 using Opc;
 using Opc.Cpx;
 using System.Windows.Forms;
+using DPI;
 
 namespace SOLRELIO.DortaTro
 {
@@ -215,9 +216,9 @@ namespace SOLRELIO.DortaTro
         }
 
         /// <summary>
-        /// Item names here use the "/Param/" form: tag "Dev" with OPCName "PV" gives
-        /// "Dev/Param/PV/Value". Returns 0 when every item is S_OK, otherwise the code of the last
-        /// failing item. Every item's ResultID is updated.
+        /// Names follow CreateItem: tag "Dev" with OPCName "PV" gives "DevPV/Value". Returns 0 when
+        /// every item is S_OK, otherwise the code of the last failing item. Every item's ResultID is
+        /// updated.
         /// </summary>
         public long WriteOPCItem(OPCClientGroup OpcClientGroup)
         {
@@ -227,7 +228,7 @@ namespace SOLRELIO.DortaTro
             foreach (var myDeviceItem in OpcClientGroup.ItemCollection)
             {
                 ItemValue temp = new ItemValue();
-                temp.ItemName = _DeviceTag + "/Param/" + myDeviceItem.OPCName + "/Value";
+                temp.ItemName = _DeviceTag + myDeviceItem.OPCName + "/Value";
                 temp.ClientHandle = Guid.NewGuid();
                 temp.Quality = Quality.Good;
                 temp.Timestamp = DateTime.Now;
@@ -364,12 +365,10 @@ namespace SOLRELIO.DortaTro
             {
                 // The cast requires the server to return the reply as a byte array.
                 response = (byte[])tempValues[0].Value;
+                return Convert.ToInt64(tempValues[0].ResultID.Code);
             }
-            else
-            {
-                response = new byte[0];
-            }
-            return Convert.ToInt64(tempValues[0].ResultID.Code);
+            response = new byte[0];
+            return AMSErrorCode.HART_RAWCOMMAND_COMM_ERROR1; // no reply
         }
 
         /// <summary>

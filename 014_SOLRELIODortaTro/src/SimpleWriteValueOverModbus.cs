@@ -47,7 +47,7 @@ namespace SOLRELIO.DortaTro
                         prop.SetValue(_HartDataSource, item.Value, null);
                 }
 
-                SOLRELIO.Common.VariableDefinition elementDeclaration = Hartconfig.GetDataItemDefinition(tag.Name);
+                SOLRELIO.Common.VariableDefinition elementDeclaration = tag != null ? Hartconfig.GetDataItemDefinition(tag.Name) : null;
                 if (elementDeclaration != null)
                 {
                     ItemResultCollection resultItems = new ItemResultCollection();
@@ -94,12 +94,15 @@ namespace SOLRELIO.DortaTro
                     break;
                 case "int32":
                 case "uint32":
+                case "int24":
+                case "uint24":
                     value = 3;
                     break;
                 case "float":
                     value = 4;
                     break;
                 case "bool" :
+                case "byte":
                     value = 1;
                     break;
                 default :

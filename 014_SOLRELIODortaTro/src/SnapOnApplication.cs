@@ -5,6 +5,7 @@ using System.Reflection;
 using System.IO;
 using System.Windows;
 using SOLRELIO.Configuration;
+using DPI;
 
 namespace SOLRELIO.DortaTro
 {

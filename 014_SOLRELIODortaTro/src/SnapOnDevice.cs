@@ -18,7 +18,7 @@ namespace SOLRELIO.DortaTro {
     /// </summary>
     public class SnapOnDevice : ClientFDADevice {
 
-        private System.Windows.Window _MsgWindow = null;
+        private object _MsgWindow = null; // a WPF Window; typed object so the class loads without WPF
         private static readonly string GroupSectionName = "groupSection";
         /// <summary>
         /// Only this status code triggers the retry loops in MsgRead and MsgWrite; any other bad
@@ -93,9 +93,10 @@ namespace SOLRELIO.DortaTro {
                 if (Identity.DeviceType.ToLower() == "hart") {
                     featureKeyCode = featureKeyCode & 2048;
                 } else if (Identity.DeviceType.ToLower() == "ff") {
-                    // ITK and 5700 FF devices keep the licence in bit 4096, the same bit
-                    // GetFeatureKeyCode tests for FF; other FF devices use bit 16.
-                    if (IsFeatureEnabled("IsITKDevice") || Identity.DeviceTypeCode == (int)FDADeviceType.Transmitter_5700FoundationFieldbus) {
+                    // ITK, 5700 FF and 8712 M-Line FF devices keep the licence in bit 4096, the same
+                    // bit GetFeatureKeyCode tests for FF; other FF devices use bit 16.
+                    if (IsFeatureEnabled("IsITKDevice") || Identity.DeviceTypeCode == (int)FDADeviceType.Transmitter_5700FoundationFieldbus
+                        || Identity.DeviceTypeCode == (int)FDADeviceType.Transmitter_8712MLineFF) {
                         featureKeyCode = featureKeyCode & 4096;
                     } else {
                         featureKeyCode = featureKeyCode & 16;
@@ -199,7 +200,7 @@ namespace SOLRELIO.DortaTro {
                         break;
                     }
                     TimeSpan SingleVarMsgRead_Time_Elasped = DateTime.UtcNow - SingleVarMsgRead_Start_Time;
-                    if (SingleVarMsgRead_Time_Elasped.Minutes >= CommunicationTimeoutMinutes || retryCount >= MaxCommunicationRetries) {
+                    if (SingleVarMsgRead_Time_Elasped.TotalMinutes >= CommunicationTimeoutMinutes || retryCount >= MaxCommunicationRetries) {
                         Log.Error(string.Format("SnapOnDevice->MsgRead: Communication error occured, Time elasped = {0}, Retry Count = {1}, Max Timeout = {2}, Max Retry = {3}, breaking loop.",
                             SingleVarMsgRead_Time_Elasped.Minutes, retryCount, CommunicationTimeoutMinutes, MaxCommunicationRetries));
                         // When a limit is hit, the caller gets the communication error code,
@@ -240,7 +241,7 @@ namespace SOLRELIO.DortaTro {
                         break;
                     }
                     TimeSpan BulkVarMsgRead_Time_Elasped = DateTime.UtcNow - BulkVarMsgRead_Start_Time;
-                    if (BulkVarMsgRead_Time_Elasped.Minutes >= CommunicationTimeoutMinutes || retryCount >= MaxCommunicationRetries) {
+                    if (BulkVarMsgRead_Time_Elasped.TotalMinutes >= CommunicationTimeoutMinutes || retryCount >= MaxCommunicationRetries) {
                         Log.Error(string.Format("SnapOnDevice->MsgRead(collection): Communication error occured, Time elasped = {0}, Retry Count = {1}, Max Timeout = {2}, Max Retry = {3}, breaking loop.",
                     BulkVarMsgRead_Time_Elasped.Minutes, retryCount, CommunicationTimeoutMinutes, MaxCommunicationRetries));
                         sc = (StatusCode)CommunicationErrorCode;
@@ -269,7 +270,7 @@ namespace SOLRELIO.DortaTro {
                         break;
                     }
                     TimeSpan SingleVarMsgWrite_Time_Elasped = DateTime.UtcNow - SingleVarMsgWrite_Start_Time;
-                    if (SingleVarMsgWrite_Time_Elasped.Minutes >= CommunicationTimeoutMinutes || retryCount >= MaxCommunicationRetries) {
+                    if (SingleVarMsgWrite_Time_Elasped.TotalMinutes >= CommunicationTimeoutMinutes || retryCount >= MaxCommunicationRetries) {
                         Log.Error(string.Format("SnapOnDevice->MsgWrite: Communication error occured, Time elasped = {0}, Retry Count = {1}, Max Timeout = {2}, Max Retry = {3}, breaking loop.",
                         SingleVarMsgWrite_Time_Elasped.Minutes, retryCount, CommunicationTimeoutMinutes, MaxCommunicationRetries));
                         sc = (StatusCode)CommunicationErrorCode;

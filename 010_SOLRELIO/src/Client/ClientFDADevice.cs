@@ -12,17 +12,14 @@ using System.Xml.Linq;
 using SOLRELIO.Common;
 using SOLRELIO.Configuration;
 using SOLRELIO.Data;
-using SOLRELIO.DataAccess;
-using SOLRELIO.Exceptions;
-using SOLRELIO.Feature;
-using SOLRELIO.Localization;
-using SOLRELIO.Log;
+using DPI;
+using DPI.DataAccess;
+using DPI.Feature;
+using DPI.Localization;
 using SOLRELIO.Network;
 using SOLRELIO.UI;
-using SOLRELIO.UI.Helpers;
-using SOLRELIO.Util;
-using SOLRELIO.Validators;
-using SOLRELIO.Windows;
+using DPI.Util;
+using DPI.Windows;
 using InversionOfControl;
 using Wintellect.PowerCollections;
 using Convert = System.Convert;
@@ -493,18 +490,18 @@ namespace SOLRELIO.Client
         }
 
 
-        public virtual SOLRELIOMessageBoxResults ShowUserDialog(string msgContent, string title, SOLRELIOMessageBoxButtons msgBoxBtn, MessageBoxImage msgImage, SOLRELIOMessageBoxDefaultButton defaultBtn, bool localizedString = false)
+        public virtual DPIMessageBoxResults ShowUserDialog(string msgContent, string title, DPIMessageBoxButtons msgBoxBtn, MessageBoxImage msgImage, DPIMessageBoxDefaultButton defaultBtn, bool localizedString = false)
         {
-            SOLRELIOMessageBoxResults result = SOLRELIOMessageBoxResults.None;
+            DPIMessageBoxResults result = DPIMessageBoxResults.None;
             if (localizedString == true)
             {
                 // With localizedString set, msgContent is shown as is and only the title is looked
                 // up. Otherwise both strings are treated as resource keys.
-                result = SOLRELIOMessageBox.Show(msgContent, ResourceProvider.GetString(title), msgBoxBtn, msgImage);
+                result = DPIMessageBox.Show(msgContent, ResourceProvider.GetString(title), msgBoxBtn, msgImage);
             }
             else
             {
-                result = SOLRELIOMessageBox.Show(ResourceProvider.GetString(msgContent), ResourceProvider.GetString(title), msgBoxBtn, msgImage);
+                result = DPIMessageBox.Show(ResourceProvider.GetString(msgContent), ResourceProvider.GetString(title), msgBoxBtn, msgImage);
             }
 
             return result;
@@ -549,14 +546,11 @@ namespace SOLRELIO.Client
                     // CD-50038
                     foreach (IControl control in _VisibleIfdictionary[feature])
                     {
-                        if (!string.IsNullOrEmpty(control.Definition.EnableIf))
+                        if (!string.IsNullOrEmpty(control.Definition.VisibleIf))
                         {
                             try
                             {
-                                // Visibility here comes from the EnableIf expression.
-                                // RefreshControl instead sets Visible from VisibleIf, so the two
-                                // paths can leave a control in different states.
-                                control.Visible = this.IsFeatureSetMatch(control.Definition.EnableIf);
+                                control.Visible = this.IsFeatureSetMatch(control.Definition.VisibleIf);
                             }
                             catch (Exception exp)
                             {
@@ -575,10 +569,8 @@ namespace SOLRELIO.Client
                     // Use a foreach on the specific key
                     foreach (IControl control in _IncludeIfdictionary[feature])
                     {
-                        // IncludeIf controls pass this check only when they also carry an EnableIf
-                        // expression. A change then re-runs Initialize on the control rather than
-                        // setting Visible.
-                        if (!string.IsNullOrEmpty(control.Definition.EnableIf))
+                        // A change re-runs Initialize on the control rather than setting Visible.
+                        if (!string.IsNullOrEmpty(control.Definition.IncludeIf))
                         {
                             try
                             {
@@ -838,10 +830,12 @@ namespace SOLRELIO.Client
             _VariableChangeNotifyWorker.ProgressChanged += new ProgressChangedEventHandler(_VariableChangeNotifyWorker_ProgressChanged);
             _VariableChangeNotifyWorker.RunWorkerAsync();
 
-            // Polling runs on a dedicated foreground thread, not on the BackgroundWorker. It keeps
-            // running until Stop sets _Isstopped. Dispose does not set that flag.
+            // Polling runs on a dedicated background thread, not on the BackgroundWorker. It keeps
+            // running until Stop sets _Isstopped (Dispose does not set that flag), but does not
+            // keep the process alive.
             Thread item2 = new Thread(new ThreadStart(SubscriptionThread));
             item2.Name = "Subscription Thread:" + Guid.NewGuid();
+            item2.IsBackground = true;
 
 
             item2.Start();
@@ -1747,8 +1741,9 @@ namespace SOLRELIO.Client
                 return null;
             else if (_Formatters.ContainsKey(name))
                 return _Formatters[name];
-            else
-                return _Formatters["Generic"];
+
+            IValueFormatter generic;
+            return _Formatters.TryGetValue("Generic", out generic) ? generic : null;
         }
 
         #endregion

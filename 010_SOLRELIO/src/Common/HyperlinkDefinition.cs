@@ -37,5 +37,11 @@ namespace SOLRELIO.Common
         [ConfigXMLField("action")]
         public string Action { get; set; }
 
+        /// <summary>
+        /// The folder or address the link opens
+        /// </summary>
+        [ConfigXMLField("navigateUrl")]
+        public string NavigateUrl { get; set; }
+
     }
 }

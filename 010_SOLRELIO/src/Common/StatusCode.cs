@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.Serialization;
+using SOLRELIO.Configuration;
 
 namespace SOLRELIO.Common
 {
@@ -180,13 +181,22 @@ namespace SOLRELIO.Common
     }
 
     /// <summary>
-    /// One configured status of a command (code, classification, spec error code, message key).
+    /// One configured status of a command (code, classification, spec error code, message key):
+    /// <c>&lt;error code="" specErrorCode="" classification="" message=""/&gt;</c>.
     /// </summary>
-    public class ErrorDefinition
+    [Serializable]
+    public class ErrorDefinition : ConfigurationElement
     {
+        [ConfigXMLField("code")]
         public int Code { get; set; }
+
+        [ConfigXMLField("specErrorCode")]
         public int SpecErrorCode { get; set; }
+
+        [ConfigXMLField("classification")]
         public string Classification { get; set; }
+
+        [ConfigXMLField("message")]
         public string Message { get; set; }
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Specialized;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
+using DPI;
 using DPI.Util;
 
 namespace SOLRELIO.Configuration

@@ -101,15 +101,13 @@ namespace SOLRELIO.Core
                     break;
 
                
-                // This also starts at index 1, so with Length 4 the copy reaches past the 4-byte
-                // source and throws.
                 case "Int32":
                     // Convert the parameter value to the bytes.
                     byte[] int32Data = BitConverter.GetBytes(Convert.ToInt32(Value));
 
                     // Reverse the bytes and copy into the destination memory which is dataBuffer.
                     Array.Reverse(int32Data);
-                    Array.Copy(int32Data, 1, dataBuffer, 0, Length);
+                    Array.Copy(int32Data, 0, dataBuffer, 0, Length);
                     break;
 
                

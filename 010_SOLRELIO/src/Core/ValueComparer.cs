@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
+using DPI;
 using DPI.Util;
 
 
@@ -102,7 +103,7 @@ namespace SOLRELIO.Core
                     return 0;
                 return 1;
             }
-            else if (_DataType == "Dobule")
+            else if (_DataType == "Double")
             {
                 double value1 = Convert.ToDouble(op1);
                 double value2 = Convert.ToDouble(op2);
@@ -113,9 +114,7 @@ namespace SOLRELIO.Core
 
             Comparer comparer = new Comparer(System.Globalization.CultureInfo.CurrentCulture);
 
-            // The operands are swapped, so the result is the reverse of a usual op1-to-op2
-            // comparison.
-            return comparer.Compare(ConvertTo(op2), ConvertTo(op1));
+            return comparer.Compare(ConvertTo(op1), ConvertTo(op2));
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using SOLRELIO.Client;
 using SOLRELIO.Common;
+using DPI;
 
 namespace SOLRELIO.Data
 {

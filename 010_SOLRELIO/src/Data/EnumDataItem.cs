@@ -4,7 +4,7 @@ using SOLRELIO.Common;
 using DPI.Util;
 using System.Collections.Generic;
 using System.Linq;
-using Patterns;
+using DPI;
 using System.ComponentModel;
 namespace SOLRELIO.Data
 {
@@ -598,9 +598,11 @@ namespace SOLRELIO.Data
         /// </param>
         public void AddEnumItem(string Item)
         {
-            // An unknown name fails the guard and adds nothing.
+            // An unknown name fails the guard and adds nothing; a listed item is not added twice.
             EnumItem dataValue = GetEnumItem(Item);
             Guard.ArgumentNotNull(dataValue, "dataValue");
+            if (Enumeration.Contains(dataValue))
+                return;
 
             Enumeration.Add(dataValue);
 

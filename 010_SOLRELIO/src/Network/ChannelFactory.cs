@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using SOLRELIO.Common;
 using SOLRELIO.Core;
 using DPI.Util;
-using SOLRELIO.UI;
-using SOLRELIO.UI.Logging;
 
 
 namespace SOLRELIO.Network

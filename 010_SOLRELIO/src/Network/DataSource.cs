@@ -1,17 +1,14 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Threading;
 
-using SOLRELIO.Client;
 using SOLRELIO.Common;
 using SOLRELIO.Configuration;
 using SOLRELIO.Core;
+using DPI;
 using DPI.DataAccess;
 using SOLRELIO.Data;
 using SOLRELIO.UI;
-using SOLRELIO.UI.Logging;
-using SOLRELIO.UI.MessageBox;
 using C5;
 using System.Linq;
 
@@ -511,6 +508,8 @@ namespace SOLRELIO.Network
             // A GUID is added to the name so that the worker threads of different data sources can
             // be told apart in logs and the debugger.
             _AsyncThread.Name = "DataSource_IO_Thread: " + Guid.NewGuid().ToString();
+            // A background thread, so a data source left running does not keep the process alive.
+            _AsyncThread.IsBackground = true;
             _AsyncThread.Start();
 
             if (_Channel != null)
@@ -652,9 +651,8 @@ namespace SOLRELIO.Network
                     break;
                 }
 
-                // TimeSpan.Minutes is only the minutes part, not the total, so this fires once the
-                // wait reaches 2 minutes and before it reaches 1 hour.
-                if ((DateTime.UtcNow - termWaitStartTime).Minutes >= 2 )
+                // Gives up once the wait reaches 2 minutes.
+                if ((DateTime.UtcNow - termWaitStartTime).TotalMinutes >= 2 )
                 {
                     Log.Error("CRITICAL ERROR: Datasource Master thread not terminated!!!!");
                     Log.Error("CRITICAL ERROR: Terminating Datasource master worker thread!!!!");

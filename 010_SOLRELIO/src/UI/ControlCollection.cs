@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections;
 
-using SOLRELIO.UI.Logging;
-
 namespace SOLRELIO.UI
 {
     /// <summary>

@@ -54,9 +54,8 @@ namespace SOLRELIO.UI
                     }
                 }
 
-                // Clearing the underlying Items list does not call ClearItems, so the key lookup
-                // is not reset the way Clear would reset it.
-                Items.Clear();
+                // Clear also resets the key lookup.
+                Clear();
             }
         }
     }

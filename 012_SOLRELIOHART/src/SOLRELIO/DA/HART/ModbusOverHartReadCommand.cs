@@ -3,7 +3,7 @@ using SOLRELIO.HART;
 using SOLRELIO.Network;
 using SOLRELIO.Common;
 using SOLRELIO.Data;
-using SOLRELIO.Util;
+using DPI.Util;
 
 namespace SOLRELIO.DA.HART
 {
@@ -46,9 +46,9 @@ namespace SOLRELIO.DA.HART
             {
                 VariableDefinition def = _Configuration.GetDataItemDefinition("ModbusDataItemName");
                 ItemValueResult newResult = new ItemValueResult(new ItemIdentifier("ModbusDataItemName"));
-                // The value returned is the configured definition's Name, not a device reading; no
+                // The value returned is the configured definition's Value, not a device reading; no
                 // channel traffic happens here.
-                newResult.Value = def.Name;
+                newResult.Value = def.Value;
                 
                 diagnosticInfo.Add(new DiagnosticInfo());
                 values.Add(newResult);
