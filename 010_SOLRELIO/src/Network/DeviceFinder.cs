@@ -57,14 +57,6 @@ namespace SOLRELIO.Network
         public bool IsStop { get; set; }
 
         /// <summary>
-        /// Gets whether a search is running.
-        /// </summary>
-        public bool IsInProgress
-        {
-            get { return _IsInProgress; }
-        }
-
-        /// <summary>
         /// Gets or sets the estimated time, in milliseconds, the search still needs.
         /// </summary>
         public int TimeRemaining { get; set; }
