@@ -1,7 +1,10 @@
 // Stand-in for Microsoft.Practices.Unity (the Unity 2 API this project was written against): only
 // the members this project calls. Every call hands on to the NuGet package Unity 5 (namespace
-// Unity), which does the registration, lifetime and constructor-injection work.
+// Unity), which does the registration and lifetime work; mapped types are built through their
+// greediest constructor here.
 using System;
+using System.Linq;
+using System.Reflection;
 
 namespace Microsoft.Practices.Unity
 {
@@ -61,15 +64,25 @@ namespace Microsoft.Practices.Unity
         {
             if (to == null)
                 throw new ArgumentNullException("to");
-            global::Unity.Lifetime.ITypeLifetimeManager lifetime = null;
+            global::Unity.Lifetime.IFactoryLifetimeManager lifetime = null;
             if (lifetimeManager != null)
             {
-                lifetime = lifetimeManager.Inner as global::Unity.Lifetime.ITypeLifetimeManager;
+                lifetime = lifetimeManager.Inner as global::Unity.Lifetime.IFactoryLifetimeManager;
                 if (lifetime == null)
                     throw new ArgumentException("This lifetime manager cannot be used with a type registration.", "lifetimeManager");
             }
-            _Inner.RegisterType(from ?? to, to, name, lifetime);
+            // Built here through the greediest constructor, as Unity 2 did: Unity 5 would also read
+            // every method signature of the type, which fails under Mono for a device class whose
+            // methods name WPF types.
+            _Inner.RegisterFactory(from ?? to, name, (container, type, registrationName) => Build(to), lifetime);
             return this;
+        }
+
+        private object Build(Type type)
+        {
+            ConstructorInfo constructor = type.GetConstructors().OrderByDescending(c => c.GetParameters().Length).First();
+            object[] arguments = constructor.GetParameters().Select(p => Resolve(p.ParameterType, null)).ToArray();
+            return constructor.Invoke(arguments);
         }
 
         public IUnityContainer RegisterInstance(Type t, string name, object instance, LifetimeManager lifetimeManager)

@@ -15,6 +15,11 @@ namespace DPI
             _Logger.Debug(message);
         }
 
+        public static void Debug(string message, Exception exception)
+        {
+            _Logger.Debug(exception, message);
+        }
+
         public static void Info(string message)
         {
             _Logger.Info(message);
