@@ -1,9 +1,4 @@
-using SOLRELIO;
-
 using SOLRELIO.Common;
-using SOLRELIO.Data;
-using SOLRELIO.Network;
-using SOLRELIO.Configuration;
 
 namespace SOLRELIO.HART
 {

@@ -3,7 +3,6 @@ using DPI;
 using SOLRELIO.Common;
 using SOLRELIO.Data;
 using SOLRELIO.Network;
-using SOLRELIO.Configuration;
 using DPI.Util;
 
 namespace SOLRELIO.HART

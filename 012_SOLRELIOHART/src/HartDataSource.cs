@@ -1,5 +1,4 @@
 using SOLRELIO.Common;
-using SOLRELIO.Configuration;
 using SOLRELIO.Core;
 using SOLRELIO.Data;
 using SOLRELIO.Network;

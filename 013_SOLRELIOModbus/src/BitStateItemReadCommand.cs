@@ -1,9 +1,9 @@
 using System;
 using System.Linq;
-using SOLRELIO.Core;
 using SOLRELIO.Common;
 using SOLRELIO.Data;
 using SOLRELIO.Configuration;
+using DPI;
 
 namespace SOLRELIO.Modbus
 {
@@ -50,7 +50,7 @@ namespace SOLRELIO.Modbus
 
 		public override StatusCode Read(OperationContext context, ItemCollection itemsToRead, out ItemValueResultCollection values, out DiagnosticInfoCollection diagnosticInfoCollection)
 		{
-			StatusCode status = StatusCode.Bad;
+			StatusCode status = StatusCode.Good;
 			values = new ItemValueResultCollection();
 			diagnosticInfoCollection = new DiagnosticInfoCollection(itemsToRead.Count);
 			foreach (Item item in itemsToRead)
@@ -102,6 +102,7 @@ namespace SOLRELIO.Modbus
 					Log.Error("Failed to Read BitStateItemReadCommand", exception);
 				}
 				finally {
+					if (result == null || !StatusCode.IsGood(result.StatusCode)) status = StatusCode.Bad;
 					diagnosticInfoCollection.Add(diagnosticInfo);
 					values.Add(result);
 				}

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Linq;
 using SOLRELIO.Common;
 using SOLRELIO.Data;
+using DPI;
 
 namespace SOLRELIO.Modbus
 {

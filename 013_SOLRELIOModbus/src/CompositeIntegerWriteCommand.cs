@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using SOLRELIO.Common;
 using SOLRELIO.Data;
+using DPI;
 
 namespace SOLRELIO.Modbus
 {

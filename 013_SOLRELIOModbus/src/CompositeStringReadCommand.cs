@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using SOLRELIO.Common;
 using SOLRELIO.Data;
+using DPI;
 
 namespace SOLRELIO.Modbus
 {

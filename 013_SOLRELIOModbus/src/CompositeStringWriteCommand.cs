@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using SOLRELIO.Common;
 using SOLRELIO.Data;
+using DPI;
 
 namespace SOLRELIO.Modbus
 {
@@ -111,7 +112,7 @@ namespace SOLRELIO.Modbus
                         }
                     }
 
-                    modbusItemValue.Value = GetHostValue(tmp, compositeStringDataItemDef.HostToDeviceConverter);
+                    modbusItemValue.Value = GetHostValue(tmp, modbusCommandDefinition.DeviceToHostConverter);
 
                     // Advances by the child's byte length, so a character's position in the text
                     // depends on the byte layout of the children.

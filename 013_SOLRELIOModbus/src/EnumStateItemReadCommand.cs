@@ -1,8 +1,7 @@
-using System;
 using SOLRELIO.Common;
 using SOLRELIO.Data;
 using System.Linq;
-using SOLRELIO.Configuration;
+using DPI;
 
 namespace SOLRELIO.Modbus
 {
@@ -61,7 +60,7 @@ namespace SOLRELIO.Modbus
             {
                 ItemValueResult itemResult = null;
                 DiagnosticInfo diagnosticInfo = 
-                    new DiagnosticInfo() { StatusCode = (UInt32)StatusCode.Bad.Code };
+                    new DiagnosticInfo() { StatusCode = StatusCode.Bad };
                 
                 try
                 {

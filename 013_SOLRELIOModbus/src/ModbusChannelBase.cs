@@ -117,6 +117,14 @@ namespace SOLRELIO.Modbus
             get { return _StopMaster; }
         }
 
+        /// <summary>
+        /// Gets whether the worker runs and was not asked to stop.
+        /// </summary>
+        public bool IsRunning
+        {
+            get { return _MasterThread != null && _MasterThread.IsAlive && !_StopMaster; }
+        }
+
         #endregion
 
         #region Class Methods

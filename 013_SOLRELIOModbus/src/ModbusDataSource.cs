@@ -10,6 +10,7 @@ using SOLRELIO.Network;
 using SOLRELIO.UI;
 using DPI.Util;
 using InversionOfControl;
+using DPI;
 namespace SOLRELIO.Modbus
 {
     // Modbus Data source handles Modbus device formations
@@ -383,7 +384,7 @@ namespace SOLRELIO.Modbus
                         requestStatus = new StatusCode(5100);
                     }
                     //adding this minimum length check due to the device sending extra 0xFF 0xFF 0xFF  to our master messages ...
-                    else if ((response.Data != null) && (response.Data.Length <= 3))
+                    else if ((response.Data != null) && (response.Data.Length < 3))
                     {
                         SetCommunicationStatus(1);
                         Log.Debug("Failed to get data from device..  Insufficient data error. Data received " + response.Data.Length);
@@ -522,7 +523,7 @@ namespace SOLRELIO.Modbus
                         Log.Error("Device returned null data during write");
                         requestStatus = new StatusCode(5100);
                     }
-                    else if ((response.Data != null) && (response.Data.Length <= 3))
+                    else if ((response.Data != null) && (response.Data.Length < 3))
                     {
                         Log.Error("Device returned insufficient data during write Response length : " + response.Data.Length);
                         requestStatus = new StatusCode(StatusCode.BadDeviceReadError);

@@ -7,6 +7,7 @@ using DPI.Util;
 using System.Collections.Generic;
 using System.Linq;
 using System.ComponentModel;
+using DPI;
 
 namespace SOLRELIO.Modbus
 {
@@ -73,7 +74,7 @@ namespace SOLRELIO.Modbus
             }
             if (ConnectionProperties.ContainsKey("MAX_TIMEOUT"))
             {
-                ConnectionProperties.GetAsInteger("MAX_TIMEOUT");
+                _SingleDevicePollTimeOut = ConnectionProperties.GetAsInteger("MAX_TIMEOUT");
             }
             ConnectionProperties["IPADDRESS"] = _IPAddress.ToString();
             ConnectionProperties["PORT"] = _Port.ToString(); ;

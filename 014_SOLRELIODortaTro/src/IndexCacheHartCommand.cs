@@ -1,7 +1,5 @@
 using SOLRELIO.Common;
 using SOLRELIO.Data;
-using DPI.Devices;
-using DPI.File;
 using SOLRELIO.HART;
 using SOLRELIO.Network;
 using DPI.Util;
@@ -50,8 +48,8 @@ namespace  SOLRELIO.DortaTro
                 {
                     prop.SetValue(_HartDataSource, t.Value, null);
                 }
-                results.Add(new ItemResult(new Item(t.Name), ResultId.Good));
-                diagnosticInfo.Add(new DiagnosticInfo(ResultId.Good));
+                results.Add(new ItemResult(new Item(t.Name), StatusCode.GoodCode));
+                diagnosticInfo.Add(new DiagnosticInfo(StatusCode.GoodCode));
             }
             return result;
         }
@@ -64,8 +62,8 @@ namespace  SOLRELIO.DortaTro
         {
             StatusCode result1 = StatusCode.Good;
             _HartDataSource.SetIndexItemValue(itemToWrite.Name, itemToWrite.Value);
-            result = new ItemResult(new Item(itemToWrite.Name), ResultId.Good);
-            diagnosticInfo = new DiagnosticInfo(ResultId.Good);
+            result = new ItemResult(new Item(itemToWrite.Name), StatusCode.GoodCode);
+            diagnosticInfo = new DiagnosticInfo(StatusCode.GoodCode);
             // Use Reflection in order to set value for DDItems
             PropertyInfo prop = typeof(HartDataSource).GetProperty(itemToWrite.Name);
             if (prop != null)

@@ -66,6 +66,12 @@ namespace SOLRELIO.Common
         [ConfigXMLField("isDefault")]
         public bool IsDefault { get; set; }
 
+        /// <summary>
+        /// Name of the widget operation a button runs (else the button's name).
+        /// </summary>
+        [ConfigXMLField("operation")]
+        public string Operation { get; set; }
+
         [ConfigXMLField("isImageRadioButton")]
         public bool IsImageRadioButton { get; set; }
 

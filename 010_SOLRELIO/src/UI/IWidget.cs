@@ -41,6 +41,10 @@ namespace SOLRELIO.UI
     public interface IWidgetLauncher
     {
         void LaunchMethodWidget(string widgetName);
+
+        void Remove(string widgetName);
+
+        void RemoveAll();
     }
 
     /// <summary>

@@ -1,4 +1,3 @@
-using System;
 using SOLRELIO.HART;
 using SOLRELIO.Network;
 using SOLRELIO.Common;
