@@ -1,5 +1,6 @@
 // Stand-in for a HART transmitter (a device stand-in, not the product): answers HART requests per the
-// project's own HART command configuration and a table of values.
+// project's own HART command configuration and a table of values; Modbus over HART reaches the
+// register table of the Modbus stand-in (stubs/ModbusSlave).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -7,6 +8,7 @@ using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using AmsSimulation;
+using ModbusSlave;
 using SOLRELIO.HART;
 
 namespace HartSimulation
@@ -18,21 +20,32 @@ namespace HartSimulation
     /// come from the data file:
     /// <code>
     /// &lt;HartTransmitter&gt;
-    ///   &lt;Value Name="DeviceTypeCode" Value="42"/&gt;                 for every device
+    ///   &lt;Value Name="DeviceTypeCode" Value="8006"/&gt;               for every device
     ///   &lt;Device AMSDeviceID="..."&gt; &lt;Value Name=".." Value=".."/&gt; &lt;/Device&gt;   one device
+    ///   &lt;Register Table="holding" Address="3002" Type="uint32" Value="52340"/&gt;
     /// &lt;/HartTransmitter&gt;
     /// </code>
     /// A request decodes its parameters and stores them (writes update the table); the reply encodes
     /// its parameters from the table (missing values as zeros) behind response code 0 and device
     /// status 0. A reply parameter is looked up first as "Name:first request value" (alarm groups),
-    /// then as "Name". ModbusDataValue/ModbusFloatValue live at "Modbus:address", the address being
-    /// the last written ModbusOverHartStartingAddress. An unknown command answers response code 64
-    /// (command not implemented).
+    /// then as "Name". An unknown command answers response code 64 (command not implemented).
+    ///
+    /// Modbus over HART: ModbusDataValue/ModbusFloatValue are the register(s) at the last written
+    /// ModbusOverHartStartingAddress, read or written as the last written ModbusOverHartDataType
+    /// says: 1 a coil (reads fall back to a discrete input), 2 one 16-bit register, 3 two registers
+    /// (32-bit, high register first), 4 two registers holding an IEEE float (ABCD); reads fall back
+    /// from holding to input registers. The registers are those of the Modbus stand-in's data file
+    /// (stubs/ModbusSlave, Data/ModbusRegisters.txt, read through its RegisterTable), plus the
+    /// data file's Register elements (same fields as a line of that file) for registers only this
+    /// device has. A register that does not exist, or an unknown data type, answers response code 2
+    /// (invalid selection).
     /// </summary>
     public class HartTransmitter : IHartFrameResponder
     {
         public const string DataFileName = "HartTransmitter.xml";
         public const string ConfigurationFileName = "Config/HartCommandConfiguration.xml";
+        public const string RegisterFileName = "Data/ModbusRegisters.txt";
+        public const byte InvalidSelection = 2;
         public const byte CommandNotImplemented = 64;
 
         private const string AllDevices = "";
@@ -41,18 +54,24 @@ namespace HartSimulation
         private readonly Dictionary<int, XElement> _Commands = new Dictionary<int, XElement>();
         private readonly Dictionary<string, Dictionary<string, string>> _Tables =
             new Dictionary<string, Dictionary<string, string>>(StringComparer.OrdinalIgnoreCase);
+        private readonly RegisterTable _Registers;
         private readonly object _Lock = new object();
 
         /// <summary>
-        /// Loads both files from beside this assembly (how the simulated AMS OPC server creates it).
+        /// Loads the files from beside this assembly (how the simulated AMS OPC server creates it).
         /// </summary>
         public HartTransmitter()
-            : this(Path.Combine(AssemblyFolder(), ConfigurationFileName), Path.Combine(AssemblyFolder(), DataFileName))
+            : this(Path.Combine(AssemblyFolder(), ConfigurationFileName), Path.Combine(AssemblyFolder(), DataFileName),
+                   Path.Combine(AssemblyFolder(), RegisterFileName))
         {
         }
 
-        public HartTransmitter(string configurationPath, string dataPath)
+        /// <summary>
+        /// A missing data file or register file leaves its table empty.
+        /// </summary>
+        public HartTransmitter(string configurationPath, string dataPath, string registerPath)
         {
+            _Registers = File.Exists(registerPath) ? RegisterTable.Load(registerPath) : new RegisterTable();
             foreach (XElement command in XDocument.Load(configurationPath).Descendants().Where(e => e.Name.LocalName == "command"))
             {
                 int number = Convert.ToInt32((string)command.Attribute("number"), CultureInfo.InvariantCulture);
@@ -68,6 +87,11 @@ namespace HartSimulation
                 foreach (XElement value in root.Elements("Value"))
                 {
                     _Tables[AllDevices][(string)value.Attribute("Name")] = (string)value.Attribute("Value");
+                }
+                foreach (XElement register in root.Elements("Register"))
+                {
+                    _Registers.Set((string)register.Attribute("Table"), Convert.ToInt32((string)register.Attribute("Address"), CultureInfo.InvariantCulture),
+                        (string)register.Attribute("Type"), (string)register.Attribute("Value"));
                 }
                 foreach (XElement device in root.Elements("Device"))
                 {
@@ -149,15 +173,36 @@ namespace HartSimulation
                     parameter.Unpack(bytes);
                     string text = Convert.ToString(parameter.Value, CultureInfo.InvariantCulture);
                     selector = selector ?? text;
-                    Table(deviceId)[Key(deviceId, parameter.Name)] = text;
+                    if (ModbusValueNames.Contains(parameter.Name))
+                    {
+                        if (!WriteModbus(deviceId, parameter.Value))
+                        {
+                            return new byte[] { InvalidSelection, 0 };
+                        }
+                    }
+                    else
+                    {
+                        Table(deviceId)[parameter.Name] = text;
+                    }
                 }
 
                 List<byte> reply = new List<byte> { 0, 0 };
                 foreach (XElement tag in command.Elements().Where(e => e.Name.LocalName == "reply"))
                 {
                     HartParameter parameter = Parameter(tag);
-                    string value = (selector != null ? Lookup(deviceId, parameter.Name + ":" + selector) : null)
-                        ?? Lookup(deviceId, Key(deviceId, parameter.Name));
+                    object value;
+                    if (ModbusValueNames.Contains(parameter.Name))
+                    {
+                        if (!ReadModbus(deviceId, out value))
+                        {
+                            return new byte[] { InvalidSelection, 0 };
+                        }
+                    }
+                    else
+                    {
+                        value = (selector != null ? Lookup(deviceId, parameter.Name + ":" + selector) : null)
+                            ?? Lookup(deviceId, parameter.Name);
+                    }
                     parameter.Value = value;
                     reply.AddRange(parameter.Pack());
                 }
@@ -165,22 +210,85 @@ namespace HartSimulation
             }
         }
 
+        /// <summary>
+        /// The value at the selected register(s) as the selected data type; false when there is none.
+        /// </summary>
+        private bool ReadModbus(string deviceId, out object value)
+        {
+            value = null;
+            int address = ModbusAddress(deviceId);
+            switch (ModbusDataType(deviceId))
+            {
+                case 1:
+                    bool[] bits = _Registers.ReadBits(false, address, 1) ?? _Registers.ReadBits(true, address, 1);
+                    if (bits != null)
+                    {
+                        value = bits[0] ? 1 : 0;
+                    }
+                    break;
+                case 2:
+                    ushort[] register = ReadRegisters(address, 1);
+                    if (register != null)
+                    {
+                        value = register[0];
+                    }
+                    break;
+                case 3:
+                case 4:
+                    ushort[] registers = ReadRegisters(address, 2);
+                    if (registers != null)
+                    {
+                        uint bits32 = ((uint)registers[0] << 16) | registers[1];
+                        value = (ModbusDataType(deviceId) == 3) ? (object)bits32 : BitConverter.ToSingle(BitConverter.GetBytes(bits32), 0);
+                    }
+                    break;
+            }
+            return value != null;
+        }
+
+        /// <summary>
+        /// Writes the value to the selected coil or holding register(s); false when they do not exist.
+        /// </summary>
+        private bool WriteModbus(string deviceId, object value)
+        {
+            int address = ModbusAddress(deviceId);
+            double number = Convert.ToDouble(value, CultureInfo.InvariantCulture);
+            switch (ModbusDataType(deviceId))
+            {
+                case 1:
+                    return _Registers.WriteCoils(address, new[] { number != 0 });
+                case 2:
+                    return _Registers.WriteRegisters(address, new[] { unchecked((ushort)(long)Math.Round(number)) });
+                case 3:
+                    uint integer = unchecked((uint)(long)Math.Round(number));
+                    return _Registers.WriteRegisters(address, new[] { (ushort)(integer >> 16), (ushort)integer });
+                case 4:
+                    uint single = BitConverter.ToUInt32(BitConverter.GetBytes((float)number), 0);
+                    return _Registers.WriteRegisters(address, new[] { (ushort)(single >> 16), (ushort)single });
+                default:
+                    return false;
+            }
+        }
+
+        private ushort[] ReadRegisters(int address, int count)
+        {
+            return _Registers.ReadRegisters(false, address, count) ?? _Registers.ReadRegisters(true, address, count);
+        }
+
+        private int ModbusDataType(string deviceId)
+        {
+            return Convert.ToInt32(Lookup(deviceId, "ModbusOverHartDataType") ?? "0", CultureInfo.InvariantCulture);
+        }
+
+        private int ModbusAddress(string deviceId)
+        {
+            return Convert.ToInt32(Lookup(deviceId, "ModbusOverHartStartingAddress") ?? "0", CultureInfo.InvariantCulture);
+        }
+
         private static HartParameter Parameter(XElement tag)
         {
             return new HartParameter((string)tag.Attribute("name"),
                 Convert.ToInt32((string)tag.Attribute("length"), CultureInfo.InvariantCulture), (string)tag.Attribute("dataType"));
-        }
-
-        /// <summary>
-        /// Table key of a parameter; the Modbus values go to the selected register.
-        /// </summary>
-        private string Key(string deviceId, string name)
-        {
-            if (ModbusValueNames.Contains(name))
-            {
-                return "Modbus:" + (Lookup(deviceId, "ModbusOverHartStartingAddress") ?? "0");
-            }
-            return name;
         }
 
         private string Lookup(string deviceId, string key)
