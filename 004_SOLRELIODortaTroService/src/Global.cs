@@ -108,6 +108,14 @@ namespace SOLRELIO.DortaTro.Service
         #endregion
 
         private static DPIContainer solrelioContainer = new DPIContainer();
+
+        /// <summary>
+        /// The service's container, shared by the components that register and resolve each other.
+        /// </summary>
+        public static DPIContainer Container
+        {
+            get { return solrelioContainer; }
+        }
     }
 
 

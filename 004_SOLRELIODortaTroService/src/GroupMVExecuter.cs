@@ -72,14 +72,14 @@ namespace SOLRELIO.DortaTro.Service
                             }
                             else
                             {
-                                ISnapOnTask snapOnTask = Activator.CreateInstance(definition.ObjectType) as ISnapOnTask;
+                                IDortaTroTask snapOnTask = Activator.CreateInstance(definition.ObjectType) as IDortaTroTask;
                                 if (snapOnTask == null)
                                 {
-                                    Log.Debug ("StartTask: ISnapOnTask is NULL!!!");
+                                    Log.Debug ("StartTask: IDortaTroTask is NULL!!!");
                                 }
                                 else
                                 {
-                                    snapOnTask.TaskDefinition = (ISnapOnTaskDefinition)taskDef;
+                                    snapOnTask.TaskDefinition = (IDortaTroTaskDefinition)taskDef;
                                     // Each device task takes the group's trigger, replacing the
                                     // trigger it had.
                                     snapOnTask.TaskDefinition.Trigger = ((SnapOnTaskDefinition)GroupTaskDefinition).Trigger;

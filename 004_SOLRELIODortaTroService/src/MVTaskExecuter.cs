@@ -1799,7 +1799,7 @@ namespace SOLRELIO.DortaTro.Service
                             if (itemValueResultCollection.Contains("FLOCAL1") &&
                                 itemValueResultCollection.Contains("FLOCAL2"))
                             {
-                                IValueFormatter formatter = Device.GetFormatter("Float");
+                                SOLRELIO.Data.IValueFormatter formatter = Device.GetFormatter("Float");
                                 if (formatter != null)
                                 {
                                     string anempty = "0.0000";

@@ -365,14 +365,14 @@ namespace SOLRELIO.DortaTro.Service
         /// then stores null and the queue slot stays free. Throws if item is null and the section
         /// exists.
         /// </summary>
-        private ISnapOnTask StartTask(SnapOnTaskDefinition item)
+        private IDortaTroTask StartTask(SnapOnTaskDefinition item)
         {
             if (item != null)
             {
                 Log.Debug(string.Format("MVTaskManager->StartTask: Starting new MV task {0}", item.Name));
             }
 
-            ISnapOnTask task = null;
+            IDortaTroTask task = null;
 
             SOLRELIO.Configuration.Section taskTypeSection = Global.Configuration.GetSection("taskTypeSection");
             if (taskTypeSection == null)
@@ -389,16 +389,16 @@ namespace SOLRELIO.DortaTro.Service
                 }
                 else
                 {
-                    task = Activator.CreateInstance(taskDefinition.ObjectType) as ISnapOnTask;
+                    task = Activator.CreateInstance(taskDefinition.ObjectType) as IDortaTroTask;
                     if (task == null)
                     {
-                        Log.Debug("StartTask: ISnapOnTask is NULL!!!");
+                        Log.Debug("StartTask: IDortaTroTask is NULL!!!");
                     }
                     else
                     {
                         MVTaskExecuter taskExecuter = task as MVTaskExecuter;
                         // Assumes every configured executer type is an MVTaskExecuter; any other
-                        // ISnapOnTask type makes this reference null.
+                        // IDortaTroTask type makes this reference null.
                         taskExecuter.TaskDefinition = item;
 
                         taskExecuter.TaskStartTime = DateTime.Now;

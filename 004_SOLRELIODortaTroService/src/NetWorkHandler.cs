@@ -1,6 +1,8 @@
 using System ;
 using System.Linq ;
 using NLog;
+using DPI;
+using SOLRELIO.Common;
 
 namespace SOLRELIO.DortaTro.Service
 {
@@ -17,7 +19,7 @@ namespace SOLRELIO.DortaTro.Service
     {
         private SchedulerService _SchedulerService;
         public System.Collections.Generic.Dictionary<string , string> DevicesPathDictionary = new System.Collections.Generic.Dictionary<string , string>();
-        public System.Collections.Generic.Dictionary<string , ISnapOnTask> NetworkDictionary = new System.Collections.Generic.Dictionary<string , ISnapOnTask>();
+        public System.Collections.Generic.Dictionary<string , IDortaTroTask> NetworkDictionary = new System.Collections.Generic.Dictionary<string , IDortaTroTask>();
         private AMSDeviceInfoList amsDevInfoList;
         private List<string> _AMSTagList = new List<string>();
 
@@ -59,10 +61,10 @@ namespace SOLRELIO.DortaTro.Service
             return false;
         }
 
-        public ISnapOnTask GetNetworkTask(string network)
+        public IDortaTroTask GetNetworkTask(string network)
         {
             System.Threading.Monitor.Enter(this.NetworkDictionary);
-            ISnapOnTask networkTask = null;
+            IDortaTroTask networkTask = null;
             try
             {
                 if (this.NetworkDictionary.ContainsKey(network))
@@ -78,7 +80,7 @@ namespace SOLRELIO.DortaTro.Service
             return networkTask;
         }
 
-        public void AddNetworkTask(string network, string amsTag, ISnapOnTask task)
+        public void AddNetworkTask(string network, string amsTag, IDortaTroTask task)
         {
             System.Threading.Monitor.Enter(this.NetworkDictionary);
             try

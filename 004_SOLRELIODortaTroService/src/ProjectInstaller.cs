@@ -8,6 +8,7 @@ using SOLRELIO.DortaTro.Service;
 using System.ServiceModel;
 using System.ServiceModel.Configuration;
 using SOLRELIO.DortaTro.WPFCore;
+using COMWrapper = SOLRELIO.DortaTro.WPFCore.COMWrapper;
 
 namespace SOLRELIO.DortaTro.Service
 {

@@ -7,6 +7,7 @@ using System.Xml.Schema;
 using SOLRELIO.DortaTro.WPFCore;
 using SOLRELIO.Configuration;
 using System.Timers;
+using DPI;
 
 namespace SOLRELIO.DortaTro.Service.Task
 {
@@ -147,14 +148,14 @@ namespace SOLRELIO.DortaTro.Service.Task
                 return;
             }
 
-            ISnapOnTask task = (Activator.CreateInstance(taskDefinition.ObjectType)) as ISnapOnTask;
+            IDortaTroTask task = (Activator.CreateInstance(taskDefinition.ObjectType)) as IDortaTroTask;
             if (task == null)
             {
-                _Log.Debug(string.Format("StartTask: ISnapOnTask is NULL!!!"));
+                _Log.Debug(string.Format("StartTask: IDortaTroTask is NULL!!!"));
                 return;
             }
 
-            task.TaskDefinition = (ISnapOnTaskDefinition)item;
+            task.TaskDefinition = (IDortaTroTaskDefinition)item;
             task.Start();
         }
 
