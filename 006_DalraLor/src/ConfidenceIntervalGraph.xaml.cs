@@ -3,7 +3,6 @@ using SOLRELIO.Common;
 using SOLRELIO.Controls;
 using DPI.Localization;
 using SciChart.Charting;
-using SciChart.Charting.Common.Extensions;
 using SciChart.Charting.Model.DataSeries;
 using SciChart.Charting.Numerics.TickProviders;
 using SciChart.Charting.Visuals;
@@ -258,7 +257,7 @@ namespace DalraLor
 
             // This is the report-level serial number, used as a fallback. It is replaced when the
             // run's datalog holds a sensor serial number.
-            var sensorSerialNumber = MeterVerificationContext.Report.SensorSerialNumber.Trim();
+            var sensorSerialNumber = MeterVerificationContext.Report != null ? MeterVerificationContext.Report.SensorSerialNumber?.Trim() : null;
 
             //Get the Mvdata of the MV id equals to latest MV run
             var mvDataList = MeterVerificationContext.GetMVDataListForReport(mvReport.ID);
@@ -298,8 +297,7 @@ namespace DalraLor
                 sensor += sensorModel;
             }
 
-            // The headers are set only when a Report exists. Line 267 has already dereferenced
-            // Report without checking it, though.
+            // The headers are set only when a Report exists.
             if (MeterVerificationContext.Report != null)
             {
                 sensor += ", " + _ResourceProvider.GetString("SensorSerialNum") + ": ";

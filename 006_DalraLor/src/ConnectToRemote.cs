@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using DPI.PlugIn.Interfaces;
 using DPI.Localization;
 
 namespace DalraLor

@@ -3,7 +3,6 @@ using SOLRELIO.Common;
 using SOLRELIO.Controls;
 using DPI.Localization;
 using SOLRELIO.Network;
-using DPI.SensorDataUtility;
 using SOLRELIO.DortaTro;
 using DPI.Windows;
 using SciChart.Core.Extensions;

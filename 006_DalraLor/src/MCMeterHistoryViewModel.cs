@@ -11,7 +11,6 @@ using System.IO;
 using System.Windows;
 using SciChart.Core.Extensions;
 using SOLRELIO.Common;
-using DPI.SensorDataUtility;
 using SOLRELIO.DortaTro;
 
 namespace DalraLor

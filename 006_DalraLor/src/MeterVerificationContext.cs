@@ -453,11 +453,9 @@ namespace DalraLor
             try
             {
                 // Only reports with SourceType 2 are considered. The sort is RunNumber ascending,
-                // then DateTime descending, so Last() picks the highest run number and, within
-                // that run, the earliest DateTime. For example, with (run 1, 09:00), (run 2,
-                // 11:00) and (run 2, 10:00), the order is run 1, run 2 at 11:00, run 2 at 10:00,
-                // and the result is run 2 at 10:00.
-                _report = _DalraLorContext.MVReport.Where(r => r.CPHartUniqueID == CPHartDeviceID && r.SensorSerialNumber == sensorSerialNumber && r.SourceType == 2).OrderBy(r => r.RunNumber).ThenByDescending(r => r.DateTime).Last();
+                // then DateTime ascending, so Last() picks the highest run number and, within
+                // that run, the latest DateTime.
+                _report = _DalraLorContext.MVReport.Where(r => r.CPHartUniqueID == CPHartDeviceID && r.SensorSerialNumber == sensorSerialNumber && r.SourceType == 2).OrderBy(r => r.RunNumber).ThenBy(r => r.DateTime).Last();
             }
             catch (Exception ex)
             {

@@ -1,6 +1,3 @@
-using DPI.DTO.General;
-using DPI.DTO.Engineering;
-using DPI.DTO.Device.Status;
 
 namespace DalraLor
 {

@@ -25,7 +25,7 @@ namespace DalraLor
         {
             get
             {
-                string filePath = DortaTroApplication.GetCommonAppDataPath("") + @"\" + "Settings.ini";
+                string filePath = SnapOnApplication.GetCommonAppDataPath("") + @"\" + "Settings.ini";
                 // A missing file is first created empty with Unicode encoding, so IniFile always
                 // opens an existing file.
                 if(File.Exists(filePath) == false)

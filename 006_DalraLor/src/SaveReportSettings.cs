@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 using System.Text;
 using SOLRELIO.DortaTro;
 using System.IO;
-using System.Net.FtpClient;
 using System.Security.AccessControl;
 using System.Security.Principal;
 using System.Linq;

@@ -99,6 +99,7 @@ namespace DalraLor
         public void RefreshGraph(List<MVReport> chartControlReportes, FDADeviceConfiguration FDADeviceConfiguration)
         {
             MaxRuns = 0;
+            MVReportNumbers.Clear();
             this.FDADeviceConfiguration = FDADeviceConfiguration;
             ExclamatoryAnnotations = new AnnotationCollection();
             LpoSeries = new HlcDataSeries<double, double>();
@@ -174,7 +175,7 @@ namespace DalraLor
                 if (dblStiffnessStdDev == -1 && !StatusCode.IsGood(statusCode))
                 {
                     intStiffnessStdDev = GetDataItemValue<float>(report, "FRF_Std_LPO_Dev", out statusCode);
-                    if (intStiffnessStdDev == -1 && StatusCode.IsGood(statusCode))
+                    if (intStiffnessStdDev != -1 && StatusCode.IsGood(statusCode))
                         dblStiffnessStdDev = intStiffnessStdDev * 2.12;
                     else
                     {
@@ -186,7 +187,8 @@ namespace DalraLor
                 dblStdDev_ROP = GetDataItemValue<float>(report, "FRF_Uncertainty", out statusCode);
                 if (dblStdDev_ROP == -1 && !StatusCode.IsGood(statusCode))
                 {
-                    if (intStdDev_ROP == -1 && StatusCode.IsGood(statusCode))
+                    intStdDev_ROP = GetDataItemValue<float>(report, "FRF_Std_RPO_Dev", out statusCode);
+                    if (intStdDev_ROP != -1 && StatusCode.IsGood(statusCode))
                         dblStdDev_ROP = intStdDev_ROP * 2.12;
                     else
                     {
@@ -195,7 +197,7 @@ namespace DalraLor
                     }
                 }
 
-                intMVResult = GetDataItemValue<int>(report, "FRF_MV_Output", out statusCode);
+                intMVResult = GetDataItemValue<int>(report, "FRF_MV_OUTPUT", out statusCode);
 
                 int intMV = 0;
                 dblUp = dblLPONormalized + dblStiffnessStdDev;
@@ -213,6 +215,8 @@ namespace DalraLor
                 int value = GetDataItemValue<int>(report, "DeviceTypeCode", out statusCode);
                 int AbortCode = GetDataItemValue<int>(report, "AbortCode", out statusCode);
                 int StateAtAbort = GetDataItemValue<int>(report, "StateAtAbort", out statusCode);
+                if (StateAtAbort == -1)
+                    StateAtAbort = GetDataItemValue<int>(report, "AbortStatus", out statusCode);
 
                 bool skipMeterVer = false;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using DPI;
-using DPI.DTO.Engineering;
 using DPI.Localization;
 using Gigasoft.ProEssentials;
 using Gigasoft.ProEssentials.Enums;

@@ -1,3 +1,4 @@
+using DPI;
 using SOLRELIO.Client;
 using SOLRELIO.Common;
 using SOLRELIO.Configuration;
@@ -73,6 +74,7 @@ namespace SOLRELIO.Controls
         public override void Initialize()
         {
             base.Initialize();
+            _AlertWidget = Widget as AlertWidget;
 
             string[] _AlertGroupNames = { "AlertFailedWidget", "AlertMaintenanceWidget", "AlertAdvisoryWidget" };
 
@@ -130,6 +132,7 @@ namespace SOLRELIO.Controls
                     // entry, and the last one wins.
                     _AlertDictionary[item.ActiveItemName] = _alert;
                     _AlertDefinitionDic[item.ActiveItemName] = item;
+                    GetORCreateDataItem(item);
                 }
             }
         }
@@ -206,6 +209,7 @@ namespace SOLRELIO.Controls
                             if ((string.IsNullOrEmpty(alertDefinition.IncludeIf) || Context.IsFeatureSetMatch(alertDefinition.IncludeIf)) && !_AlertGroupCollection[alertSeverity.Value].Alerts.Contains(alert.Name))
                             {
                                 _AlertGroupCollection[alertSeverity.Value].Alerts.Add(alert);
+                                _ItemToGroupDic[alertDefinition.AcknowledgeItemName] = alertSeverity.Value;
                                 // The flag is raised only when an unacknowledged alert newly
                                 // enters a group in this event. An alert already in its group does
                                 // not raise it.
@@ -341,7 +345,13 @@ namespace SOLRELIO.Controls
                 string GroupName = _ItemToGroupDic[itemName];
                 if (string.IsNullOrEmpty(GroupName))
                     return;
-                _AlertGroupCollection.Contains(GroupName);
+                if (_AlertGroupCollection.Contains(GroupName))
+                {
+                    AlertGroup group = _AlertGroupCollection[GroupName];
+                    foreach (Alert alert in group.Alerts.Where(a => a.Definition.AcknowledgeItemName == itemName))
+                        alert.Acknowledged = true;
+                    group.AcknowledgedAll = group.Alerts.All(a => a.Acknowledged);
+                }
             }
             catch (Exception ex)
             {

@@ -42,7 +42,14 @@ namespace SOLRELIO.Controls
             if (Definition == null)
                 return;
             string name = string.IsNullOrEmpty(Definition.Operation) ? Definition.Name : Definition.Operation;
-            WidgetController controller = Controller as WidgetController;
+            RunOperation(Controller as WidgetController, name);
+        }
+
+        /// <summary>
+        /// Runs the widget's operation of that name (created on first use).
+        /// </summary>
+        internal static void RunOperation(WidgetController controller, string name)
+        {
             object operation = controller != null ? controller.GetOrCreateOperation(name) : null;
             if (operation == null)
                 return;

@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
 using System.Windows.Navigation;
+using DPI;
 using SOLRELIO.Common;
 
 namespace SOLRELIO.Controls
@@ -14,7 +15,7 @@ namespace SOLRELIO.Controls
     /// </summary>
     public partial class HyperLinkControl : DataControl
     {
-        private HyperLinkDefinition hyperlinkDef;
+        private HyperlinkDefinition hyperlinkDef;
 
         /// <summary>
         /// Initializes the control. This method is invoked when the control is created
@@ -32,7 +33,7 @@ namespace SOLRELIO.Controls
         {
             base.Initialize();
             // Other definition types give null here, so the caption stays empty.
-            hyperlinkDef = Definition as HyperLinkDefinition;
+            hyperlinkDef = Definition as HyperlinkDefinition;
             
             if (hyperlinkDef != null)
             {
@@ -93,7 +94,7 @@ namespace SOLRELIO.Controls
         {
             try
             {
-                // Clicks do nothing unless Initialize found a HyperLinkDefinition, even after
+                // Clicks do nothing unless Initialize found a HyperlinkDefinition, even after
                 // SetNavigationURL has set a target.
                 if (hyperlinkDef != null)
                 {

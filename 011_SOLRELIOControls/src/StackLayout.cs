@@ -28,19 +28,19 @@ namespace SOLRELIO.Controls
             get { return _Enabled; }
             set
             { 
-                // Only the backing field changes here. IsEnabled on the panel is set once, in
-                // Initialize, from the definition.
                 if(!this.Dispatcher.CheckAccess())
                 {
                     this.Dispatcher.Invoke(new Action(() =>
                     {
                         _Enabled = value;
+                        this.IsEnabled = value;
                     }));
 
                     return;
                 }
 
                 _Enabled = value;
+                this.IsEnabled = value;
             }
         }
 
@@ -115,7 +115,8 @@ namespace SOLRELIO.Controls
             {
                 this.VerticalAlignment = VerticalAlignment.Bottom;
             }
-            else if (controlDefinition.HorizontalAlignment == "Right")
+
+            if (controlDefinition.HorizontalAlignment == "Right")
             {
                 this.HorizontalAlignment = System.Windows.HorizontalAlignment.Right;
             }
@@ -195,8 +196,7 @@ namespace SOLRELIO.Controls
                         AddControl(layoutDefinition);
                     }
                 }
-                
-                if (!string.IsNullOrWhiteSpace(ctrDef.IncludeIf)
+                else if (!string.IsNullOrWhiteSpace(ctrDef.IncludeIf)
                     && !Device.IsFeatureSetMatch(ctrDef.IncludeIf))
                 {
                     UIElement emptyControl = new UIElement(); // Empty place holder
