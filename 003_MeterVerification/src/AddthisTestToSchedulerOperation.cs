@@ -1,13 +1,10 @@
 using System;
 using System.Linq;
 using DPI.DeviceUI;
-using SOLRELIO.Common;
 using SOLRELIO.UI;
 using System.Diagnostics;
-using System.Windows;
 using System.Windows.Input;
 using SOLRELIO.DortaTro;
-using DPI;
 
 
 

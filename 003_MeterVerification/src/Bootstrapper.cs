@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
@@ -10,15 +9,13 @@ using System.Windows.Threading;
 using DPI;
 using SOLRELIO.Core;
 using SOLRELIO.UI;
-using DPI.PLC;
-using DPI.DBIntf;
 using SOLRELIO.DortaTro;
-using SOLRELIO.DortaTro.Exceptions;
 
 using Microsoft.Practices.Composite.Modularity;
 using Microsoft.Practices.Composite.UnityExtensions;
-using Microsoft.Practices.Unity;
 using NLog;
+using SingleInstanceDemoApp.ConsoleApp;
+using MVScheduler;
 
 namespace MeterVerification
 {
@@ -47,7 +44,7 @@ namespace MeterVerification
 
         /// <summary>
         /// Returns null when any startup step fails, so no main window is shown; each failure path
-        /// sets App.Exit, ends the COM server loop and closes the splash.
+        /// sets MeterVerificationApplication.Exit, ends the COM server loop and closes the splash.
         /// </summary>
         protected override DependencyObject CreateShell()
         {
@@ -67,7 +64,7 @@ namespace MeterVerification
                 strCurrentPath = strCurrentPath.Replace("file:\\", "");
             }
 
-            IniFile _IniFile = new IniFile(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\GALRAVIO\\AMS Snap-On\\Meter Verification\\Settings.ini");
+            DalraLor.IniFile _IniFile = new DalraLor.IniFile(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\GALRAVIO\\AMS Snap-On\\Meter Verification\\Settings.ini");
             // 1033 is used when the setting is missing or empty; a non-numeric value or one
             // outside the Int16 range throws here.
             int _nLanguage = 1033;
@@ -83,7 +80,7 @@ namespace MeterVerification
             if ( false == _SnapOnApplication.StartOPCServer() )
             {
                 Log.Error("StartOPCServer Failed. Exit Application!");
-                App.Exit = true;
+                MeterVerificationApplication.Exit = true;
                 AMSComServer.Instance.Exit();
                 Splasher.Splash.Close();
                 return null;
@@ -92,7 +89,7 @@ namespace MeterVerification
             if(false == _SnapOnApplication.InitializeDataSource())
             {
                 Log.Error("InitializeDataSource Failed. Exit Application!");
-                App.Exit = true;
+                MeterVerificationApplication.Exit = true;
                 AMSComServer.Instance.Exit();
                 Splasher.Splash.Close();
                 return null;
@@ -101,7 +98,7 @@ namespace MeterVerification
             if (false == _SnapOnApplication.BuildDevice())
             {
                 Log.Error("BuildDevice Failed. Exit Application!");
-                App.Exit = true;
+                MeterVerificationApplication.Exit = true;
                 AMSComServer.Instance.Exit();
                 Splasher.Splash.Close();
                 return null;
@@ -110,7 +107,7 @@ namespace MeterVerification
             if (false == _SnapOnApplication.CheckDeviceValidity())
             {
                 Log.Error("Device Validity Failed. Exit Application!");
-                App.Exit = true;
+                MeterVerificationApplication.Exit = true;
                 AMSComServer.Instance.Exit();
                 // The device was built successfully by this point, so a failed validity check also
                 // stops and disconnects it before exiting.

@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using SOLRELIO.DortaTro.WPFCore.COMWrapper;
 
 namespace MeterVerification
 {
@@ -32,7 +33,7 @@ namespace MeterVerification
         protected void RunMessageLoop()
         {
             // execute the message loop
-            MSG _MSG;
+            SOLRELIO.DortaTro.WPFCore.COMWrapper.MSG _MSG;
             while (NativeMethod.GetMessage(out _MSG, IntPtr.Zero, 0, 0))
             {
                 NativeMethod.TranslateMessage(ref _MSG);

@@ -1,12 +1,11 @@
-using DalraLor;
 using System;
 using System.Windows;
 using SOLRELIO.Common;
-using SOLRELIO.Controls;
 using DPI.Localization;
 using SOLRELIO.DortaTro;
 using SOLRELIO.UI;
 using DPI.Windows;
+using MVScheduler;
 
 namespace MeterVerification
 {

@@ -1,22 +1,18 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text;
 using System.IO.Ports;
 using System.Windows;
 using System.Windows.Input;
-using System.Windows.Documents;
 using System.Diagnostics;
 using DPI;
 using SOLRELIO.UI;
 using SOLRELIO.DortaTro;
 using SOLRELIO.Common;
 using DPI.DeviceUI.Mediators;
-using SOLRELIO.Client;
 using SOLRELIO.Data;
 using SOLRELIO.Controls;
 using DalraLor;
-using DPI.Localization;
 using System.Threading;
 
 namespace MeterVerification
@@ -95,7 +91,7 @@ namespace MeterVerification
         {
             StaticTextBlock devicecommunicationstatus = _DeviceWidget.GetControl("CommunicationStatusDevicePage") as StaticTextBlock;
             bool commstats = false;
-            while (!App.Exit)
+            while (!MeterVerificationApplication.Exit)
             {
                 try
                 {
@@ -171,12 +167,12 @@ namespace MeterVerification
 
             // Fills the short tag from the device info saved with the latest stored report for
             // this device, sensor serial and type code.
-            if (App.MeterVerificationContext.ISMVDataExist(_Identity.DeviceID, _Identity.SensorSerialNumber, Device.Identity.DeviceTypeCode))
+            if (MeterVerificationApplication.MeterVerificationContext.ISMVDataExist(_Identity.DeviceID, _Identity.SensorSerialNumber, Device.Identity.DeviceTypeCode))
             {
-                MVReport PreviousMVReport = App.MeterVerificationContext.GetLatestReport(_Identity.DeviceID, _Identity.SensorSerialNumber, Device.Identity.DeviceTypeCode);
+                MVReport PreviousMVReport = MeterVerificationApplication.MeterVerificationContext.GetLatestReport(_Identity.DeviceID, _Identity.SensorSerialNumber, Device.Identity.DeviceTypeCode);
                 if (PreviousMVReport != null)
                 {
-                    MVDeviceInfo lasteInfo = App.MeterVerificationContext.GetDeviceInfo(PreviousMVReport);
+                    MVDeviceInfo lasteInfo = MeterVerificationApplication.MeterVerificationContext.GetDeviceInfo(PreviousMVReport);
                     if (lasteInfo != null)
                     {
                         _DeviceWidget.SetValue("Tag_Str8", lasteInfo.Tag);
@@ -194,7 +190,7 @@ namespace MeterVerification
             //Condition to prevous test zero value visibility
             if (mvReport.SourceType != (int)MeterVerificationHelpers.MVReportSource.MVReportSourceType.MVVerReportSource_Online)
             {
-                MVData mvData = App.MeterVerificationContext.GetMVData(mvReport, "FlowSignalOffsetAtZeroFlow");
+                MVData mvData = MeterVerificationApplication.MeterVerificationContext.GetMVData(mvReport, "FlowSignalOffsetAtZeroFlow");
                 if (mvData != null && !string.IsNullOrEmpty(mvData.Value))
                 {
                     _DeviceWidget.ShowControl(_DeviceWidget.GetControl("PrevTestZero"));
@@ -270,17 +266,17 @@ namespace MeterVerification
                 {
                     SetFlowCalValfor2700FF(eventArgs.Response.ResultCollection);
                 }
-                _DBData = new MVHistoryDataLog(App.MeterVerificationContext, Device, false);
+                _DBData = new MVHistoryDataLog(MeterVerificationApplication.MeterVerificationContext, Device, false);
                 // OnlineMaxRunNumber 0 means the local store has no synced runs yet, so there is
                 // no previous zero and no reason to enable the previous results button.
                 if (_DBData.OnlineMaxRunNumber != 0)
                 {
-                    MVReport mvReport = App.MeterVerificationContext.GetReport(_Identity.DeviceID, _Identity.SensorSerialNumber, _DBData.OnlineMaxRunNumber, _Identity.DeviceTypeCode);
+                    MVReport mvReport = MeterVerificationApplication.MeterVerificationContext.GetReport(_Identity.DeviceID, _Identity.SensorSerialNumber, _DBData.OnlineMaxRunNumber, _Identity.DeviceTypeCode);
                     SetPreviousZeroVal(mvReport);
 
                     if (!IsOnlineMV && SMVLicenseType != null)
                     {
-                        if (SMVLicenseType != AppConstants.SMVLicenseType.FULL.ToString())
+                        if (SMVLicenseType != AppConstants.SMVLicenseType.Basic.ToString())
                         {
                             (_DeviceWidget.GetControl("ViewPreviousButtonResults") as ButtonControl).Enabled = true;
                         }
@@ -370,10 +366,10 @@ namespace MeterVerification
                 int counter = 0;
                 int RunCount = 0;
             
-                // Limited to 20 log slots and stops early when StopSync or App.Exit is set. It
+                // Limited to 20 log slots and stops early when StopSync or MeterVerificationApplication.Exit is set. It
                 // also stops on a failed index write (including the Modbus index on MC devices
                 // that are not FF), on a run the store already has, or on run number 0.
-                for (counter = 0; counter < 20 && !StopSync && !App.Exit; counter++)
+                for (counter = 0; counter < 20 && !StopSync && !MeterVerificationApplication.Exit; counter++)
                 {
                     if ((!StatusCode.IsGood(_DBData.SetDataLogIndex(counter))) ||
                     (IsMCSupported && !IsFFDevice && (!StatusCode.IsGood(_DBData.SetDataLogLegacyIndexModbus(counter)))))
@@ -422,7 +418,7 @@ namespace MeterVerification
                     {
                         //This is resiquired to differentiate online synced reports
                         mvReport.SourceType = (int)MeterVerificationHelpers.MVReportSource.MVReportSourceType.MVVerReportSource_Online;
-                        App.MeterVerificationContext.AddReport(mvReport);
+                        MeterVerificationApplication.MeterVerificationContext.AddReport(mvReport);
                         // The Descriptor lookup is repeated for each report; it gives the same
                         // result every time because the identity does not change.
                         string DeviceDiscription = deviceRegistry.Configuration.GetDeviceDefinition(_Device.Identity.VendorCode.ToString(),
@@ -439,8 +435,8 @@ namespace MeterVerification
                             Protocol = _Identity.DeviceType,
                         };
                         //Save device information to device info table in DB
-                        App.MeterVerificationContext.AddDeviceInfo(deviceInfo);
-                        App.MeterVerificationContext.Save();
+                        MeterVerificationApplication.MeterVerificationContext.AddDeviceInfo(deviceInfo);
+                        MeterVerificationApplication.MeterVerificationContext.Save();
                     }
                 }
                 if (!StopSync)
@@ -449,7 +445,7 @@ namespace MeterVerification
                     {
                         if (SMVLicenseType != null)
                         {
-                            if (SMVLicenseType != AppConstants.SMVLicenseType.FULL.ToString())
+                            if (SMVLicenseType != AppConstants.SMVLicenseType.Basic.ToString())
                             {
                                 (_DeviceWidget.GetControl("ViewPreviousButtonResults") as ButtonControl).Enabled = true;
                             }
@@ -500,7 +496,7 @@ namespace MeterVerification
 
             for (i = 0; i <= 19; i++)
             {
-                if (StopSync || App.Exit)
+                if (StopSync || MeterVerificationApplication.Exit)
                 {
                     break;
                 }
@@ -579,7 +575,7 @@ namespace MeterVerification
                 {
                     //This is resiquired to differentiate online synced reports
                     mvReport.SourceType = (int)MeterVerificationHelpers.MVReportSource.MVReportSourceType.MVVerReportSource_Online;
-                    App.MeterVerificationContext.AddReport(mvReport);
+                    MeterVerificationApplication.MeterVerificationContext.AddReport(mvReport);
 
                     string DeviceDiscription = deviceRegistry.Configuration.GetDeviceDefinition(_Device.Identity.VendorCode.ToString(),
                                         _Device.Identity.DeviceTypeCode.ToString(), _Device.Identity.SoftwareRevision.ToString(), _Device.Identity.DeviceType.ToLower()).Descriptor;
@@ -595,8 +591,8 @@ namespace MeterVerification
                         Protocol = _Identity.DeviceType,
                     };
                     //Save device information to device info table in DB
-                    App.MeterVerificationContext.AddDeviceInfo(deviceInfo);
-                    App.MeterVerificationContext.Save();
+                    MeterVerificationApplication.MeterVerificationContext.AddDeviceInfo(deviceInfo);
+                    MeterVerificationApplication.MeterVerificationContext.Save();
                 }
             }
 
@@ -606,7 +602,7 @@ namespace MeterVerification
                 {
                     if (SMVLicenseType != null)
                     {
-                        if (SMVLicenseType != AppConstants.SMVLicenseType.FULL.ToString())
+                        if (SMVLicenseType != AppConstants.SMVLicenseType.Basic.ToString())
                         {
                             (_DeviceWidget.GetControl("ViewPreviousButtonResults") as ButtonControl).Enabled = true;
                         }

@@ -301,10 +301,10 @@ namespace MeterVerification
             CodeDictionary.Add("4", ResourceProvider.GetString("SpecialDebugMode"));
             CodeDictionary.Add("5", ResourceProvider.GetString("Abort"));
             CodeDictionary.Add("6", ResourceProvider.GetString("BackgroundMeterVerification"));
-            CodeDictionary.Add("7", ResourceProvider.GetString("SinglePointBaseline "));
+            CodeDictionary.Add("7", ResourceProvider.GetString("SinglePointBaseline"));
             CodeDictionary.Add("8", ResourceProvider.GetString("SMVMeterFactorCalculation"));
 
-            List<MVReport> reportCollection = App.MeterVerificationContext.GetReportCollection(_Identity.DeviceID, _Identity.SensorSerialNumber, _Identity.DeviceTypeCode, _numberOfReportsToFetch);
+            List<MVReport> reportCollection = MeterVerificationApplication.MeterVerificationContext.GetReportCollection(_Identity.DeviceID, _Identity.SensorSerialNumber, _Identity.DeviceTypeCode, _numberOfReportsToFetch);
             List<MVData> currentList;
 
             // With no report collection the file keeps the device info and column headers but has
@@ -315,7 +315,7 @@ namespace MeterVerification
                 foreach (MVReport report in reportCollection)
                 {
                     bool isItSyncRecord = CheckIsSyncedRecord(report);
-                    currentList = App.MeterVerificationContext.GetMVDataList(report);
+                    currentList = MeterVerificationApplication.MeterVerificationContext.GetMVDataList(report);
 
                     AppendValueToRow(report.RunNumber.ToString());
 
@@ -421,11 +421,12 @@ namespace MeterVerification
         private string GetFormattedECPVersion(string ecpVersion, MVReport mvReport)
         {
             double value = 0;
-            value = Convert.ToDouble(ecpVersion, CultureInfo.InvariantCulture);
+            // A missing or non-numeric revision (empty, N/A) is written as it is.
+            if (!double.TryParse(ecpVersion, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+                return ecpVersion;
 
             // The revision is divided by ten until it is at most 10. For example, 304 becomes 3.04
             // and prints "3.04", and 1234 prints "1.23". Exactly 10 or 100 both print "10.00".
-            // Parsing uses the invariant culture, so a non-numeric text throws.
             while (value > 10)
             {
                 value = value / 10.0;
@@ -441,7 +442,7 @@ namespace MeterVerification
                return false;
             }
             bool returnValue = false;
-            var isLocalData = App.MeterVerificationContext.GetMVData(mvReport, "MC_Support");
+            var isLocalData = MeterVerificationApplication.MeterVerificationContext.GetMVData(mvReport, "MC_Support");
 
             if (isLocalData == null)
             {
@@ -509,7 +510,9 @@ namespace MeterVerification
                         value = string.IsNullOrEmpty(value) ? "9" : value;
                         break;
                     case "TransmitterSoftwareRevision":
-                        double dnewvalue = Convert.ToDouble(value, CultureInfo.InvariantCulture);
+                        double dnewvalue;
+                        if (!double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out dnewvalue))
+                            break;
                         if (dnewvalue > 10)
                         {
                             while (dnewvalue > 10)
@@ -573,7 +576,7 @@ namespace MeterVerification
         public string GetDataItemValue(MVReport report, string itemName, out StatusCode statusCode)
         {
             statusCode = StatusCode.Good;
-            MVData mvData = App.MeterVerificationContext.GetMVData(report, itemName);
+            MVData mvData = MeterVerificationApplication.MeterVerificationContext.GetMVData(report, itemName);
             // A null report or an empty name returns "-1" with a Bad status instead of a value.
             if (report == null || string.IsNullOrEmpty(itemName))
             {
@@ -607,7 +610,7 @@ namespace MeterVerification
         public string GetDataItemValueAsLocaleFormat(MVReport report, string itemName, out StatusCode statusCode)
         {
             statusCode = StatusCode.Good;
-            MVData mvData = App.MeterVerificationContext.GetMVData(report, itemName);
+            MVData mvData = MeterVerificationApplication.MeterVerificationContext.GetMVData(report, itemName);
             if (mvData != null)
             {
                 VariableDefinition variableDefinition = GetVariableDefinition(itemName);
@@ -675,7 +678,7 @@ namespace MeterVerification
                 return false;
             }
             bool returnValue = false;
-            MVData fwRevData = App.MeterVerificationContext.GetMVData(mvReport, "MC_Support");
+            MVData fwRevData = MeterVerificationApplication.MeterVerificationContext.GetMVData(mvReport, "MC_Support");
             if (fwRevData != null && fwRevData.Value != null)
             {
                 int isMcSupport;
@@ -695,7 +698,7 @@ namespace MeterVerification
                 return false;
             }
             bool isSynced = false;
-            MVData mvData = App.MeterVerificationContext.GetMVData(report, "MVStartTypeCode");
+            MVData mvData = MeterVerificationApplication.MeterVerificationContext.GetMVData(report, "MVStartTypeCode");
 
             if (mvData != null)
             {
@@ -784,7 +787,9 @@ namespace MeterVerification
                         value = string.IsNullOrEmpty(value) ? "9" : value;
                         break;
                     case "TransmitterSoftwareRevision":
-                        double newvalue = Convert.ToDouble(value, CultureInfo.InvariantCulture);
+                        double newvalue;
+                        if (!double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out newvalue))
+                            break;
                         if (newvalue > 10)
                         {
                             while (newvalue > 10)

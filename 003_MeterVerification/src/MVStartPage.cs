@@ -1,11 +1,9 @@
 using DalraLor;
 using DPI;
 using SOLRELIO.Common;
-using SOLRELIO.Configuration;
 using SOLRELIO.Controls;
 using SOLRELIO.Data;
 using DPI.Localization;
-using SOLRELIO.Network;
 using SOLRELIO.DortaTro;
 using SOLRELIO.UI;
 using DPI.Windows;
@@ -14,12 +12,12 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
+using MVScheduler;
 
 namespace MeterVerification
 {
@@ -49,7 +47,12 @@ namespace MeterVerification
 
         private IResourceProvider _ResourceProvider;
 
-        private MethodWidget _MethodWidget;
+        // The wizard hosting the page (the controller's widget); no field of the WPF type, so the page
+        // also loads where WPF is missing.
+        private MethodWidget _MethodWidget
+        {
+            get { return base.Controller.Widget as MethodWidget; }
+        }
 
         private MVStartOperation _MVOPeration;
 
@@ -70,7 +73,6 @@ namespace MeterVerification
             base.Controller.HideControl(base.Controller.GetControl("LoadingImage"));
             base.Controller.HideControl(base.Controller.GetControl("SavingMVDatatoDB"));
             _MVOPeration = ((base.Controller as WidgetController).GetOrCreateOperation("MVStartOperation") as MVStartOperation);
-            _MethodWidget = (base.Controller.Widget as MethodWidget);
             _Device = (base.Controller.Device as SnapOnDevice);
             _Identity = (base.Controller.Device.Identity as AMSDeviceIdentity);
             IsMCSupported = base.Controller.Device.IsFeatureEnabled("IsMCSupported");
@@ -80,7 +82,7 @@ namespace MeterVerification
             IsFFDevice = _Device.IsFeatureEnabled("IsFFDevice");
             // Checked before the history log is created, against the newest stored report.
             SetConfigurationChangeStatus();
-            _SyncLiveData = new MVHistoryDataLog(App.MeterVerificationContext, base.Controller.Device, false);
+            _SyncLiveData = new MVHistoryDataLog(MeterVerificationApplication.MeterVerificationContext, base.Controller.Device, false);
             DataItem item = base.Controller.GetItem("TestName");
             DataItem item2 = base.Controller.GetItem("NoteText");
             DataItem item3 = base.Controller.GetItem("ReadOnlyTestName");
@@ -140,7 +142,7 @@ namespace MeterVerification
             int num2 = 0;
             // The loop lives until the application exits and always ends each finished run back in
             // Idle.
-            while (!App.Exit)
+            while (!MeterVerificationApplication.Exit)
             {
                 switch (_MVState)
                 {
@@ -347,9 +349,10 @@ namespace MeterVerification
                         break;
 
                     case MVState.Started:
-                        // An FF device that holds its outputs at LMV keeps the start button shown
-                        // but disabled and never shows the abort button.
-                        if (IsFFDevice && _MVOPeration.MVOutputState == AppConstants.MVOutputState.LMV)
+                        // An FF device that keeps measuring cannot be aborted (MVStartOperation
+                        // ignores the click): the start button stays shown but disabled and the
+                        // abort button never shows.
+                        if (IsFFDevice && _MVOPeration.MVOutputState == AppConstants.MVOutputState.MaintainOutput)
                         {
                             buttonControl.Enabled = false;
                         }
@@ -610,7 +613,7 @@ namespace MeterVerification
                 {
                     base.Wizard.SetButtonState(MethodPageButtonState.Next);
                 }
-                AuditTrail.WriteEventLog("82A7A793-91C7-11d5-A5B6-006008AF8E7D", "2A41ADC0-9266-11d5-A5B7-006008AF8E7D", ResultText);
+                AuditTrail.WriteEventLog("82A7A793-91C7-11d5-A5B6-006008AF8E7D", "2A41ADC0-9266-11d5-A5B7-006008AF8E7D", ResultText, AuditTrail.Identity?.AMSUserName);
             }
             else
             {
@@ -621,7 +624,7 @@ namespace MeterVerification
                     result = DPIMessageBox.Show(ResultText, base.Controller.ResourceProvider.GetString("MVSnapOnVersion"), DPIMessageBoxButtons.YesNo, MessageBoxImage.Hand);
                 });
 
-                AuditTrail.WriteEventLog("82A7A793-91C7-11d5-A5B6-006008AF8E7D", "2A41ADC0-9266-11d5-A5B7-006008AF8E7D", ResultText);
+                AuditTrail.WriteEventLog("82A7A793-91C7-11d5-A5B6-006008AF8E7D", "2A41ADC0-9266-11d5-A5B7-006008AF8E7D", ResultText, AuditTrail.Identity?.AMSUserName);
                 // A Yes answer restarts the test at once and returns early, leaving the state at
                 // Started and the output choices disabled.
                 if (result == DPIMessageBoxResults.Yes && _MVOPeration.StartMV())
@@ -689,7 +692,7 @@ namespace MeterVerification
                 UpdateProgressCtrl(0);
             });
 
-            AuditTrail.WriteEventLog("82A7A793-91C7-11d5-A5B6-006008AF8E7D", "2A41ADC0-9266-11d5-A5B7-006008AF8E7D", abortMsg);
+            AuditTrail.WriteEventLog("82A7A793-91C7-11d5-A5B6-006008AF8E7D", "2A41ADC0-9266-11d5-A5B7-006008AF8E7D", abortMsg, AuditTrail.Identity?.AMSUserName);
             // Only an online run that the device aborted moves forward, since only then was a
             // record stored; every other abort goes back.
             if (IsOnlineMV && _MVState == MVState.DeviceAbort)
@@ -779,7 +782,7 @@ namespace MeterVerification
                 IControl control2 = base.Controller.GetControl("MVGraphImg");
                 if (control2 != null)
                 {
-                    new MVTestResult((control2 as MVChartControl).GetPego(), base.Controller.Device, widget, _Device.Identity.DeviceID, _Identity.SensorSerialNumber, App.MeterVerificationContext).Load();
+                    new MVTestResult((control2 as MVChartControl).GetPego(), base.Controller.Device, widget, _Device.Identity.DeviceID, _Identity.SensorSerialNumber, MeterVerificationApplication.MeterVerificationContext).Load();
                 }
                 else
                 {
@@ -874,8 +877,8 @@ namespace MeterVerification
                 {
                     return false;
                 }
-                App.MeterVerificationContext.AddReport(_Report);
-                App.MeterVerificationContext.Save();
+                MeterVerificationApplication.MeterVerificationContext.AddReport(_Report);
+                MeterVerificationApplication.MeterVerificationContext.Save();
                 ShoworHideLoadingImage(show: false);
             }
             catch (Exception arg)
@@ -885,7 +888,7 @@ namespace MeterVerification
                 // hides it.
                 _MethodWidget.SetDataSavingState(isSaving: false);
                 string ResultText = _ResourceProvider.GetString("DataFailedToSaveDB");
-                AuditTrail.WriteEventLog("82A7A793-91C7-11d5-A5B6-006008AF8E7D", "2A41ADC0-9266-11d5-A5B7-006008AF8E7D", ResultText);
+                AuditTrail.WriteEventLog("82A7A793-91C7-11d5-A5B6-006008AF8E7D", "2A41ADC0-9266-11d5-A5B7-006008AF8E7D", ResultText, AuditTrail.Identity?.AMSUserName);
                 return false;
             }
             _MethodWidget.SetDataSavingState(isSaving: false);
@@ -897,12 +900,12 @@ namespace MeterVerification
 
         private void AddDeviceInfoToDB()
         {
-            App.MeterVerificationContext.AddDeviceInfo(GetDeviceInfo());
+            MeterVerificationApplication.MeterVerificationContext.AddDeviceInfo(GetDeviceInfo());
         }
 
         private void AddTestInfoToDB()
         {
-            App.MeterVerificationContext.AddTestInfo(GetTestInfo());
+            MeterVerificationApplication.MeterVerificationContext.AddTestInfo(GetTestInfo());
         }
 
         private bool AddMVDataToDB()
@@ -1167,7 +1170,7 @@ namespace MeterVerification
             mVData.Value = ((value == null) ? null : Convert.ToString(value, Info));
             // Needs _Report set first; every item is linked to the current report ID.
             mVData.ReportID = _Report.ID;
-            App.MeterVerificationContext.AddMVData(mVData);
+            MeterVerificationApplication.MeterVerificationContext.AddMVData(mVData);
         }
 
         private MVReport CreateMVReport()
@@ -1246,7 +1249,7 @@ namespace MeterVerification
             string text2 = "";
             try
             {
-                MVReport latestReport = App.MeterVerificationContext.GetLatestReport(_Identity.DeviceID, _Identity.SensorSerialNumber, _Identity.DeviceTypeCode);
+                MVReport latestReport = MeterVerificationApplication.MeterVerificationContext.GetLatestReport(_Identity.DeviceID, _Identity.SensorSerialNumber, _Identity.DeviceTypeCode);
                 if (latestReport == null)
                 {
                     return;
@@ -1259,7 +1262,7 @@ namespace MeterVerification
                 {
                     return;
                 }
-                List<MVData> mVDataListForReport = App.MeterVerificationContext.GetMVDataListForReport(latestReport.ID);
+                List<MVData> mVDataListForReport = MeterVerificationApplication.MeterVerificationContext.GetMVDataListForReport(latestReport.ID);
                 if (mVDataListForReport == null || mVDataListForReport.Count == 0)
                 {
                     return;
@@ -1362,7 +1365,7 @@ namespace MeterVerification
                 string text = _ResourceProvider.GetString("ConfigurationChangeText") + cfgChangeDetails;
                 // Line breaks are removed so the audit entry is one line.
                 text = text.Replace(Environment.NewLine, "");
-                AuditTrail.WriteEventLog("2EE22080-B98C-11d4-9886-00C04F0C7EC6", "82A7A794-91C7-11d5-A5B6-006008AF8E7D", text);
+                AuditTrail.WriteEventLog("2EE22080-B98C-11d4-9886-00C04F0C7EC6", "82A7A794-91C7-11d5-A5B6-006008AF8E7D", text, AuditTrail.Identity?.AMSUserName);
             }
         }
 
@@ -1383,7 +1386,7 @@ namespace MeterVerification
                 (((base.Controller as WidgetController).GetOrCreateOperation("ViewZeroChanges") as ViewZeroChanges)).ZeroChangeDetails = zeroChangeDetails;
                 string text = _ResourceProvider.GetString("ConfigurationChangeText") + zeroChangeDetails;
                 text = text.Replace(Environment.NewLine, "");
-                AuditTrail.WriteEventLog("2EE22080-B98C-11d4-9886-00C04F0C7EC6", "82A7A794-91C7-11d5-A5B6-006008AF8E7D", text);
+                AuditTrail.WriteEventLog("2EE22080-B98C-11d4-9886-00C04F0C7EC6", "82A7A794-91C7-11d5-A5B6-006008AF8E7D", text, AuditTrail.Identity?.AMSUserName);
             }
         }
     }

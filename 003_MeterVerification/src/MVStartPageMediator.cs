@@ -1,8 +1,6 @@
 using System;
-using System.Text;
 using System.IO.Ports;
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 
 using DPI;
@@ -10,10 +8,8 @@ using SOLRELIO.UI;
 using SOLRELIO.DortaTro;
 using SOLRELIO.Common;
 using SOLRELIO.Data;
-using SOLRELIO.Client;
 using SOLRELIO.Controls;
 using DPI.DeviceUI.Mediators;
-using DPI.Plugin;
 using System.Threading;
 
 namespace MeterVerification
@@ -68,7 +64,7 @@ namespace MeterVerification
                 UpdateOutputType("OutputsHeldatLMV");
             }
             // Each Initialize starts a new status thread that is never stopped or aborted; it runs
-            // until App.Exit.
+            // until MeterVerificationApplication.Exit.
             Thread Communicationstatuscheck = new Thread(UpdateCommunicationStatus);
             Communicationstatuscheck.Start();
         }
@@ -90,7 +86,7 @@ namespace MeterVerification
         private void UpdateCommunicationStatus()
         {
             StaticTextBlock deviceCommunicationStatus = _DeviceWidget.GetControl("CommunicationStatus") as StaticTextBlock;
-            while (!App.Exit)
+            while (!MeterVerificationApplication.Exit)
             {
                 try
                 {

@@ -1,20 +1,14 @@
 using System;
-using System.Collections.Generic;
 using DPI;
 using SOLRELIO.Common;
 using SOLRELIO.Network;
-using SOLRELIO.Configuration;
 using System.Windows;
-using System.Windows.Controls;
 using SOLRELIO.UI;
-using System.IO;
 using SOLRELIO.Controls;
 using SOLRELIO.DortaTro;
 using System.Linq;
 using System.Windows.Interop;
 using System.Runtime.InteropServices;
-using System.Runtime.Remoting;
-using AmsComLine;
 using System.ComponentModel;
 
 
@@ -271,7 +265,7 @@ namespace MeterVerification
 
             if (userPath != null)
             {
-                IniFile ini = new IniFile(userPath);
+                DalraLor.IniFile ini = new DalraLor.IniFile(userPath);
                 languageString = ini.ReadValue("General", "Language");
             }
 
@@ -347,9 +341,9 @@ namespace MeterVerification
 
         void Disconnect()
         {
-            // The flag is set first so that code checking App.Exit sees shutdown before the server
+            // The flag is set first so that code checking MeterVerificationApplication.Exit sees shutdown before the server
             // and the device are stopped.
-            App.Exit = true;
+            MeterVerificationApplication.Exit = true;
 
             //Kill the ServerApplication.
             AMSComServer.Instance.Exit();

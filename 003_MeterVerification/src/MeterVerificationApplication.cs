@@ -1,8 +1,6 @@
 using DPI;
 using System;
-using System.Reflection;
 using SOLRELIO.DortaTro;
-using SOLRELIO.Configuration;
 using SOLRELIO.Client;
 using DPI.Util;
 using SOLRELIO.Network;
@@ -25,6 +23,16 @@ namespace MeterVerification
         #endregion
 
         public AMSDeviceIdentity _Identity { get; set; }
+
+        /// <summary>
+        /// The verification store the wizard reads and writes.
+        /// </summary>
+        public static DalraLor.MeterVerificationContext MeterVerificationContext = new DalraLor.MeterVerificationContext();
+
+        /// <summary>
+        /// Set when the program closes; the wizard's worker loops end on it.
+        /// </summary>
+        public static bool Exit = false;
 
         /// <summary>
         /// This is the constructor of the hart server application class, it initializes
@@ -52,7 +60,7 @@ namespace MeterVerification
 
             if (!_Channel.Connect(_Identity.PlantServer))
             {
-                DPIMessageBox.Show(_ResourceProvider.GetString("Server_Failed_to_start"), _ResourceProvider.GetString("MVSnapOnVersion"), SOLRELIO.Common.DPIMessageBoxButtons.OK, MessageBoxImage.Error);
+                ShowError("Server_Failed_to_start");
                 return false;
             }
 
@@ -293,6 +301,15 @@ namespace MeterVerification
         }
 
         
+        /// <summary>
+        /// Shows the error text of that resource key. Kept apart from the start-up steps so they
+        /// also run where WPF is missing (only a failure then reaches the message box).
+        /// </summary>
+        private void ShowError(string key)
+        {
+            DPIMessageBox.Show(_ResourceProvider.GetString(key), _ResourceProvider.GetString("MVSnapOnVersion"), DPIMessageBoxButtons.OK, MessageBoxImage.Error);
+        }
+
         public override bool CheckDeviceValidity()
         {
             Log.Debug("Enter MeterVerificationApplication.CheckDeviceValidity");
@@ -324,7 +341,7 @@ namespace MeterVerification
                 //  Check for device connection
                 if (deviceVendorTypeCode == 0)
                 {
-                    DPIMessageBox.Show(_ResourceProvider.GetString("Failed_To_Connect"), _ResourceProvider.GetString("MVSnapOnVersion"), SOLRELIO.Common.DPIMessageBoxButtons.OK, MessageBoxImage.Error);
+                    ShowError("Failed_To_Connect");
                     Log.Error("Failed to connect to the device!");
                     return false;
                 }
@@ -358,7 +375,7 @@ namespace MeterVerification
                 object firmwareRevision = validityResultCollection["TransmitterSoftwareRevision"].Value;
                 if (firmwareRevision != null)
                 {
-                    Convert.ToInt16(firmwareRevision);
+                    Log.Debug("CheckDeviceValidity: TransmitterSoftwareRevision = " + Convert.ToInt16(firmwareRevision));
                 }
 
                 // These device types, plus 8011, carry a permanent and a temporary license word.
@@ -413,7 +430,7 @@ namespace MeterVerification
                 //For 3051S and 3051SFx devices, skip validation since all devices will have MC Enabled
                 if ((!_Device.IsFeatureEnabled("IsMCSupported")) && (!IsMeterVerificationEnabled(deviceValidityCode)))
                 {
-                    DPIMessageBox.Show(_ResourceProvider.GetString("MV_not_enabled"), _ResourceProvider.GetString("MVSnapOnVersion"), DPIMessageBoxButtons.OK, MessageBoxImage.Hand);
+                    ShowError("MV_not_enabled");
                     Log.Error("Meter Verification not enabled!");
                     return false;
                 }
@@ -435,7 +452,7 @@ namespace MeterVerification
                         if (productDeviceTypeCode != 52 &&
                             aedDeviceTypeCode != 50)
                         {
-                            DPIMessageBox.Show(_ResourceProvider.GetString("ecp_not_connected"), _ResourceProvider.GetString("MVSnapOnVersion"), DPIMessageBoxButtons.OK, MessageBoxImage.Hand);
+                            ShowError("ecp_not_connected");
                             Log.Error("ECP not connected!");
                             return false;
                         }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Forms;
 using System.Windows.Input;
 using DPI;
@@ -17,8 +16,6 @@ using DPI.Windows;
 using DalraLor;
 using Cursors = System.Windows.Input.Cursors;
 using Help = System.Windows.Forms.Help;
-using MessageBox = System.Windows.Forms.MessageBox;
-using UserControl = SOLRELIO.Controls.UserControl;
 
 namespace MeterVerification
 {
@@ -455,9 +452,9 @@ namespace MeterVerification
             IsMVInProgress = bValue;
         }
 
-        public void SetDataSavingState(bool bValue)
+        public void SetDataSavingState(bool isSaving)
         {
-            IsDataSavingInProgress = bValue;
+            IsDataSavingInProgress = isSaving;
         }
         public void SaveMVRunState(MVState mvstate)
         {
@@ -565,7 +562,7 @@ namespace MeterVerification
                 //To show unexported report message on click of window close button
                 if (IsMVCompleted())
                 {
-                    if (((Controller.Device as SnapOnDevice)).SMVLicenseType != SOLRELIO.DortaTro.AppConstants.SMVLicenseType.SMVException.ToString() && !Controller.Device.IsSMVReportExported && !IsDataSavingInProgress && !_isOfflineMV)
+                    if (((Controller.Device as SnapOnDevice)).SMVLicenseType != SOLRELIO.DortaTro.AppConstants.SMVLicenseType.NotApplicable.ToString() && !Controller.Device.IsSMVReportExported && !IsDataSavingInProgress && !_isOfflineMV)
                     {
 
                         _CloseResultMsg = Controller.ResourceProvider.GetString("MVCancelClickBeforeExport");
@@ -687,8 +684,57 @@ namespace MeterVerification
                     btnCancel.Visibility = Visibility.Visible;
                     btnHelp.Visibility = Visibility.Visible;
                     break;
+                // Back and forward (Next, Beginning: the page after a run that may be shown again).
+                case MethodPageButtonState.Back:
+                case MethodPageButtonState.Next:
+                case MethodPageButtonState.Beginning:
+                    SetButtons(true, true, true, true, false, false);
+                    break;
+                // Back and forward; Finish shown but not yet allowed.
+                case MethodPageButtonState.BackEnabledContinueDisabled:
+                    SetButtons(true, true, true, true, true, false);
+                    break;
+                // Back, or finish at once.
+                case MethodPageButtonState.NextFinish:
+                    SetButtons(true, true, true, true, true, true);
+                    break;
+                // Back only: the page must run first.
+                case MethodPageButtonState.End:
+                    SetButtons(true, true, true, false, false, false);
+                    break;
+                // Navigation blocked (no licence): Back and Next shown, both disabled.
+                case MethodPageButtonState.Disabled:
+                    SetButtons(true, false, true, false, false, false);
+                    break;
+                // Forward only.
+                case MethodPageButtonState.Cancel:
+                case MethodPageButtonState.Run:
+                    SetButtons(false, false, true, true, false, false);
+                    break;
+                // Only Cancel (and Help).
+                case MethodPageButtonState.Close:
+                case MethodPageButtonState.NoButtons:
+                    SetButtons(false, false, false, false, false, false);
+                    break;
             }
 
+        }
+
+        /// <summary>
+        /// Shows and enables Back, Next and Finish as given; Cancel and Help stay shown and
+        /// Cancel enabled.
+        /// </summary>
+        private void SetButtons(bool backVisible, bool backEnabled, bool nextVisible, bool nextEnabled, bool finishVisible, bool finishEnabled)
+        {
+            btnBack.Visibility = backVisible ? Visibility.Visible : Visibility.Hidden;
+            btnBack.IsEnabled = backEnabled;
+            btnNext.Visibility = nextVisible ? Visibility.Visible : Visibility.Hidden;
+            btnNext.IsEnabled = nextEnabled;
+            btnFinish.Visibility = finishVisible ? Visibility.Visible : Visibility.Hidden;
+            btnFinish.IsEnabled = finishEnabled;
+            btnCancel.Visibility = Visibility.Visible;
+            btnCancel.IsEnabled = true;
+            btnHelp.Visibility = Visibility.Visible;
         }
 
         public void BackButtonState(bool enable)

@@ -9,7 +9,8 @@ namespace MeterVerification
     public class PageNode : IDisposable
     {
         IMethodPage _Page = null;
-        UIElement _View = null;
+        // Kept as object so the class loads where WPF is missing.
+        object _View = null;
         MethodPageDefinition _Definition;
 
         public IMethodPage Page
@@ -20,7 +21,7 @@ namespace MeterVerification
 
         public UIElement View
         {
-            get { return this._View; }
+            get { return this._View as UIElement; }
             set { this._View = value; }
         }
 

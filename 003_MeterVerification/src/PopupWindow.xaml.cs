@@ -1,16 +1,13 @@
 using DPI;
 using SOLRELIO.Common;
 using SOLRELIO.Controls;
+using SOLRELIO.Data;
 using SOLRELIO.Network;
 using SOLRELIO.DortaTro;
 using SOLRELIO.UI;
-using MeterVerification.Source.Communication;
 using System;
-using System.Collections.Generic;
-using System.Text;
 using System.Windows;
 using System.Windows.Controls;
-using SOLRELIO.Client;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;

@@ -1,5 +1,4 @@
 using System;
-using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using DalraLor;
 using System.Collections.Generic;
@@ -7,7 +6,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Threading;
 using DPI;
-using SOLRELIO.Common;
 using SOLRELIO.Controls;
 using SOLRELIO.DortaTro;
 using SOLRELIO.UI;
@@ -64,7 +62,7 @@ namespace MeterVerification
                         activeWidget,
                         _Identity.DeviceID,
                         _Identity.SensorSerialNumber,
-                        App.MeterVerificationContext);
+                        MeterVerificationApplication.MeterVerificationContext);
 
                     mvGraph.Load();
                 }
@@ -127,7 +125,7 @@ namespace MeterVerification
         }
         private void SetLastMVResultStatus()
         {
-            MVReport report = App.MeterVerificationContext.GetLatestReport(_Identity.DeviceID,
+            MVReport report = MeterVerificationApplication.MeterVerificationContext.GetLatestReport(_Identity.DeviceID,
                 _Identity.SensorSerialNumber,
                 _Identity.DeviceTypeCode);
 
@@ -135,7 +133,7 @@ namespace MeterVerification
                 return;
 
             // Takes the stored AbortCode of the latest report; zero means the run was not aborted.
-            short abort = Convert.ToInt16(App.MeterVerificationContext.GetMVData(report, "AbortCode").Value);
+            short abort = Convert.ToInt16(MeterVerificationApplication.MeterVerificationContext.GetMVData(report, "AbortCode").Value);
             bool? mvResult = report.Result;
 
             string resultTxt = "";
@@ -174,18 +172,18 @@ namespace MeterVerification
             StaticTextBlock SubHeadertTxt1 = (Controller.GetControl("SubHeadertTxt1") as StaticTextBlock);
             StaticTextBlock SubHeadertTxt2 = (Controller.GetControl("SubHeadertTxt2") as StaticTextBlock);
 
-            MVReport report = App.MeterVerificationContext.GetLatestReport(_Identity.DeviceID,
+            MVReport report = MeterVerificationApplication.MeterVerificationContext.GetLatestReport(_Identity.DeviceID,
                 _Identity.SensorSerialNumber,
                 _Identity.DeviceTypeCode);
 
             if (report == null)
                 return;
 
-            MVDeviceInfo mvReportDeviceInfo = App.MeterVerificationContext.GetDeviceInfo(report);
+            MVDeviceInfo mvReportDeviceInfo = MeterVerificationApplication.MeterVerificationContext.GetDeviceInfo(report);
             string sensmodel = mvReportDeviceInfo.SensorModel;
-            string sensserialno = App.MeterVerificationContext.Report.SensorSerialNumber.Trim();
+            string sensserialno = MeterVerificationApplication.MeterVerificationContext.Report != null ? MeterVerificationApplication.MeterVerificationContext.Report.SensorSerialNumber.Trim() : string.Empty;
 
-            List<MVData> reportDatalist = App.MeterVerificationContext.GetMVDataListForReport(report.ID);
+            List<MVData> reportDatalist = MeterVerificationApplication.MeterVerificationContext.GetMVDataListForReport(report.ID);
             MVData data = reportDatalist.Where(I => I.Name == "FCFVDatalog_SensorSerialNumber").FirstOrDefault();
             if (data != null)
                 sensserialno = data.Value.ToString();
@@ -213,7 +211,7 @@ namespace MeterVerification
                 subtleSensmodel = " " + Controller.ResourceProvider.GetString("SensorModel") + ": " + sensmodel.ToString().Trim();
             }
 
-            if (App.MeterVerificationContext.Report != null)
+            if (MeterVerificationApplication.MeterVerificationContext.Report != null)
             {
                 subheader = subheader + ", " + Controller.ResourceProvider.GetString("SensorSerialNum") + ": ";
                 if (!string.IsNullOrEmpty(sensserialno))
@@ -244,8 +242,8 @@ namespace MeterVerification
             bool reportavail = false;
             // The run count is read but not used in the decision below.
             short mvRuncount = Convert.ToInt16(Controller.GetValue(IsOnlineMV ? "FCFVDatalog_RunNumber" : "FCFValidationCounter"));
-            List<MVReport> reportCollection = App.MeterVerificationContext.GetReportCollection(_Identity.DeviceID, _Identity.SensorSerialNumber, _Identity.DeviceTypeCode, _numberOfReportsToFetch);
-            List<MVData> mvdataAbortCollection = App.MeterVerificationContext.GetMVDataListForName("AbortCode");
+            List<MVReport> reportCollection = MeterVerificationApplication.MeterVerificationContext.GetReportCollection(_Identity.DeviceID, _Identity.SensorSerialNumber, _Identity.DeviceTypeCode, _numberOfReportsToFetch);
+            List<MVData> mvdataAbortCollection = MeterVerificationApplication.MeterVerificationContext.GetMVDataListForName("AbortCode");
             foreach (var mvReport in reportCollection)
             {
                 if (mvReport.SourceType != 0)

@@ -1,11 +1,7 @@
 using System;
-using System.Windows.Controls;
 using DalraLor;
-using System.Windows;
 using DPI;
-using SOLRELIO.Common;
 using SOLRELIO.Controls;
-using SOLRELIO.DortaTro;
 using SOLRELIO.UI;
 
 namespace MeterVerification

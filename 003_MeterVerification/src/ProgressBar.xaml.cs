@@ -1,7 +1,5 @@
-using DPI;
 using SOLRELIO.Common;
 using SOLRELIO.Controls;
-using System.Windows;
 
 namespace MeterVerification
 {

@@ -1,14 +1,11 @@
 using System;
 using System.ComponentModel;
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using SOLRELIO.Common;
-using SOLRELIO.Configuration;
 using SOLRELIO.Controls;
-using SOLRELIO.Core;
 using SOLRELIO.Data;
 using DPI.Localization;
 using SOLRELIO.UI;

@@ -1,18 +1,13 @@
 using System;
 using System.Threading.Tasks;
-using System.Windows;
 using System.Windows.Controls;
 using System.IO;
 using System.Globalization;
 using DalraLor;
-using System.Drawing.Printing;
 using DPI;
-using DPI.Localization;
-using DPI.TaskManagement;
 using SOLRELIO.UI;
 using SOLRELIO.Controls;
 using SOLRELIO.DortaTro;
-using SOLRELIO.Common;
 
 namespace MeterVerification
 {

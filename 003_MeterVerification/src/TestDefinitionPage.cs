@@ -1,11 +1,9 @@
 using System;
-using System.Windows;
 
 using SOLRELIO.UI;
 using SOLRELIO.Data;
 using SOLRELIO.Controls;
 using SOLRELIO.DortaTro;
-using SOLRELIO.Common;
 
 using NLog;
 
@@ -73,7 +71,7 @@ namespace MeterVerification
             AMSDeviceIdentity mvDeviceIdentity = Controller.Device.Identity as AMSDeviceIdentity;
             if (null != mvDeviceIdentity)
             {
-                DalraLor.MVReport mvo = App.MeterVerificationContext.GetCustomerInfoReport(mvDeviceIdentity.DeviceID, mvDeviceIdentity.SensorSerialNumber, mvDeviceIdentity.DeviceTypeCode);
+                DalraLor.MVReport mvo = MeterVerificationApplication.MeterVerificationContext.GetCustomerInfoReport(mvDeviceIdentity.DeviceID, mvDeviceIdentity.SensorSerialNumber, mvDeviceIdentity.DeviceTypeCode);
                 // With no earlier customer report, the fields keep whatever they hold; nothing is
                 // cleared.
                 if (null == mvo)
@@ -83,7 +81,7 @@ namespace MeterVerification
                 if (mvo.SourceType == (int)ReportSourceType.HMIProcess)
                 {
                    
-                    DalraLor.MVTestInfo mvti = App.MeterVerificationContext.GetTestInfo(mvo);
+                    DalraLor.MVTestInfo mvti = MeterVerificationApplication.MeterVerificationContext.GetTestInfo(mvo);
                     if (null == mvti)
                         return;
 
@@ -138,7 +136,7 @@ namespace MeterVerification
             if (Controller.Device.IsFeatureEnabled("IsOnlineMV"))
             {
                 // Online verification with no licence blocks navigation completely.
-                if (SMVLicenseType == AppConstants.SMVLicenseType.SMVNone.ToString())
+                if (SMVLicenseType == AppConstants.SMVLicenseType.Basic.ToString())
                 {
                     Wizard.SetButtonState(MethodPageButtonState.Disabled);
                 }
@@ -217,7 +215,7 @@ namespace MeterVerification
         public override void OnBack()
         {
             Wizard.SetButtonState(MethodPageButtonState.Cancel);
-            DalraLor.MVHistoryDataLog _mvHistoryLog = new DalraLor.MVHistoryDataLog(App.MeterVerificationContext, Controller.Device, false);
+            DalraLor.MVHistoryDataLog _mvHistoryLog = new DalraLor.MVHistoryDataLog(MeterVerificationApplication.MeterVerificationContext, Controller.Device, false);
             // A maximum run number of 0 means this device has no online run, so there is no
             // previous zero or result to show.
             if (_mvHistoryLog.OnlineMaxRunNumber != 0)
@@ -226,15 +224,15 @@ namespace MeterVerification
                 AMSDeviceIdentity mvDeviceIdentity = Controller.Device.Identity as AMSDeviceIdentity;
 
                 // mvDeviceIdentity is used without a null check here, unlike in UpdateScreen.
-                DalraLor.MVReport mvReport = App.MeterVerificationContext.GetReport(mvDeviceIdentity.DeviceID, mvDeviceIdentity.SensorSerialNumber, _mvHistoryLog.OnlineMaxRunNumber, Controller.Device.Identity.DeviceTypeCode);
+                DalraLor.MVReport mvReport = MeterVerificationApplication.MeterVerificationContext.GetReport(mvDeviceIdentity.DeviceID, mvDeviceIdentity.SensorSerialNumber, _mvHistoryLog.OnlineMaxRunNumber, Controller.Device.Identity.DeviceTypeCode);
 
                 SetPreviousZeroVal(mvReport);
 
                 // The results button is only enabled when a previous run exists and a licence
-                // other than SMVNone is set.
+                // other than Basic (no SMV licence) is set.
                 if (SMVLicenseType != null)
                 {
-                    if(SMVLicenseType != AppConstants.SMVLicenseType.SMVNone.ToString())
+                    if(SMVLicenseType != AppConstants.SMVLicenseType.Basic.ToString())
                     (Controller.GetControl("ViewPreviousButtonResults") as ButtonControl).Enabled = true;
                 }
             }
@@ -246,7 +244,7 @@ namespace MeterVerification
             // the zero-flow offset.
             if (mvReport.SourceType != (int)(ReportSourceType.WavPacket))
             {
-                DalraLor.MVData mvd = App.MeterVerificationContext.GetMVData(mvReport, "FlowSignalOffsetAtZeroFlow");
+                DalraLor.MVData mvd = MeterVerificationApplication.MeterVerificationContext.GetMVData(mvReport, "FlowSignalOffsetAtZeroFlow");
                 if (mvd != null)
                 {
                     // The control stays hidden unless a non-empty offset is stored, so a blank

@@ -2,10 +2,8 @@ using System.Windows.Input;
 using DalraLor;
 using System;
 using DPI;
-using SOLRELIO.Common;
 using SOLRELIO.Controls;
 using DPI.Localization;
-using DPI.TaskManagement;
 using SOLRELIO.UI;
 
 

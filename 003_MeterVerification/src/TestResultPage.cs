@@ -1,13 +1,10 @@
 using System;
-using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using DalraLor;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using System.Windows.Threading;
 using DPI;
-using SOLRELIO.Common;
 using SOLRELIO.Controls;
 using SOLRELIO.DortaTro;
 using SOLRELIO.UI;
@@ -169,7 +166,7 @@ namespace MeterVerification
             StaticTextBlock SubHeadertTxt1 = (Controller.GetControl("SubHeadertTxt1") as StaticTextBlock);
             StaticTextBlock SubHeadertTxt2 = (Controller.GetControl("SubHeadertTxt2") as StaticTextBlock);
 
-            MVReport report = App.MeterVerificationContext.GetLatestReport(_Identity.DeviceID,
+            MVReport report = MeterVerificationApplication.MeterVerificationContext.GetLatestReport(_Identity.DeviceID,
                                                                           _Identity.SensorSerialNumber,
                                                                           _Identity.DeviceTypeCode);
 
@@ -177,13 +174,13 @@ namespace MeterVerification
             if (report == null)
                 return;
 
-            MVDeviceInfo mvReportDeviceInfo = App.MeterVerificationContext.GetDeviceInfo(report);
+            MVDeviceInfo mvReportDeviceInfo = MeterVerificationApplication.MeterVerificationContext.GetDeviceInfo(report);
             string sensmodel = mvReportDeviceInfo.SensorModel;
             // Fallback serial from the current context report; a value in the report's data list
             // replaces it.
-            string sensserialno = App.MeterVerificationContext.Report.SensorSerialNumber.Trim();
+            string sensserialno = MeterVerificationApplication.MeterVerificationContext.Report != null ? MeterVerificationApplication.MeterVerificationContext.Report.SensorSerialNumber.Trim() : string.Empty;
 
-            List<MVData> reportDatalist = App.MeterVerificationContext.GetMVDataListForReport(report.ID);
+            List<MVData> reportDatalist = MeterVerificationApplication.MeterVerificationContext.GetMVDataListForReport(report.ID);
             MVData data = reportDatalist.Where(I => I.Name == "FCFVDatalog_SensorSerialNumber").FirstOrDefault();
             if (data != null)
                 sensserialno = data.Value.ToString();
@@ -214,7 +211,7 @@ namespace MeterVerification
             }
 
             // Sensor serial and the labels are set only when the context holds a current report.
-            if (App.MeterVerificationContext.Report != null)
+            if (MeterVerificationApplication.MeterVerificationContext.Report != null)
             {
                 subheader = subheader + ", " + Controller.ResourceProvider.GetString("SensorSerialNum") + ": ";//"Sensor Serial No: ";
                 if (!string.IsNullOrEmpty(sensserialno))

@@ -1,6 +1,5 @@
 using DPI.DeviceUI;
 using SOLRELIO.UI;
-using System.Windows;
 using DPI.Windows;
 using SOLRELIO.Common;
 
@@ -22,7 +21,8 @@ namespace MeterVerification
         public bool Execute()
         {
 
-            PopupWindow popUp = new PopupWindow(_DeviceWidget.Device);
+            // The popup's widgets are created in the container of this wizard.
+            PopupWindow popUp = new PopupWindow(_DeviceWidget.Device) { _Container = (_DeviceWidget.Widget as IControl)?.Container };
             // Deactivating first keeps this widget idle until LaunchMethodWidget returns, and it
             // is reactivated afterwards.
             _DeviceWidget.Widget.DeactivateWidget();

@@ -52,10 +52,6 @@ namespace SOLRELIO.DortaTro.Service
                 DPI.Log.Debug("ConvertOldXmlFiles : Scheduler Service is null");
                 return;
             }
-            // Must be filled before GetMVTaskDefintion runs, which queries this list without a
-            // null check.
-            _AMSDeviceInfoList = _SchedulerService.GetAvailableDeviceList();
-
             XmlDocument xmlDoc = new XmlDocument();
 
             //Load Task Definition schedule device/group
@@ -64,6 +60,9 @@ namespace SOLRELIO.DortaTro.Service
                 if (File.Exists(Global.GetCommonAppDataPath("ScheduleDeviceTaskInformation.xml")))
                 {
                     DPI.Log.Debug("ScheduleDeviceTaskInformation.xml exists");
+                    // Must be filled before GetMVTaskDefintion runs, which queries this list without a
+                    // null check; only migrated tasks need it.
+                    _AMSDeviceInfoList = _SchedulerService.GetAvailableDeviceList();
                     xmlDoc.Load(Global.GetCommonAppDataPath("ScheduleDeviceTaskInformation.xml"));
 
                     XmlNode groupNodes = xmlDoc.SelectSingleNode("/ScheduledInformation/Groups");

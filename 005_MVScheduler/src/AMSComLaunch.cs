@@ -1,15 +1,8 @@
 using System;
 using System.ComponentModel;
-using System.Linq;
 using System.Runtime.InteropServices;
 using DPI;
-using SOLRELIO.Common;
-using SOLRELIO.DortaTro.WPFCore;
-using UTT.DPI.SnapOn.Scheduler;
-using MVSnapOn.Database;
-using MVSnapOn.Database.Tables;
 using System.Windows;
-using UTT.DPI.SnapOn.ComPlugin;
 using System.Windows.Threading;
 using SingleInstanceDemoApp.ConsoleApp;
 using Microsoft.Practices.Unity;
@@ -83,8 +76,9 @@ namespace MVScheduler
         }
 
         /// <summary>
-        /// Only records the request and its data in the static fields. Nothing is opened or
-        /// scheduled here.
+        /// Records the request and its data in the static fields, then opens the Add Task window on
+        /// the scheduler's UI thread (the COM call arrives on another thread). Before the
+        /// application has set the dispatcher the request stays recorded in LaunchAddTask.
         /// </summary>
         public void AddTasktoSchedule(string AMSDataUserName, string AMSData)
         {
@@ -93,7 +87,34 @@ namespace MVScheduler
             LaunchAddTask = true;
             AMSUserName = AMSDataUserName;
             AmsData = AMSData;
+            Log.Debug(string.Format("AMSComLaunch:AddTasktoSchedule AMS data = {0}", AmsData));
+            if (dispatcher != null)
+            {
+                dispatcher.BeginInvoke(new Action(ShowAddTask));
+            }
             Log.Debug("Exit AMSComLaunch:AddTasktoSchedule");
+        }
+
+        /// <summary>
+        /// Runs on the UI thread: hands the AMS user to the service and shows the Add Task window
+        /// owned by the scheduler's main window.
+        /// </summary>
+        private static void ShowAddTask()
+        {
+            if (!LaunchAddTask)
+                return;
+            LaunchAddTask = false;
+            try
+            {
+                Global.SetAMSUserName(AMSUserName);
+                AddTask addFrm = new AddTask();
+                addFrm.Owner = MeterVerificationSchedulerWindowOwner.WindowOwner;
+                addFrm.ShowDialog();
+            }
+            catch (Exception ex)
+            {
+                Log.Error("Exception Captured in AMSComLaunch:ShowAddTask ", ex);
+            }
         }
 
         /// <summary>

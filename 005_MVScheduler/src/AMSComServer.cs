@@ -1,5 +1,5 @@
 using System;
-using SOLRELIO.DortaTro.WPFCore;
+using SOLRELIO.DortaTro.WPFCore.COMWrapper;
 
 namespace MVScheduler
 {

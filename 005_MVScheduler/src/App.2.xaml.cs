@@ -1,15 +1,11 @@
 using System;
-using System.Configuration;
-using System.Linq;
 using System.Windows;
 using Microsoft.Practices.Unity;
 using NLog;
 using NLog.Config;
-using NLog.Layouts;
 using NLog.Targets;
 using NLog.Targets.Wrappers;
-using DalraLor;
-using ComLineLauncher;
+using SingleInstanceDemoApp.ConsoleApp;
 
 namespace MVScheduler
 {

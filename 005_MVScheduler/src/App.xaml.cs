@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Linq;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Ipc;
@@ -8,7 +7,8 @@ using System.Runtime.Serialization.Formatters;
 using System.Security.Principal;
 using System.Threading;
 using Velledex.AMS.Public.AmsAtTlb.Interop;
-using System.Windows;
+using SingleInstanceDemoApp.ConsoleApp;
+using SOLRELIO.DortaTro.WPFCore.COMWrapper;
 
 namespace MVScheduler
 {
@@ -209,12 +209,12 @@ namespace MVScheduler
                 // 0x1388 is 5000, the success value in both status enums.
                 short Response = 0x1388;
                 short SUCCESS = 0x1388;
-                Guid CatClsid;
+                Guid CatClsid = Guid.Empty;
 
                 string AmsIdentity = "";
                 // ProgID lookup fails on machines where the audit COM server is not registered;
                 // the exception is caught below and only logged at debug level.
-                int retval = COMNative.CLSIDFromProgID("AmsAtInter.EvtWriteIter", out CatClsid);
+                int retval = COMNative.CLSIDFromProgID("AmsAtInter.EvtWriteIter", ref CatClsid);
                 if (retval != 0)
                     throw new ApplicationException("CLSIDFromProgID failed w/err 0x" + retval.ToString("X"));
 
@@ -267,7 +267,7 @@ namespace MVScheduler
                     DPI.Log.Error(string.Format("AuditTrail EventCat failed with error code = {0}", Response));
                 }
 
-                retval = COMNative.CLSIDFromProgID("AmsAtInter.EvtWriteBrokerProxy", out CatClsid);
+                retval = COMNative.CLSIDFromProgID("AmsAtInter.EvtWriteBrokerProxy", ref CatClsid);
                 if (retval != 0)
                     throw new ApplicationException("CLSIDFromProgID failed w/err 0x" + retval.ToString("X"));
 

@@ -1,18 +1,12 @@
-using Microsoft.Practices.Composite.Logging;
 using Microsoft.Practices.Composite.Modularity;
 using Microsoft.Practices.Composite.UnityExtensions;
-using Microsoft.Practices.Unity;
 using System;
 //
 // This is the Prism.Bootstrapper class.  This class is the initialized object that sets up the PrismApplication (Microsoft.Practices.Composite.UnityExtensions).
 // The PrismApplication in turn will start up and initialize EventAggregator, ModuleManager.
 //
 using System.Windows;
-using DPI;
 using SOLRELIO.UI;
-using SOLRELIO.DortaTro.WPFCore;
-using MVSnapOn.Database.Tables;
-using MVScheduler.Views;
 using SOLRELIO.Common;
 using System.Linq;
 using NLog;

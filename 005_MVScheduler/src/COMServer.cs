@@ -1,27 +1,9 @@
 using System;
-using System.Runtime.InteropServices;
-using System.Security.Permissions;
 using System.Threading;
-using System.Windows.Forms;
-using Microsoft.Win32;
+using SOLRELIO.DortaTro.WPFCore.COMWrapper;
 
 namespace MVScheduler
 {
-    /// <summary>
-    /// Sequential layout matches the native POINT structure used inside MSG.
-    /// </summary>
-    [StructLayout(LayoutKind.Sequential)]
-    public struct POINT
-    {
-        public int X;
-        public int Y;
-        public POINT(int x, int y)
-        {
-            this.X = x;
-            this.Y = y;
-        }
-    }
-
     public class COMServer
     {
         protected object _SyncRoot = new object();
@@ -110,13 +92,13 @@ namespace MVScheduler
             int ret = Interlocked.Decrement(ref _LockCount);
             // When the count drops to zero, the message loop thread is told to quit.
             if (0 == ret)
-                NativeMethod.PostThreadMessage(_MainThreadID, (uint)WM.QUIT, UIntPtr.Zero, IntPtr.Zero);
+                NativeMethod.PostThreadMessage(_MainThreadID, WindowMessages.WM_QUIT, UIntPtr.Zero, IntPtr.Zero);
             return ret;
         }
 
         public void Exit()
         {
-            NativeMethod.PostThreadMessage(_MainThreadID, (uint)WM.QUIT, UIntPtr.Zero, IntPtr.Zero);
+            NativeMethod.PostThreadMessage(_MainThreadID, WindowMessages.WM_QUIT, UIntPtr.Zero, IntPtr.Zero);
         }
 
         public int GetLockCount()

@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
-using System.Windows.Forms;
+using SOLRELIO.DortaTro.WPFCore.COMWrapper;
 
 namespace MVScheduler
 {

@@ -1,12 +1,10 @@
 using SOLRELIO.Common;
 using SOLRELIO.DortaTro.WPFCore;
 using DPI.Windows;
-using Microsoft.Practices.Unity;
 using DalraLor;
 using System;
 using System.Windows;
 using System.Windows.Input;
-using System.Windows.Interop;
 using System.Windows.Media.Imaging;
 using SnapOnApp = SOLRELIO.DortaTro.SnapOnApplication;
 

@@ -1,10 +1,7 @@
-using SOLRELIO.Common;
 using SOLRELIO.DortaTro.WPFCore;
-using Microsoft.Practices.Unity;
 using System;
 using System.Windows;
 using System.Windows.Input;
-using System.Windows.Interop;
 using System.Windows.Media.Imaging;
 
 namespace MVScheduler

@@ -1,25 +1,12 @@
 using SOLRELIO.DortaTro.WPFCore;
 using System;
 using System.Collections.Generic;
-using System.Linq;
-using System.Text;
 using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Documents;
 using System.Windows.Input;
-using System.Windows.Media.Imaging;
 using System.Net;
 using DPI.Windows;
 using SOLRELIO.Common;
-using DPI;
-using UTT.DPI;
 using System.Net.Mail;
-using System.Text.RegularExpressions;
-using System.Resources;
-using System.Windows.Forms;
-using SOLRELIO.DortaTro.SnapOnSO;
-using SnapOn.OASIS.Common;
-using DalraLor;
 namespace MVScheduler
 {
     /// <summary>

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text;
 using SOLRELIO.DortaTro.WPFCore;
+using SOLRELIO.DortaTro;
 using SOLRELIO.Common;
 
 
@@ -10,16 +10,11 @@ using System.IO;
 using DPI.Localization;
 using DPI;
 using SOLRELIO.Core;
-using System.Reflection;
 using KellermanSoftware.CompareNetObjects;
 using DalraLor;
 using SOLRELIO.Configuration;
 using DPI.Util;
-using System.Security.Cryptography;
-using System.Windows;
-using System.IO.Ports;
 using System.Threading;
-using UTT.DPI;
 
 
 namespace MVScheduler
@@ -27,7 +22,7 @@ namespace MVScheduler
     public static class Global
     {
         #region Fields
-        public static MainWindow _MainWindow;
+        public static ISchedulerMainWindow _MainWindow;
         static SnapOnTaskDefinitionList _SnapOnTaskDefinitionList = null;
 
         static FDADeviceConfiguration _FDADeviceConfiguration = null;
@@ -101,13 +96,9 @@ namespace MVScheduler
             {
                 if (_ResourceProvider == null)
                 {
-                    // CodeBase is a URI, so the "file:" prefix is stripped to get a plain folder
-                    // path for the package.
-                    string assemblyPath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
-                    if (assemblyPath.Contains("file:\\"))
-                    {
-                        assemblyPath = assemblyPath.Replace("file:\\", "");
-                    }
+                    // CodeBase is a URI, so its local path gives the plain folder path for the
+                    // package.
+                    string assemblyPath = Path.GetDirectoryName(new Uri(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
                     DPIPackage package = new DPIPackage(assemblyPath);
                     _ResourceProvider = new DPI.Localization.ResourceProvider() { Package = package };
                     IniFile ini = new IniFile(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData) + @"\GALRAVIO\AMS Snap-On\Meter Verification\Settings.ini");
@@ -232,7 +223,10 @@ namespace MVScheduler
 
         #endregion Public Methods CR 13624
 
-        public static void UpdateOrCreateTask(SnapOnTaskDefinition taskDef)
+        /// <summary>
+        /// True when the service accepted the task (added or updated).
+        /// </summary>
+        public static bool UpdateOrCreateTask(SnapOnTaskDefinition taskDef)
         {
             
             bool bTaskChanged = false;
@@ -274,7 +268,7 @@ namespace MVScheduler
             {
                 Log.Error("Exception occurred in Global.RemoveTask", ex);
             }
-
+            return bTaskChanged;
         }
 
         /// <summary>
@@ -289,20 +283,8 @@ namespace MVScheduler
             // is being walked. Enumerating the live list while removing from it would throw.
             foreach (var serverItem in TaskDefinitionList.ToList())
             {
-                if (serverItem is MeterVerificationTaskDefinition)
-                {
-                    //Check if the task is present in the updated list 
-                    var task = taskDefList.Where(i => i.ID == serverItem.ID).FirstOrDefault();
-                    if (task == null)
-                    {
-                        TaskDefinitionList.Remove(serverItem);
-                        // The local removal happens before the service call. If that call throws,
-                        // the local list has already lost the entry.
-                        WCFConnection._ChannelProxy.RemoveTask(serverItem.ID);
-                    }                          
-                }
-
-                else if (serverItem is MeterVerificationGroupTaskDefinition)
+                // A group definition derives from the device definition, so it is tested first.
+                if (serverItem is MeterVerificationGroupTaskDefinition)
                 {
                     MeterVerificationGroupTaskDefinition mvGrpTasksDefintion = serverItem as MeterVerificationGroupTaskDefinition;
                     var grp = taskDefList.Where(i => i.ID == mvGrpTasksDefintion.ID).FirstOrDefault();
@@ -339,6 +321,19 @@ namespace MVScheduler
                             mvGrpTasksDefintion.DeviceList.Remove(mv);
                         }
                     }
+                }
+
+                else if (serverItem is MeterVerificationTaskDefinition)
+                {
+                    //Check if the task is present in the updated list 
+                    var task = taskDefList.Where(i => i.ID == serverItem.ID).FirstOrDefault();
+                    if (task == null)
+                    {
+                        TaskDefinitionList.Remove(serverItem);
+                        // The local removal happens before the service call. If that call throws,
+                        // the local list has already lost the entry.
+                        WCFConnection._ChannelProxy.RemoveTask(serverItem.ID);
+                    }                          
                 }
             }
             foreach (var taskDef in taskDefList)
@@ -897,7 +892,7 @@ namespace MVScheduler
         #region Private Methods"
 
         /// <summary>
-        /// Handles one client per connection. It reads at most 500 bytes, raises PipeMessage, then
+        /// Handles one client per connection. It reads the whole message, raises PipeMessage, then
         /// closes the pipe and opens a fresh one under the same name so the next sender can
         /// connect.
         /// </summary>
@@ -909,12 +904,15 @@ namespace MVScheduler
 
                 Pipereader.EndWaitForConnection(iar);//end waiting for connection
                 byte[] buffer = new byte[500];//decalare byte buffer
-                // Only a single Read is made. A message longer than 500 bytes, or one delivered in
-                // several chunks, arrives truncated.
-                Pipereader.Read(buffer, 0, 500);//read pipe
-                // The whole buffer is decoded, so a short message comes through followed by NUL
-                // characters up to 500 bytes. Subscribers must trim them.
-                string text = System.Text.Encoding.UTF8.GetString(buffer, 0, buffer.Length);//convert received message from byte to string
+                // The sender writes its message and closes its end, so the pipe is read in chunks
+                // until Read returns 0; only the bytes received are decoded.
+                MemoryStream received = new MemoryStream();
+                int count;
+                while ((count = Pipereader.Read(buffer, 0, buffer.Length)) > 0)//read pipe
+                {
+                    received.Write(buffer, 0, count);
+                }
+                string text = System.Text.Encoding.UTF8.GetString(received.ToArray());//convert received message from byte to string
                 // If no one has subscribed, this throws, and the empty catch then skips creating
                 // the next pipe. Listening stops from that point on.
                 PipeMessage(text);//send message to subscribers

@@ -1,4 +1,3 @@
-using SOLRELIO.DortaTro.WPFCore;
 using System;
 
 namespace MVScheduler

@@ -2,22 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
-using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
-using System.Text;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media.Imaging;
-using System.Windows.Shapes;
 using System.Windows.Threading;
-using System.Xml.Serialization;
 using DPI;
 using SOLRELIO.Common;
 using SOLRELIO.DortaTro;
@@ -31,7 +26,7 @@ namespace MVScheduler
     /// <summary>
     /// Interaction logic for MainWindow.xaml
     /// </summary>
-    public partial class MainWindow : Window
+    public partial class MainWindow : Window, ISchedulerMainWindow
     {
         #region Constructors
 
@@ -193,7 +188,7 @@ namespace MVScheduler
 
                 ofd.DefaultExt = "html";
 
-                if (Convert.ToBoolean(ofd.ShowDialog()))
+                if (ofd.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
                     Process.Start(ofd.FileName);
                 }
@@ -314,7 +309,7 @@ namespace MVScheduler
 
             if (currentTask != null && currentTask.TaskInProgress)
             {
-                DPIMessageBox.Show(Global.GetString("SchedulePropertiesEditWarning"), Global.GetString(_MSGBoxTitle),
+                DPIMessageBox.Show(Global.GetString("SchedulePropertiesEditWarning"), _MSGBoxTitle,
                   DPIMessageBoxButtons.OK, System.Windows.MessageBoxImage.Asterisk);
                 return;
             }
@@ -406,7 +401,7 @@ namespace MVScheduler
                 dlg.Filter = "Csv file (*.csv)|*.csv";
                 dlg.AddExtension = true;
                 dlg.RestoreDirectory = true;
-                dlg.Title = Global.GetString(Global.GetString("SaveAs"));
+                dlg.Title = Global.GetString("SaveAs");
                 dlg.FileName = defaultFileName;
 
                 //For prevent folder lock
@@ -554,7 +549,7 @@ namespace MVScheduler
                     // messages are collected.
                     if (saveReport.IsSaveReportToFolder())
                     {
-                        saveReport.TestingStatus = Global.WCFConnection._ChannelProxy.TestSaveReportToFolder(saveReport.SaveReportToFolderPath(), (int)TestSaveReportOperationsEnum.SaveReportToFolder, out exceptionMsg);
+                        saveReport.TestingStatus = Global.WCFConnection._ChannelProxy.TestSaveReportToFolder(saveReport.SaveReportToFolderPath(), (int)AppConstants.SourceType.Local, out exceptionMsg);
                         if (exceptionMsg != String.Empty)
                         {
                             saveReport.ExceptionMessage.Add(exceptionMsg);
@@ -576,7 +571,7 @@ namespace MVScheduler
                         }
                         else
                         {
-                            saveReport.TestingStatus = Global.WCFConnection._ChannelProxy.TestSaveReportToFolder(saveReport.SaveReportToNetworkPath(), (int)TestSaveReportOperationsEnum.SaveReportToNetwork, out exceptionMsg);
+                            saveReport.TestingStatus = Global.WCFConnection._ChannelProxy.TestSaveReportToFolder(saveReport.SaveReportToNetworkPath(), (int)AppConstants.SourceType.Network, out exceptionMsg);
                             if (exceptionMsg != String.Empty)
                             {
                                 saveReport.ExceptionMessage.Add(exceptionMsg);
@@ -590,7 +585,7 @@ namespace MVScheduler
                         // The keys FilePath, Host, Port, UserName and Password must all be present
                         // in the FTP settings; if one is missing, the exception path is taken.
                         saveReport.TestingStatus = Global.WCFConnection._ChannelProxy.TestSaveReportinFTP(dict["FilePath"], dict["Host"], dict["Port"], dict["UserName"],
-                                                                                                    dict["Password"],(int)TestSaveReportOperationsEnum.SaveReportOnFTP, out exceptionMsg);
+                                                                                                    dict["Password"],(int)AppConstants.SourceType.FTP, out exceptionMsg);
                         if (exceptionMsg != String.Empty)
                         {
                             saveReport.ExceptionMessage.Add(exceptionMsg);

@@ -35,47 +35,48 @@ namespace MVScheduler
 
         /// <summary>
         /// The tab and scheduler visibility properties all start Collapsed, so nothing shows until
-        /// something sets them.
+        /// something sets them. The values are held as int (a Visibility field would stop this class
+        /// from loading where WPF is absent, Mono).
         /// </summary>
-        private Visibility _IsCurrentTab = Visibility.Collapsed;
+        private int _IsCurrentTab = (int)Visibility.Collapsed;
         public Visibility IsCurrentTab
         {
-            get { return _IsCurrentTab; }
+            get { return (Visibility)_IsCurrentTab; }
             set
             {
-                _IsCurrentTab = value;
+                _IsCurrentTab = (int)value;
                 NotifiyPropertyChanged("IsCurrentTab");
             }
         }
 
-        private Visibility _IsHistoryTab = Visibility.Collapsed;
+        private int _IsHistoryTab = (int)Visibility.Collapsed;
         public Visibility IsHistoryTab
         {
-            get { return _IsHistoryTab; }
+            get { return (Visibility)_IsHistoryTab; }
             set
             {
-                _IsHistoryTab = value;
+                _IsHistoryTab = (int)value;
                 NotifiyPropertyChanged("IsHistoryTab");
             }
         }
-        private Visibility _IsSchedulerHistoryTab = Visibility.Collapsed;
+        private int _IsSchedulerHistoryTab = (int)Visibility.Collapsed;
         public Visibility IsSchedulerHistoryTab
         {
-            get { return _IsSchedulerHistoryTab; }
+            get { return (Visibility)_IsSchedulerHistoryTab; }
             set
             {
-                _IsSchedulerHistoryTab = value;
+                _IsSchedulerHistoryTab = (int)value;
                 NotifiyPropertyChanged("IsSchedulerHistoryTab");
             }
         }
 
-        private Visibility _EnableScheduler = Visibility.Collapsed;
+        private int _EnableScheduler = (int)Visibility.Collapsed;
         public Visibility EnableScheduler
         {
-            get { return _EnableScheduler; }
+            get { return (Visibility)_EnableScheduler; }
             set
             {
-                _EnableScheduler = value;
+                _EnableScheduler = (int)value;
                 NotifiyPropertyChanged("EnableScheduler");
             }
         }
@@ -199,7 +200,7 @@ namespace MVScheduler
                     int index = -1;
                     // The match uses both the tag and the group name, so one device in several
                     // groups gets one row per group.
-                    CurrentTask existingTask = CurrentTasksList.Where(I => I.AMSTag == mvTaskDef.AMSDeviceInfo.AMSTag && I.Group == mvGrpTasksDefintion.Name).FirstOrDefault();
+                    CurrentTask existingTask = CurrentTasksList.Where(I => I.AMSTag == mvTaskDef.Name && I.Group == mvGrpTasksDefintion.Name).FirstOrDefault();
                     if (existingTask != null)
                     {
                         // The row is removed and then put back at the same index. This raises
@@ -253,7 +254,7 @@ namespace MVScheduler
             {
                 // Standalone rows are matched by tag alone. The first row with that tag is taken,
                 // whatever its group.
-                CurrentTask existingTask = CurrentTasksList.Where(I => I.AMSTag == mvTaskDef.AMSDeviceInfo.AMSTag).FirstOrDefault();
+                CurrentTask existingTask = CurrentTasksList.Where(I => I.AMSTag == mvTaskDef.Name).FirstOrDefault();
                 if (existingTask != null)
                 {
                     int index = CurrentTasksList.IndexOf(existingTask);

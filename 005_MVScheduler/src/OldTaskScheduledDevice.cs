@@ -1,4 +1,3 @@
-using SOLRELIO.DortaTro.WPFCore;
 
 namespace MVScheduler
 {

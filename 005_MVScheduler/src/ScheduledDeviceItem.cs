@@ -2,7 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using SOLRELIO.DortaTro.WPFCore;
-using System.Windows;
 
 namespace MVScheduler
 {

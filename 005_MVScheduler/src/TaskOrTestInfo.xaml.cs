@@ -5,9 +5,7 @@ using System.Windows.Media.Imaging;
 using SOLRELIO.Common;
 using SOLRELIO.DortaTro;
 using SOLRELIO.DortaTro.WPFCore;
-using SOLRELIO.Windows;
-using Application = System.Windows.Application;
-using MessageBox = System.Windows.MessageBox;
+using DPI.Windows;
 
 namespace MVScheduler
 {
@@ -158,7 +156,7 @@ namespace MVScheduler
             // triggers the warning on every keystroke, e.g. a 50-character name.
             if ((tbTextBox.Text.Length) >= tbTextBox.MaxLength)
             {
-                SOLRELIOMessageBox.Show(string.Format(Global.GetString("CharacterLimitTxt"), tbTextBox.MaxLength), Global.GetString("MVSchedulerTitle"), SOLRELIOMessageBoxButtons.OK, MessageBoxImage.Warning);
+                DPIMessageBox.Show(string.Format(Global.GetString("CharacterLimitTxt"), tbTextBox.MaxLength), Global.GetString("MVSchedulerTitle"), DPIMessageBoxButtons.OK, MessageBoxImage.Warning);
                 return;
             }
         }

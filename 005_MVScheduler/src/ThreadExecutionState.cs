@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using System.Windows;
 using Microsoft.Win32;
 
 namespace MVScheduler

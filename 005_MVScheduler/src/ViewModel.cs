@@ -364,7 +364,7 @@ namespace MVScheduler
                 return isSuccess;
             }
 
-            Global.UpdateOrCreateTask(MVTask);
+            isSuccess = Global.UpdateOrCreateTask(MVTask);
 
             return isSuccess;
         }
@@ -770,7 +770,7 @@ namespace MVScheduler
                         // AMSDeviceInfo is excluded so that device details refreshed from the
                         // asset list are not reported as a change.
                         comparelogic.Config.MembersToIgnore = new List<string> { "AMSDeviceInfo" };
-                        if (!comparelogic.Compare(mvTask, task).AreEqual)
+                        if (!comparelogic.Compare(mvTask, task.MVTaskDefinition).AreEqual)
                         {
                             if (task.IsTaskEdited)
                                 IsTaskUpdated = true;
@@ -785,7 +785,7 @@ namespace MVScheduler
                     {
                         KellermanSoftware.CompareNetObjects.CompareLogic comparelogic = new KellermanSoftware.CompareNetObjects.CompareLogic();
                         comparelogic.Config.MembersToIgnore = new List<string> { "AMSDeviceInfo" };
-                        if (!comparelogic.Compare(mvTask, task).AreEqual)
+                        if (!comparelogic.Compare(mvTask, task.MVGroupDefinition).AreEqual)
                         {
                             if (task.IsTaskEdited)
                                 IsTaskUpdated = true;
@@ -793,7 +793,7 @@ namespace MVScheduler
 
                         if (IsTaskUpdated == false && task.SchdldDeviceList.Count > 0)
                         {
-                            foreach (ScheduledDeviceItem dev in task.SchdldDeviceList[0].SchdldDeviceList)
+                            foreach (ScheduledDeviceItem dev in task.SchdldDeviceList)
                             {
                                 if (dev.IsTaskEdited)
                                     IsTaskUpdated = true;

@@ -74,6 +74,11 @@ namespace MVScheduler
         /// Triger Timer
         /// </summary>
         private System.Timers.Timer _triggerTimer;
+        /// <summary>
+        /// True while this connection holds one keep-awake count (taken on Opened, given back once on
+        /// Closed or Faulted, whichever comes first).
+        /// </summary>
+        private bool _KeepAwakeHeld;
 
         /// <summary>
         /// Server connection status
@@ -276,9 +281,22 @@ namespace MVScheduler
         {
             this.ServerConnection = true;
             this._triggerTimer.Enabled = false;
-            // Every keep-awake start here is meant to be paired with the ThreadExecutionStop calls
-            // in the Closed and Faulted handlers.
-            ThreadExecutionState.ThreadExecutionStart();
+            // Each keep-awake start here is paired with one ThreadExecutionStop, in the Closed or
+            // the Faulted handler, whichever comes first.
+            if (!_KeepAwakeHeld)
+            {
+                _KeepAwakeHeld = true;
+                ThreadExecutionState.ThreadExecutionStart();
+            }
+        }
+
+        private void ReleaseKeepAwake()
+        {
+            if (_KeepAwakeHeld)
+            {
+                _KeepAwakeHeld = false;
+                ThreadExecutionState.ThreadExecutionStop();
+            }
         }
 
         private void WcfNetworkService_Closed(object sender, System.EventArgs e)
@@ -290,7 +308,7 @@ namespace MVScheduler
                 _triggerTimer.Enabled = true;
             }
 
-            ThreadExecutionState.ThreadExecutionStop();
+            ReleaseKeepAwake();
         }
 
         private void WcfNetworkService_Faulted(object sender, System.EventArgs e)
@@ -301,7 +319,7 @@ namespace MVScheduler
                 _triggerTimer.Enabled = true;
             }
 
-            ThreadExecutionState.ThreadExecutionStop();
+            ReleaseKeepAwake();
         }
 
         #endregion

@@ -1,16 +1,13 @@
 using DPI;
-using SOLRELIO.Client;
 using SOLRELIO.Common;
 using SOLRELIO.Configuration;
 using SOLRELIO.Data;
 using SOLRELIO.Network;
 using SOLRELIO.UI;
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using System.Windows.Threading;
 
 namespace SOLRELIO.Controls
 {

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using SOLRELIO.Common;
-using SOLRELIO.Configuration;
 using SOLRELIO.Data;
 using SOLRELIO.UI;
 
@@ -39,7 +38,10 @@ namespace SOLRELIO.Controls
         {
             base.Initialize();
             if (Controller != null)
+            {
                 _AckAll.Content = Controller.ResourceProvider.GetString("AcknowledgeAll");
+                Controller.Initialize();
+            }
         }
 
         /// <summary>

@@ -17,6 +17,7 @@ namespace SOLRELIO.Controls
     public class DataControl : System.Windows.Controls.UserControl, IControl, ILocalizable, INotifyPropertyChanged
     {
         protected DataItem _DataItem;
+        private IWidgetController _Controller;
         private string _Text;
         private bool _Enabled = true;
         private bool _Visible = true;
@@ -27,7 +28,22 @@ namespace SOLRELIO.Controls
 
         public IDevice Device { get; set; }
 
-        public IWidgetController Controller { get; set; }
+        /// <summary>
+        /// The widget's controller; the control registers with it (by its definition's name) so
+        /// the widget's pages and mediators find it, also when a derived Initialize does not call
+        /// this one.
+        /// </summary>
+        public IWidgetController Controller
+        {
+            get { return _Controller; }
+            set
+            {
+                _Controller = value;
+                WidgetController controller = value as WidgetController;
+                if (controller != null)
+                    controller.RegisterControl(this);
+            }
+        }
 
         public IDPIContainer Container { get; set; }
 

@@ -1,11 +1,9 @@
 using SOLRELIO.Common;
-using SOLRELIO.Configuration;
 using DPI.Localization;
 using SOLRELIO.Network;
 using SOLRELIO.UI;
 using System;
 using System.Windows;
-using System.Windows.Automation;
 using System.Windows.Automation.Peers;
 using System.Windows.Controls;
 using System.Windows.Input;

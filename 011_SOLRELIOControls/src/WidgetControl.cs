@@ -11,7 +11,8 @@ namespace SOLRELIO.Controls
     /// <summary>
     /// A widget of a device's UI configuration: makes its controller (CreateDeviceWidget, else a
     /// plain WidgetController), registers it with the device under the widget's name and, when the
-    /// widget has no content of its own, shows the definition's child controls in a stack.
+    /// widget has no content of its own, shows the definition's child controls in a stack and
+    /// starts the controller (a widget with its own content starts it when it is ready).
     /// </summary>
     public class WidgetControl : System.Windows.Controls.UserControl, IDeviceWidget, IControl, ILocalizable
     {
@@ -100,6 +101,7 @@ namespace SOLRELIO.Controls
                         panel.Children.Add(element);
                 }
                 Content = panel;
+                Controller.Initialize();
             }
         }
 

@@ -490,7 +490,7 @@ namespace SOLRELIO.Client
         }
 
 
-        public virtual DPIMessageBoxResults ShowUserDialog(string msgContent, string title, DPIMessageBoxButtons msgBoxBtn, MessageBoxImage msgImage, DPIMessageBoxDefaultButton defaultBtn, bool localizedString = false)
+        public DPIMessageBoxResults ShowUserDialog(string msgContent, string title, DPIMessageBoxButtons msgBoxBtn, MessageBoxImage msgImage, DPIMessageBoxDefaultButton defaultBtn, bool localizedString = false)
         {
             DPIMessageBoxResults result = DPIMessageBoxResults.None;
             if (localizedString == true)

@@ -1,4 +1,5 @@
 using System;
+using DPI.Localization;
 using SOLRELIO.Network;
 using SOLRELIO.UI;
 
@@ -29,6 +30,11 @@ namespace DPI.DeviceUI
         public IDevice Device
         {
             get { return _DeviceWidget != null ? _DeviceWidget.Device : null; }
+        }
+
+        public IResourceProvider ResourceProvider
+        {
+            get { return _DeviceWidget != null ? _DeviceWidget.ResourceProvider : null; }
         }
 
         public void Dispose()

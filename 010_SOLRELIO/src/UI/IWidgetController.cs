@@ -27,6 +27,11 @@ namespace SOLRELIO.UI
         /// </summary>
         WidgetAsyncIO AsyncIO { get; }
 
+        /// <summary>
+        /// Starts the widget's subscription and initialises its mediators.
+        /// </summary>
+        void Initialize();
+
         IControl GetControl(string name);
 
         DataItem GetItem(string name);
