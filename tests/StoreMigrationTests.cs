@@ -10,6 +10,7 @@ namespace MeterVerification.Tests
     /// The migration tool (007) run as its user starts it: mono SQLiteSamples.exe &lt;database path&gt;.
     /// It works on the store at the fixed common-data path, which these tests set up and remove.
     /// </summary>
+    [Collection("Store")]
     public class StoreMigrationTests : IDisposable
     {
         private static readonly string StoreFolder = Path.Combine(

@@ -16,6 +16,8 @@ using System.Threading.Tasks;
 using System.Globalization;
 using SOLRELIO.Network;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("MeterVerification.Tests")]
+
 namespace MeterVerification
 {
     /// <summary>

@@ -17,6 +17,8 @@ using DPI.Util;
 using System.Threading;
 
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("MeterVerification.Tests")]
+
 namespace MVScheduler
 {
     public static class Global
