@@ -26,6 +26,7 @@ namespace MeterVerification.Tests
         public CommonDataFiles(params string[] files)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(DatabasePath));
+            File.Delete(DatabasePath + "-journal");
             foreach (string file in files)
             {
                 _Saved[file] = File.Exists(file) ? File.ReadAllBytes(file) : null;

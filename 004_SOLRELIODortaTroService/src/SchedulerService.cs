@@ -114,10 +114,19 @@ namespace SOLRELIO.DortaTro.Service
                             List<ICallbacks> removeCallbacks = new List<ICallbacks>();
                             CallbackList.ForEach(item =>
                             {
-                                if (((ICommunicationObject)item).State == CommunicationState.Opened)
-                                    item.MVStatusUpdate(query.MVTaskDef, query.Message, query.Progress, query.StatusCode);
-                                else
+                                // A client that has gone away is dropped, so the others keep
+                                // getting their updates.
+                                try
+                                {
+                                    if (((ICommunicationObject)item).State == CommunicationState.Opened)
+                                        item.MVStatusUpdate(query.MVTaskDef, query.Message, query.Progress, query.StatusCode);
+                                    else
+                                        removeCallbacks.Add(item);
+                                }
+                                catch (Exception)
+                                {
                                     removeCallbacks.Add(item);
+                                }
                             });
                             if (removeCallbacks.Count > 0)
                             {
@@ -211,7 +220,7 @@ namespace SOLRELIO.DortaTro.Service
                 {
                     ICallbacks callback = System.ServiceModel.OperationContext.Current.GetCallbackChannel<ICallbacks>();
 
-                    if (!CallbackList.Contains(callback))
+                    if (!CallbackList.Any(item => IsSameClient(item, callback)))
                         CallbackList.Add(callback);
                 }
                 catch (Exception)
@@ -221,6 +230,16 @@ namespace SOLRELIO.DortaTro.Service
         }
 
         private List<ICallbacks> CallbackList = new List<ICallbacks>();
+
+        /// <summary>
+        /// A client is known by its session: the callback channel object handed out for it may
+        /// differ from call to call.
+        /// </summary>
+        private static bool IsSameClient(ICallbacks registered, ICallbacks callback)
+        {
+            return ReferenceEquals(registered, callback) ||
+                ((IContextChannel)registered).SessionId == ((IContextChannel)callback).SessionId;
+        }
 
         public event MVStatusRequestEventHandler MVStatusRequested;
 
@@ -233,8 +252,7 @@ namespace SOLRELIO.DortaTro.Service
                 {
                     ICallbacks callback = System.ServiceModel.OperationContext.Current.GetCallbackChannel<ICallbacks>();
 
-                    if (CallbackList.Contains(callback))
-                        CallbackList.Remove(callback);
+                    CallbackList.RemoveAll(item => IsSameClient(item, callback));
                 }
                 catch (Exception)
                 { return false; }
