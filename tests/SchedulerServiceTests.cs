@@ -9,6 +9,7 @@ using System.Net.Sockets;
 using System.ServiceModel;
 using System.Threading;
 using System.Xml.Serialization;
+using SOLRELIO.Common;
 using SOLRELIO.DortaTro.WPFCore;
 using Xunit;
 using Xunit.Abstractions;
@@ -334,6 +335,56 @@ namespace MeterVerification.Tests
         }
     }
 
+    /// <summary>Debian's pyftpdlib on loopback (free port), one user with write access to a fresh folder.</summary>
+    public sealed class FtpServer : IDisposable
+    {
+        public const string User = "mv";
+        public const string Password = "secret";
+        public readonly string Folder = Path.Combine(Path.GetTempPath(), "mv-ftp-" + Guid.NewGuid().ToString("N"));
+        public readonly int Port;
+        private readonly Process _Server;
+
+        public FtpServer()
+        {
+            Directory.CreateDirectory(Folder);
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            Port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            _Server = Process.Start(new ProcessStartInfo("/usr/bin/python3",
+                "-m pyftpdlib -i 127.0.0.1 -p " + Port + " -w -d \"" + Folder + "\" -u " + User + " -P " + Password) { UseShellExecute = false, RedirectStandardError = true });
+            _Server.BeginErrorReadLine();
+            SchedulerServiceFixture.Poll(() => _Server.HasExited || Listening(), 10);
+            Assert.True(Listening(), "pyftpdlib did not start");
+        }
+
+        private bool Listening()
+        {
+            try
+            {
+                using (new TcpClient("127.0.0.1", Port))
+                {
+                    return true;
+                }
+            }
+            catch (SocketException)
+            {
+                return false;
+            }
+        }
+
+        public void Dispose()
+        {
+            if (!_Server.HasExited)
+            {
+                _Server.Kill();
+                _Server.WaitForExit();
+            }
+            _Server.Dispose();
+            Directory.Delete(Folder, true);
+        }
+    }
+
     /// <summary>Tests that leave a registration of a vanished client behind run after the others, in the given rank.</summary>
     [AttributeUsage(AttributeTargets.Method)]
     public class RunAfterOthersAttribute : Attribute
@@ -416,6 +467,28 @@ namespace MeterVerification.Tests
             Assert.Null(_Service.GetTask("crud"));
             Assert.False(_Service.RemoveTask("crud"));
             Assert.DoesNotContain("crud", File.ReadAllText(SchedulerServiceFixture.TaskFile));
+        }
+
+        [Fact]
+        public void TaskFileWrittenOnAddIsReadBackByTheLoaderTheServiceStartsWith()
+        {
+            DateTime due = DateTime.Now.AddDays(1);
+            Assert.True(_Service.AddTask(Task("kept", due, 1)));
+            try
+            {
+                TaskScheduler stored = TaskScheduler.FromXMLFile(SchedulerServiceFixture.TaskFile);
+
+                MeterVerificationTaskDefinition kept = Assert.IsType<MeterVerificationTaskDefinition>(
+                    stored.TriggerItems.Cast<SnapOnTaskDefinition>().Single(t => t.ID == "kept"));
+                Assert.Equal("0000001F1F460A1B2C", kept.AMSDeviceInfo.AMSId);
+                TriggerSettingsDaily trigger = Assert.IsType<TriggerSettingsDaily>(kept.Trigger);
+                Assert.Equal(1, trigger.Interval);
+                Assert.Equal(due.ToString("s"), trigger.TriggerTime.ToString("s"));
+            }
+            finally
+            {
+                _Service.RemoveTask("kept");
+            }
         }
 
         [Fact]
@@ -518,6 +591,98 @@ namespace MeterVerification.Tests
             {
                 File.Delete(file);
             }
+        }
+
+        [Fact]
+        public void FtpReportDestinationTestWritesAndRemovesItsFile()
+        {
+            using (FtpServer ftp = new FtpServer())
+            {
+                string message;
+                Assert.True(_Service.TestSaveReportinFTP("/Reports ", "127.0.0.1", ftp.Port.ToString(), FtpServer.User, FtpServer.Password, 2, out message));
+
+                Assert.Equal("", message);
+                Assert.True(Directory.Exists(Path.Combine(ftp.Folder, "Reports")));
+                Assert.Empty(Directory.GetFiles(Path.Combine(ftp.Folder, "Reports")));
+            }
+        }
+
+        [Fact]
+        public void FtpReportDestinationRefusesAWrongPasswordWithItsErrorText()
+        {
+            using (FtpServer ftp = new FtpServer())
+            {
+                string message;
+                Assert.False(_Service.TestSaveReportinFTP("/Reports", "127.0.0.1", ftp.Port.ToString(), FtpServer.User, "wrong", 2, out message));
+
+                Assert.Equal("The FTP server refused the user name or password.", message);
+                Assert.Empty(Directory.GetFileSystemEntries(ftp.Folder));
+            }
+        }
+
+        [Fact]
+        public void RemoteClientConnectsReadsWritesAndDisconnectsTheStandInDevice()
+        {
+            NamedProperties connection = new NamedProperties
+            {
+                { "CONNECTION_TYPE", "dpi.SnapOn.Fieldbus" }, { "Protocol", "FF" }, { "AMSTag", "FT-201" }, { "AMSDeviceID", "0003102000-FT201-0001" },
+                { "VENDOR_NAME", "Micro Motion" }, { "DEVICE_NAME", "2700 FF" }, { "VERSION", "7" }, { "PlantServerName", "AMSPLANT" }
+            };
+            string id;
+            Assert.True(WcfStatusCode.IsGood(_Service.Connect(new WcfOperationContext(), connection.ToString(), out id).StatusCode));
+            try
+            {
+                Assert.Equal(8192, Convert.ToInt32(ReadItem(id, "DeviceTypeCode")));
+                object before = ReadItem(id, "FFBlockModeTarget");
+                WcfItemResult written;
+                WcfDiagnosticInfo diagnostic;
+                Assert.True(WcfStatusCode.IsGood(_Service.Write(id, new WcfOperationContext(), new WcfItemValue("FFBlockModeTarget", (byte)128), out written, out diagnostic)));
+                Assert.Equal(128, Convert.ToInt32(ReadItem(id, "FFBlockModeTarget")));
+                _Service.Write(id, new WcfOperationContext(), new WcfItemValue("FFBlockModeTarget", before), out written, out diagnostic);
+            }
+            finally
+            {
+                Assert.Equal(1u, _Service.Disconnect(id).StatusCode.Code);
+            }
+            Assert.Equal(unchecked((uint)-1), _Service.Disconnect(id).StatusCode.Code); // gone
+        }
+
+        [Fact]
+        public void RemoteClientReadsTheHartStandInThroughTheRawCommandGroup()
+        {
+            NamedProperties connection = new NamedProperties
+            {
+                { "CONNECTION_TYPE", "dpi.SnapOn.Hart" }, { "Protocol", "HART" }, { "AMSTag", "FT-101" }, { "AMSDeviceID", "0000001F1F460A1B2C" },
+                { "VENDOR_NAME", "Micro Motion" }, { "DEVICE_NAME", "5700" }, { "VERSION", "1" }, { "PlantServerName", "AMSPLANT" }
+            };
+            string id;
+            Assert.True(WcfStatusCode.IsGood(_Service.Connect(new WcfOperationContext(), connection.ToString(), out id).StatusCode));
+            try
+            {
+                Assert.Equal(8006, Convert.ToInt32(ReadItem(id, "DeviceTypeCode")));
+            }
+            finally
+            {
+                _Service.Disconnect(id);
+            }
+        }
+
+        private object ReadItem(string connectionId, string name)
+        {
+            WcfItemValueResult value;
+            WcfDiagnosticInfo diagnostic;
+            Assert.True(WcfStatusCode.IsGood(_Service.Read(connectionId, new WcfOperationContext(), new WcfItem(name), out value, out diagnostic)));
+            return value.Value;
+        }
+
+        [Fact]
+        public void ReadAndWriteOnAnUnknownConnectionAnswerInvalidConnection()
+        {
+            WcfItemValueResult value;
+            WcfItemResult written;
+            WcfDiagnosticInfo diagnostic;
+            Assert.Equal(StatusCode.UNCERTAIN_INVALID_CONNECTION, _Service.Read("nobody", new WcfOperationContext(), new WcfItem("DeviceTypeCode"), out value, out diagnostic).Code);
+            Assert.Equal(StatusCode.UNCERTAIN_INVALID_CONNECTION, _Service.Write("nobody", new WcfOperationContext(), new WcfItemValue("StiffnessLimitSetpoint", 4.5f), out written, out diagnostic).Code);
         }
 
         [Fact]

@@ -583,6 +583,12 @@ namespace SOLRELIO.DortaTro.Service
                 return new WcfDiagnosticInfo(WcfStatusCode.Bad);
             }            
             dataSource.Initialize(channel);
+            // HART frames pass through the raw-command group, registered once per connection.
+            AMSHartDataSource hartDataSource = dataSource as AMSHartDataSource;
+            if (hartDataSource != null)
+            {
+                hartDataSource.AddRawHartCmd();
+            }
 
             app.Container.RegisterInstance<IDataSource>(dataSource);
             app.BuildDevice();
