@@ -117,11 +117,11 @@ namespace MeterVerification
                 {
                     DPI.Log.Error("Failed to write FFBlockModeTarget to Auto mode");
                     strAuditTxt = _ResourceProvider.GetString("FailedAutomaticMode");
-                    AuditTrail.WriteEventLog("2EE22080-B98C-11d4-9886-00C04F0C7EC6", "82A7A795-91C7-11d5-A5B6-006008AF8E7D", strAuditTxt, AuditTrail.Identity?.AMSUserName);
+                    AuditTrail.WriteEventLog("2EE22080-B98C-11d4-9886-00C04F0C7EC6", "82A7A795-91C7-11d5-A5B6-006008AF8E7D", strAuditTxt);
                     return false;
                 }
                 strAuditTxt = _ResourceProvider.GetString("DiagnosticBlockReset");
-                AuditTrail.WriteEventLog("2EE22080-B98C-11d4-9886-00C04F0C7EC6", "82A7A795-91C7-11d5-A5B6-006008AF8E7D", strAuditTxt, AuditTrail.Identity?.AMSUserName);
+                AuditTrail.WriteEventLog("2EE22080-B98C-11d4-9886-00C04F0C7EC6", "82A7A795-91C7-11d5-A5B6-006008AF8E7D", strAuditTxt);
             }
             return true;
         }
@@ -268,7 +268,7 @@ namespace MeterVerification
                         base.ResourceProvider.GetString("MVSnapOnVersion"), DPIMessageBoxButtons.OK, MessageBoxImage.Error);
                 }));
                 strAuditTxt = _ResourceProvider.GetString("MVFailedToStartMsg");
-                AuditTrail.WriteEventLog("82A7A793-91C7-11d5-A5B6-006008AF8E7D", "2A41ADC0-9266-11d5-A5B7-006008AF8E7D", strAuditTxt, AuditTrail.Identity?.AMSUserName);
+                AuditTrail.WriteEventLog("82A7A793-91C7-11d5-A5B6-006008AF8E7D", "2A41ADC0-9266-11d5-A5B7-006008AF8E7D", strAuditTxt);
                 return false;
             }
 
@@ -285,7 +285,7 @@ namespace MeterVerification
                  MessageBoxImage.Error);
               }));
                 strAuditTxt = _ResourceProvider.GetString("MVFailedToStartMsg");
-                AuditTrail.WriteEventLog("82A7A793-91C7-11d5-A5B6-006008AF8E7D", "2A41ADC0-9266-11d5-A5B7-006008AF8E7D", strAuditTxt, AuditTrail.Identity?.AMSUserName);
+                AuditTrail.WriteEventLog("82A7A793-91C7-11d5-A5B6-006008AF8E7D", "2A41ADC0-9266-11d5-A5B7-006008AF8E7D", strAuditTxt);
                 return false;
             }
 
@@ -303,12 +303,12 @@ namespace MeterVerification
 
                 DPI.Log.Error("\nMeterVerification failed to start Due to " + statusCode.ToString() + "\n");
                 AuditTrail.WriteEventLog("82A7A793-91C7-11d5-A5B6-006008AF8E7D", "2A41ADC0-9266-11d5-A5B7-006008AF8E7D",
-                   "Failed to start Meter Verification: ", AuditTrail.Identity?.AMSUserName);
+                   "Failed to start Meter Verification: ");
                 return false;
             }
 
             strAuditTxt = _ResourceProvider.GetString("MVStarted");
-            AuditTrail.WriteEventLog("82A7A793-91C7-11d5-A5B6-006008AF8E7D", "82A7A795-91C7-11d5-A5B6-006008AF8E7D", strAuditTxt, AuditTrail.Identity?.AMSUserName);
+            AuditTrail.WriteEventLog("82A7A793-91C7-11d5-A5B6-006008AF8E7D", "82A7A795-91C7-11d5-A5B6-006008AF8E7D", strAuditTxt);
             DPI.Log.Debug("MeterVerification started successfully!!");
             return true;
         }
@@ -354,7 +354,7 @@ namespace MeterVerification
             }
 
             string strAuditTxt = _ResourceProvider.GetString("MVAborted");
-            AuditTrail.WriteEventLog("82A7A793-91C7-11d5-A5B6-006008AF8E7D", "82A7A795-91C7-11d5-A5B6-006008AF8E7D", strAuditTxt, AuditTrail.Identity?.AMSUserName);
+            AuditTrail.WriteEventLog("82A7A793-91C7-11d5-A5B6-006008AF8E7D", "82A7A795-91C7-11d5-A5B6-006008AF8E7D", strAuditTxt);
             var PrgCtrl = _Controller.GetControl("AlgorithmProgress") as ProgressBar;
             Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(
             delegate ()
@@ -426,11 +426,11 @@ namespace MeterVerification
                         }));
                         DPI.Log.Error("Failed to set the diagnostic block to Out Of Service (OOS) mode");
                         strAuditTxt = _ResourceProvider.GetString("FailedDiagnosticBlockToOOS");
-                        AuditTrail.WriteEventLog("2EE22080-B98C-11d4-9886-00C04F0C7EC6", "82A7A795-91C7-11d5-A5B6-006008AF8E7D", strAuditTxt, AuditTrail.Identity?.AMSUserName);
+                        AuditTrail.WriteEventLog("2EE22080-B98C-11d4-9886-00C04F0C7EC6", "82A7A795-91C7-11d5-A5B6-006008AF8E7D", strAuditTxt);
                         return false;
                     }
                     strAuditTxt = _ResourceProvider.GetString("DiagBlockOOS");
-                    AuditTrail.WriteEventLog("2EE22080-B98C-11d4-9886-00C04F0C7EC6", "82A7A795-91C7-11d5-A5B6-006008AF8E7D", strAuditTxt, AuditTrail.Identity?.AMSUserName);
+                    AuditTrail.WriteEventLog("2EE22080-B98C-11d4-9886-00C04F0C7EC6", "82A7A795-91C7-11d5-A5B6-006008AF8E7D", strAuditTxt);
                     DPI.Log.Debug("FF Target Mode set to OOS mode successfully");
                 }
             }

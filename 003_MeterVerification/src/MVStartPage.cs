@@ -613,7 +613,7 @@ namespace MeterVerification
                 {
                     base.Wizard.SetButtonState(MethodPageButtonState.Next);
                 }
-                AuditTrail.WriteEventLog("82A7A793-91C7-11d5-A5B6-006008AF8E7D", "2A41ADC0-9266-11d5-A5B7-006008AF8E7D", ResultText, AuditTrail.Identity?.AMSUserName);
+                AuditTrail.WriteEventLog("82A7A793-91C7-11d5-A5B6-006008AF8E7D", "2A41ADC0-9266-11d5-A5B7-006008AF8E7D", ResultText);
             }
             else
             {
@@ -624,7 +624,7 @@ namespace MeterVerification
                     result = DPIMessageBox.Show(ResultText, base.Controller.ResourceProvider.GetString("MVSnapOnVersion"), DPIMessageBoxButtons.YesNo, MessageBoxImage.Hand);
                 });
 
-                AuditTrail.WriteEventLog("82A7A793-91C7-11d5-A5B6-006008AF8E7D", "2A41ADC0-9266-11d5-A5B7-006008AF8E7D", ResultText, AuditTrail.Identity?.AMSUserName);
+                AuditTrail.WriteEventLog("82A7A793-91C7-11d5-A5B6-006008AF8E7D", "2A41ADC0-9266-11d5-A5B7-006008AF8E7D", ResultText);
                 // A Yes answer restarts the test at once and returns early, leaving the state at
                 // Started and the output choices disabled.
                 if (result == DPIMessageBoxResults.Yes && _MVOPeration.StartMV())
@@ -692,7 +692,7 @@ namespace MeterVerification
                 UpdateProgressCtrl(0);
             });
 
-            AuditTrail.WriteEventLog("82A7A793-91C7-11d5-A5B6-006008AF8E7D", "2A41ADC0-9266-11d5-A5B7-006008AF8E7D", abortMsg, AuditTrail.Identity?.AMSUserName);
+            AuditTrail.WriteEventLog("82A7A793-91C7-11d5-A5B6-006008AF8E7D", "2A41ADC0-9266-11d5-A5B7-006008AF8E7D", abortMsg);
             // Only an online run that the device aborted moves forward, since only then was a
             // record stored; every other abort goes back.
             if (IsOnlineMV && _MVState == MVState.DeviceAbort)
@@ -888,7 +888,7 @@ namespace MeterVerification
                 // hides it.
                 _MethodWidget.SetDataSavingState(isSaving: false);
                 string ResultText = _ResourceProvider.GetString("DataFailedToSaveDB");
-                AuditTrail.WriteEventLog("82A7A793-91C7-11d5-A5B6-006008AF8E7D", "2A41ADC0-9266-11d5-A5B7-006008AF8E7D", ResultText, AuditTrail.Identity?.AMSUserName);
+                AuditTrail.WriteEventLog("82A7A793-91C7-11d5-A5B6-006008AF8E7D", "2A41ADC0-9266-11d5-A5B7-006008AF8E7D", ResultText);
                 return false;
             }
             _MethodWidget.SetDataSavingState(isSaving: false);
@@ -1365,7 +1365,7 @@ namespace MeterVerification
                 string text = _ResourceProvider.GetString("ConfigurationChangeText") + cfgChangeDetails;
                 // Line breaks are removed so the audit entry is one line.
                 text = text.Replace(Environment.NewLine, "");
-                AuditTrail.WriteEventLog("2EE22080-B98C-11d4-9886-00C04F0C7EC6", "82A7A794-91C7-11d5-A5B6-006008AF8E7D", text, AuditTrail.Identity?.AMSUserName);
+                AuditTrail.WriteEventLog("2EE22080-B98C-11d4-9886-00C04F0C7EC6", "82A7A794-91C7-11d5-A5B6-006008AF8E7D", text);
             }
         }
 
@@ -1386,7 +1386,7 @@ namespace MeterVerification
                 (((base.Controller as WidgetController).GetOrCreateOperation("ViewZeroChanges") as ViewZeroChanges)).ZeroChangeDetails = zeroChangeDetails;
                 string text = _ResourceProvider.GetString("ConfigurationChangeText") + zeroChangeDetails;
                 text = text.Replace(Environment.NewLine, "");
-                AuditTrail.WriteEventLog("2EE22080-B98C-11d4-9886-00C04F0C7EC6", "82A7A794-91C7-11d5-A5B6-006008AF8E7D", text, AuditTrail.Identity?.AMSUserName);
+                AuditTrail.WriteEventLog("2EE22080-B98C-11d4-9886-00C04F0C7EC6", "82A7A794-91C7-11d5-A5B6-006008AF8E7D", text);
             }
         }
     }

@@ -200,6 +200,14 @@ namespace MVScheduler
         };
         public static SOLRELIO.DortaTro.AMSDeviceIdentity Identity;
 
+        /// <summary>
+        /// Writes the event for the AMS user of the device identity (the verification program's form).
+        /// </summary>
+        public static void WriteEventLog(string group, string cateogory, string auditReason)
+        {
+            WriteEventLog(group, cateogory, auditReason, Identity == null ? null : Identity.AMSUserName);
+        }
+
         public static void WriteEventLog(string group, string cateogory, string auditReason, string amsusername)
         {
 
