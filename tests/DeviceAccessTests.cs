@@ -1,6 +1,9 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Windows.Forms;
 using AmsSimulation;
+using DPI.Localization;
 using SOLRELIO.Client;
 using SOLRELIO.Common;
 using SOLRELIO.Core;
@@ -47,9 +50,9 @@ namespace MeterVerification.Tests
             HartSource.AddRawHartCmd();
         }
 
-        internal SnapOnDevice BuildDevice(IDataSource source)
+        internal SnapOnDevice BuildDevice(IDataSource source, DPIContainer container = null)
         {
-            SnapOnDevice device = new SnapOnDevice(new DPIContainer(), source);
+            SnapOnDevice device = new SnapOnDevice(container ?? new DPIContainer(), source);
             device.FDADeviceConfigurationPath = Path.Combine(Dir, "AppData/Devices/SnapOn/FDA_SnapOn.xml");
             device.DeviceConfigurationPath = Path.Combine(Dir, "AppData/Devices/SnapOn/UI_SnapOn.xml");
             device.Initialize();
@@ -191,6 +194,98 @@ namespace MeterVerification.Tests
             finally
             {
                 device.Stop(); // ends its notify worker (a BackgroundWorker the test runner waits for)
+            }
+        }
+
+        [Fact]
+        public void ProxyServerBrowsesThePlantNetworksAndRunsARawHartCommand()
+        {
+            // 004 NetWorkHandler: GetNetWorkTree per plant server, then ReadCmd on a device's HART_Frame.
+            OPCProxyServer proxy = new OPCProxyServer();
+            Assert.True(proxy.Connect("AMSPLANT"));
+            try
+            {
+                TreeNode tree = proxy.GetNetWorkTree();
+                Assert.Equal(new[] { "HART Modem 1", "FF H1 Segment 1" }, tree.Nodes.Cast<TreeNode>().Select(n => n.Text));
+                TreeNode devices = tree.Nodes[0].Nodes[0];
+                Assert.Equal("Device", devices.Text);
+                Assert.Equal(new[] { "FT-101", "FT-102" }, devices.Nodes.Cast<TreeNode>().Select(n => n.Text));
+                Assert.Equal("/HART Modem 1/Device/FT-101", devices.Nodes[0].Name);
+                Assert.Equal("FT-201", tree.Nodes[1].Nodes[0].Nodes[0].Text);
+
+                proxy._DeviceTag = "/DeviceId/" + DeviceAccessFixture.HartDevice + "/Param/";
+                byte[] response;
+                proxy.ReadCmd(new byte[0], 0, out response);
+                Assert.NotNull(response);
+                Assert.Equal(response.Length - 2, (response[0] << 8) | response[1]); // 2-byte length prefix
+                Assert.Equal(0, response[2]);                                        // response code
+                Assert.Equal(0x1F46, (response[5] << 8) | response[6]);              // command 0: type code 8006
+            }
+            finally
+            {
+                proxy.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void DeviceValidityGroupListsItsItemsAndReadsTheTransmitterValuesThroughTheDevice()
+        {
+            // The application's container holds the string provider the group labels come from.
+            DPIContainer container = new DPIContainer();
+            container.RegisterInstanceWithLifetimeManager<IResourceProvider>(new ResourceProvider());
+            SnapOnDevice device = _F.BuildDevice(_F.HartSource, container);
+            try
+            {
+                ItemCollection items = device.GetItemCollectionFromGroup("DeviceValidityVars");
+                Assert.Equal(device.GetGroup("DeviceValidityVars").ItemList.Select(i => i.Name), items.Select(i => i.Name));
+                Assert.Contains("DeviceTypeCode", items.Select(i => i.Name));
+                Assert.Contains("700HartDevID_700", items.Select(i => i.Name));
+                Assert.Empty(device.GetItemCollectionFromGroup("NoSuchGroup"));
+
+                ItemValueResultCollection values;
+                DiagnosticInfoCollection diags;
+                Assert.True(StatusCode.IsGood(device.MsgRead(new OperationContext(), items, out values, out diags)));
+                Assert.Equal(8006, Convert.ToInt32(values["DeviceTypeCode"].Value));
+                Assert.Equal(662316, Convert.ToInt32(values["700HartDevID_700"].Value));
+            }
+            finally
+            {
+                device.Stop();
+            }
+        }
+
+        [Fact]
+        public void FactoryDriveGainCommandsSelectRegister4517AndReadOrWriteItsFloatOverHart()
+        {
+            HartConfiguration config = new HartConfiguration(Path.Combine(_F.Dir, "Config/HartCommandConfiguration.xml")) { DataSource = _F.HartSource };
+            config.Initialize();
+            HartCommandDefinition read = (HartCommandDefinition)config.GetSection(HartConfiguration.CommandSectionName).GetElement("ReadModbusOverHartValue");
+            HartCommandDefinition write = (HartCommandDefinition)config.GetSection(HartConfiguration.CommandSectionName).GetElement("WriteModbusOverHartValue");
+            ReadFactoryAverageDriveGainOverModbusCommand reader = new ReadFactoryAverageDriveGainOverModbusCommand(_F.HartSource, read, config, _F.HartChannel);
+            WriteFactoryAverageDriveGainOverModbusCommand writer = new WriteFactoryAverageDriveGainOverModbusCommand(_F.HartSource, write, config, _F.HartChannel);
+            Func<object> readGain = () =>
+            {
+                ItemValueResultCollection values;
+                DiagnosticInfoCollection diags;
+                Assert.True(StatusCode.IsGood(reader.Read(new OperationContext(), new ItemCollection { new Item("FactoryAvgDriveGain") }, out values, out diags)));
+                return values["FactoryAvgDriveGain"].Value;
+            };
+            Func<float, StatusCode> writeGain = gain =>
+            {
+                ItemResultCollection results;
+                DiagnosticInfoCollection diags;
+                return writer.Write(new OperationContext(), new ItemValueCollection { new ItemValue("FactoryAvgDriveGain", gain) }, out results, out diags);
+            };
+
+            Assert.Equal(3.5f, readGain()); // register 4517 of the shared register file
+            try
+            {
+                Assert.True(StatusCode.IsGood(writeGain(7.25f)));
+                Assert.Equal(7.25f, readGain());
+            }
+            finally
+            {
+                writeGain(3.5f);
             }
         }
 

@@ -193,6 +193,28 @@ namespace MeterVerification.Tests
             Assert.Equal("4517", values["ModbusDataItemName"].Value);
         }
 
+        [Fact]
+        public void TransactionWriteCachesTheIndexAndReusesItWhenTheIndexIsNotWritten()
+        {
+            Assert.True(StatusCode.IsGood(_F.Write("TimePeriodCoeffIndex", (ushort)5)));
+            Assert.Equal("5", _F.Transmitter.GetValue("", "TimePeriodCoeffIndex"));
+            Assert.Equal((ushort)5, _F.DataSource.GetIndexItemValue("TimePeriodCoeffIndex"));
+
+            // A write carrying only the fixed transaction number takes the index from the cache.
+            HartConfiguration config = new HartConfiguration(_F.ConfigPath) { DataSource = _F.DataSource };
+            config.Initialize();
+            HartCommandDefinition tag = (HartCommandDefinition)config.GetSection(HartConfiguration.CommandSectionName).GetElement("WriteTimePeriodCoeffIndex");
+            FixedWriteTransactionCommand command = new FixedWriteTransactionCommand(_F.DataSource, tag, config, _F.Channel);
+            _F.DataSource.SetIndexItemValue("TimePeriodCoeffIndex", (ushort)7);
+            ItemResultCollection results;
+            DiagnosticInfoCollection diags;
+            StatusCode status = command.Write(new OperationContext(), new ItemValueCollection { new ItemValue("TransactionCommandNumber", (byte)1) }, out results, out diags);
+
+            Assert.True(StatusCode.IsGood(status));
+            Assert.Equal("7", _F.Transmitter.GetValue("", "TimePeriodCoeffIndex"));
+            Assert.Equal("1", _F.Transmitter.GetValue("", "TransactionCommandNumber"));
+        }
+
         [Theory]
         [InlineData(HartFrameType.Short, HartDelimiter.MasterToSlave, HartMasterType.PrimaryMaster, "FF-FF-FF-FF-FF-02-80-00-00-82")]
         [InlineData(HartFrameType.Short, HartDelimiter.MasterToSlave, HartMasterType.SecondaryMaster, "FF-FF-FF-FF-FF-02-03-00-00-01")]

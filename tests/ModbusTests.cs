@@ -249,5 +249,62 @@ namespace MeterVerification.Tests
                 listener.Stop();
             }
         }
+
+        [Fact]
+        public void ChannelMasterRetriesABrokenReplyAndGivesUpWith5106()
+        {
+            // Each request is answered with a frame of an unknown function code (0x63): the master
+            // sends it again until NumberOfRetry attempts are made (the count starts at 1), then
+            // completes with 5106.
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            int requests = 0;
+            Thread server = new Thread(() =>
+            {
+                try
+                {
+                    using (TcpClient client = listener.AcceptTcpClient())
+                    {
+                        NetworkStream stream = client.GetStream();
+                        byte[] request = new byte[12];
+                        while (true)
+                        {
+                            for (int n = 0, r; n < request.Length; n += r)
+                                if ((r = stream.Read(request, n, request.Length - n)) == 0)
+                                    return;
+                            Interlocked.Increment(ref requests);
+                            byte[] reply = { request[0], request[1], 0, 0, 0, 3, 1, 0x63, 0 };
+                            stream.Write(reply, 0, reply.Length);
+                        }
+                    }
+                }
+                catch (Exception) { } // the master closed the connection
+            }) { IsBackground = true };
+            server.Start();
+
+            NamedProperties props = new NamedProperties { { "IPADDRESS", "127.0.0.1" }, { "PORT", port.ToString() } };
+            ModbusTcpChannelMaster master = new ModbusTcpChannelMaster(props);
+            try
+            {
+                master.Initialize(props);
+                DiagnosticInfo diag;
+                Assert.True(StatusCode.IsGood(master.Connect(out diag)));
+                ChannelQuery query = new ChannelQuery
+                {
+                    Context = new OperationContext { NumberOfRetry = 4 },
+                    Data = new ModbusReadRequestMessageBuilder().BuildMessage(new ModbusFrame { SlaveAddress = 1, FunctionCode = 3, Address = 4517, Quantity = 2 })
+                };
+                IChannelResponse response = master.ExecuteQuerySync(query);
+
+                Assert.Equal(5106, response.StatusCode.Code);
+                Assert.Equal(4, Volatile.Read(ref requests));
+            }
+            finally
+            {
+                master.Stop();
+                listener.Stop();
+            }
+        }
     }
 }
