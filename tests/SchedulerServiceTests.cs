@@ -16,6 +16,9 @@ using Xunit.Abstractions;
 using Xunit.Sdk;
 using TaskScheduler = SOLRELIO.DortaTro.Service.Task.TaskScheduler;
 
+// The service collection runs last: the store tests replace the store file it works on.
+[assembly: TestCollectionOrderer("MeterVerification.Tests.ServiceCollectionLast", "MeterVerification.Tests")]
+
 namespace MeterVerification.Tests
 {
     /// <summary>
@@ -184,6 +187,14 @@ namespace MeterVerification.Tests
     }
 
     /// <summary>Collections run one after another (xunit.runner.json), so the store tests never overlap this one.</summary>
+    public class ServiceCollectionLast : ITestCollectionOrderer
+    {
+        public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> testCollections)
+        {
+            return testCollections.OrderBy(collection => collection.DisplayName == "SchedulerService" ? 1 : 0).ToList();
+        }
+    }
+
     [CollectionDefinition("SchedulerService")]
     public class SchedulerServiceCollection : ICollectionFixture<SchedulerServiceFixture>
     {
