@@ -1,0 +1,147 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using AmsSimulation;
+using DalraLor;
+using HartSimulation;
+using SOLRELIO.Common;
+using SOLRELIO.DortaTro;
+using SOLRELIO.DortaTro.WPFCore;
+using Xunit;
+
+namespace MeterVerification.Tests
+{
+    /// <summary>
+    /// The scheduler service (004) in this process, created as its start creates it: the steps of a
+    /// verification run behind the licence check, and the conversion of the old XML files at start.
+    /// </summary>
+    [Collection("Store")]
+    public class ServiceRunTests : IDisposable
+    {
+        private static readonly Assembly Service = typeof(SOLRELIO.DortaTro.Service.AuditTrail).Assembly;
+        private static readonly string[] OldFiles = { "customerinformation.xml", "emailinformation.xml", "ScheduleDeviceTaskInformation.xml",
+            "customerinformation_v2.4.xml", "emailinformation_v2.4.xml", "ScheduleDeviceTaskInformation_V2.4.xml" };
+        private readonly string _DataPath = Path.Combine(Path.GetTempPath(), "ServiceRunTests." + Guid.NewGuid().ToString("N") + ".xml");
+        private readonly CommonDataFiles _Files = new CommonDataFiles(new[] { "Database/DalraLor.db", "TaskDefinitions.xml", "GlobalSettingsDef.xml" }
+            .Concat(OldFiles).Select(f => Path.Combine(CommonDataFiles.Folder, f)).ToArray());
+
+        public void Dispose()
+        {
+            SimulatedAmsServer.HartResponder = null;
+            File.Delete(_DataPath);
+            _Files.Dispose();
+        }
+
+        private static object Call(object target, string method, params object[] args)
+        {
+            try
+            {
+                return target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(target, args);
+            }
+            catch (TargetInvocationException e)
+            {
+                throw e.InnerException;
+            }
+        }
+
+        private static object Field(object target, string name)
+        {
+            return target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
+        }
+
+        private static void SetField(object target, string name, object value)
+        {
+            target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
+        }
+
+        /// <summary>The service object SnapOnService hands to its host.</summary>
+        private static object StartService()
+        {
+            return Activator.CreateInstance(Service.GetType("SOLRELIO.DortaTro.Service.SchedulerService"));
+        }
+
+        [Fact]
+        public void StepsOfARunBehindTheLicenceCheckStoreThePassedResultAndItsReport()
+        {
+            CommonDataFiles.CreateStore();
+            // FT-101 has finished a verification: abort code 0, state 16, no stiffness out of limits.
+            string bin = AppDomain.CurrentDomain.BaseDirectory;
+            File.WriteAllText(_DataPath, File.ReadAllText(Path.Combine(bin, "HartTransmitter.xml"))
+                .Replace("</HartTransmitter>", "<Value Name=\"StateAtAbort\" Value=\"16\"/></HartTransmitter>"));
+            SimulatedAmsServer.HartResponder = new HartTransmitter(Path.Combine(bin, "Config/HartCommandConfiguration.xml"), _DataPath,
+                Path.Combine(bin, "Data/ModbusRegisters.txt"));
+            MeterVerificationTaskDefinition task = SchedulerServiceTests.Task("behind-check", DateTime.Now);
+
+            System.Threading.Tasks.Task run = System.Threading.Tasks.Task.Run(() =>
+            {
+                // Run (MVTaskExecuter) up to its licence check, then its Passed case.
+                object executer = Activator.CreateInstance(Service.GetType("SOLRELIO.DortaTro.Service.MVTaskExecuter"));
+                object service = StartService();
+                Call(executer, "Initialize", service, new ManualResetEvent(false));
+                Call(service, "SetAMSUserName", "bob"); // as 005 hands on the AMS user it was launched by
+                ((SnapOnTask)executer).TaskDefinition = task;
+                SetField(executer, "MVDefinition", task);
+                Assert.True((bool)Call(executer, "ConnectToService"));
+                SnapOnDevice device = (SnapOnDevice)Call(service, "GetDevice", Field(executer, "ConnnectionID"));
+                SetField(executer, "Device", device);
+                Assert.Equal("bob", ((AMSDeviceIdentity)device.Identity).AMSUserName); // the audit trail's user
+                SetField(executer, "_Channel", device.DataSource.Channel);
+                ((AMSHartDataSource)device.DataSource).AddRawHartCmd();
+                Assert.True((bool)Call(executer, "IsDeviceConnected"));
+                Assert.True((bool)Call(executer, "BuildDeviceIdentity"));
+                Assert.True((bool)Call(executer, "IsDeviceMatching"));
+                device.ReadFeatures();
+                Assert.False((bool)Call(executer, "IsMeterVerificationEnabled"));
+
+                SOLRELIO.DortaTro.Service.AuditTrail audit = new SOLRELIO.DortaTro.Service.AuditTrail();
+                audit.SetDeviceIdentity((AMSDeviceIdentity)device.Identity);
+                SetField(executer, "_AuditTrail", audit);
+                SetField(executer, "IsOnlineMV", device.IsFeatureEnabled("IsOnlineMV"));
+                Assert.True((bool)Call(executer, "StartMeterVerification"));
+                Assert.Equal("1", ((HartTransmitter)SimulatedAmsServer.HartResponder).GetValue("0000001F1F460A1B2C", "EnableFCFVerification"));
+                SetField(executer, "_SyncLiveData", new MVHistoryDataLog((MeterVerificationContext)Field(executer, "MeterVerificationContext"), device, true));
+                Assert.Equal("Passed", Call(executer, "GetMVResultStatus").ToString());
+                SetField(executer, "MVTaskStatusCode", TaskResultCodes.MVPassed);
+                Assert.True((bool)Call(executer, "UpdateDatabase"));
+                Call(executer, "SaveReport");
+                Call(executer, "SetMVCompetedActions");
+            });
+            Assert.True(run.Wait(120000), "the run did not end");
+            run.GetAwaiter().GetResult();
+
+            Assert.Equal(TaskResultCodes.MVPassed, Convert.ToInt32(SchedulerServiceFixture.Query("SELECT TaskStatusCode FROM MVSchedulerHistory WHERE TaskID = 'behind-check'")));
+            MeterVerificationContext store = new MeterVerificationContext();
+            MVReport report = store.GetLatestReport("662316", "14523087", 8006);
+            Assert.Equal("FT-101", report.AMSTag);
+            Assert.NotEmpty(store.GetMVDataList(report));
+            store.Dispose();
+        }
+
+        [Fact]
+        public void StartConvertsTheOldCustomerAndMailFilesAndKeepsTheTaskFileWithoutTheAmsDeviceList()
+        {
+            const string Global = "Guid=\"C5F4BB51-BCF8-478f-A72A-FD46B1F725F7\"";
+            string folder = CommonDataFiles.Folder;
+            File.WriteAllText(Path.Combine(folder, "customerinformation.xml"),
+                "<CustomerInformation><Customer " + Global + "><CompanyName>Plant Co</CompanyName><ContactName>Ann</ContactName></Customer></CustomerInformation>");
+            File.WriteAllText(Path.Combine(folder, "emailinformation.xml"),
+                "<MailSettings><Mail " + Global + "><Server>smtp.plant.example</Server><Port>587</Port><To>ops@plant.example</To></Mail></MailSettings>");
+            File.WriteAllText(Path.Combine(folder, "ScheduleDeviceTaskInformation.xml"),
+                "<ScheduledInformation><Devices><Device AMSTag=\"FT-101\" FrequencyValue=\"0\" ScheduledTime=\"06:00,\"/></Devices></ScheduledInformation>");
+
+            object service = StartService();
+
+            GlobalSettingsDefinition settings = SOLRELIO.DortaTro.Service.GlobalSettings.FromXMLFile(Path.Combine(folder, "GlobalSettingsDef.xml")).GlobalSettingsDefinition;
+            Assert.Equal("Plant Co", settings.MeterVerificationCustomerInfo.CompanyName);
+            Assert.Equal("smtp.plant.example", settings.MeterVerificationEmailAccountInfo.SMTPServerName);
+            Assert.Equal(587, settings.MeterVerificationEmailAccountInfo.PortNumber);
+            Assert.True(File.Exists(Path.Combine(folder, "customerinformation_v2.4.xml")));
+            Assert.True(File.Exists(Path.Combine(folder, "emailinformation_v2.4.xml")));
+            // Without AMS's device list no device task can be built: the file stays for a later start.
+            Assert.True(File.Exists(Path.Combine(folder, "ScheduleDeviceTaskInformation.xml")));
+            Assert.Empty((SnapOnTaskDefinitionList)Call(service, "GetTasksList"));
+        }
+    }
+}
