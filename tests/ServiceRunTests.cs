@@ -24,7 +24,7 @@ namespace MeterVerification.Tests
         private static readonly string[] OldFiles = { "customerinformation.xml", "emailinformation.xml", "ScheduleDeviceTaskInformation.xml",
             "customerinformation_v2.4.xml", "emailinformation_v2.4.xml", "ScheduleDeviceTaskInformation_V2.4.xml" };
         private readonly string _DataPath = Path.Combine(Path.GetTempPath(), "ServiceRunTests." + Guid.NewGuid().ToString("N") + ".xml");
-        private readonly CommonDataFiles _Files = new CommonDataFiles(new[] { "Database/DalraLor.db", "TaskDefinitions.xml", "GlobalSettingsDef.xml" }
+        private readonly CommonDataFiles _Files = new CommonDataFiles(new[] { "Database/DalraLor.db", "TaskDefinitions.xml", "GlobalSettingsDef.xml", "SaveReportSettings.ini" }
             .Concat(OldFiles).Select(f => Path.Combine(CommonDataFiles.Folder, f)).ToArray());
 
         public void Dispose()
