@@ -200,83 +200,22 @@ namespace MeterVerification.Tests
             Assert.Throws<ModbusException>(() => parser.Parse(rtu));
         }
 
-        [Fact]
-        public void ChannelMasterWaitsForAReplySplitInsideTheMbapHeader()
+        /// <summary>
+        /// Connects a Modbus TCP channel master to a loopback server that answers with the given
+        /// code, and sends it one read request (holding registers 4517-4518 of slave 1).
+        /// </summary>
+        private static IChannelResponse QueryLoopbackServer(Action<NetworkStream> serve, OperationContext context)
         {
-            // Slip: a reply arriving in pieces reached `throw new Exception()` instead of waiting.
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            Thread server = new Thread(() =>
-            {
-                using (TcpClient client = listener.AcceptTcpClient())
-                {
-                    NetworkStream stream = client.GetStream();
-                    byte[] request = new byte[12];
-                    for (int n = 0; n < request.Length;)
-                        n += stream.Read(request, n, request.Length - n);
-                    byte[] reply = { request[0], request[1], 0, 0, 0, 7, 1, 3, 4, 0x40, 0x60, 0, 0 };
-                    stream.Write(reply, 0, 3);
-                    stream.Flush();
-                    Thread.Sleep(100);
-                    stream.Write(reply, 3, reply.Length - 3);
-                    stream.Flush();
-                    Thread.Sleep(500);
-                }
-            }) { IsBackground = true };
-            server.Start();
-
-            NamedProperties props = new NamedProperties { { "IPADDRESS", "127.0.0.1" }, { "PORT", port.ToString() } };
-            ModbusTcpChannelMaster master = new ModbusTcpChannelMaster(props);
-            try
-            {
-                master.Initialize(props);
-                DiagnosticInfo diag;
-                Assert.True(StatusCode.IsGood(master.Connect(out diag)));
-                ChannelQuery query = new ChannelQuery
-                {
-                    Context = new OperationContext(),
-                    Data = new ModbusReadRequestMessageBuilder().BuildMessage(new ModbusFrame { SlaveAddress = 1, FunctionCode = 3, Address = 4517, Quantity = 2 })
-                };
-                IChannelResponse response = master.ExecuteQuerySync(query);
-
-                Assert.True(StatusCode.IsGood(response.StatusCode));
-                Assert.Equal("01-03-04-40-60-00-00", Hex(response.Data));
-            }
-            finally
-            {
-                master.Stop();
-                listener.Stop();
-            }
-        }
-
-        [Fact]
-        public void ChannelMasterRetriesABrokenReplyAndGivesUpWith5106()
-        {
-            // Each request is answered with a frame of an unknown function code (0x63): the master
-            // sends it again until NumberOfRetry attempts are made (the count starts at 1), then
-            // completes with 5106.
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            int requests = 0;
             Thread server = new Thread(() =>
             {
                 try
                 {
                     using (TcpClient client = listener.AcceptTcpClient())
                     {
-                        NetworkStream stream = client.GetStream();
-                        byte[] request = new byte[12];
-                        while (true)
-                        {
-                            for (int n = 0, r; n < request.Length; n += r)
-                                if ((r = stream.Read(request, n, request.Length - n)) == 0)
-                                    return;
-                            Interlocked.Increment(ref requests);
-                            byte[] reply = { request[0], request[1], 0, 0, 0, 3, 1, 0x63, 0 };
-                            stream.Write(reply, 0, reply.Length);
-                        }
+                        serve(client.GetStream());
                     }
                 }
                 catch (Exception) { } // the master closed the connection
@@ -292,19 +231,63 @@ namespace MeterVerification.Tests
                 Assert.True(StatusCode.IsGood(master.Connect(out diag)));
                 ChannelQuery query = new ChannelQuery
                 {
-                    Context = new OperationContext { NumberOfRetry = 4 },
+                    Context = context,
                     Data = new ModbusReadRequestMessageBuilder().BuildMessage(new ModbusFrame { SlaveAddress = 1, FunctionCode = 3, Address = 4517, Quantity = 2 })
                 };
-                IChannelResponse response = master.ExecuteQuerySync(query);
-
-                Assert.Equal(5106, response.StatusCode.Code);
-                Assert.Equal(4, Volatile.Read(ref requests));
+                return master.ExecuteQuerySync(query);
             }
             finally
             {
                 master.Stop();
                 listener.Stop();
             }
+        }
+
+        [Fact]
+        public void ChannelMasterWaitsForAReplySplitInsideTheMbapHeader()
+        {
+            // Slip: a reply arriving in pieces reached `throw new Exception()` instead of waiting.
+            IChannelResponse response = QueryLoopbackServer(stream =>
+            {
+                byte[] request = new byte[12];
+                for (int n = 0; n < request.Length;)
+                    n += stream.Read(request, n, request.Length - n);
+                byte[] reply = { request[0], request[1], 0, 0, 0, 7, 1, 3, 4, 0x40, 0x60, 0, 0 };
+                stream.Write(reply, 0, 3);
+                stream.Flush();
+                Thread.Sleep(100);
+                stream.Write(reply, 3, reply.Length - 3);
+                stream.Flush();
+                Thread.Sleep(500);
+            }, new OperationContext());
+
+            Assert.True(StatusCode.IsGood(response.StatusCode));
+            Assert.Equal("01-03-04-40-60-00-00", Hex(response.Data));
+        }
+
+        [Fact]
+        public void ChannelMasterRetriesABrokenReplyAndGivesUpWith5106()
+        {
+            // Each request is answered with a frame of an unknown function code (0x63): the master
+            // sends it again until NumberOfRetry attempts are made (the count starts at 1), then
+            // completes with 5106.
+            int requests = 0;
+            IChannelResponse response = QueryLoopbackServer(stream =>
+            {
+                byte[] request = new byte[12];
+                while (true)
+                {
+                    for (int n = 0, r; n < request.Length; n += r)
+                        if ((r = stream.Read(request, n, request.Length - n)) == 0)
+                            return;
+                    Interlocked.Increment(ref requests);
+                    byte[] reply = { request[0], request[1], 0, 0, 0, 3, 1, 0x63, 0 };
+                    stream.Write(reply, 0, reply.Length);
+                }
+            }, new OperationContext { NumberOfRetry = 4 });
+
+            Assert.Equal(5106, response.StatusCode.Code);
+            Assert.Equal(4, Volatile.Read(ref requests));
         }
     }
 }
