@@ -1,9 +1,6 @@
 using System;
 using System.Globalization;
-using System.IO;
 using System.Text;
-using SOLRELIO.Common;
-using DPI;
 
 namespace SOLRELIO.Modbus
 {
@@ -170,43 +167,17 @@ namespace SOLRELIO.Modbus
     }
 
     /// <summary>
-    /// IEEE 754 float in the device's byte order (FloatingPointByteOrderCode, read in Initialize;
-    /// the same codes as DeviceToHostFloatConverter, 0 = ABCD).
+    /// IEEE 754 float in the device's byte order: the code and order table the device-to-host
+    /// float converter reads in Initialize (0 = ABCD); a code outside the table writes ABCD.
     /// </summary>
-    public class HostToDeviceFloatConverter : HostToDeviceConverter
+    public class HostToDeviceFloatConverter : DeviceToHostFloatConverter, IHostToDeviceConverter
     {
-        private static readonly uint[] _FloatByteOrders = { 0x00010203, 0x02030001, 0x01000302, 0x03020100 };
-
-        protected int _FloatByteOrder;
-
         public HostToDeviceFloatConverter(IModbusDataSource dataSource) : base(dataSource) { }
 
-        public override void Initialize()
-        {
-            try
-            {
-                ModbusItem byteOrder = new ModbusItem(m_DataSource.ModbusConfiguration.GetDataItemDefinition("FloatingPointByteOrderCode"));
-                DiagnosticInfo diagInfo;
-                ModbusItemValueResult value;
-                if (StatusCode.IsGood(m_DataSource.Read(new OperationContext(), byteOrder, out value, out diagInfo)) && value.Value != null)
-                {
-                    IDeviceToHostConverter convertor = m_DataSource.GetDeviceToHostConvertor(byteOrder.Tag.DeviceToHostConverter);
-                    convertor.Convert(new MemoryStream(value.Value as byte[]), ref value);
-                    int order = System.Convert.ToInt32(value.Value);
-                    _FloatByteOrder = order >= 0 && order < _FloatByteOrders.Length ? order : 0;
-                }
-            }
-            catch (Exception ex)
-            {
-                // Without the code the byte order stays 0 (ABCD).
-                Log.Error("HostToDeviceFloatConverter: could not read FloatingPointByteOrderCode", ex);
-            }
-        }
-
-        public override byte[] Convert(object value)
+        public byte[] Convert(object value)
         {
             byte[] floatData = BitConverter.GetBytes(System.Convert.ToSingle(value, CultureInfo.InvariantCulture));
-            uint order = _FloatByteOrders[_FloatByteOrder];
+            uint order = _FloatByteOrders[_FloatByteOrder >= 0 && _FloatByteOrder < _FloatByteOrders.Length ? _FloatByteOrder : 0];
             return new[]
             {
                 floatData[order & 0xFF],
