@@ -154,6 +154,8 @@ namespace MeterVerification.Tests
             store.AddMVData(new MVData { ReportID = id, Name = "AbortCode", Value = abortCode });
             store.AddMVData(new MVData { ReportID = id, Name = "StateAtAbort", Value = stateAtAbort });
             store.AddMVData(new MVData { ReportID = id, Name = "FRF_MV_OUTPUT", Value = output });
+            store.AddMVData(new MVData { ReportID = id, Name = "AttachedCoreSoftwareRevision", Value = "4.1" });
+            store.AddMVData(new MVData { ReportID = id, Name = "TransmitterSoftwareRevision", Value = "53" });
             store.Save();
         }
 

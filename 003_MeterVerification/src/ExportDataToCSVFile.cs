@@ -423,12 +423,11 @@ namespace MeterVerification
         private string GetFormattedECPVersion(string ecpVersion, MVReport mvReport)
         {
             double value = 0;
-            // A missing or non-numeric revision (empty, N/A) is written as it is.
-            if (!double.TryParse(ecpVersion, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
-                return ecpVersion;
+            value = Convert.ToDouble(ecpVersion, CultureInfo.InvariantCulture);
 
             // The revision is divided by ten until it is at most 10. For example, 304 becomes 3.04
             // and prints "3.04", and 1234 prints "1.23". Exactly 10 or 100 both print "10.00".
+            // Parsing uses the invariant culture, so a non-numeric text throws.
             while (value > 10)
             {
                 value = value / 10.0;
@@ -512,9 +511,7 @@ namespace MeterVerification
                         value = string.IsNullOrEmpty(value) ? "9" : value;
                         break;
                     case "TransmitterSoftwareRevision":
-                        double dnewvalue;
-                        if (!double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out dnewvalue))
-                            break;
+                        double dnewvalue = Convert.ToDouble(value, CultureInfo.InvariantCulture);
                         if (dnewvalue > 10)
                         {
                             while (dnewvalue > 10)
@@ -789,9 +786,7 @@ namespace MeterVerification
                         value = string.IsNullOrEmpty(value) ? "9" : value;
                         break;
                     case "TransmitterSoftwareRevision":
-                        double newvalue;
-                        if (!double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out newvalue))
-                            break;
+                        double newvalue = Convert.ToDouble(value, CultureInfo.InvariantCulture);
                         if (newvalue > 10)
                         {
                             while (newvalue > 10)

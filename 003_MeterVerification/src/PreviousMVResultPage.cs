@@ -181,7 +181,7 @@ namespace MeterVerification
 
             MVDeviceInfo mvReportDeviceInfo = MeterVerificationApplication.MeterVerificationContext.GetDeviceInfo(report);
             string sensmodel = mvReportDeviceInfo.SensorModel;
-            string sensserialno = MeterVerificationApplication.MeterVerificationContext.Report != null ? MeterVerificationApplication.MeterVerificationContext.Report.SensorSerialNumber.Trim() : string.Empty;
+            string sensserialno = MeterVerificationApplication.MeterVerificationContext.Report.SensorSerialNumber.Trim();
 
             List<MVData> reportDatalist = MeterVerificationApplication.MeterVerificationContext.GetMVDataListForReport(report.ID);
             MVData data = reportDatalist.Where(I => I.Name == "FCFVDatalog_SensorSerialNumber").FirstOrDefault();

@@ -178,7 +178,7 @@ namespace MeterVerification
             string sensmodel = mvReportDeviceInfo.SensorModel;
             // Fallback serial from the current context report; a value in the report's data list
             // replaces it.
-            string sensserialno = MeterVerificationApplication.MeterVerificationContext.Report != null ? MeterVerificationApplication.MeterVerificationContext.Report.SensorSerialNumber.Trim() : string.Empty;
+            string sensserialno = MeterVerificationApplication.MeterVerificationContext.Report.SensorSerialNumber.Trim();
 
             List<MVData> reportDatalist = MeterVerificationApplication.MeterVerificationContext.GetMVDataListForReport(report.ID);
             MVData data = reportDatalist.Where(I => I.Name == "FCFVDatalog_SensorSerialNumber").FirstOrDefault();

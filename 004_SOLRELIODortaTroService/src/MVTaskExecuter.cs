@@ -355,8 +355,7 @@ namespace SOLRELIO.DortaTro.Service
                 }
                 // The device's start response code is turned into a task status code through the
                 // table built in the constructor. For example, response 9 becomes task code 17.
-                int taskErrorCode;
-                MVTaskStatusCode = this._StartMVResponseToTaskErrCode.TryGetValue(startStatus.SpecErrorCode, out taskErrorCode) ? taskErrorCode : 9;
+                MVTaskStatusCode = this._StartMVResponseToTaskErrCode[startStatus.SpecErrorCode];
                 string startFailMessage = Service.ResourceProvider.GetString("MV_failed_to_Start");
                 startFailMessage = startFailMessage + " " + Service.ResourceProvider.GetString(startStatus.Message);
                 _AuditTrail.WriteEventLog("82A7A793-91C7-11d5-A5B6-006008AF8E7D", "2A41ADC0-9266-11d5-A5B7-006008AF8E7D", startFailMessage);

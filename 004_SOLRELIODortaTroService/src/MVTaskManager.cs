@@ -118,8 +118,6 @@ namespace SOLRELIO.DortaTro.Service
         public void AddItem(SnapOnTaskDefinition task)
         {
             Monitor.Enter(_QueuedSnapOnTaskList);
-            try
-            {
             SnapOnTaskDefinition clonedTask = null;
             clonedTask = (SnapOnTaskDefinition)(task as MeterVerificationTaskDefinition).Clone();
             SnapOnTaskDefinition lSnapOnTaskDefinition = _QueuedSnapOnTaskList.Where<SnapOnTaskDefinition>(I => I.Name == task.Name).FirstOrDefault();
@@ -128,11 +126,7 @@ namespace SOLRELIO.DortaTro.Service
                 _QueuedSnapOnTaskList.Add(clonedTask);
                 Log.Debug(string.Format("MVTaskManager->AddItem: MV Task added to queue, AMSTag: {0}, Trigger Settings: {1}, Queue Count: {2}", clonedTask.Name, clonedTask.Trigger,_QueuedSnapOnTaskList.Count));
             }
-            }
-            finally
-            {
-                Monitor.Exit(_QueuedSnapOnTaskList);
-            }
+            Monitor.Exit(_QueuedSnapOnTaskList);
         }
 
         public void DeleteItem(SnapOnTaskDefinition task)

@@ -102,8 +102,6 @@ namespace SOLRELIO.DortaTro.Service
             _CallBackTimer.Stop();
             lock (_RequestQueueLock)
             {
-                try
-                {
                 if (_RequestQueue != null)
                 {
                     while (_RequestQueue.Count > 0)
@@ -115,7 +113,7 @@ namespace SOLRELIO.DortaTro.Service
                             CallbackList.ForEach(item =>
                             {
                                 // A client that has gone away is dropped, so the others keep
-                                // getting their updates.
+                                // getting their updates (under Mono its channel stays Opened and throws).
                                 try
                                 {
                                     if (((ICommunicationObject)item).State == CommunicationState.Opened)
@@ -135,11 +133,7 @@ namespace SOLRELIO.DortaTro.Service
                         }
                     }
                 }
-                }
-                finally
-                {
-                    _CallBackTimer.Start();
-                }
+                _CallBackTimer.Start();
             }
         }
 

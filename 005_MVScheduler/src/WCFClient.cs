@@ -74,11 +74,6 @@ namespace MVScheduler
         /// Triger Timer
         /// </summary>
         private System.Timers.Timer _triggerTimer;
-        /// <summary>
-        /// True while this connection holds one keep-awake count (taken on Opened, given back once on
-        /// Closed or Faulted, whichever comes first).
-        /// </summary>
-        private bool _KeepAwakeHeld;
 
         /// <summary>
         /// Server connection status
@@ -281,45 +276,32 @@ namespace MVScheduler
         {
             this.ServerConnection = true;
             this._triggerTimer.Enabled = false;
-            // Each keep-awake start here is paired with one ThreadExecutionStop, in the Closed or
-            // the Faulted handler, whichever comes first.
-            if (!_KeepAwakeHeld)
-            {
-                _KeepAwakeHeld = true;
-                ThreadExecutionState.ThreadExecutionStart();
-            }
-        }
-
-        private void ReleaseKeepAwake()
-        {
-            if (_KeepAwakeHeld)
-            {
-                _KeepAwakeHeld = false;
-                ThreadExecutionState.ThreadExecutionStop();
-            }
+            // Every keep-awake start here is meant to be paired with the ThreadExecutionStop calls
+            // in the Closed and Faulted handlers.
+            ThreadExecutionState.ThreadExecutionStart();
         }
 
         private void WcfNetworkService_Closed(object sender, System.EventArgs e)
         {
+            if (this.ServerConnection)
+                ThreadExecutionState.ThreadExecutionStop();
             this.ServerConnection = false;
 
             if (this.AutoReconnect)
             {
                 _triggerTimer.Enabled = true;
             }
-
-            ReleaseKeepAwake();
         }
 
         private void WcfNetworkService_Faulted(object sender, System.EventArgs e)
         {
+            if (this.ServerConnection)
+                ThreadExecutionState.ThreadExecutionStop();
             this.ServerConnection = false;
             if (this.AutoReconnect && !_triggerTimer.Enabled)
             {
                 _triggerTimer.Enabled = true;
             }
-
-            ReleaseKeepAwake();
         }
 
         #endregion

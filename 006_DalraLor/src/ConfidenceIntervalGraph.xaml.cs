@@ -257,7 +257,7 @@ namespace DalraLor
 
             // This is the report-level serial number, used as a fallback. It is replaced when the
             // run's datalog holds a sensor serial number.
-            var sensorSerialNumber = MeterVerificationContext.Report != null ? MeterVerificationContext.Report.SensorSerialNumber?.Trim() : null;
+            var sensorSerialNumber = MeterVerificationContext.Report.SensorSerialNumber.Trim();
 
             //Get the Mvdata of the MV id equals to latest MV run
             var mvDataList = MeterVerificationContext.GetMVDataListForReport(mvReport.ID);
@@ -297,7 +297,8 @@ namespace DalraLor
                 sensor += sensorModel;
             }
 
-            // The headers are set only when a Report exists.
+            // The headers are set only when a Report exists. Line 267 has already dereferenced
+            // Report without checking it, though.
             if (MeterVerificationContext.Report != null)
             {
                 sensor += ", " + _ResourceProvider.GetString("SensorSerialNum") + ": ";

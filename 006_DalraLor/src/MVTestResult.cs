@@ -79,8 +79,8 @@ namespace DalraLor
             IsOnlineMV = _Device.IsFeatureEnabled("IsOnlineMV");
             _LatestReport = MeterVerificationContext.GetLatestReport(CPHartDeviceID, SensorSerialNumber, _Device.Identity.DeviceTypeCode); 
             // UpdateView casts ReportFormat to int. A null value there would throw, so it is
-            // defaulted to 0 first (no report yet: nothing to default).
-            if (_LatestReport != null && _LatestReport.ReportFormat == null)
+            // defaulted to 0 first.
+            if (_LatestReport.ReportFormat == null)
                 _LatestReport.ReportFormat = 0;
 
             LoadGraph();

@@ -202,7 +202,8 @@ namespace SOLRELIO.HART
 			}
 		}
 		/// <summary>
-		/// When neither Modbus data source is defined, the Modbus configuration stays null.
+		/// First() throws when neither Modbus data source is defined; that exception is logged, and
+		/// the Modbus configuration then stays null.
 		/// </summary>
 		private void LoadModbusConfiguration()
 		{
@@ -214,7 +215,7 @@ namespace SOLRELIO.HART
 				select new
 				{
 					Name = item.Name
-				}).FirstOrDefault()?.Name;
+				}).First().Name;
 				if (name != null)
 				{
 					this._ModbusConfiguration = new SOLRELIO.Configuration.Configuration();

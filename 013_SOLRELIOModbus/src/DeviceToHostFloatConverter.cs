@@ -30,32 +30,23 @@ namespace SOLRELIO.Modbus
 
             // The byte order code is itself read from the device, so Initialize must run before
             // any float conversion.
-            // A failed or throwing read leaves the order 0 (the identity layout) and lets the
-            // data source's Initialize go on.
-            try
-            {
-                ModbusItem byteOrder = new ModbusItem(m_DataSource.ModbusConfiguration.GetDataItemDefinition("FloatingPointByteOrderCode"));
-                DiagnosticInfo diagInfo;
-                ModbusItemValueResult value;
+            ModbusItem byteOrder = new ModbusItem(m_DataSource.ModbusConfiguration.GetDataItemDefinition("FloatingPointByteOrderCode"));
+            DiagnosticInfo diagInfo;
+            ModbusItemValueResult value;
 
-                if (StatusCode.IsGood(m_DataSource.Read(new OperationContext(), byteOrder, out value, out diagInfo)))
-                {
-                    if (value.Value != null)
-                    {
-                        // The raw register bytes are decoded by the item's own configured converter
-                        // before being used as an index.
-                        IDeviceToHostConverter convertor = m_DataSource.GetDeviceToHostConvertor(byteOrder.Tag.DeviceToHostConverter);
-                        MemoryStream byteOrderStream = new MemoryStream(value.Value as byte[]);
-                        convertor.Convert(byteOrderStream, ref value);
-                    }
-                    // If the read fails, the order stays 0, the identity layout. A code outside 0..3
-                    // makes Convert throw.
-                    _FloatByteOrder = System.Convert.ToInt32(value.Value);
-                }
-            }
-            catch (Exception ex)
+            if (StatusCode.IsGood(m_DataSource.Read(new OperationContext(), byteOrder, out value, out diagInfo)))
             {
-                DPI.Log.Error("DeviceToHostFloatConverter: could not read FloatingPointByteOrderCode", ex);
+                if (value.Value != null)
+                {
+                    // The raw register bytes are decoded by the item's own configured converter
+                    // before being used as an index.
+                    IDeviceToHostConverter convertor = m_DataSource.GetDeviceToHostConvertor(byteOrder.Tag.DeviceToHostConverter);
+                    MemoryStream byteOrderStream = new MemoryStream(value.Value as byte[]);
+                    convertor.Convert(byteOrderStream, ref value);
+                }
+                // If the read fails, the order stays 0, the identity layout. A code outside 0..3
+                // makes Convert throw.
+                _FloatByteOrder = System.Convert.ToInt32(value.Value);
             }
 
         }

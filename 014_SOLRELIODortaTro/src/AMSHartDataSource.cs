@@ -72,12 +72,6 @@ namespace SOLRELIO.DortaTro
         {
             Log.Debug("Enter AMSHartDataSource:AddRawHartCmd");
             AMSChannelMaster amsChannel = _Channel as AMSChannelMaster;
-            // One group per connection: the service's Connect registers it, and its executer asks again.
-            if (amsChannel._Server.RawCmdOPCClientGrp != null)
-            {
-                Log.Debug("Exit AMSHartDataSource:AddRawHartCmd: group already registered");
-                return;
-            }
             OPCClientGroup opcClientGroup = new OPCClientGroup();
             string opcGroupName = "RawHartCmd";
             opcClientGroup.Groupname = opcGroupName;

@@ -1741,9 +1741,8 @@ namespace SOLRELIO.Client
                 return null;
             else if (_Formatters.ContainsKey(name))
                 return _Formatters[name];
-
-            IValueFormatter generic;
-            return _Formatters.TryGetValue("Generic", out generic) ? generic : null;
+            else
+                return _Formatters["Generic"];
         }
 
         #endregion

@@ -598,11 +598,9 @@ namespace SOLRELIO.Data
         /// </param>
         public void AddEnumItem(string Item)
         {
-            // An unknown name fails the guard and adds nothing; a listed item is not added twice.
+            // An unknown name fails the guard and adds nothing.
             EnumItem dataValue = GetEnumItem(Item);
             Guard.ArgumentNotNull(dataValue, "dataValue");
-            if (Enumeration.Contains(dataValue))
-                return;
 
             Enumeration.Add(dataValue);
 
