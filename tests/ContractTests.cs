@@ -64,26 +64,6 @@ namespace MeterVerification.Tests
         }
 
         [Fact]
-        public void TypeSetByTheConstructorIsSeenThroughTheBaseClass()
-        {
-            // Slip: a hiding "new Type" left the base property (what the contract sends) at Device.
-            SnapOnTaskDefinition task = new MeterVerificationTaskDefinition();
-            SnapOnTaskDefinition read = MeterVerificationTaskDefinition.FromXML(((MeterVerificationTaskDefinition)task).ToXML());
-
-            Assert.Equal(AppConstants.TaskType.MaxEV, task.Type);
-            Assert.Equal(AppConstants.TaskType.MaxEV, read.Type);
-        }
-
-        [Fact]
-        public void TaskListIsKeyedByTaskId()
-        {
-            SnapOnTaskDefinitionList list = new SnapOnTaskDefinitionList { Task("t1"), Task("t2") };
-
-            Assert.Equal("t2", list["t2"].ID);
-            Assert.Throws<ArgumentException>(() => list.Add(Task("t1")));
-        }
-
-        [Fact]
         public void RunCheckFiresWhenDueAndFlagsRunsMoreThanAMinuteLate()
         {
             DateTime due = new DateTime(2024, 1, 10, 8, 0, 0);

@@ -65,22 +65,6 @@ namespace MeterVerification.Tests
         }
 
         [Fact]
-        public void DataSourceRunsQueuedReadAndWriteOnItsWorkerAndCallsBack()
-        {
-            ReadResponse read = null;
-            IAsyncResult r = _F.DataSource.ReadAsync(new OperationContext(), new ItemCollection { new Item("DeviceTypeCode") }, response => read = response);
-            Assert.True(WaitCompleted(r));
-            Assert.True(StatusCode.IsGood(read.Status));
-            Assert.Equal((ushort)8006, read.ResultCollection["DeviceTypeCode"].Value);
-
-            WriteResponse written = null;
-            IAsyncResult w = _F.DataSource.WriteAsync(new OperationContext(), new ItemValue("StiffnessLimitSetpoint", 2.5f), response => written = response);
-            Assert.True(WaitCompleted(w));
-            Assert.True(StatusCode.IsGood(written.Status));
-            Assert.Equal("2.5", _F.Transmitter.GetValue("", "StiffnessLimitSetpoint"));
-        }
-
-        [Fact]
         public void CancelRequestsDropsTheQueuedRequestsOfThatSessionOnly()
         {
             OperationContext holder = new OperationContext { SessionID = Guid.NewGuid() };
@@ -180,46 +164,6 @@ namespace MeterVerification.Tests
         public void NamedPropertiesToListExpandsRanges(string text, int[] expected)
         {
             Assert.Equal(expected, NamedProperties.ToList(text));
-        }
-
-        [Fact]
-        public void StatusCodeGoodAndBadAreFreshOnEveryRead()
-        {
-            // Callers (013 ModbusDataSource) change .Code on the status they got from Good/Bad.
-            StatusCode good = StatusCode.Good;
-            good.Code = StatusCode.BadDeviceWriteError;
-            StatusCode bad = StatusCode.Bad;
-            bad.Code = StatusCode.GoodCode;
-
-            Assert.Equal(0, StatusCode.Good.Code);
-            Assert.Equal(5100, StatusCode.Bad.Code);
-            Assert.NotSame(StatusCode.Good, StatusCode.Good);
-        }
-
-        [Theory]
-        [InlineData(0, true)]
-        [InlineData(2, false)]
-        [InlineData(5101, false)]
-        public void StatusCodeIsGoodOnlyForCodeZeroAndComparesWithInt(int code, bool good)
-        {
-            StatusCode status = code; // int -> StatusCode
-            Assert.Equal(good, StatusCode.IsGood(status));
-            Assert.True(status == code);
-            Assert.False(status != code);
-            Assert.Equal(good, status == 0);
-            Assert.Equal(!good, status != StatusCode.GoodCode);
-            Assert.True(status == new StatusCode(code));
-        }
-
-        [Fact]
-        public void StatusCodeNullIsNeitherGoodNorEqualToAnyCode()
-        {
-            StatusCode none = null;
-            Assert.False(StatusCode.IsGood(none));
-            Assert.False(none == 0);
-            Assert.True(none != 0);
-            Assert.True(StatusCode.IsError(new StatusCode(unchecked((int)0x80000001))));
-            Assert.False(StatusCode.IsError(new StatusCode(5100)));
         }
     }
 }

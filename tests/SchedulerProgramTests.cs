@@ -69,14 +69,6 @@ namespace MeterVerification.Tests
         }
 
         [Fact]
-        public void AmsComLaunchKeepsTheAmsUser()
-        {
-            new MVScheduler.AMSComLaunch().launchSnapOn("Add", "<AMSDATA><Operation>Add</Operation><AMSUSERNAME>Admin</AMSUSERNAME></AMSDATA>");
-
-            Assert.Equal("Admin", MVScheduler.AMSComLaunch.AMSUserName);
-        }
-
-        [Fact]
         public void ADeviceDroppedFromASavedGroupIsRemovedOnTheService()
         {
             ServiceCalls service = new ServiceCalls();

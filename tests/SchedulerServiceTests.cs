@@ -135,11 +135,14 @@ namespace MeterVerification.Tests
             }
         }
 
-        public static object Query(string sql)
+        /// <summary>Runs a scalar query; values are bound to @p0, @p1, ...</summary>
+        public static object Query(string sql, params object[] values)
         {
             using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + DatabasePath + ";Version=3;"))
             using (SQLiteCommand command = new SQLiteCommand(sql, connection))
             {
+                for (int i = 0; i < values.Length; i++)
+                    command.Parameters.AddWithValue("@p" + i, values[i]);
                 connection.Open();
                 return command.ExecuteScalar();
             }
@@ -149,7 +152,7 @@ namespace MeterVerification.Tests
         public static int? HistoryCode(string taskId)
         {
             object code = null;
-            Poll(() => (code = Query("SELECT TaskStatusCode FROM MVSchedulerHistory WHERE TaskID = '" + taskId + "'")) != null, 15);
+            Poll(() => (code = Query("SELECT TaskStatusCode FROM MVSchedulerHistory WHERE TaskID = @p0", taskId)) != null, 15);
             return code == null ? (int?)null : Convert.ToInt32(code);
         }
 

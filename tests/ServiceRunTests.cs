@@ -111,7 +111,7 @@ namespace MeterVerification.Tests
             Assert.True(run.Wait(120000), "the run did not end");
             run.GetAwaiter().GetResult();
 
-            Assert.Equal(TaskResultCodes.MVPassed, Convert.ToInt32(SchedulerServiceFixture.Query("SELECT TaskStatusCode FROM MVSchedulerHistory WHERE TaskID = 'behind-check'")));
+            Assert.Equal(TaskResultCodes.MVPassed, SchedulerServiceFixture.HistoryCode("behind-check"));
             MeterVerificationContext store = new MeterVerificationContext();
             MVReport report = store.GetLatestReport("662316", "14523087", 8006);
             Assert.Equal("FT-101", report.AMSTag);

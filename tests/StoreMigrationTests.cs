@@ -46,13 +46,16 @@ namespace MeterVerification.Tests
             }
         }
 
-        private static object Execute(string sql)
+        /// <summary>Runs SQL and returns its scalar; values are bound to @p0, @p1, ...</summary>
+        private static object Execute(string sql, params object[] values)
         {
             using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + DatabasePath + ";Version=3;"))
             {
                 connection.Open();
                 using (SQLiteCommand command = new SQLiteCommand(sql, connection))
                 {
+                    for (int i = 0; i < values.Length; i++)
+                        command.Parameters.AddWithValue("@p" + i, values[i]);
                     return command.ExecuteScalar();
                 }
             }
@@ -77,7 +80,7 @@ namespace MeterVerification.Tests
 
         private static bool HasColumn(string table, string column)
         {
-            return Convert.ToInt32(Execute("SELECT COUNT(*) FROM pragma_table_info('" + table + "') WHERE name = '" + column + "'")) == 1;
+            return Convert.ToInt32(Execute("SELECT COUNT(*) FROM pragma_table_info(@p0) WHERE name = @p1", table, column)) == 1;
         }
 
         [Fact]
@@ -91,7 +94,7 @@ namespace MeterVerification.Tests
             Assert.True(HasColumn("MVTestInfo", "Location"));
             Assert.True(HasColumn("MVTestInfo", "AppService"));
             Assert.True(HasColumn("MVSchedulerHistory", "ReasonCode"));
-            Assert.Equal(1, Convert.ToInt32(Execute("SELECT COUNT(*) FROM DatabaseVersion WHERE MajorVersion = 2")));
+            Assert.Equal(1, Convert.ToInt32(Execute("SELECT COUNT(*) FROM DatabaseVersion WHERE MajorVersion = @p0", 2)));
         }
 
         [Fact]
@@ -100,7 +103,7 @@ namespace MeterVerification.Tests
             // With the old Access file present and devices already stored, the migration is skipped
             // but the schema upgrade must still run.
             File.WriteAllText(AccessPath, string.Empty);
-            Execute("INSERT INTO MVDeviceInfo (ReportID, TransmitterModel) VALUES ('r1', '5700')");
+            Execute("INSERT INTO MVDeviceInfo (ReportID, TransmitterModel) VALUES (@p0, @p1)", "r1", "5700");
 
             RunTool();
 

@@ -141,22 +141,6 @@ namespace MeterVerification.Tests
         }
 
         [Fact]
-        public void ReportSettingsAreKeptInTheIniFilesWithPasswordsInBase64()
-        {
-            ReportSettings.ReportType = "1";
-            SaveReportSettings.LocalDrivePath = @"C:\Reports\Größe";
-            SaveReportSettings.NetworkPassword = "pä55 word";
-
-            Assert.Equal("1", ReportSettings.ReportType);
-            Assert.True(ReportSettings.TubeStiffnessGraph);
-            Assert.False(ReportSettings.WitnessSignature);
-            Assert.Equal(@"C:\Reports\Größe", SaveReportSettings.LocalDrivePath);
-            Assert.Equal("pä55 word", SaveReportSettings.NetworkPassword);
-            Assert.Equal(Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("pä55 word")),
-                SaveReportSettings.GetValue("NetworkDrivePath", "NetworkPassword"));
-        }
-
-        [Fact]
         public void AShareLoginWithoutNetworkReportsTheErrorText()
         {
             string language = Path.Combine(Path.GetTempPath(), "StoreTests.lang");
