@@ -5,7 +5,7 @@
 // configuration / the 014 commands); an address missing from the file does not exist.
 //
 // Data file: one entry per line, '#' starts a comment, fields separated by blanks:
-//     <table> <address> <type> <value> [name]
+//     <table> <address> <type> <value> [name, for the reader]
 //   table: coil | input | holding | inputregister
 //   type:  bool (coil/input only), int16, uint16, int32, uint32 (2 registers), float (2 registers,
 //          IEEE 754 big-endian, byte order ABCD), string:<registers> (ASCII, two characters per
@@ -27,7 +27,6 @@ namespace ModbusSlave
         private readonly Dictionary<int, bool> _Inputs = new Dictionary<int, bool>();
         private readonly Dictionary<int, ushort> _Holding = new Dictionary<int, ushort>();
         private readonly Dictionary<int, ushort> _InputRegisters = new Dictionary<int, ushort>();
-        private readonly Dictionary<string, int> _Names = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
         private readonly object _Lock = new object();
 
         /// <summary>
@@ -56,21 +55,8 @@ namespace ModbusSlave
                     throw new FormatException(string.Format("{0}:{1}: expected <table> <address> <type> <value> [name]", path, lineNumber));
                 }
                 table.Set(fields[0], int.Parse(fields[1], CultureInfo.InvariantCulture), fields[2], fields[3]);
-                if (fields.Length > 4)
-                {
-                    table._Names[fields[4]] = int.Parse(fields[1], CultureInfo.InvariantCulture);
-                }
             }
             return table;
-        }
-
-        /// <summary>
-        /// Gets the address given to a name in the data file, or -1.
-        /// </summary>
-        public int GetAddress(string name)
-        {
-            int address;
-            return _Names.TryGetValue(name, out address) ? address : -1;
         }
 
         /// <summary>

@@ -17,13 +17,11 @@
  *   quotes ("..." or '...') is returned without them.
  * - read: missing file/section/key -> the default (trailing blanks removed, NULL = ""); the value is
  *   truncated to size-1 characters; the return value is the number of characters copied (without
- *   the terminating NUL). NULL section -> list of section names, NULL key -> list of key names
- *   ("a\0b\0\0"; when truncated, return = size-2).
+ *   the terminating NUL). The callers always name a section and a key.
  * - write: creates the file, the section (appended at the end) and the key (after the last line of
- *   its section); replaces an existing key's value; NULL value deletes the key; NULL key deletes the
- *   section. Other lines are kept byte for byte.
+ *   its section); replaces an existing key's value. Other lines are kept byte for byte.
  * - encoding: the file's own encoding is kept: UTF-16LE with BOM (what the C# code creates with
- *   Encoding.Unicode before the first write), UTF-16BE with BOM, UTF-8 with BOM, or no BOM = the
+ *   Encoding.Unicode before the first write), UTF-8 with BOM, or no BOM = the
  *   "ANSI" code page, which is UTF-8 here (a new file is written that way, as Windows writes a new
  *   file in ANSI). The plain-name (A) functions take and give UTF-8, the W functions UTF-16.
  *   Line ends: those of the file (CRLF for a new file).
@@ -85,8 +83,8 @@ static size_t utf8_put(char *out, uint32_t c)
     out[2] = (char)(0x80 | ((c >> 6) & 0x3F)); out[3] = (char)(0x80 | (c & 0x3F)); return 4;
 }
 
-/* UTF-16 (count units, or NUL-terminated when count == (size_t)-1; big endian if be) -> UTF-8. */
-static char *utf16_to_utf8(const void *src, size_t count, int be)
+/* UTF-16LE (count units, or NUL-terminated when count == (size_t)-1) -> UTF-8. */
+static char *utf16_to_utf8(const void *src, size_t count)
 {
     const unsigned char *b = src;
     if (!src) return NULL;
@@ -97,9 +95,9 @@ static char *utf16_to_utf8(const void *src, size_t count, int be)
     char *out = malloc(count * 3 + 1), *p = out;
     if (!out) return NULL;
     for (size_t i = 0; i < count; i++) {
-        uint32_t c = be ? (uint32_t)(b[2 * i] << 8 | b[2 * i + 1]) : (uint32_t)(b[2 * i] | b[2 * i + 1] << 8);
+        uint32_t c = (uint32_t)(b[2 * i] | b[2 * i + 1] << 8);
         if (c >= 0xD800 && c <= 0xDBFF && i + 1 < count) {
-            uint32_t d = be ? (uint32_t)(b[2 * i + 2] << 8 | b[2 * i + 3]) : (uint32_t)(b[2 * i + 2] | b[2 * i + 3] << 8);
+            uint32_t d = (uint32_t)(b[2 * i + 2] | b[2 * i + 3] << 8);
             if (d >= 0xDC00 && d <= 0xDFFF) { c = 0x10000 + ((c - 0xD800) << 10) + (d - 0xDC00); i++; }
             else c = 0xFFFD;
         } else if (c >= 0xD800 && c <= 0xDFFF) {
@@ -158,7 +156,7 @@ static int name_eq(const char *a, size_t alen, const char *b, size_t blen)
 /* ------------------------------------------------------------------------------------------ */
 /* The INI file in memory: its lines (UTF-8, without line ends), its encoding and line end      */
 
-enum { ENC_ANSI, ENC_UTF8_BOM, ENC_UTF16LE, ENC_UTF16BE };
+enum { ENC_ANSI, ENC_UTF8_BOM, ENC_UTF16LE };
 
 typedef struct {
     char **line;
@@ -197,13 +195,6 @@ static int ini_insert(ini_t *ini, size_t at, char *text)
     return 1;
 }
 
-static void ini_remove(ini_t *ini, size_t at, size_t count)
-{
-    for (size_t i = at; i < at + count; i++) free(ini->line[i]);
-    memmove(ini->line + at, ini->line + at + count, (ini->n - at - count) * sizeof *ini->line);
-    ini->n -= count;
-}
-
 /* Parses the raw file bytes. */
 static int ini_parse(ini_t *ini, const unsigned char *data, size_t len)
 {
@@ -211,9 +202,7 @@ static int ini_parse(ini_t *ini, const unsigned char *data, size_t len)
     memset(ini, 0, sizeof *ini);
     ini->eol = "\r\n";
     if (len >= 2 && data[0] == 0xFF && data[1] == 0xFE) {
-        ini->enc = ENC_UTF16LE; text = utf16_to_utf8(data + 2, (len - 2) / 2, 0);
-    } else if (len >= 2 && data[0] == 0xFE && data[1] == 0xFF) {
-        ini->enc = ENC_UTF16BE; text = utf16_to_utf8(data + 2, (len - 2) / 2, 1);
+        ini->enc = ENC_UTF16LE; text = utf16_to_utf8(data + 2, (len - 2) / 2);
     } else {
         size_t skip = (len >= 3 && data[0] == 0xEF && data[1] == 0xBB && data[2] == 0xBF) ? 3 : 0;
         ini->enc = skip ? ENC_UTF8_BOM : ENC_ANSI;
@@ -253,18 +242,17 @@ static unsigned char *ini_serialize(const ini_t *ini, size_t *outlen)
     }
     *p = 0;
     unsigned char *out;
-    if (ini->enc == ENC_UTF16LE || ini->enc == ENC_UTF16BE) {
+    if (ini->enc == ENC_UTF16LE) {
         size_t n;
         WCHAR *w = utf8_to_utf16(text, total, &n);
         free(text);
         if (!w) return NULL;
         out = malloc(2 + 2 * n);
         if (!out) { free(w); return NULL; }
-        int be = ini->enc == ENC_UTF16BE;
-        out[0] = be ? 0xFE : 0xFF; out[1] = be ? 0xFF : 0xFE;
+        out[0] = 0xFF; out[1] = 0xFE;
         for (size_t i = 0; i < n; i++) {
-            out[2 + 2 * i] = be ? (unsigned char)(w[i] >> 8) : (unsigned char)(w[i] & 0xFF);
-            out[3 + 2 * i] = be ? (unsigned char)(w[i] & 0xFF) : (unsigned char)(w[i] >> 8);
+            out[2 + 2 * i] = (unsigned char)(w[i] & 0xFF);
+            out[3 + 2 * i] = (unsigned char)(w[i] >> 8);
         }
         free(w);
         *outlen = 2 + 2 * n;
@@ -293,8 +281,7 @@ static int line_section(const char *line, const char **name, size_t *nlen)
     return 1;
 }
 
-/* Key line: name [= value]. Blank lines and ';' comments are not keys; a key with an empty name
- * ("=x") is kept in the file but never listed. */
+/* Key line: name [= value]. Blank lines and ';' comments are not keys. */
 static int line_key(const char *line, const char **name, size_t *nlen, const char **val, size_t *vlen)
 {
     const char *s = line;
@@ -416,38 +403,9 @@ static int load_file(const char *path, ini_t *ini)
 /* ------------------------------------------------------------------------------------------ */
 /* Read                                                                                        */
 
-/* Result of a read: either one string or a list of strings, all UTF-8. */
-typedef struct {
-    int is_list;
-    size_t n;
-    char **item;
-    size_t *len;
-} result_t;
-
-static void result_free(result_t *r)
+/* The value of section/key (UTF-8, malloc'd, *len bytes), else the default; NULL on error. */
+static char *profile_get(const char *section, const char *key, const char *def, const char *rawpath, size_t *len)
 {
-    for (size_t i = 0; i < r->n; i++) free(r->item[i]);
-    free(r->item); free(r->len);
-}
-
-static int result_add(result_t *r, const char *s, size_t len)
-{
-    char **it = realloc(r->item, (r->n + 1) * sizeof *it);
-    if (!it) return 0;
-    r->item = it;
-    size_t *ln = realloc(r->len, (r->n + 1) * sizeof *ln);
-    if (!ln) return 0;
-    r->len = ln;
-    char *c = malloc(len + 1);
-    if (!c) return 0;
-    memcpy(c, s, len); c[len] = 0;
-    r->item[r->n] = c; r->len[r->n] = len; r->n++;
-    return 1;
-}
-
-static int profile_get(const char *section, const char *key, const char *def, const char *rawpath, result_t *r)
-{
-    memset(r, 0, sizeof *r);
     char *path = map_path(rawpath);
     ini_t ini;
     int loaded;
@@ -457,45 +415,26 @@ static int profile_get(const char *section, const char *key, const char *def, co
     free(path);
     if (!loaded) memset(&ini, 0, sizeof ini);
 
-    int ok = 1;
-    if (!section) {
-        r->is_list = 1;
-        for (size_t i = 0; ok && i < ini.n; i++) {
-            const char *nm; size_t nl;
-            if (line_section(ini.line[i], &nm, &nl)) ok = result_add(r, nm, nl);
-        }
-    } else if (!key) {
-        size_t end;
-        long s = find_section(&ini, section, &end);
-        r->is_list = 1;
-        if (s >= 0) {
-            for (size_t i = (size_t)s + 1; ok && i < end; i++) {
-                const char *nm, *v; size_t nl, vl;
-                if (line_key(ini.line[i], &nm, &nl, &v, &vl) && nl) ok = result_add(r, nm, nl);
-            }
-        }
+    size_t end;
+    const char *v = NULL; size_t vl = 0;
+    long s = find_section(&ini, section, &end);
+    long k = s >= 0 ? find_key(&ini, (size_t)s + 1, end, key, &v, &vl) : -1;
+    if (k >= 0) {
+        if (!v) { v = ""; vl = 0; }
+        if (vl >= 2 && (v[0] == '"' || v[0] == '\'') && v[vl - 1] == v[0]) { v++; vl -= 2; }
     } else {
-        size_t end;
-        const char *v = NULL; size_t vl = 0;
-        long s = find_section(&ini, section, &end);
-        long k = s >= 0 ? find_key(&ini, (size_t)s + 1, end, key, &v, &vl) : -1;
-        if (k >= 0) {
-            if (!v) { v = ""; vl = 0; }
-            if (vl >= 2 && (v[0] == '"' || v[0] == '\'') && v[vl - 1] == v[0]) { v++; vl -= 2; }
-            ok = result_add(r, v, vl);
-        } else {
-            const char *d = def ? def : "";
-            size_t dl = strlen(d);
-            while (dl && d[dl - 1] == ' ') dl--;
-            ok = result_add(r, d, dl);
-        }
+        v = def ? def : "";
+        vl = strlen(v);
+        while (vl && v[vl - 1] == ' ') vl--;
     }
+    char *out = malloc(vl + 1);
+    if (out) { memcpy(out, v, vl); out[vl] = 0; *len = vl; }
     ini_free(&ini);
-    return ok;
+    return out;
 }
 
-/* Copies items of `usz`-byte units into buf (size units) with the Windows truncation rules.
- * cut() gives how many units of an item may be taken without splitting a character. */
+/* Copies a value of `usz`-byte units into buf (size units) with the Windows truncation rule.
+ * cut() gives how many units may be taken without splitting a character. */
 static size_t cut_utf8(const void *s, size_t max)
 {
     const unsigned char *b = s;
@@ -511,80 +450,41 @@ static size_t cut_utf16(const void *s, size_t max)
     return max;
 }
 
-static uint32_t copy_out(const result_t *r, void *const *items, const size_t *lens, void *buf,
-                         uint32_t size, size_t usz, size_t (*cut)(const void *, size_t))
+static uint32_t copy_out(const void *item, size_t n, void *buf, uint32_t size, size_t usz,
+                         size_t (*cut)(const void *, size_t))
 {
-    unsigned char *out = buf;
     if (!buf || size == 0) return 0;
-#define PUTNUL(at) memset(out + (size_t)(at) * usz, 0, usz)
-    if (!r->is_list) {
-        size_t n = lens[0];
-        if (n > size - 1) n = cut(items[0], size - 1);
-        memcpy(out, items[0], n * usz);
-        PUTNUL(n);
-        return (uint32_t)n;
-    }
-    if (size < 2) { PUTNUL(0); return 0; }
-    size_t pos = 0;
-    for (size_t i = 0; i < r->n; i++) {
-        size_t n = lens[i];
-        if (pos + n + 1 > (size_t)size - 1) {  /* does not fit with the final extra NUL */
-            if (pos + 2 < (size_t)size) {       /* room for part of it */
-                size_t room = (size_t)size - 2 - pos;
-                n = cut(items[i], room < n ? room : n);
-                memcpy(out + pos * usz, items[i], n * usz);
-                PUTNUL(pos + n);
-            }
-            PUTNUL(size - 2);
-            PUTNUL(size - 1);
-            return size - 2;
-        }
-        memcpy(out + pos * usz, items[i], n * usz);
-        pos += n;
-        PUTNUL(pos);
-        pos++;
-    }
-    PUTNUL(pos);
-    if (pos == 0 && size >= 2) PUTNUL(1);
-    return (uint32_t)pos;
-#undef PUTNUL
+    if (n > size - 1) n = cut(item, size - 1);
+    memcpy(buf, item, n * usz);
+    memset((unsigned char *)buf + n * usz, 0, usz);
+    return (uint32_t)n;
 }
 
 EXPORT uint32_t GetPrivateProfileString(const char *section, const char *key, const char *def,
                                         char *buf, uint32_t size, const char *path)
 {
-    result_t r;
-    if (!profile_get(section, key, def, path, &r)) { result_free(&r); if (buf && size) buf[0] = 0; return 0; }
-    uint32_t ret = copy_out(&r, (void *const *)r.item, r.len, buf, size, 1, cut_utf8);
-    result_free(&r);
+    size_t len;
+    char *v = profile_get(section, key, def, path, &len);
+    uint32_t ret = 0;
+    if (v) ret = copy_out(v, len, buf, size, 1, cut_utf8);
+    else if (buf && size) buf[0] = 0;
+    free(v);
     return ret;
 }
 
 EXPORT uint32_t GetPrivateProfileStringW(const WCHAR *section, const WCHAR *key, const WCHAR *def,
                                          WCHAR *buf, uint32_t size, const WCHAR *path)
 {
-    char *s = utf16_to_utf8(section, (size_t)-1, 0), *k = utf16_to_utf8(key, (size_t)-1, 0);
-    char *d = utf16_to_utf8(def, (size_t)-1, 0), *p = utf16_to_utf8(path, (size_t)-1, 0);
-    result_t r;
+    char *s = utf16_to_utf8(section, (size_t)-1), *k = utf16_to_utf8(key, (size_t)-1);
+    char *d = utf16_to_utf8(def, (size_t)-1), *p = utf16_to_utf8(path, (size_t)-1);
+    size_t len, wl;
     uint32_t ret = 0;
-    int ok = profile_get(s, k, d, p, &r);
-    free(s); free(k); free(d); free(p);
-    if (ok) {
-        WCHAR **w = calloc(r.n ? r.n : 1, sizeof *w);
-        size_t *wl = calloc(r.n ? r.n : 1, sizeof *wl);
-        size_t i;
-        for (i = 0; w && wl && i < r.n; i++)
-            if (!(w[i] = utf8_to_utf16(r.item[i], r.len[i], &wl[i]))) break;
-        if (w && wl && i == r.n)
-            ret = copy_out(&r, (void *const *)w, wl, buf, size, sizeof(WCHAR), cut_utf16);
-        else if (buf && size)
-            buf[0] = 0;
-        for (size_t j = 0; w && j < r.n; j++) free(w[j]);
-        free(w); free(wl);
-    } else if (buf && size) {
-        buf[0] = 0;
-    }
-    result_free(&r);
+    char *v = profile_get(s, k, d, p, &len);
+    WCHAR *w = v ? utf8_to_utf16(v, len, &wl) : NULL;
+    free(s); free(k); free(d); free(p); free(v);
+    if (w) ret = copy_out(w, wl, buf, size, sizeof(WCHAR), cut_utf16);
+    else if (buf && size) buf[0] = 0;
+    free(w);
     return ret;
 }
 
@@ -606,19 +506,9 @@ static int profile_apply(ini_t *ini, const char *section, const char *key, const
 {
     size_t end;
     long s = find_section(ini, section, &end);
-    if (!key) {                                 /* delete the whole section */
-        if (s < 0) return 0;
-        ini_remove(ini, (size_t)s, end - (size_t)s);
-        return 1;
-    }
     const char *k = key; size_t kl = strlen(key);
     trim(&k, &kl);
     long at = s >= 0 ? find_key(ini, (size_t)s + 1, end, key, NULL, NULL) : -1;
-    if (!value) {                               /* delete the key */
-        if (at < 0) return 0;
-        ini_remove(ini, (size_t)at, 1);
-        return 1;
-    }
     if (at >= 0) {                              /* replace; keep the key's spelling in the file */
         const char *nm, *v; size_t nl, vl;
         line_key(ini->line[at], &nm, &nl, &v, &vl);
@@ -651,17 +541,12 @@ static int profile_apply(ini_t *ini, const char *section, const char *key, const
 
 static long profile_set(const char *section, const char *key, const char *value, const char *rawpath)
 {
-    if (!section) return !key && !value;        /* all NULL = flush the cache: nothing to do */
     char *path = map_path(rawpath);
     if (!path) { errno = EINVAL; return 0; }
     long ok = 0;
-    int creating = key && value;
     pthread_mutex_lock(&profile_lock);
-    int fd = open(path, (creating ? O_RDWR | O_CREAT : O_RDWR) | O_CLOEXEC, 0666);
-    if (fd < 0) {
-        ok = !creating && errno == ENOENT;      /* deleting from a missing file: nothing to do */
-        goto out;
-    }
+    int fd = open(path, O_RDWR | O_CREAT | O_CLOEXEC, 0666);
+    if (fd < 0) goto out;
     flock(fd, LOCK_EX);
     size_t len = 0;
     unsigned char *data = read_fd(fd, &len);
@@ -702,8 +587,8 @@ EXPORT long WritePrivateProfileString(const char *section, const char *key, cons
 
 EXPORT long WritePrivateProfileStringW(const WCHAR *section, const WCHAR *key, const WCHAR *value, const WCHAR *path)
 {
-    char *s = utf16_to_utf8(section, (size_t)-1, 0), *k = utf16_to_utf8(key, (size_t)-1, 0);
-    char *v = utf16_to_utf8(value, (size_t)-1, 0), *p = utf16_to_utf8(path, (size_t)-1, 0);
+    char *s = utf16_to_utf8(section, (size_t)-1), *k = utf16_to_utf8(key, (size_t)-1);
+    char *v = utf16_to_utf8(value, (size_t)-1), *p = utf16_to_utf8(path, (size_t)-1);
     long ok = profile_set(s, k, v, p);
     free(s); free(k); free(v); free(p);
     return ok;

@@ -108,7 +108,6 @@ namespace Opc.Da
             SimulatedPlant plant = _plant;
             if (plant == null)
                 throw new ResultIDException(ResultID.E_NETWORK_ERROR, "Server is not connected.");
-            plant.CheckReachable();
             return plant;
         }
     }

@@ -175,7 +175,6 @@ namespace Opc.Da
                 throw new ObjectDisposedException("Opc.Da.Subscription", "The subscription was cancelled or disposed.");
             if (!_server.IsConnected)
                 throw new ResultIDException(ResultID.E_NETWORK_ERROR, "Server is not connected.");
-            _plant.CheckReachable();
         }
     }
 }

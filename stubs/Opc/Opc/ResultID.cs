@@ -18,7 +18,6 @@ namespace Opc
         public static readonly ResultID E_NOTSUPPORTED = new ResultID(unchecked((int)0x80004001), "E_NOTSUPPORTED");
 
         // Codes the simulated AMS OPC server answers besides the three above.
-        internal static readonly ResultID E_FAIL = new ResultID(unchecked((int)0x80004005), "E_FAIL");
         internal static readonly ResultID E_CLASSNOTREG = new ResultID(unchecked((int)0x80040154), "E_CLASSNOTREG");
         internal static readonly ResultID E_INVALIDHANDLE = new ResultID(unchecked((int)0xC0040001), "E_INVALIDHANDLE");
         internal static readonly ResultID E_BADTYPE = new ResultID(unchecked((int)0xC0040004), "E_BADTYPE");

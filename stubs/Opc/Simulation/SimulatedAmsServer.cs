@@ -19,7 +19,7 @@ namespace AmsSimulation
     ///   &lt;PlantServer Name="AMSPLANT"&gt;                        host of opcda://AMSPLANT/AMS.OPCServer.1
     ///     &lt;Network Name="HART Modem 1"&gt;                      browse: /HART Modem 1/Device/&lt;AMSTag&gt;
     ///       &lt;Device AMSTag="FT-101" AMSDeviceID="..." Protocol="HART|FF" DeviceTypeCode="8006"
-    ///               Revision="1" [Online="false"] [any other attribute: GetAttribute]&gt;
+    ///               Revision="1" [Online="false"]&gt;
     ///         &lt;Item Name="TRANSDUCER.FeatureKeyCode" Type="int" Value="0"/&gt;   (FF: the DD VarName)
     ///       &lt;/Device&gt; ...
     /// </code>
@@ -37,28 +37,6 @@ namespace AmsSimulation
         private static List<SimulatedPlant> _plants;
         private static string _responderTypeName;
         private static IHartFrameResponder _hartResponder;
-        private static readonly HashSet<string> _unreachable = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-
-        /// <summary>Data file read on first use. Setting it drops the loaded state; it is read again on next use.</summary>
-        public static string DataFilePath
-        {
-            get
-            {
-                lock (_lock)
-                {
-                    return _dataFilePath ?? (_dataFilePath = DefaultDataFilePath());
-                }
-            }
-            set
-            {
-                lock (_lock)
-                {
-                    _dataFilePath = value;
-                    _plants = null;
-                    _responderTypeName = null;
-                }
-            }
-        }
 
         /// <summary>
         /// The simulated HART transmitter answering HART_Frame writes. When null, the type named by
@@ -70,52 +48,11 @@ namespace AmsSimulation
             set { lock (_lock) { _hartResponder = value; } }
         }
 
-        /// <summary>Reads the given data file now, replacing all in-memory state.</summary>
-        public static void Load(string path)
-        {
-            List<SimulatedPlant> plants = ReadDataFile(path, out string responderTypeName);
-            lock (_lock)
-            {
-                _dataFilePath = path;
-                _plants = plants;
-                _responderTypeName = responderTypeName;
-            }
-        }
-
-        /// <summary>Every device of every plant server in the data file.</summary>
-        public static IList<SimulatedDevice> Devices
-        {
-            get { return Plants().SelectMany(p => p.Devices).ToList(); }
-        }
-
         /// <summary>The device with this AMS device ID (case-insensitive), or null.</summary>
         public static SimulatedDevice GetDevice(string amsDeviceId)
         {
             return Plants().SelectMany(p => p.Devices)
                 .FirstOrDefault(d => string.Equals(d.AMSDeviceID, amsDeviceId, StringComparison.OrdinalIgnoreCase));
-        }
-
-        /// <summary>
-        /// Makes a plant server unreachable (or reachable again): Connect and every call on an open
-        /// connection to it then throw ResultIDException(E_NETWORK_ERROR).
-        /// </summary>
-        public static void SetPlantReachable(string plantServer, bool reachable)
-        {
-            lock (_lock)
-            {
-                if (reachable)
-                    _unreachable.Remove(plantServer);
-                else
-                    _unreachable.Add(plantServer);
-            }
-        }
-
-        internal static bool IsReachable(string plantServer)
-        {
-            lock (_lock)
-            {
-                return !_unreachable.Contains(plantServer);
-            }
         }
 
         internal static SimulatedPlant Connect(URL url)
@@ -132,7 +69,7 @@ namespace AmsSimulation
                 throw new ResultIDException(ResultID.E_NETWORK_ERROR, "Simulated AMS OPC server unavailable: " + e.Message);
             }
             SimulatedPlant plant = plants.FirstOrDefault(p => string.Equals(p.Name, url.HostName, StringComparison.OrdinalIgnoreCase));
-            if (plant == null || !IsReachable(plant.Name))
+            if (plant == null)
                 throw new ResultIDException(ResultID.E_NETWORK_ERROR, "Plant server '" + url.HostName + "' cannot be reached.");
             if (!string.Equals(url.Path, ServerName, StringComparison.OrdinalIgnoreCase))
                 throw new ResultIDException(ResultID.E_CLASSNOTREG, "Server '" + url.Path + "' is not registered on '" + url.HostName + "'.");

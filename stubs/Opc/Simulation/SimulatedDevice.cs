@@ -14,7 +14,6 @@ namespace AmsSimulation
     public sealed class SimulatedDevice
     {
         private readonly object _lock = new object();
-        private readonly Dictionary<string, string> _attributes = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         private readonly Dictionary<string, Type> _itemTypes = new Dictionary<string, Type>(StringComparer.Ordinal);
         private readonly Dictionary<string, object> _itemValues = new Dictionary<string, object>(StringComparer.Ordinal);
         private byte[] _lastHartResponse = { 0, 0 };
@@ -22,8 +21,6 @@ namespace AmsSimulation
 
         internal SimulatedDevice(string plantServer, string network, XElement e)
         {
-            foreach (XAttribute a in e.Attributes())
-                _attributes[a.Name.LocalName] = a.Value;
             PlantServer = plantServer;
             Network = network;
             AMSTag = SimulatedAmsServer.Required(e, "AMSTag");
@@ -58,32 +55,11 @@ namespace AmsSimulation
         /// <summary>False: every read and write of the device's items answers the AMS comm error 0x8004F003.</summary>
         public bool Online { get { return _online; } set { _online = value; } }
 
-        /// <summary>Any attribute of the device's element in the data file, or null.</summary>
-        public string GetAttribute(string name)
-        {
-            string value;
-            return _attributes.TryGetValue(name, out value) ? value : null;
-        }
-
-        public IList<string> ItemNames
-        {
-            get { lock (_lock) { return _itemTypes.Keys.ToList(); } }
-        }
-
         public object GetItemValue(string name)
         {
             lock (_lock)
             {
                 return _itemValues[name];
-            }
-        }
-
-        /// <summary>Sets an item's value, converted to the item's type.</summary>
-        public void SetItemValue(string name, object value)
-        {
-            lock (_lock)
-            {
-                _itemValues[name] = ConvertTo(value, _itemTypes[name]);
             }
         }
 

@@ -24,12 +24,6 @@ namespace AmsSimulation
         public List<string> Networks { get; private set; }
         public List<SimulatedDevice> Devices { get; private set; }
 
-        public void CheckReachable()
-        {
-            if (!SimulatedAmsServer.IsReachable(Name))
-                throw new ResultIDException(ResultID.E_NETWORK_ERROR, "Plant server '" + Name + "' cannot be reached.");
-        }
-
         /// <summary>
         /// "/DeviceId/&lt;id&gt;/Param/HART_Frame" (HART device), "/DeviceId/&lt;id&gt;/Param/&lt;item&gt;/Value"
         /// (HART) or "/DeviceId/&lt;id&gt;/BLOCK/&lt;item&gt;/Value" (FF) of a device of this plant; else null.
