@@ -17,9 +17,8 @@ namespace MeterVerification.Tests
     /// <summary>
     /// The Modbus TCP slave stand-in on 127.0.0.1 (free port) with the shipped register file, and a
     /// ModbusDataSource initialised the way its configuration names it: the channel comes from
-    /// ChannelFactory through a device registry holding the Modbus TCP channel definition (no
-    /// program ships one; written to a temporary application folder) and the shipped
-    /// Config/ModbusTCP_Transmitter.xml.
+    /// ChannelFactory through the device registry 013 ships (application folder Config) and the
+    /// shipped Config/ModbusTCP_Transmitter.xml.
     /// </summary>
     public class ModbusFixture : IDisposable
     {
@@ -29,13 +28,6 @@ namespace MeterVerification.Tests
             public override bool BuildDevice() { return false; }
         }
 
-        private const string Registry =
-            "<configuration><configSections><section name=\"channelSection\" type=\"SOLRELIO.Configuration.Section, SOLRELIO\" elementType=\"SOLRELIO.Common.ChannelDefinition, SOLRELIO\"/></configSections>"
-            + "<channelSection><channel name=\"dpi.modbus.tcp\" providerType=\"SOLRELIO.Modbus.ModbusTcpChannelProvider, SOLRELIO.Modbus\""
-            + " deviceFinderType=\"SOLRELIO.Modbus.ModbusTCPDeviceFinder, SOLRELIO.Modbus\" deviceFinderDataSourceType=\"SOLRELIO.Modbus.ModbusDataSource, SOLRELIO.Modbus\"/>"
-            + "</channelSection></configuration>";
-
-        internal readonly string AppFolder = Path.Combine(Path.GetTempPath(), "ModbusTests." + Guid.NewGuid().ToString("N"));
         internal readonly RegisterTable Table;
         internal readonly ModbusTcpSlave Slave;
         internal readonly ModbusDataSource DataSource;
@@ -43,8 +35,6 @@ namespace MeterVerification.Tests
         public ModbusFixture()
         {
             string dir = AppDomain.CurrentDomain.BaseDirectory;
-            Directory.CreateDirectory(Path.Combine(AppFolder, "AppData", "Devices"));
-            File.WriteAllText(Path.Combine(AppFolder, "AppData", "Devices", "DeviceRegistry.xml"), Registry);
 
             Table = RegisterTable.Load(Path.Combine(dir, "Data", "ModbusRegisters.txt"));
             Slave = new ModbusTcpSlave(Table, 0);
@@ -54,7 +44,7 @@ namespace MeterVerification.Tests
             {
                 { "CONNECTION_TYPE", "dpi.modbus.tcp" }, { "IPADDRESS", "127.0.0.1" }, { "PORT", Slave.Port.ToString() }, { "ADDRESS", "1" }
             };
-            DataSource = new ModbusDataSource(props, new ModbusApplication(AppFolder))
+            DataSource = new ModbusDataSource(props, new ModbusApplication(Path.Combine(dir, "Config")))
             {
                 ConfigurationPath = Path.Combine(dir, "Config", "ModbusTCP_Transmitter.xml")
             };
@@ -76,7 +66,6 @@ namespace MeterVerification.Tests
             if (DataSource.Channel != null)
                 DataSource.Channel.Stop();
             Slave.Stop();
-            Directory.Delete(AppFolder, true);
         }
     }
 
