@@ -99,11 +99,20 @@ namespace SOLRELIO.UI
         #region Lifetime
 
         /// <summary>
-        /// Starts the widget's subscription (items created so far and later are read) and
-        /// initialises the mediators.
+        /// Creates the mediators the definition names (its &lt;mediators&gt;, each built by type
+        /// table name with (name, controller, definition), once the widget is set), starts the
+        /// widget's subscription (items created so far and later are read) and initialises the
+        /// mediators.
         /// </summary>
         public virtual void Initialize()
         {
+            IConfigurationElement mediators = Definition.GetElement("mediators");
+            if (mediators != null)
+            {
+                foreach (IConfigurationElement mediator in mediators.Children)
+                    _MediatorCollection[mediator.Name] = (IWidgetMediator)Activator.CreateInstance(ResolveType(mediator.Name), mediator.Name, this, Definition);
+            }
+
             ClientFDADevice device = _Device as ClientFDADevice;
             if (_Subscription == null && device != null)
             {
