@@ -2,8 +2,13 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using AmsSimulation;
 using DalraLor;
+using HartSimulation;
+using SOLRELIO.Common;
+using SOLRELIO.Configuration;
 using SOLRELIO.DortaTro;
+using SOLRELIO.UI;
 using Xunit;
 
 namespace MeterVerification.Tests
@@ -50,6 +55,18 @@ namespace MeterVerification.Tests
             Assert.True(app.InitializeDataSource());
             Assert.True(app.BuildDevice());
             return app;
+        }
+
+        /// <summary>Start, then what CheckDeviceValidity sets behind its licence check (the stand-in's device ID
+        /// and sensor serial number) and ReadFeatures, as CreateShell goes on.</summary>
+        private static SnapOnDevice StartBehindTheLicenceCheck()
+        {
+            MeterVerificationApplication app = Start(LaunchFT101());
+            AMSDeviceIdentity identity = (AMSDeviceIdentity)app.Device.Identity;
+            identity.DeviceID = "662316";
+            identity.SensorSerialNumber = "14523087";
+            app.ReadFeatures();
+            return (SnapOnDevice)app.Device;
         }
 
         [Theory]
@@ -111,6 +128,77 @@ namespace MeterVerification.Tests
             Assert.False(valid);
             // The licence words were read from the connected transmitter and hold no MV bit.
             Assert.Equal(0, identity.FeatureKey);
+        }
+
+        [Fact]
+        public void WizardBehindTheLicenceCheckHasItsPagesMediatorsOperationsAndItems()
+        {
+            OffContext(() =>
+            {
+                SnapOnDevice device = StartBehindTheLicenceCheck();
+                // CreateShell's controller; the wizard's own (MethodWidgetController) gets the same definition.
+                WidgetController controller = new WidgetController(device) { Definition = device.DeviceConfiguration.GetWidgetDefinition("MeterWidgetVerification") };
+                MethodWidgetDefinition wizard = (MethodWidgetDefinition)controller.Definition;
+                ConfigurationElement path = (ConfigurationElement)((ConfigurationElement)wizard.GetElement("methodPaths")).GetElement(wizard.DefaultMethodPath);
+                Assert.Equal(new[] { "DeviceInfoPage", "TestDefinitionPage", "MVStartPage", "MVResultPage", "MVReportPage" }, path.Children.Select(p => p.Name));
+                Assert.Equal(typeof(MVStartPage), DPI.Util.TypeLoader.LoadType(((MethodPageDefinition)wizard.View.GetElement("MVStartPage")).Type));
+                Assert.True(((MethodPageDefinition)wizard.View.GetElement("MVReportPage")).IsLast);
+
+                // DeviceInfoPageMediator starts a thread naming WPF controls when built: here only its entry and class.
+                Assert.NotNull(((ConfigurationElement)wizard.GetElement("mediators")).GetElement("DeviceInfoPageMediator"));
+                Assert.Equal(typeof(DeviceInfoPageMediator), device.DeviceConfiguration.GetConfigElementType("DeviceInfoPageMediator"));
+                MethodWidgetController popup = new MethodWidgetController(device) { Definition = device.DeviceConfiguration.GetWidgetDefinition("ViewPreviousTestResults") };
+                popup.Initialize();
+                Assert.IsType<ControlHideMediators>(popup.MediatorCollection["ControlHideMediators"]);
+                popup.Dispose();
+
+                Assert.IsType<MVStartOperation>(controller.GetOrCreateOperation("MVStartOperation"));
+                controller.SetValue("TestName", "Line 3");
+                controller.SetValue("FCFValidationCounter", 3);
+                Assert.Equal("Line 3", controller.GetValue("TestName"));
+                Assert.Equal(3, controller.GetValue("FCFValidationCounter"));
+                controller.Dispose();
+                return true;
+            });
+        }
+
+        [Fact]
+        public void MeterLogSyncStoresARunLoggedOutOfLimitsAsFailed()
+        {
+            string bin = AppDomain.CurrentDomain.BaseDirectory;
+            string data = Path.Combine(Path.GetTempPath(), "MeterVerificationTests." + Guid.NewGuid().ToString("N") + ".xml");
+            File.WriteAllText(data, File.ReadAllText(Path.Combine(bin, "HartTransmitter.xml")).Replace("</HartTransmitter>",
+                "<Value Name=\"StiffnessOutOfLimitsLPO\" Value=\"1\"/><Value Name=\"StiffnessOutOfLimitsRPO\" Value=\"1\"/></HartTransmitter>"));
+            SimulatedAmsServer.HartResponder = new HartTransmitter(Path.Combine(bin, "Config/HartCommandConfiguration.xml"), data, Path.Combine(bin, "Data/ModbusRegisters.txt"));
+            try
+            {
+                using (new CommonDataFiles(CommonDataFiles.DatabasePath))
+                {
+                    CommonDataFiles.CreateStore();
+                    OffContext(() =>
+                    {
+                        SnapOnDevice device = StartBehindTheLicenceCheck();
+                        // DeviceInfoPageMediator.SyncGen5HistoryData for the meter's last logged run.
+                        MeterVerificationContext store = MeterVerificationApplication.MeterVerificationContext;
+                        MVHistoryDataLog log = new MVHistoryDataLog(store, device, false);
+                        log.SetDataLogIndexModbus(device.ReadValue<ushort>("LastMVRunIndexNumber"));
+                        MVReport run = log.SyncGen5Data();
+                        log.SyncGen5DataModbusOvrHARTVars(run);
+                        run.SourceType = (int)MeterVerificationHelpers.MVReportSource.MVReportSourceType.MVVerReportSource_Online;
+                        store.AddReport(run);
+                        store.Save();
+                        return true;
+                    });
+                    MeterVerificationContext stored = new MeterVerificationContext();
+                    Assert.False(stored.GetReport("662316", "14523087", 3, 8006).Result);
+                    stored.Dispose();
+                }
+            }
+            finally
+            {
+                SimulatedAmsServer.HartResponder = null;
+                File.Delete(data);
+            }
         }
 
         [Fact]
