@@ -1,14 +1,15 @@
-// Stands in for DbLinq's DbLinq.Data.Linq.DataContext over SQLite (Mono.Data.Sqlite through the
-// System.Data.SQLite stand-in). Mapping from the entities' System.Data.Linq.Mapping attributes.
-// SubmitChanges writes, in one transaction, the queued inserts (in queue order), every tracked
-// object whose mapped values were changed in memory since it was loaded or written, and the
-// queued deletes. Rows are told apart by SQLite's rowid; IsDbGenerated columns are left to the
-// database and read back only where AutoSync asks for it.
+// Stands in for DbLinq's DbLinq.Data.Linq.DataContext over a SQLite connection (System.Data.SQLite).
+// Mapping from the entities' System.Data.Linq.Mapping attributes.
+// SubmitChanges writes, in one transaction, the queued inserts (in queue order) and every tracked
+// object whose mapped values were changed in memory since it was loaded or written. Rows are told
+// apart by SQLite's rowid; IsDbGenerated columns are left to the database and read back only where
+// AutoSync asks for it.
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Linq;
 using System.Data.Linq.Mapping;
+using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using DbLinq.Data.Linq.Implementation;
@@ -25,14 +26,13 @@ namespace DbLinq.Data.Linq
         readonly Dictionary<Type, object> _tables = new Dictionary<Type, object>();
         readonly List<EntityTable> _states = new List<EntityTable>();
         readonly List<KeyValuePair<EntityTable, object>> _inserts = new List<KeyValuePair<EntityTable, object>>();
-        readonly List<KeyValuePair<EntityTable, object>> _deletes = new List<KeyValuePair<EntityTable, object>>();
         bool _disposed;
 
-        /// <summary>The string forms take a connection string (or a bare file path) and speak SQLite.</summary>
+        /// <summary>The string forms take a connection string and speak SQLite.</summary>
         public DataContext(string connectionString) : this(connectionString, (MappingSource)null) { }
 
         public DataContext(string connectionString, MappingSource mappingSource)
-            : this(new SqliteVendor().CreateConnection(connectionString), mappingSource, new SqliteVendor())
+            : this(new SQLiteConnection(connectionString), mappingSource, new SqliteVendor())
         {
             _ownsConnection = true;
         }
@@ -88,9 +88,8 @@ namespace DbLinq.Data.Linq
                 List<KeyValuePair<EntityTable, object>> updates = new List<KeyValuePair<EntityTable, object>>();
                 foreach (EntityTable state in _states)
                     foreach (object entity in state.Changed())
-                        if (!_deletes.Any(d => ReferenceEquals(d.Value, entity)))
-                            updates.Add(new KeyValuePair<EntityTable, object>(state, entity));
-                if (_inserts.Count == 0 && updates.Count == 0 && _deletes.Count == 0) return;
+                        updates.Add(new KeyValuePair<EntityTable, object>(state, entity));
+                if (_inserts.Count == 0 && updates.Count == 0) return;
                 WithConnection(() =>
                 {
                     List<long> rowIds = new List<long>();
@@ -106,7 +105,6 @@ namespace DbLinq.Data.Linq
                                 readBacks.Add(insert.Key.ReadBack(rowId, transaction));
                             }
                             foreach (KeyValuePair<EntityTable, object> update in updates) update.Key.Update(update.Value, transaction);
-                            foreach (KeyValuePair<EntityTable, object> delete in _deletes) delete.Key.Delete(delete.Value, transaction);
                             transaction.Commit();
                         }
                         catch
@@ -117,9 +115,7 @@ namespace DbLinq.Data.Linq
                     }
                     for (int i = 0; i < _inserts.Count; i++) _inserts[i].Key.Inserted(_inserts[i].Value, rowIds[i], readBacks[i]);
                     foreach (KeyValuePair<EntityTable, object> update in updates) update.Key.Updated(update.Value);
-                    foreach (KeyValuePair<EntityTable, object> delete in _deletes) delete.Key.Deleted(delete.Value);
                     _inserts.Clear();
-                    _deletes.Clear();
                     return 0;
                 });
             }
@@ -133,23 +129,6 @@ namespace DbLinq.Data.Linq
                 CheckDisposed();
                 if (state.IsTracked(entity) || _inserts.Any(i => ReferenceEquals(i.Value, entity))) return;
                 _inserts.Add(new KeyValuePair<EntityTable, object>(state, entity));
-            }
-        }
-
-        internal void QueueDelete(EntityTable state, object entity)
-        {
-            if (entity == null) throw new ArgumentNullException("entity");
-            lock (Sync)
-            {
-                CheckDisposed();
-                int queued = _inserts.FindIndex(i => ReferenceEquals(i.Value, entity));
-                if (queued >= 0)
-                {
-                    _inserts.RemoveAt(queued);
-                    return;
-                }
-                if (!state.IsTracked(entity)) throw new InvalidOperationException("Cannot remove an entity that has not been attached.");
-                if (!_deletes.Any(d => ReferenceEquals(d.Value, entity))) _deletes.Add(new KeyValuePair<EntityTable, object>(state, entity));
             }
         }
 

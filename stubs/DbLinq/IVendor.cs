@@ -1,5 +1,4 @@
 // Stands in for DbLinq's DbLinq.Vendor.IVendor: the SQL dialect a DataContext speaks.
-using System.Data;
 
 namespace DbLinq.Vendor
 {
@@ -7,13 +6,10 @@ namespace DbLinq.Vendor
     {
         string VendorName { get; }
 
-        /// <summary>Connection for the string forms of the DataContext constructors.</summary>
-        IDbConnection CreateConnection(string connectionString);
-
         /// <summary>Table or column name quoted for SQL text.</summary>
         string GetSqlFieldSafeName(string name);
 
-        /// <summary>Name of the hidden row identity every mapped table has (rows are updated and deleted by it).</summary>
+        /// <summary>Name of the hidden row identity every mapped table has (rows are updated by it).</summary>
         string RowIdName { get; }
 
         /// <summary>Query that returns the row identity of the row the last INSERT created.</summary>

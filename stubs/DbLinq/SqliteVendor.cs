@@ -1,7 +1,4 @@
-// Stands in for DbLinq's DbLinq.Sqlite.SqliteVendor: SQLite dialect over the System.Data.SQLite
-// stand-in (Mono.Data.Sqlite).
-using System.Data;
-using System.Data.SQLite;
+// Stands in for DbLinq's DbLinq.Sqlite.SqliteVendor: the SQLite dialect.
 using DbLinq.Vendor;
 
 namespace DbLinq.Sqlite
@@ -9,14 +6,6 @@ namespace DbLinq.Sqlite
     public class SqliteVendor : IVendor
     {
         public string VendorName { get { return "SQLite"; } }
-
-        /// <summary>A bare file path becomes "Data Source=path".</summary>
-        public IDbConnection CreateConnection(string connectionString)
-        {
-            if (connectionString != null && connectionString.IndexOf('=') < 0)
-                connectionString = "Data Source=" + connectionString;
-            return new SQLiteConnection(connectionString);
-        }
 
         public string GetSqlFieldSafeName(string name) { return "\"" + name.Replace("\"", "\"\"") + "\""; }
         public string RowIdName { get { return "rowid"; } }

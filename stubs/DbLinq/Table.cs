@@ -1,5 +1,5 @@
 // Stands in for DbLinq's DbLinq.Data.Linq.Table<TEntity>: a queryable table of a DataContext with
-// InsertOnSubmit/DeleteOnSubmit. There is deliberately no non-generic Table (nor Column) in this
+// InsertOnSubmit. There is deliberately no non-generic Table (nor Column) in this
 // namespace: the entity files import it beside System.Data.Linq.Mapping, whose [Table] and
 // [Column] attributes must stay unambiguous.
 using System;
@@ -36,18 +36,6 @@ namespace DbLinq.Data.Linq
 
         /// <summary>Queued; written by the next SubmitChanges.</summary>
         public void InsertOnSubmit(TEntity entity) { _context.QueueInsert(_state, entity); }
-
-        public void InsertAllOnSubmit<TSubEntity>(IEnumerable<TSubEntity> entities) where TSubEntity : TEntity
-        {
-            foreach (TSubEntity entity in entities) InsertOnSubmit(entity);
-        }
-
-        public void DeleteOnSubmit(TEntity entity) { _context.QueueDelete(_state, entity); }
-
-        public void DeleteAllOnSubmit<TSubEntity>(IEnumerable<TSubEntity> entities) where TSubEntity : TEntity
-        {
-            foreach (TSubEntity entity in entities.ToList()) DeleteOnSubmit(entity);
-        }
 
         public override string ToString() { return "Table(" + typeof(TEntity).Name + ")"; }
     }

@@ -1,6 +1,6 @@
 // Part of the DbLinq stand-in: one mapped table inside a DataContext. Loads rows, keeps the
 // identity map (one object per row, keyed by SQLite's rowid) and the values each tracked object
-// had when it was loaded or last written, and writes inserts, updates and deletes.
+// had when it was loaded or last written, and writes inserts and updates.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -194,19 +194,5 @@ namespace DbLinq.Data.Linq.Implementation
         }
 
         public void Updated(object entity) { _tracked[entity].Original = Map.Snapshot(entity); }
-
-        public void Delete(object entity, IDbTransaction transaction)
-        {
-            string sql = "DELETE FROM " + Q(Map.TableName) + " WHERE " + RowId + " = " + _context.Vendor.GetParameterName(0);
-            using (IDbCommand command = _context.Command(sql, new object[] { _tracked[entity].RowId }, transaction)) command.ExecuteNonQuery();
-        }
-
-        public void Deleted(object entity)
-        {
-            Tracked tracked;
-            if (!_tracked.TryGetValue(entity, out tracked)) return;
-            _tracked.Remove(entity);
-            _identity.Remove(tracked.RowId);
-        }
     }
 }
