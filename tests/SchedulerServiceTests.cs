@@ -135,9 +135,13 @@ namespace MeterVerification.Tests
             }
         }
 
+        /// <summary>
+        /// Enlist=False: under Mono a thread that opened a WCF channel (here the duplex client) keeps an active
+        /// ambient transaction, which System.Data.SQLite would join and never commit.
+        /// </summary>
         public static object Query(string sql)
         {
-            using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + DatabasePath + ";Version=3;"))
+            using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + DatabasePath + ";Version=3;Enlist=False;"))
             using (SQLiteCommand command = new SQLiteCommand(sql, connection))
             {
                 connection.Open();
