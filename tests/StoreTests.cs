@@ -63,7 +63,7 @@ namespace MeterVerification.Tests
 
     /// <summary>
     /// 006's store (MeterVerificationContext over the fixed common-data path), its INI settings,
-    /// the share login and the meter-log sync.
+    /// the share login, the meter-log sync and the scheduler's CSV export of a stored run.
     /// </summary>
     [Collection("Store")]
     public class StoreTests : IDisposable
@@ -138,6 +138,27 @@ namespace MeterVerification.Tests
             MeterVerificationContext reader = new MeterVerificationContext();
             Assert.Equal("7", reader.GetMVData(reader.GetLatestReport("0000001F1F460A1B2C", "14523087", 8006), "MVState").Value);
             reader.Dispose();
+        }
+
+        [Fact]
+        public void TheSchedulersCsvExportWritesTheStoredRun()
+        {
+            MeterVerificationContext service = new MeterVerificationContext();
+            service.AddReport(Report("r1", 4, Nine, 2));
+            service.AddMVData(new MVData { ReportID = "r1", Name = "MVState", Value = "16" });
+            service.AddReport(Report("r2", 5, Nine.AddHours(1), 2));
+            service.AddMVData(new MVData { ReportID = "r2", Name = "MVState", Value = "3" });
+            service.Save();
+            service.Dispose();
+            string csv = Path.Combine(Path.GetTempPath(), "StoreTests.csv");
+
+            // As SaveReport.ExportSMVDataToCSVFile exports what 005's "Export to CSV" hands it (MainWindow.xaml.cs:377-378).
+            MVReportDocument.WriteCsv(csv, Nine, "FT-101", MVScheduler.Global.MeterVerificationContext, MVScheduler.Global.ResourceProvider);
+
+            string[] rows = File.ReadAllLines(csv, System.Text.Encoding.Unicode);
+            File.Delete(csv);
+            Assert.Contains("\"MVState\"\t\"16\"", rows);
+            Assert.DoesNotContain("\"MVState\"\t\"3\"", rows);
         }
 
         [Fact]

@@ -103,6 +103,17 @@ namespace DalraLor
             }
         }
 
+        /// <summary>
+        /// The stored run of an AMS tag at a run time (exact match, MeterVerificationContext.GetReport)
+        /// written as CSV: the scheduler's "Export to CSV" (SaveReport.ExportSMVDataToCSVFile).
+        /// </summary>
+        public static void WriteCsv(string filePath, DateTime runTime, string amsTag,
+            MeterVerificationContext meterVerificationContext, IResourceProvider resourceProvider)
+        {
+            MVReport report = meterVerificationContext.GetReport(runTime, amsTag);
+            new MVReportDocument(meterVerificationContext, report, resourceProvider).WriteCsv(filePath);
+        }
+
         public void WriteCsv(string filePath)
         {
             StringBuilder text = new StringBuilder();

@@ -10,13 +10,6 @@ using SOLRELIO.Common;
 namespace DalraLor
 {
     /// <summary>
-    /// Exports the SMV data of one stored run (the run of an AMS tag at a run time) as CSV; the
-    /// scheduler program registers it (SaveReport.SMVDataExporter).
-    /// </summary>
-    public delegate void SMVDataCSVExport(string destinationPath, DateTime runTime, string amsTag,
-        MeterVerificationContext meterVerificationContext, FDADeviceConfiguration fdaDeviceConfiguration);
-
-    /// <summary>
     /// The scheduler's "save report" window: where the scheduled runs' reports go — a local folder,
     /// a network share (domain, user, password) and/or an FTP server — kept in
     /// SaveReportSettings.ini ([General] LocalPath/NetworkDrivePath/FTP = True|False, [LocalPath],
@@ -45,9 +38,6 @@ namespace DalraLor
         private readonly PasswordBox _FTPPassword = new PasswordBox();
 
         public event PropertyChangedEventHandler PropertyChanged;
-
-        /// <summary>Set by the program that can export a run's SMV data (the scheduler).</summary>
-        public static SMVDataCSVExport SMVDataExporter { get; set; }
 
         /// <param name="testDestinations">true: Apply lets the owner test the destinations first
         /// ("OnApply"); false: Apply saves at once.</param>
@@ -125,16 +115,13 @@ namespace DalraLor
         }
 
         /// <summary>
-        /// Writes the SMV data of the run of <paramref name="amsTag"/> at <paramref name="runTime"/>
-        /// to <paramref name="destinationPath"/> through the registered SMVDataExporter.
+        /// Writes the stored run of <paramref name="amsTag"/> at <paramref name="runTime"/> to
+        /// <paramref name="destinationPath"/> as CSV (MVReportDocument), labelled in this window's language.
         /// </summary>
         public void ExportSMVDataToCSVFile(string destinationPath, DateTime runTime, string amsTag,
             MeterVerificationContext meterVerificationContext, FDADeviceConfiguration fdaDeviceConfiguration)
         {
-            SMVDataCSVExport exporter = SMVDataExporter;
-            if (exporter == null)
-                throw new InvalidOperationException("No SMV data exporter is registered (SaveReport.SMVDataExporter).");
-            exporter(destinationPath, runTime, amsTag, meterVerificationContext, fdaDeviceConfiguration);
+            MVReportDocument.WriteCsv(destinationPath, runTime, amsTag, meterVerificationContext, _ResourceProvider);
         }
 
         private void Apply_Click(object sender, RoutedEventArgs e)
