@@ -135,10 +135,14 @@ namespace MeterVerification.Tests
             }
         }
 
-        /// <summary>Runs a scalar query; values are bound to @p0, @p1, ...</summary>
+        /// <summary>
+        /// Runs a scalar query; values are bound to @p0, @p1, ... Enlist=False: under Mono a thread that opened a
+        /// WCF channel (here the duplex client) keeps an active ambient transaction, which System.Data.SQLite
+        /// would join and never commit.
+        /// </summary>
         public static object Query(string sql, params object[] values)
         {
-            using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + DatabasePath + ";Version=3;"))
+            using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + DatabasePath + ";Version=3;Enlist=False;"))
             using (SQLiteCommand command = new SQLiteCommand(sql, connection))
             {
                 for (int i = 0; i < values.Length; i++)
