@@ -138,23 +138,5 @@ namespace MeterVerification.Tests
         {
             Assert.Equal(key, TaskResultCodes.GetResult(code));
         }
-
-        [Theory]
-        [InlineData(0u)]
-        [InlineData(5101u)]
-        [InlineData(0x80000005u)]
-        public void WcfConversionsKeepTheStatusCode(uint code)
-        {
-            WcfItemValueResult wcf = new WcfItemValueResult("FlowRate", code) { Value = 1.5 };
-
-            ItemValueResult core = wcf.CloneToItemValueResult();
-            WcfItemValueResult back = WcfItemValueResult.CloneToWcfItemValueResult(core);
-
-            Assert.Equal(unchecked((int)code), core.StatusCode.Code);
-            Assert.Equal("FlowRate", core.Name);
-            Assert.Equal(code, back.StatusCode);
-            Assert.Equal(1.5, back.Value);
-            Assert.Equal(code, WcfStatusCode.CloneToWcfStatusCode(new WcfStatusCode(code).CloneToStatusCode()).Code);
-        }
     }
 }

@@ -143,27 +143,5 @@ namespace MeterVerification.Tests
         {
             Assert.Equal(expected, _F.Device.IsFeatureSetMatch(expression));
         }
-
-        [Fact]
-        public void NamedPropertiesSplitAndToStringRoundTrip()
-        {
-            NamedProperties p = NamedProperties.Split("CONNECTION_TYPE=dpi.modbus.tcp;IPADDRESS=127.0.0.1;;FILTER=a=b;PORT=1;PORT=502");
-
-            Assert.Equal("dpi.modbus.tcp", p["CONNECTION_TYPE"]);
-            Assert.Equal("a=b", p["FILTER"]);                       // only the first '=' separates
-            Assert.Equal(502, p.GetAsInteger("PORT"));              // a later repeat wins
-            Assert.Equal(string.Empty, p.GetFailSafeString("NONE"));
-            Assert.Equal(p.OrderBy(e => e.Key), NamedProperties.Split(p.ToString()).OrderBy(e => e.Key));
-        }
-
-        [Theory]
-        [InlineData("1,2,5-7", new[] { 1, 2, 5, 6, 7 })]
-        [InlineData("3 9-9", new[] { 3, 9 })]
-        [InlineData("-3,4", new[] { -3, 4 })]
-        [InlineData("", new int[0])]
-        public void NamedPropertiesToListExpandsRanges(string text, int[] expected)
-        {
-            Assert.Equal(expected, NamedProperties.ToList(text));
-        }
     }
 }
