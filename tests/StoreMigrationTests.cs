@@ -1,5 +1,4 @@
 using System;
-using System.Data.SQLite;
 using System.Diagnostics;
 using System.IO;
 using Xunit;
@@ -13,10 +12,8 @@ namespace MeterVerification.Tests
     [Collection("Store")]
     public class StoreMigrationTests : IDisposable
     {
-        private static readonly string StoreFolder = Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "GALRAVIO", "AMS Snap-On", "Meter Verification");
-        private static readonly string DatabasePath = Path.Combine(StoreFolder, "Database", "DalraLor.db");
-        private static readonly string AccessPath = Path.Combine(StoreFolder, "FlowCalFactor.mdb");
+        private static readonly string DatabasePath = SchedulerServiceFixture.DatabasePath;
+        private static readonly string AccessPath = Path.Combine(SchedulerServiceFixture.StoreFolder, "FlowCalFactor.mdb");
         private readonly string _SavedStore;
 
         public StoreMigrationTests()
@@ -46,19 +43,9 @@ namespace MeterVerification.Tests
             }
         }
 
-        /// <summary>Runs SQL and returns its scalar; values are bound to @p0, @p1, ...</summary>
         private static object Execute(string sql, params object[] values)
         {
-            using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + DatabasePath + ";Version=3;"))
-            {
-                connection.Open();
-                using (SQLiteCommand command = new SQLiteCommand(sql, connection))
-                {
-                    for (int i = 0; i < values.Length; i++)
-                        command.Parameters.AddWithValue("@p" + i, values[i]);
-                    return command.ExecuteScalar();
-                }
-            }
+            return SchedulerServiceFixture.Query(sql, values);
         }
 
         private static void RunTool()
