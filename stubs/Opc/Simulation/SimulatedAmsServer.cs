@@ -33,7 +33,6 @@ namespace AmsSimulation
         public const string ServerName = "AMS.OPCServer.1";
 
         private static readonly object _lock = new object();
-        private static string _dataFilePath;
         private static List<SimulatedPlant> _plants;
         private static string _responderTypeName;
         private static IHartFrameResponder _hartResponder;
@@ -95,24 +94,14 @@ namespace AmsSimulation
             }
         }
 
+        /// <summary>The data file's plants, read once, on first use.</summary>
         private static List<SimulatedPlant> Plants()
         {
-            string path;
             lock (_lock)
             {
-                if (_plants != null)
-                    return _plants;
-                path = _dataFilePath ?? (_dataFilePath = DefaultDataFilePath());
-            }
-            List<SimulatedPlant> plants = ReadDataFile(path, out string responderTypeName);
-            lock (_lock)
-            {
-                if (_plants == null && _dataFilePath == path)
-                {
-                    _plants = plants;
-                    _responderTypeName = responderTypeName;
-                }
-                return _plants ?? plants;
+                if (_plants == null)
+                    _plants = ReadDataFile(DefaultDataFilePath(), out _responderTypeName);
+                return _plants;
             }
         }
 
