@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
 using System.Threading;
@@ -51,10 +53,10 @@ namespace MeterVerification.Tests
             PipeServer server = new PipeServer();
             server.PipeMessage += text => { received.Add(text); arrived.Release(); };
             server.Listen(pipeName);
-            // As 003's AddthisTestToSchedulerOperation sends it: quoted, longer than one 500-byte read.
-            string xml = "\"<?xml version=\"1.0\"?><AddTask><AmsTag>FT-101</AmsTag><AmsUsername>admin</AmsUsername><Protocol>HART</Protocol>" +
-                "<TestName>" + new string('x', 600) + "</TestName><TestNote>note</TestNote><Owner>o</Owner><CompanyName>c</CompanyName>" +
-                "<ContactName>n</ContactName><Telephone>1</Telephone><Location>l</Location><ApplicationService>a</ApplicationService></AddTask>\"";
+            // As 003's AddthisTestToSchedulerOperation builds it: quoted, longer than one 500-byte read.
+            string format = (string)typeof(AddthisTestToSchedulerOperation).GetField("AddTaskXMLData", BindingFlags.Instance | BindingFlags.NonPublic)
+                .GetValue(new AddthisTestToSchedulerOperation(null));
+            string xml = string.Format(format, "FT-101", "admin", "HART", new string('x', 600), "a note", "o", "c", "n", "1", "l", "a");
 
             Assert.True(new PipeClient().Send(xml, pipeName, 5000));
             Assert.True(arrived.Wait(5000));
@@ -64,8 +66,15 @@ namespace MeterVerification.Tests
             MeterVerificationTaskDefinition task = TaskEditing.ParseMVTaskData(received[0], out amsUser);
             Assert.Equal("FT-101", task.Name);
             Assert.Equal("admin", amsUser);
-            Assert.Equal("note", task.MeterVerificationTestInfo.TestNote);
+            Assert.Equal("a note", task.MeterVerificationTestInfo.TestNote);
             Assert.Null(TaskEditing.ParseMVTaskData("\"<Other/>\"", out amsUser));
+
+            // A scheduler that does not run yet is started with it as its argument, as 005's App reads it.
+            ProcessStartInfo start = new ProcessStartInfo("python3", "-c \"import sys; sys.stdout.write(sys.argv[1])\" /launchFromMV" + xml)
+                { UseShellExecute = false, RedirectStandardOutput = true };
+            string argument = Process.Start(start).StandardOutput.ReadToEnd();
+            task = TaskEditing.ParseMVTaskData(argument.Substring("/launchFromMV".Length), out amsUser);
+            Assert.Equal("a note", task.MeterVerificationTestInfo.TestNote);
         }
 
         [Fact]

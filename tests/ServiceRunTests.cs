@@ -116,6 +116,9 @@ namespace MeterVerification.Tests
             MVReport report = store.GetLatestReport("662316", "14523087", 8006);
             Assert.Equal("FT-101", report.AMSTag);
             Assert.NotEmpty(store.GetMVDataList(report));
+            // 005's scheduler history finds the run's report by the row's time.
+            MVSchedulerHistory row = store.GetAllMVSchedulerHistory().Single(h => h.TaskID == "behind-check");
+            Assert.Equal(report.ID, store.GetReport(row.TaskRunTime.Value, row.AMSTag).ID);
             store.Dispose();
         }
 

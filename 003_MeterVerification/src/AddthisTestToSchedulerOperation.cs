@@ -25,10 +25,10 @@ namespace MeterVerification
         /// <summary>
         /// The whole document is wrapped in literal double quotes so it travels as a single
         /// argument when passed on the scheduler's command line; the same quoted text is sent over
-        /// the pipe.
+        /// the pipe. Inside, only single quotes are used: the argument splitting drops double quotes.
         /// </summary>
         private String AddTaskXMLData = "\"" +
-                                              "<?xml version=\"1.0\"?>" +
+                                              "<?xml version='1.0'?>" +
                                               "<AddTask>" +
                                                   "<AmsTag>{0}</AmsTag>" +
                                                   "<AmsUsername>{1}</AmsUsername>" +

@@ -1445,7 +1445,8 @@ namespace SOLRELIO.DortaTro.Service
             if (MVDefinition != null)
             {
                 schedulerMVHistory.AMSTag = MVDefinition.Name;
-                schedulerMVHistory.TaskRunTime = MVDefinition.Trigger.LastTriggerTime;
+                // A run that stored a report gets its report's time: 005 finds the report by it.
+                schedulerMVHistory.TaskRunTime = _Report != null ? _Report.DateTime : MVDefinition.Trigger.LastTriggerTime;
                 schedulerMVHistory.TaskID = MVDefinition.ID;
                 schedulerMVHistory.TaskStatusCode = MVTaskStatusCode;
                 schedulerMVHistory.TaskGroupName = MVDefinition.GroupName;

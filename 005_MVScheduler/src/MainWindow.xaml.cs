@@ -807,9 +807,7 @@ namespace MVScheduler
 
             try
             {
-                // RunTime is text in the grid row and is parsed back with the current culture to
-                // find the report, so it must round-trip in that format.
-                MVReport MVReportTable = Global.MeterVerificationContext.GetReport(Convert.ToDateTime(schedulerHistory.RunTime), schedulerHistory.AMSTag);
+                MVReport MVReportTable = Global.MeterVerificationContext.GetReport(schedulerHistory.schedulerHistoryTime, schedulerHistory.AMSTag);
                 MVDeviceInfo MVDeviceInfoTable = Global.MeterVerificationContext.GetDeviceInfo(MVReportTable);
                 MVTestInfo MVTestInfoTable = Global.MeterVerificationContext.GetTestInfo(MVReportTable);
 
