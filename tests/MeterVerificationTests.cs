@@ -202,6 +202,74 @@ namespace MeterVerification.Tests
         }
 
         [Fact]
+        public void ARunStoresTheComparedItemsAndTheNextComparisonFindsAZeroChange()
+        {
+            string bin = AppDomain.CurrentDomain.BaseDirectory;
+            string data = Path.Combine(Path.GetTempPath(), "MeterVerificationTests." + Guid.NewGuid().ToString("N") + ".xml");
+            // The meter re-zeroed since the run: its zero offset is no longer 0.05.
+            File.WriteAllText(data, File.ReadAllText(Path.Combine(bin, "HartTransmitter.xml")).Replace("\"0.05\"", "\"0.07\""));
+            try
+            {
+                using (new CommonDataFiles(CommonDataFiles.DatabasePath))
+                {
+                    CommonDataFiles.CreateStore();
+                    OffContext(() =>
+                    {
+                        SnapOnDevice device = StartBehindTheLicenceCheck();
+                        MethodWidgetController controller = new MethodWidgetController(device);
+                        ReadConfigChangeVars(device, controller);
+                        Assert.Equal(0.05f, controller.GetValue("FlowSignalOffsetAtZeroFlow"));
+                        // MVStartPage's fields as its Enter sets them, then its UpdateDatabase steps.
+                        MVStartPage page = new MVStartPage { Controller = controller };
+                        SetField(page, "_Device", device);
+                        SetField(page, "_Identity", device.Identity);
+                        SetField(page, "_ResourceProvider", device.ResourceProvider);
+                        SetField(page, "IsOnlineMV", device.IsFeatureEnabled("IsOnlineMV"));
+                        SetField(page, "_SyncLiveData", new MVHistoryDataLog(MeterVerificationApplication.MeterVerificationContext, device, false));
+                        SetField(page, "_Report", Call(page, "CreateMVReport"));
+                        Call(page, "AddMVDataToDB");
+                        MeterVerificationApplication.MeterVerificationContext.AddReport((MVReport)typeof(MVStartPage).GetField("_Report", Private).GetValue(page));
+                        MeterVerificationApplication.MeterVerificationContext.Save();
+
+                        SimulatedAmsServer.HartResponder = new HartTransmitter(Path.Combine(bin, "Config/HartCommandConfiguration.xml"), data, Path.Combine(bin, "Data/ModbusRegisters.txt"));
+                        ReadConfigChangeVars(device, controller);
+                        page.SetConfigurationChangeStatus();
+                        Assert.True((bool)typeof(MVStartPage).GetField("IsZeroChanged", Private).GetValue(page));
+                        Assert.False((bool)typeof(MVStartPage).GetField("IsConfigChanged", Private).GetValue(page));
+                        return true;
+                    });
+                }
+            }
+            finally
+            {
+                SimulatedAmsServer.HartResponder = null;
+                File.Delete(data);
+            }
+        }
+
+        private const System.Reflection.BindingFlags Private = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+
+        private static void SetField(object target, string name, object value)
+        {
+            typeof(MVStartPage).GetField(name, Private).SetValue(target, value);
+        }
+
+        private static object Call(object target, string name)
+        {
+            return typeof(MVStartPage).GetMethod(name, Private).Invoke(target, null);
+        }
+
+        /// <summary>As DeviceInfoPageMediator.ReadStaticItems: the items read from the device into the wizard's items.</summary>
+        private static void ReadConfigChangeVars(SnapOnDevice device, MethodWidgetController controller)
+        {
+            SOLRELIO.Data.ItemValueResultCollection results;
+            DiagnosticInfoCollection diagnostics;
+            device.Read(new OperationContext(), device.GetItemCollectionFromGroup("ConfigChangeVars"), out results, out diagnostics);
+            foreach (SOLRELIO.Data.ItemValueResult result in results)
+                controller.SetValue(result.Name, result.Value);
+        }
+
+        [Fact]
         public void SmvExportWritesPassedFailedAndAbortedRuns()
         {
             string csv = Path.Combine(Path.GetTempPath(), "MeterVerificationTests-SMV.csv");

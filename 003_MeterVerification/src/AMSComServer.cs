@@ -109,6 +109,19 @@ namespace MeterVerification
 
         public static string AMSdata { get; private set; }
 
+        /// <summary>Run by regasm: registers this executable as the class's local server, as 005's launch class does.</summary>
+        [ComRegisterFunction]
+        public static void Register(Type t)
+        {
+            MVScheduler.COMHelper.RegasmRegisterLocalServer(t);
+        }
+
+        [ComUnregisterFunction]
+        public static void Unregister(Type t)
+        {
+            MVScheduler.COMHelper.RegasmUnregisterLocalServer(t);
+        }
+
         public void launchSnapOn(string operation, string amsdata)
         {
             Log.Debug(string.Format("launchSnapOn: operation = {0}, amsdata = {1}", operation, amsdata));

@@ -333,6 +333,10 @@ namespace MeterVerification
             ReadItems.Add(new Item("DensityValueForFDCal"));
             ReadItems.Add(new Item("PressureCorrectionFactorForFlow"));
             ReadItems.Add(new Item("PressureCorrectionFactorForDensity"));
+            // With the above, the ConfigChangeVars items MVStartPage compares with the last run's.
+            ReadItems.Add(new Item("FactoryFlowSignalOffsetAtZeroFlow"));
+            ReadItems.Add(new Item("StiffnessLimitSetpoint"));
+            ReadItems.Add(new Item("OutputStateDuringFCFV"));
             foreach (Item Items in ReadItems)
             {
                 _DeviceWidget.GetOrCreateBindableDataItem(Items.Name);
@@ -342,7 +346,7 @@ namespace MeterVerification
             OperationContext context = new OperationContext();
             ItemValueResultCollection results;
             DiagnosticInfoCollection diagnosticInfos;
-            // The six items are registered as bindable first so that SetValue below has somewhere
+            // The items are registered as bindable first so that SetValue below has somewhere
             // to bind each result.
             _Device.Read(context, ReadItems, out results, out diagnosticInfos);
             foreach (ItemValueResult Items in results)

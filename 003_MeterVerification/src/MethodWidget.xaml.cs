@@ -111,6 +111,9 @@ namespace MeterVerification
             try
             {
                 AddMethodPath(MethodWidgetDefinition.DefaultMethodPath);
+                // The pages' views are built before the mediators start: they look up the controls.
+                foreach (PageNode page in _PageList)
+                    page.View = Device.ControlFactory.CreateControl(Controller, this, page.Definition) as UIElement;
                 Controller.Initialize();
                 BuildLayout();
                 callback(null);
@@ -317,7 +320,7 @@ namespace MeterVerification
 
             if (newPage.Value.Page == null)
             {
-                newPage.Value.View = Device.ControlFactory.CreateControl(Controller, this, newPage.Value.Definition) as UIElement;
+                newPage.Value.View = newPage.Value.View ?? Device.ControlFactory.CreateControl(Controller, this, newPage.Value.Definition) as UIElement;
 
                 if (!string.IsNullOrEmpty(newPage.Value.Definition.Type))
                 {

@@ -1,19 +1,18 @@
 using System;
-using System.Reflection;
 using Microsoft.Win32;
 
 namespace MVScheduler
 {
     /// <summary>
-    /// Registry work of regasm for an out-of-process (LocalServer32) COM class: AMSComLaunch's
-    /// ComRegisterFunction/ComUnregisterFunction call it, so "regasm MVScheduler.exe" registers the
-    /// scheduler executable as the local server AMS starts for CLSID F7516622-1B4F-4207-A915-7876F6A039EE.
+    /// Registry work of regasm for an out-of-process (LocalServer32) COM class: the AMSComLaunch
+    /// ComRegisterFunction/ComUnregisterFunction of 005 and 003 call it, so "regasm MVScheduler.exe"
+    /// (or MeterVerification.exe) registers that executable, the class's own, as the local server AMS starts.
     /// </summary>
-    internal static class COMHelper
+    public static class COMHelper
     {
         /// <summary>
         /// regasm has written HKCR\CLSID\{clsid} with an InprocServer32 key (mscoree.dll); the class lives
-        /// in this executable instead, so that key is replaced by LocalServer32 naming the executable.
+        /// in its executable instead, so that key is replaced by LocalServer32 naming the executable.
         /// </summary>
         public static void RegasmRegisterLocalServer(Type t)
         {
@@ -29,7 +28,7 @@ namespace MVScheduler
 
                 using (RegistryKey subkey = keyCLSID.CreateSubKey("LocalServer32"))
                 {
-                    subkey.SetValue("", Assembly.GetExecutingAssembly().Location, RegistryValueKind.String);
+                    subkey.SetValue("", t.Assembly.Location, RegistryValueKind.String);
                 }
             }
         }
