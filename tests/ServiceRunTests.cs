@@ -62,21 +62,14 @@ namespace MeterVerification.Tests
             return Activator.CreateInstance(Service.GetType("SOLRELIO.DortaTro.Service.SchedulerService"));
         }
 
-        [Fact]
-        public void StepsOfARunBehindTheLicenceCheckStoreThePassedResultAndItsReport()
+        /// <summary>
+        /// Run (MVTaskExecuter) of the task up to its licence check, which the unlicensed stand-in fails, and the
+        /// steps behind it: start (then <paramref name="started"/>), progress at its end, the Passed case.
+        /// </summary>
+        private static void RunBehindTheLicenceCheck(MeterVerificationTaskDefinition task, Action started)
         {
-            CommonDataFiles.CreateStore();
-            // FT-101 has finished a verification: abort code 0, state 16, no stiffness out of limits.
-            string bin = AppDomain.CurrentDomain.BaseDirectory;
-            File.WriteAllText(_DataPath, File.ReadAllText(Path.Combine(bin, "HartTransmitter.xml"))
-                .Replace("</HartTransmitter>", "<Value Name=\"StateAtAbort\" Value=\"16\"/></HartTransmitter>"));
-            SimulatedAmsServer.HartResponder = new HartTransmitter(Path.Combine(bin, "Config/HartCommandConfiguration.xml"), _DataPath,
-                Path.Combine(bin, "Data/ModbusRegisters.txt"));
-            MeterVerificationTaskDefinition task = SchedulerServiceTests.Task("behind-check", DateTime.Now);
-
             System.Threading.Tasks.Task run = System.Threading.Tasks.Task.Run(() =>
             {
-                // Run (MVTaskExecuter) up to its licence check, then its Passed case.
                 object executer = Activator.CreateInstance(Service.GetType("SOLRELIO.DortaTro.Service.MVTaskExecuter"));
                 object service = StartService();
                 Call(executer, "Initialize", service, new ManualResetEvent(false));
@@ -88,7 +81,8 @@ namespace MeterVerification.Tests
                 SetField(executer, "Device", device);
                 Assert.Equal("bob", ((AMSDeviceIdentity)device.Identity).AMSUserName); // the audit trail's user
                 SetField(executer, "_Channel", device.DataSource.Channel);
-                ((AMSHartDataSource)device.DataSource).AddRawHartCmd();
+                if (device.DataSource is AMSHartDataSource)
+                    ((AMSHartDataSource)device.DataSource).AddRawHartCmd();
                 Assert.True((bool)Call(executer, "IsDeviceConnected"));
                 Assert.True((bool)Call(executer, "BuildDeviceIdentity"));
                 Assert.True((bool)Call(executer, "IsDeviceMatching"));
@@ -100,7 +94,10 @@ namespace MeterVerification.Tests
                 SetField(executer, "_AuditTrail", audit);
                 SetField(executer, "IsOnlineMV", device.IsFeatureEnabled("IsOnlineMV"));
                 Assert.True((bool)Call(executer, "StartMeterVerification"));
-                Assert.Equal("1", ((HartTransmitter)SimulatedAmsServer.HartResponder).GetValue("0000001F1F460A1B2C", "EnableFCFVerification"));
+                started();
+                object[] progress = { null };
+                Assert.True(StatusCode.IsGood((StatusCode)Call(executer, "ReadAlgorithmProgress", progress)));
+                Assert.Equal(0, progress[0]); // back at 0: the check has ended
                 SetField(executer, "_SyncLiveData", new MVHistoryDataLog((MeterVerificationContext)Field(executer, "MeterVerificationContext"), device, true));
                 Assert.Equal("Passed", Call(executer, "GetMVResultStatus").ToString());
                 SetField(executer, "MVTaskStatusCode", TaskResultCodes.MVPassed);
@@ -110,12 +107,52 @@ namespace MeterVerification.Tests
             });
             Assert.True(run.Wait(120000), "the run did not end");
             run.GetAwaiter().GetResult();
+            Assert.Equal(TaskResultCodes.MVPassed, SchedulerServiceFixture.HistoryCode(task.ID));
+        }
 
-            Assert.Equal(TaskResultCodes.MVPassed, SchedulerServiceFixture.HistoryCode("behind-check"));
+        [Fact]
+        public void StepsOfARunBehindTheLicenceCheckStoreThePassedResultAndItsReport()
+        {
+            CommonDataFiles.CreateStore();
+            // FT-101 has finished a verification: abort code 0, state 16, no stiffness out of limits.
+            string bin = AppDomain.CurrentDomain.BaseDirectory;
+            File.WriteAllText(_DataPath, File.ReadAllText(Path.Combine(bin, "HartTransmitter.xml"))
+                .Replace("</HartTransmitter>", "<Value Name=\"StateAtAbort\" Value=\"16\"/></HartTransmitter>"));
+            HartTransmitter transmitter = new HartTransmitter(Path.Combine(bin, "Config/HartCommandConfiguration.xml"), _DataPath,
+                Path.Combine(bin, "Data/ModbusRegisters.txt"));
+            SimulatedAmsServer.HartResponder = transmitter;
+
+            RunBehindTheLicenceCheck(SchedulerServiceTests.Task("behind-check", DateTime.Now),
+                () => Assert.Equal("1", transmitter.GetValue("0000001F1F460A1B2C", "EnableFCFVerification")));
+
             MeterVerificationContext store = new MeterVerificationContext();
             MVReport report = store.GetLatestReport("662316", "14523087", 8006);
             Assert.Equal("FT-101", report.AMSTag);
             Assert.NotEmpty(store.GetMVDataList(report));
+            store.Dispose();
+        }
+
+        [Fact]
+        public void FieldbusStepsOfARunBehindTheLicenceCheckStoreThePassedResultAndTheDataSet()
+        {
+            CommonDataFiles.CreateStore();
+            MeterVerificationTaskDefinition task = SchedulerServiceTests.Task("ff-behind-check", DateTime.Now);
+            task.Name = "FT-201";
+            task.AMSDeviceInfo = new AMSDeviceInfo { AMSTag = "FT-201", AMSId = "0003102000-FT201-0001", PlantServer = "AMSPLANT", Protocol = "FF", DevRev = "7", Manufacturer = "Micro Motion" };
+            SimulatedDevice ft201 = SimulatedAmsServer.GetDevice("0003102000-FT201-0001");
+
+            // The start takes the block out of service (0x80) and enables the check; the end puts it back in its mode (8).
+            RunBehindTheLicenceCheck(task, () =>
+            {
+                Assert.Equal(0x80, Convert.ToInt32(ft201.GetItemValue("TRANSDUCER.FFBlockModeTarget")));
+                Assert.Equal(1, Convert.ToInt32(ft201.GetItemValue("TRANSDUCER.EnableFCFVerification")));
+            });
+            Assert.Equal(8, Convert.ToInt32(ft201.GetItemValue("TRANSDUCER.FFBlockModeTarget")));
+
+            MeterVerificationContext store = new MeterVerificationContext();
+            MVReport report = store.GetLatestReport("770201", "14523201", 8192);
+            Assert.Equal("FT-201", report.AMSTag);
+            Assert.Contains(store.GetMVDataList(report), d => d.Name == "StiffnessLPO_0"); // the FF data set
             store.Dispose();
         }
 

@@ -214,9 +214,7 @@ namespace MeterVerification
                     {
                         return false;
                     }
-                    // This is an unboxing cast: it only works if Device.Read returned a boxed int
-                    // and throws for any other type.
-                    if ((int)_ModeVal == 8)
+                    if (Convert.ToInt32(_ModeVal) == 8)
                     {
                         itemValues.Add(new ItemValue("FFBlockModeTarget", 128));
                     }

@@ -323,7 +323,7 @@ namespace SOLRELIO.DortaTro.Service
                     // _ModeVal still holds the mode read before SetDiagnosticTargetModeToOOS wrote
                     // anything. When that value was exactly 0x08, 0x80 is written again as part of
                     // the same batch that starts the check.
-                    if( (int)_ModeVal == 0x08)
+                    if( Convert.ToInt32(_ModeVal) == 0x08)
                     {
                         valuesToWrite.Add(new ItemValue("FFBlockModeTarget", 0x80));
                     }
