@@ -128,6 +128,7 @@ namespace MeterVerification.Tests
             MeterVerificationContext store = new MeterVerificationContext();
             MVReport report = store.GetLatestReport("662316", "14523087", 8006);
             Assert.Equal("FT-101", report.AMSTag);
+            Assert.True(report.Result);
             Assert.NotEmpty(store.GetMVDataList(report));
             // 005's scheduler history finds the run's report by the row's time.
             MVSchedulerHistory row = store.GetAllMVSchedulerHistory().Single(h => h.TaskID == "behind-check");
@@ -155,6 +156,8 @@ namespace MeterVerification.Tests
             MeterVerificationContext store = new MeterVerificationContext();
             MVReport report = store.GetLatestReport("770201", "14523201", 8192);
             Assert.Equal("FT-201", report.AMSTag);
+            Assert.True(report.Result);
+            Assert.Equal("1.23454.56", store.GetMVData(report, "FlowCalFactor_Str10").Value);
             Assert.Contains(store.GetMVDataList(report), d => d.Name == "StiffnessLPO_0"); // the FF data set
             store.Dispose();
         }
