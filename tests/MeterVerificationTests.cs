@@ -221,21 +221,21 @@ namespace MeterVerification.Tests
                         Assert.Equal(0.05f, controller.GetValue("FlowSignalOffsetAtZeroFlow"));
                         // MVStartPage's fields as its Enter sets them, then its UpdateDatabase steps.
                         MVStartPage page = new MVStartPage { Controller = controller };
-                        SetField(page, "_Device", device);
-                        SetField(page, "_Identity", device.Identity);
-                        SetField(page, "_ResourceProvider", device.ResourceProvider);
-                        SetField(page, "IsOnlineMV", device.IsFeatureEnabled("IsOnlineMV"));
-                        SetField(page, "_SyncLiveData", new MVHistoryDataLog(MeterVerificationApplication.MeterVerificationContext, device, false));
-                        SetField(page, "_Report", Call(page, "CreateMVReport"));
-                        Call(page, "AddMVDataToDB");
-                        MeterVerificationApplication.MeterVerificationContext.AddReport((MVReport)typeof(MVStartPage).GetField("_Report", Private).GetValue(page));
+                        ServiceRunTests.SetField(page, "_Device", device);
+                        ServiceRunTests.SetField(page, "_Identity", device.Identity);
+                        ServiceRunTests.SetField(page, "_ResourceProvider", device.ResourceProvider);
+                        ServiceRunTests.SetField(page, "IsOnlineMV", device.IsFeatureEnabled("IsOnlineMV"));
+                        ServiceRunTests.SetField(page, "_SyncLiveData", new MVHistoryDataLog(MeterVerificationApplication.MeterVerificationContext, device, false));
+                        ServiceRunTests.SetField(page, "_Report", ServiceRunTests.Call(page, "CreateMVReport"));
+                        ServiceRunTests.Call(page, "AddMVDataToDB");
+                        MeterVerificationApplication.MeterVerificationContext.AddReport((MVReport)ServiceRunTests.Field(page, "_Report"));
                         MeterVerificationApplication.MeterVerificationContext.Save();
 
                         SimulatedAmsServer.HartResponder = new HartTransmitter(Path.Combine(bin, "Config/HartCommandConfiguration.xml"), data, Path.Combine(bin, "Data/ModbusRegisters.txt"));
                         ReadConfigChangeVars(device, controller);
                         page.SetConfigurationChangeStatus();
-                        Assert.True((bool)typeof(MVStartPage).GetField("IsZeroChanged", Private).GetValue(page));
-                        Assert.False((bool)typeof(MVStartPage).GetField("IsConfigChanged", Private).GetValue(page));
+                        Assert.True((bool)ServiceRunTests.Field(page, "IsZeroChanged"));
+                        Assert.False((bool)ServiceRunTests.Field(page, "IsConfigChanged"));
                         return true;
                     });
                 }
@@ -245,18 +245,6 @@ namespace MeterVerification.Tests
                 SimulatedAmsServer.HartResponder = null;
                 File.Delete(data);
             }
-        }
-
-        private const System.Reflection.BindingFlags Private = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
-
-        private static void SetField(object target, string name, object value)
-        {
-            typeof(MVStartPage).GetField(name, Private).SetValue(target, value);
-        }
-
-        private static object Call(object target, string name)
-        {
-            return typeof(MVStartPage).GetMethod(name, Private).Invoke(target, null);
         }
 
         /// <summary>As DeviceInfoPageMediator.ReadStaticItems: the items read from the device into the wizard's items.</summary>

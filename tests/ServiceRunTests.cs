@@ -34,7 +34,7 @@ namespace MeterVerification.Tests
             _Files.Dispose();
         }
 
-        private static object Call(object target, string method, params object[] args)
+        internal static object Call(object target, string method, params object[] args)
         {
             try
             {
@@ -46,12 +46,12 @@ namespace MeterVerification.Tests
             }
         }
 
-        private static object Field(object target, string name)
+        internal static object Field(object target, string name)
         {
             return target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
         }
 
-        private static void SetField(object target, string name, object value)
+        internal static void SetField(object target, string name, object value)
         {
             target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
         }
