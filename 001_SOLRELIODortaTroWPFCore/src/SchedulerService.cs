@@ -166,7 +166,9 @@ namespace SOLRELIO.DortaTro.WPFCore
     [DataContract]
     public enum WcfSource
     {
+        [EnumMember]
         Device = 0,// default - always read fresh from the device
+        [EnumMember]
         Cache = 1,// always read values from the server cache
     }
 
