@@ -299,12 +299,15 @@ namespace SOLRELIO.DortaTro.WPFCore
         /// </returns>
         public string ToString(string format, IFormatProvider formatProvider)
         {
-            // Empty or null formats are rejected by the guard before formatting. The format value
-            // is not used for the output.
-            Guard.StringNotNullOrEmpty(format, "format");
+            // Empty formats are rejected by the guard before formatting; a null format uses the
+            // default format. The format value is not used for the output.
+            if (format != null)
+            {
+                Guard.StringNotNullOrEmpty(format, "format");
+            }
             if (format == null)
             {
-                throw new FormatException("Invalid format string");
+                format = "G";
             }
             // Gives "AdditionalInfo:InnerDiagnosticInfo", with an empty string for a null part.
             return string.Format("{0}:{1}", this.AdditionalInfo, this.InnerDiagnosticInfo);
