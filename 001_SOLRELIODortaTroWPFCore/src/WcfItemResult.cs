@@ -106,7 +106,7 @@ namespace SOLRELIO.DortaTro.WPFCore
         #region Clone Functionality
 
         /// <summary>
-        /// ServerHandle is not set here, although CloneToWcfItemResult reads it. StatusCode is cast
+        /// ServerHandle is copied here, as CloneToWcfItemResult reads it. StatusCode is cast
         /// to int, so codes above int.MaxValue come out negative, for example 0x80000000 becomes
         /// -2147483648.
         /// </summary>
@@ -115,6 +115,7 @@ namespace SOLRELIO.DortaTro.WPFCore
             var itemResult = new ItemResult
                                  {
                                      ClientHandle = this.ClientHandle,
+                                     ServerHandle = this.ServerHandle,
                                      Active = this.Active,
                                      ActiveSpecified = this.ActiveSpecified,
                                      Deadband = this.Deadband,
