@@ -700,6 +700,7 @@ namespace MeterVerification.Tests
             WcfItemResult written;
             WcfDiagnosticInfo diagnostic;
             Assert.Equal(StatusCode.UNCERTAIN_INVALID_CONNECTION, _Service.Read("nobody", new WcfOperationContext(), new WcfItem("DeviceTypeCode"), out value, out diagnostic).Code);
+            Assert.Equal(StatusCode.UNCERTAIN_INVALID_CONNECTION, value.StatusCode); // the item's own code crosses the wire
             Assert.Equal(StatusCode.UNCERTAIN_INVALID_CONNECTION, _Service.Write("nobody", new WcfOperationContext(), new WcfItemValue("StiffnessLimitSetpoint", 4.5f), out written, out diagnostic).Code);
         }
 

@@ -14,10 +14,12 @@ namespace SOLRELIO.DortaTro.WPFCore
     {
         #region fields
         /// <summary>
-        /// StatusCode and DiagnosticInfo carry no DataMember attribute, so they are not part of the
-        /// data contract; only the inherited members are.
+        /// StatusCode and DiagnosticInfo carry the DataMember attribute, so they are part of the
+        /// data contract together with the inherited members.
         /// </summary>
+        [DataMember]
         private uint m_StatusCode;
+        [DataMember]
         private DiagnosticInfo m_DiagnosticInfo;
         #endregion
 
