@@ -5,8 +5,8 @@ using DataAccess = DPI.DataAccess;
 namespace SOLRELIO.DortaTro.WPFCore
 {
     /// <summary>
-    /// None of the members are marked DataMember, so under DataContractSerializer nothing here
-    /// crosses the wire.
+    /// Data, TimeStamp and IsValid are marked DataMember, so under DataContractSerializer they
+    /// cross the wire.
     /// </summary>
     [DataContract]
     public class WcfRequest
@@ -21,18 +21,21 @@ namespace SOLRELIO.DortaTro.WPFCore
         DateTime _TimeStamp = DateTime.MinValue;
         bool _IsValid = true;
 
+        [DataMember]
         public object Data
         {
             get { return _Data; }
             set { _Data = value; }
         }
 
+        [DataMember]
         public DateTime TimeStamp
         {
             get { return _TimeStamp; }
             set { _TimeStamp = value; }
         }
 
+        [DataMember]
         public bool IsValid
         {
             get { return _IsValid; }
