@@ -5,7 +5,7 @@ using DataAccess = DPI.DataAccess;
 namespace SOLRELIO.DortaTro.WPFCore
 {
     /// <summary>
-    /// Mirrors WcfRequest: no DataMember attributes are present, so the fields are not serialized
+    /// DataMember attributes mark the properties that are serialized
     /// by the data contract serializer.
     /// </summary>
     [DataContract]
@@ -21,18 +21,21 @@ namespace SOLRELIO.DortaTro.WPFCore
         DateTime _TimeStamp = DateTime.MinValue;
         bool _IsValid = true;
 
+        [DataMember]
         public object Data
         {
             get { return _Data; }
             set { _Data = value; }
         }
 
+        [DataMember]
         public DateTime TimeStamp
         {
             get { return _TimeStamp; }
             set { _TimeStamp = value; }
         }
 
+        [DataMember]
         public bool IsValid
         {
             get { return _IsValid; }
