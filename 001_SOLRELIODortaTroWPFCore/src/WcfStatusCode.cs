@@ -53,29 +53,27 @@ namespace SOLRELIO.DortaTro.WPFCore
         }
 
         /// <summary>
-        /// These operators assign the right-hand code into the left operand and always return true,
-        /// so a comparison changes the left object and never yields false.
+        /// These operators compare the codes held by the operands without changing either one;
+        /// a null operand equals only another null.
         /// </summary>
         static public bool operator !=(WcfStatusCode a, WcfStatusCode b)
         {
-            a._Code = b._Code;
-            return true;
+            return !(a == b);
         }
         static public bool operator !=(WcfStatusCode a, UInt32 b)
         {
-            a._Code = b;
-            return true;
+            return !(a == b);
         }
 
         static public bool operator ==(WcfStatusCode a, WcfStatusCode b)
         {
-            a._Code = b._Code;
-            return true;
+            if (Object.ReferenceEquals(a, null) || Object.ReferenceEquals(b, null))
+                return Object.ReferenceEquals(a, b);
+            return a._Code == b._Code;
         }
         static public bool operator ==(WcfStatusCode a, UInt32 b)
         {
-            a._Code = b;
-            return true;
+            return !Object.ReferenceEquals(a, null) && a._Code == b;
         }
 
         static public bool operator <(WcfStatusCode a, WcfStatusCode b)
