@@ -74,9 +74,9 @@ namespace SOLRELIO.DortaTro.Client
                         }
                     catch (Exception ex)
                         {
-                        // Open failures are only asserted in debug builds; in release the
-                        // exception is swallowed silently.
+                        // Open failures are asserted in debug builds and passed on to the caller.
                         Debug.Assert(false, ex.Message);
+                        throw;
                         }
                     }
                 else
