@@ -267,7 +267,8 @@ namespace MeterVerification.Tests
                 MeterVerificationContext store = MeterVerificationApplication.MeterVerificationContext;
                 DateTime nine = new DateTime(2026, 12, 1, 9, 0, 0);
                 AddRun(store, "aborted", 3, nine.AddHours(2), false, "3", "4", "0");
-                AddRun(store, "failed", 2, nine.AddHours(1), false, "0", "16", "256");
+                // A run stored without the transmitter's software revision is exported with the others.
+                AddRun(store, "failed", 2, nine.AddHours(1), false, "0", "16", "256", "");
                 AddRun(store, "passed", 1, nine, true, "0", "16", "0");
 
                 OffContext(() =>
@@ -291,7 +292,7 @@ namespace MeterVerification.Tests
             Assert.Equal(new[] { "\"Aborted\"", "\"Inlet and outlet stiffness out of limits\"", "\"Passed\"" }, results);
         }
 
-        private static void AddRun(MeterVerificationContext store, string id, int run, DateTime time, bool result, string abortCode, string stateAtAbort, string output)
+        private static void AddRun(MeterVerificationContext store, string id, int run, DateTime time, bool result, string abortCode, string stateAtAbort, string output, string softwareRevision = "53")
         {
             store.AddReport(new MVReport { ID = id, CPHartUniqueID = "0000001F1F460A1B2C", SensorSerialNumber = "14523087", RunNumber = run,
                 DateTime = time, Result = result, SourceType = 2, AMSTag = "FT-101" });
@@ -299,7 +300,7 @@ namespace MeterVerification.Tests
             store.AddMVData(new MVData { ReportID = id, Name = "StateAtAbort", Value = stateAtAbort });
             store.AddMVData(new MVData { ReportID = id, Name = "FRF_MV_OUTPUT", Value = output });
             store.AddMVData(new MVData { ReportID = id, Name = "AttachedCoreSoftwareRevision", Value = "4.1" });
-            store.AddMVData(new MVData { ReportID = id, Name = "TransmitterSoftwareRevision", Value = "53" });
+            store.AddMVData(new MVData { ReportID = id, Name = "TransmitterSoftwareRevision", Value = softwareRevision });
             store.Save();
         }
 

@@ -423,11 +423,14 @@ namespace MeterVerification
         private string GetFormattedECPVersion(string ecpVersion, MVReport mvReport)
         {
             double value = 0;
-            value = Convert.ToDouble(ecpVersion, CultureInfo.InvariantCulture);
+            if (!double.TryParse(ecpVersion, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value))
+            {
+                return ecpVersion;
+            }
 
             // The revision is divided by ten until it is at most 10. For example, 304 becomes 3.04
             // and prints "3.04", and 1234 prints "1.23". Exactly 10 or 100 both print "10.00".
-            // Parsing uses the invariant culture, so a non-numeric text throws.
+            // Parsing uses the invariant culture; a non-numeric text is returned unchanged.
             while (value > 10)
             {
                 value = value / 10.0;
@@ -511,7 +514,9 @@ namespace MeterVerification
                         value = string.IsNullOrEmpty(value) ? "9" : value;
                         break;
                     case "TransmitterSoftwareRevision":
-                        double dnewvalue = Convert.ToDouble(value, CultureInfo.InvariantCulture);
+                        double dnewvalue;
+                        if (!double.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out dnewvalue))
+                            break;
                         if (dnewvalue > 10)
                         {
                             while (dnewvalue > 10)
