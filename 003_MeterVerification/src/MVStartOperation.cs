@@ -96,7 +96,11 @@ namespace MeterVerification
                     ButtonControl ctrlAbort = _Controller.GetControl("AbortMV") as ButtonControl;
                     ctrlAbort.Enabled = false;
                     Mouse.OverrideCursor = Cursors.Wait;
-                    AbortMV();
+                    if (!AbortMV())
+                    {
+                        Mouse.OverrideCursor = Cursors.Arrow;
+                        ctrlAbort.Enabled = true;
+                    }
                 }
             }
             return true;
