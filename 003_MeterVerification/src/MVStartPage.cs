@@ -581,6 +581,10 @@ namespace MeterVerification
             {
                 Log.Error("MVStartPage:GetMVResultStatus - Exception message - ", exception);
             }
+            if (result == MVState.Idle)
+            {
+                _MVOPeration.MVStarted = false;
+            }
             return result;
         }
 
@@ -1311,9 +1315,9 @@ namespace MeterVerification
                 {
                     MVData mVData2 = mVDataListForReport.Where((MVData I) => I.Name == "FactoryFlowSignalOffsetAtZeroFlow").FirstOrDefault();
                     string text5 = Convert.ToString(base.Controller.GetValue("FactoryFlowSignalOffsetAtZeroFlow"));
-                    // Assumes the newest report holds a factory offset item; without one mVData2
-                    // is null and the whole check is abandoned through the catch.
-                    if (mVData2.Value != null && !string.IsNullOrEmpty(text5) && mVData2.Value != text5)
+                    // Without a factory offset item in the newest report, mVData2 is null and
+                    // the factory offset is not listed.
+                    if (mVData2 != null && mVData2.Value != null && !string.IsNullOrEmpty(text5) && mVData2.Value != text5)
                     {
                         string label = _ResourceProvider.GetString("FactoryFlowSignalOffsetAtZeroFlow");
                         string unitforItem2 = GetUnitforItem("FactoryFlowSignalOffsetAtZeroFlow");
