@@ -97,8 +97,7 @@ namespace MeterVerification
                 {
                     if(devicecommunicationstatus == null)
                         devicecommunicationstatus = _DeviceWidget.GetControl("CommunicationStatusDevicePage") as StaticTextBlock;
-                    // Exceptions are logged and the loop continues. The Sleep sits inside the try,
-                    // so a call that keeps throwing is retried with no delay between attempts.
+                    // Exceptions are logged and the loop continues after the same delay.
                     if (_Device.DataSource.GetCommunicationStatus() == 1)
                     {
                         if (devicecommunicationstatus != null)
@@ -130,6 +129,7 @@ namespace MeterVerification
                 catch (Exception Ex)
                 {
                     Log.Error("DeviceInfoPageMediator:UpdateCommunicationStatus - Exception message - ", Ex);
+                    Thread.Sleep(2000);
                 }
             }
         }

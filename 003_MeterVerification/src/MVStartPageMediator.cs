@@ -107,13 +107,13 @@ namespace MeterVerification
                             deviceCommunicationStatus.SetLabelText(message);
                         }
                     }
-                    // Exceptions are logged and the loop continues; the Sleep sits inside the try,
-                    // so a call that keeps throwing is retried with no delay.
+                    // Exceptions are logged and the loop continues after the same delay.
                     Thread.Sleep(2000);
                 }
                 catch (Exception Ex)
                 {
                     Log.Error("MVStartPageMediator:UpdateCommunicationStatus - Exception message - ", Ex);
+                    Thread.Sleep(2000);
                 }
             }
         }
