@@ -224,8 +224,7 @@ namespace MeterVerification
         public void RemovePage(String name)
         {
             // GetNode returns null when no page has that name, so .Value throws
-            // NullReferenceException. The same holds for AddFirst, AddNext, AddBefore and
-            // AddPageBefore.
+            // NullReferenceException.
             PageNode newPage = GetNode(name).Value;
             _PageList.Remove(newPage);
         }
@@ -258,9 +257,8 @@ namespace MeterVerification
 
         public void AddFirst(String name)
         {
-            // The node found is already in the list, and LinkedList.AddFirst(T) adds the same
-            // value again as a new node, so the page then appears twice.
-            PageNode newPage = GetNode(name).Value;
+            // A new page node is created from the view definition, as in AddLast.
+            PageNode newPage = createPageNode(name);
             _PageList.AddFirst(newPage);
 
             SetButtonState(MethodPageButtonState.Start);
@@ -268,21 +266,21 @@ namespace MeterVerification
 
         public void AddNext(String name)
         {
-            PageNode newPage = GetNode(name).Value;
+            PageNode newPage = createPageNode(name);
             // Inserts relative to the current page, so _CurrentPage must not be null.
             _PageList.AddAfter(_CurrentPage, newPage);
         }
 
         public void AddBefore(String name)
         {
-            PageNode newPage = GetNode(name).Value;
+            PageNode newPage = createPageNode(name);
             _PageList.AddBefore(_CurrentPage, newPage);
         }
 
         public void AddPageBefore(String page, String pagetoAdd)
         {
             var node = GetNode(page);
-            PageNode pageToAdd = GetNode(pagetoAdd).Value;
+            PageNode pageToAdd = createPageNode(pagetoAdd);
             _PageList.AddBefore(node, pageToAdd);
         }
 
