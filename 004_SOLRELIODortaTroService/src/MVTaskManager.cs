@@ -209,6 +209,7 @@ namespace SOLRELIO.DortaTro.Service
                         // the next task, e.g. a 15 minute duration needs a gap above 20 minutes.
                         _BufferLimitSucceeded = _DurationLimit < _TimeGap.TotalMinutes - 5 ? true : false;
                         Log.Info(string.Format("Buffer Limit status set to {0}", _BufferLimitSucceeded));
+                        _ElapsedLimitSucceeded = false;
                         // A negative gap means the chosen trigger time is already past; hand over
                         // only once it is older than the task duration.
                         if (_TimeGap.TotalMinutes < 0)
@@ -217,8 +218,8 @@ namespace SOLRELIO.DortaTro.Service
                             Log.Info(string.Format("Time Elapsed {0} minutes ", _Elapsed.TotalMinutes));
                             if (_Elapsed.TotalMinutes > _DurationLimit)
                             {
-                                // Both flags are fields that are never reset, so once set they
-                                // stay true for every later tick.
+                                // Both flags are set afresh on each check, so they hold only for
+                                // the current tick.
                                 _ElapsedLimitSucceeded = true;
                                 Log.Info("_Elapsed Limit Succeeded");
                             }
