@@ -233,11 +233,11 @@ namespace SOLRELIO.DortaTro.Service
                         deviceAMSTag = deviceAMSTag.Replace("//", "/");
                         if (!string.IsNullOrEmpty(deviceNode1.Name))
                         {
-                            // TrimEnd removes any trailing characters found in the node text, not
-                            // the exact suffix. For example, "Net/Dev1" with text "Dev1" gives
-                            // "Net/", but the trim can also eat path characters that happen to be
-                            // in that set.
-                            string devicePath = deviceNode1.Name.TrimEnd (deviceNode1.Text.ToCharArray());
+                            // The node text is removed from the end of the name as an exact suffix.
+                            // For example, "Net/Dev1" with text "Dev1" gives "Net/".
+                            string devicePath = deviceNode1.Name.EndsWith(deviceNode1.Text, StringComparison.Ordinal)
+                                ? deviceNode1.Name.Substring(0, deviceNode1.Name.Length - deviceNode1.Text.Length)
+                                : deviceNode1.Name;
 
                             DevicesPathDictionary[deviceAMSTag] = devicePath;
                             Log.Debug(string.Format ("Device Path: Device = {0}, Path = {1}", deviceAMSTag , devicePath));
