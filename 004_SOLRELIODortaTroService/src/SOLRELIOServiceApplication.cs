@@ -33,7 +33,7 @@ namespace SOLRELIO.DortaTro.Service
         }
 
         /// <summary>
-        /// Always returns false, even after the device has been built and registered. Uses the
+        /// Returns true once the device has been built and registered. Uses the
         /// first device definition only and throws if the list is empty.
         /// </summary>
         public override bool BuildDevice()
@@ -71,6 +71,7 @@ namespace SOLRELIO.DortaTro.Service
 
                 this._Device.Initialize();
                 this.Container.RegisterInstance<IDevice>(deviceDefn.Name, this._Device);
+                success = true;
             }
 
             return success;
