@@ -34,9 +34,11 @@ namespace SOLRELIO.DortaTro.Service
         {
             DPI.Log.Debug("OnStart method called!");
 
-            // Its return value is ignored; startup failures are only logged, so the service still
-            // reports as running.
-            StartSchedulerWPFServer();
+            // Startup failures are logged and then reported to the service control manager.
+            if (!StartSchedulerWPFServer())
+            {
+                throw new InvalidOperationException("The scheduler service host could not be started.");
+            }
         }
 
         #region Methods
@@ -47,11 +49,12 @@ namespace SOLRELIO.DortaTro.Service
         }
 
         /// <summary>
-        /// Always returns true; failures show up in the log only.
+        /// Returns false when the host could not be started; details are in the log.
         /// </summary>
         public bool StartSchedulerWPFServer()
         {
            _Log.Debug("StartSchedulerWPFServer function entry!");
+            bool started = false;
             try
             {
                 ServiceModelSectionGroup serviceGroup =
@@ -90,6 +93,7 @@ namespace SOLRELIO.DortaTro.Service
            		_Log.Debug("Starting wpf service");
            		_ServiceHost.Open();
 		   _Log.Debug("StartSchedulerWPFServer function entry 10!");
+		   started = true;
            		_Log.Debug("Service started!!!");
            
            	} 
@@ -108,7 +112,7 @@ namespace SOLRELIO.DortaTro.Service
             }
 
             _Log.Debug("StartSchedulerWPFServer function exit!");
-            return true;
+            return started;
         }
         #endregion
 
