@@ -115,8 +115,8 @@ namespace SOLRELIO.DortaTro.Service.Task
             get { return _Enabled; }
             set
             {
-                // Setting this before Initialize has run only stores the flag. Setting it to false
-                // before Initialize throws, because Stop uses the timer without a null check.
+                // Setting this before Initialize has run only stores the flag, whether it is set
+                // to true or to false.
                 _Enabled = value;
                 if (_Enabled)
                 {
@@ -276,13 +276,11 @@ namespace SOLRELIO.DortaTro.Service.Task
         /// </summary>
         public int UpdateTrigger(SnapOnTaskDefinition item)
         {
-            System.Threading.Monitor.Enter(_taskItems);
             SnapOnTaskDefinition taskItemToUpdate = null;
             SnapOnTaskDefinition ret = null;
 
             // Anything that is not a MeterVerificationTaskDefinition is assumed to be a group. Any
-            // other type gives a null reference here, and that happens outside the try, while the
-            // lock is held.
+            // other type gives a null reference here, and that happens before the lock is taken.
             if (item is MeterVerificationTaskDefinition)
             {
                 ret = (SnapOnTaskDefinition)(item as MeterVerificationTaskDefinition).Clone();
@@ -294,6 +292,7 @@ namespace SOLRELIO.DortaTro.Service.Task
 
             int index = -1;
 
+            System.Threading.Monitor.Enter(_taskItems);
             try
             {
                 foreach (SnapOnTaskDefinition taskItem in _taskItems) //find item updated
@@ -439,13 +438,28 @@ namespace SOLRELIO.DortaTro.Service.Task
             return retVal;
         }
 
+        private static readonly object _serializerLock = new object();
+        private static XmlSerializer _serializer;
+
+        private static XmlSerializer GetSerializer(System.Type[] types)
+        {
+            lock (_serializerLock)
+            {
+                if (_serializer == null)
+                {
+                    _serializer = new XmlSerializer(typeof(TaskScheduler), types);
+                }
+                return _serializer;
+            }
+        }
+
         public string ToXML()
         {
             System.Type[] types = GetTaskDefinitionTypes();
             // This serializes the whole scheduler, but only public read/write members appear in
             // the XML, so the stored list comes from TriggerItems together with Interval and
             // Enabled.
-            XmlSerializer serializer = new XmlSerializer(typeof(TaskScheduler), types);
+            XmlSerializer serializer = GetSerializer(types);
             System.IO.TextWriter writer = new StringWriter();
             serializer.Serialize(writer, this);
             writer.Close();
@@ -482,7 +496,7 @@ namespace SOLRELIO.DortaTro.Service.Task
             TaskScheduler newVal = null;
             try
             {
-                XmlSerializer serializer = new XmlSerializer(typeof(TaskScheduler), types);
+                XmlSerializer serializer = GetSerializer(types);
                 System.IO.TextReader reader = new StringReader(System.IO.File.ReadAllText(xmlFileName));
                 newVal = (TaskScheduler)serializer.Deserialize(reader);
                 reader.Close();
@@ -515,7 +529,10 @@ namespace SOLRELIO.DortaTro.Service.Task
 
         private void Stop()
         {
-            _triggerTimer.Stop();
+            if (_triggerTimer != null)
+            {
+                _triggerTimer.Stop();
+            }
         }
 
 
