@@ -55,11 +55,15 @@ namespace MVScheduler
             _Log.Debug("\n\nEnter CreateShell");
 
             // Single instance application, switch to this application if it is running
-            System.Diagnostics.Process[] arrProcess = System.Diagnostics.Process.GetProcessesByName("MVScheduler.exe");
+            // Only an instance in this user's session counts, as for the instance manager's handle.
+            System.Diagnostics.Process current = System.Diagnostics.Process.GetCurrentProcess();
+            System.Diagnostics.Process[] arrProcess = System.Diagnostics.Process.GetProcessesByName("MVScheduler").Where(p => p.Id != current.Id && p.SessionId == current.SessionId).ToArray();
 
             if (arrProcess.Count() > 0)
             {
                 SetForegroundWindow(arrProcess[0].MainWindowHandle);
+                Application.Current.Shutdown();
+                return null;
             }
             // MainWindow takes the DPI wrapper around the Unity container rather than the raw
             // container.
