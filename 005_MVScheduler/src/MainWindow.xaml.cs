@@ -598,9 +598,10 @@ namespace MVScheduler
             catch (Exception ex)
             {
                 Log.Error("Exception occurred in MainWindow.saveReport_PropertyChanged" + ex);
-                // When any test throws, the status is set to true, so the dialog does not show a
-                // failed test result.
-                saveReport.TestingStatus = true;
+                // When any test throws, the status is set to false, so the dialog shows a failed
+                // test result with the exception's message.
+                saveReport.TestingStatus = false;
+                saveReport.ExceptionMessage.Add(ex.Message);
             }
             finally
             {
