@@ -186,7 +186,16 @@ namespace MVScheduler
                     // 200 ms with no timeout, so Connect blocks until the factory sets its flag.
                     ThreadPool.QueueUserWorkItem(delegate(object obj)
                     {
-                        _ChannelProxy = _ChannelFactory.CreateChannel();
+                        try
+                        {
+                            _ChannelProxy = _ChannelFactory.CreateChannel();
+                        }
+                        catch (Exception ex)
+                        {
+                            DPI.Log.Error(ex.Message, ex);
+                            _ChannelProxy = null;
+                            _ChannelFactory.IsCreateChannelProcessed = true;
+                        }
 
                     });
 
@@ -223,6 +232,8 @@ namespace MVScheduler
 
                         _RetryCount = 0;
                         this.ServerConnection = true;
+                        DPI.Log.Debug("Exit Connect!");
+                        return true;
 
 
                     }
