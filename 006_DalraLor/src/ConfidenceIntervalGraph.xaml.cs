@@ -161,13 +161,15 @@ namespace DalraLor
 
                     double maxStiffness = 5;
 
-                    // Only the passed error-bar series and the failed marker series feed the
-                    // range. The other four series are not considered, so their points can fall
-                    // outside the computed range.
+                    // All error-bar series and marker series, passed and failed, feed the range.
                     var localMax = GetMaxStiffness(Convert.ToDouble(this.DataModel.RpoSeries.YMax),
                                                     Convert.ToDouble(this.DataModel.RPOSnapOnStiffnessSeriesFail.YMax),
                                                     Convert.ToDouble(this.DataModel.LpoSeries.YMax),
-                                                    Convert.ToDouble(this.DataModel.LPOSnapOnStiffnessSeriesFail.YMax));
+                                                    Convert.ToDouble(this.DataModel.LPOSnapOnStiffnessSeriesFail.YMax),
+                                                    Convert.ToDouble(this.DataModel.RpoSeriesFail.YMax),
+                                                    Convert.ToDouble(this.DataModel.LpoSeriesFail.YMax),
+                                                    Convert.ToDouble(this.DataModel.RPOSnapOnStiffnessSeries.YMax),
+                                                    Convert.ToDouble(this.DataModel.LPOSnapOnStiffnessSeries.YMax));
 
 
                     if (localMax > maxStiffness)
@@ -178,7 +180,11 @@ namespace DalraLor
                     var localMin = GetMinimumStiffness(Convert.ToDouble(this.DataModel.RpoSeries.YMin),
                                                     Convert.ToDouble(this.DataModel.RPOSnapOnStiffnessSeriesFail.YMin),
                                                     Convert.ToDouble(this.DataModel.LpoSeries.YMin),
-                                                    Convert.ToDouble(this.DataModel.LPOSnapOnStiffnessSeriesFail.YMin));
+                                                    Convert.ToDouble(this.DataModel.LPOSnapOnStiffnessSeriesFail.YMin),
+                                                    Convert.ToDouble(this.DataModel.RpoSeriesFail.YMin),
+                                                    Convert.ToDouble(this.DataModel.LpoSeriesFail.YMin),
+                                                    Convert.ToDouble(this.DataModel.RPOSnapOnStiffnessSeries.YMin),
+                                                    Convert.ToDouble(this.DataModel.LPOSnapOnStiffnessSeries.YMin));
 
                     if (localMin < minimumStiffness)
                         minimumStiffness = localMin;
