@@ -147,9 +147,8 @@ namespace DalraLor
                         string reason = string.Empty;
                         string Result = string.Empty;
                         string resultText = string.Empty;
-                        // SourceType.Value is read without a null check. A report with no
-                        // SourceType throws here.
-                        MVReportSource SourceType = (MVReportSource)MVReport.SourceType.Value;
+                        // A report with no SourceType reads the default value here.
+                        MVReportSource SourceType = (MVReportSource)MVReport.SourceType.GetValueOrDefault();
 
                         int smvResult;
                         int RunNumber = MVReport.RunNumber.Value;
@@ -164,7 +163,7 @@ namespace DalraLor
                         // A missing or empty item comes back as -1 converted to T, with status set
                         // to Bad. Each later call overwrites status, so it only ever shows the
                         // outcome of the last read.
-                        bool state = GetDataItemValue<bool>(MVReport, "MVState", out status);
+                        bool state = GetDataItemValue<bool>(MVReport, "MVState", out status) && status == SOLRELIO.Common.StatusCode.Good;
                         int AbortCode = GetDataItemValue<int>(MVReport, "AbortCode", out status);
                         int StateAtLastAbort = GetDataItemValue<int>(MVReport, "StateAtAbort", out status);
                         int DeviceTypeCode = GetDataItemValue<int>(MVReport, "DeviceTypeCode", out status);
@@ -317,12 +316,16 @@ namespace DalraLor
                         if (hsObj != null)
                         {
                             historyLogMV.Add(hsObj);
-                            // The row limit is checked only after a row has been added.
+                            // The row limit is checked after a row has been added.
                             if (count == noOfRecordsToFetch)
                             {
                                 break;
                             }
                         }
+                    }
+                    if (count == noOfRecordsToFetch)
+                    {
+                        break;
                     }
                 }
                 
@@ -441,8 +444,7 @@ namespace DalraLor
             return string.Empty;
         }
         /// <summary>
-        /// A missing or empty value returns -1 converted to T. With T as bool that is true, so an
-        /// absent MVState reads as Pass.
+        /// A missing or empty value returns -1 converted to T. With T as bool that is true.
         /// </summary>
         public T GetDataItemValue<T>(MVReport report, string itemName, out SOLRELIO.Common.StatusCode statusCode) where T : IConvertible
         {
