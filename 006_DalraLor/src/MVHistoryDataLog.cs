@@ -789,10 +789,10 @@ namespace DalraLor
             UInt32 powerOnTime = _Device.ReadValue<UInt32>("PowerOnTime_800CP");
             long currentTime = ToUnixTime(DateTime.Now);
 
-            // powerOnTime is a uint and fcfvTimeInitiated is a uint, so the subtraction runs in
-            // uint before widening to long. If the initiated value is larger than the power-on
-            // value it wraps to a large positive number instead of going negative.
-            long updatePeriod = powerOnTime - fcfvTimeInitiated;
+            // powerOnTime and fcfvTimeInitiated are uints, so the subtraction is done in long.
+            // If the initiated value is larger than the power-on value the period goes negative
+            // instead of wrapping.
+            long updatePeriod = (long)powerOnTime - fcfvTimeInitiated;
             long updatedTime = currentTime - updatePeriod;
 
             return FromUnixTime(updatedTime);
