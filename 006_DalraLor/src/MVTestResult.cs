@@ -80,7 +80,7 @@ namespace DalraLor
             _LatestReport = MeterVerificationContext.GetLatestReport(CPHartDeviceID, SensorSerialNumber, _Device.Identity.DeviceTypeCode); 
             // UpdateView casts ReportFormat to int. A null value there would throw, so it is
             // defaulted to 0 first.
-            if (_LatestReport.ReportFormat == null)
+            if (_LatestReport != null && _LatestReport.ReportFormat == null)
                 _LatestReport.ReportFormat = 0;
 
             LoadGraph();
@@ -422,8 +422,9 @@ namespace DalraLor
                     case "int24":
                         {
                             int tmp = Convert.ToInt32(sourceData, _CultureInfo);
-                            // The mask does not sign-extend. For example, -1 becomes 16777215.
-                            value = Convert.ToInt32(tmp & 16777215, _CultureInfo);
+                            // Keeps the low 24 bits and sign-extends them. For example, -1 stays -1
+                            // and 16777215 becomes -1.
+                            value = Convert.ToInt32((tmp << 8) >> 8, _CultureInfo);
                             break;
                         }
                     default: DPI.Log.Error(string.Format("Data type {0} not supported to convert the data", dataType)); break;
@@ -491,7 +492,7 @@ namespace DalraLor
                     case "int24":
                         {
                             int tmp = Convert.ToInt32(sourceData);
-                            value = Convert.ToInt32(tmp & 16777215);
+                            value = Convert.ToInt32((tmp << 8) >> 8);
                             break;
                         }
                     default: DPI.Log.Error(string.Format("Data type {0} not supported to convert the data", dataType)); break;
