@@ -341,6 +341,9 @@ namespace SQLiteSamples
 
                         // Every parameter starts as an empty string. A column absent from the
                         // Access row is then inserted as empty text rather than left unbound.
+                        cmdTestInfo.Parameters.Clear();
+                        cmdDeviceInfo.Parameters.Clear();
+                        cmdReport.Parameters.Clear();
                         cmdTestInfo.Parameters.AddWithValue("@RReportID", "");
                         cmdTestInfo.Parameters.AddWithValue("@RInstrumentOwner", "");
                         cmdTestInfo.Parameters.AddWithValue("@RCompanyName", "");
@@ -384,6 +387,10 @@ namespace SQLiteSamples
                             string DPIName = reader.GetName(i);
                             object oldValue = reader.GetValue(i);
                             DataMigration data = new DataMigration(DPIName, oldValue);
+                            if (oldValue == DBNull.Value)
+                            {
+                                oldValue = null;
+                            }
                             // Null means the Access column has no mapping. Lookups are
                             // case-sensitive.
                             String itemName = GetDPIName(DPIName);
@@ -413,7 +420,7 @@ namespace SQLiteSamples
                                         // "MVState", not "Result".
                                         itemName = "MVState";
                                     }
-                                    else if (itemName == "DateTime")
+                                    else if (itemName == "DateTime" && oldValue != null)
                                     {
                                         // The date is stored as text in a fixed sortable
                                         // "yyyy-MM-dd HH:mm:ss" form, with a 24-hour clock.
@@ -453,6 +460,7 @@ namespace SQLiteSamples
                                 // Keyed by target name, so a later column with the same target
                                 // name replaces the earlier entry.
                                 DicDataMigrate[itemName] = data;
+                                Insertcmd.Parameters.Clear();
                                 Insertcmd.Parameters.AddWithValue("@RID", "");
                                 Insertcmd.Parameters.AddWithValue("@RName", "");
                                 Insertcmd.Parameters.AddWithValue("@RValue", "");
