@@ -28,8 +28,8 @@ namespace TeldaRix
                 int dortaTroRetryNoOfTimes = 0;
                 string result=dortaTroService.Status.ToString();
                 Log.Info("DortaTroUtitlity:>>Service Status after exiting from DortaTroService: " + result);
-                // Stop once the service is Running or after seven tries, which at one minute each
-                // adds at most seven minutes to the two-minute wait.
+                // Stop once the service is Running or after seven tries, which at two minutes at
+                // most each add at most fourteen minutes to the two-minute wait.
                 while ((dortaTroService.Status != ServiceControllerStatus.Running) && (dortaTroRetryNoOfTimes < 7))
                 {
                     Log.Info(string.Format("DortaTroUtitlity:>>Sevice Status Retry {0} to start services", dortaTroRetryNoOfTimes));
@@ -56,6 +56,8 @@ namespace TeldaRix
                             catch (Exception exception)
                             {
                                 Log.Error("DortaTroUtitlity:>>Caught Exception while starting service : " + exception.Message, exception);
+                                Thread.Sleep(timeout);
+                                dortaTroService.Refresh();
                                 continue;
                             }
                         }
