@@ -35,11 +35,11 @@ namespace SOLRELIO.Core
         {
             // Throws on a null or empty path before any file access.
             Guard.StringNotNullOrEmpty(relativePath, "relativePath");
-            // A leading backslash would make Path.Combine treat the argument as rooted and drop
+            // A leading backslash or forward slash would make Path.Combine treat the argument as rooted and drop
             // the application path, so it is trimmed first.
-            if (relativePath.StartsWith("\\"))
+            if (relativePath.StartsWith("\\") || relativePath.StartsWith("/"))
             {
-                relativePath = relativePath.TrimStart(new char[] { '\\' });
+                relativePath = relativePath.TrimStart(new char[] { '\\', '/' });
             }            
             return Path.Combine(_AppPath, relativePath);
         }
