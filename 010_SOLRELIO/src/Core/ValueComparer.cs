@@ -92,8 +92,7 @@ namespace SOLRELIO.Core
             else if (op1 != null && op2 == null)
                 return -1;
 
-            // Float types report only equal (0) or unequal (1); they never return -1, so this does
-            // not order values.
+            // Float and double types are ordered as the general comparison below orders them.
             if (_DataType == "Float" || _DataType == "Real")
             {
                 float value1 = Convert.ToSingle(op1); 
@@ -101,7 +100,7 @@ namespace SOLRELIO.Core
                 // float.Epsilon is the smallest positive float, so only an exact match returns 0.
                 if (Math.Abs(value1 - value2) < float.Epsilon)
                     return 0;
-                return 1;
+                return value1 > value2 ? 1 : -1;
             }
             else if (_DataType == "Double")
             {
@@ -109,7 +108,7 @@ namespace SOLRELIO.Core
                 double value2 = Convert.ToDouble(op2);
                 if (Math.Abs(value1 - value2) < double.Epsilon)
                     return 0;
-                return 1;
+                return value1 > value2 ? 1 : -1;
             }
 
             Comparer comparer = new Comparer(System.Globalization.CultureInfo.CurrentCulture);
