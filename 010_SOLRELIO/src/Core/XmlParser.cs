@@ -32,8 +32,10 @@ namespace SOLRELIO.Core
             if (_XPathNavigator == null)
                 return string.Empty;
 
-            // A path matching no node leaves _node null, and the next line then throws.
+            // A path matching no node leaves _node null, and the result is then empty.
             XPathNavigator _node = _XPathNavigator.SelectSingleNode(xPath);
+            if (_node == null)
+                return string.Empty;
 
             // A node with attributes yields its text only through an attribute name; without one,
             // the result is empty.
