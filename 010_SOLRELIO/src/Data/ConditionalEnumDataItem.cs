@@ -86,7 +86,7 @@ namespace SOLRELIO.Data
                                             if (!string.IsNullOrEmpty(enumItemDefinition.Value))
                                             {
                                                 float unitValue = 0.0f;
-                                                float.TryParse(enumItemDefinition.Value, out unitValue);
+                                                float.TryParse(enumItemDefinition.Value, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out unitValue);
                                                 itemValue = unitValue;
                                             }
                                             break;

@@ -530,7 +530,7 @@ namespace SOLRELIO.Data
                                     if (!string.IsNullOrEmpty(enumItemDefinition.Value))
                                     {
                                         float value = 0.0f;
-                                        float.TryParse(enumItemDefinition.Value, out value);
+                                        float.TryParse(enumItemDefinition.Value, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out value);
                                         itemValue = value;
                                     }
                                     break;
