@@ -48,7 +48,7 @@ namespace SOLRELIO.Data
                 {
                     DateTime convToDateTime = Convert.ToDateTime(Value);
                     DateTime dtTime = convToDateTime.Date;
-                    return dtTime.ToString();
+                    return dtTime.ToShortDateString();
                 }
 
                 // Values that cannot be converted, or that fall outside the DateTime range, throw
@@ -130,7 +130,7 @@ namespace SOLRELIO.Data
                 {
                     DateTime convToDateTime = Convert.ToDateTime(Value);
                     DateTime dtTime = convToDateTime.Date;
-                    return dtTime.ToString();
+                    return dtTime.ToShortDateString();
                 }
 
                 TimeSpan timeSpanVal = TimeSpan.FromSeconds(Convert.ToDouble(Value));
