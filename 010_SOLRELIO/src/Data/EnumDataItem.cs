@@ -237,7 +237,7 @@ namespace SOLRELIO.Data
                 CurrentEnumDataValue = (value as EnumItem);
                 OldValue = _UserValue;
                 Value = CurrentEnumDataValue.Value;
-                IsHot = true;
+                IsHot = setHot;
             }
             else
             {
