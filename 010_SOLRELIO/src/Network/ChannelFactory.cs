@@ -30,35 +30,38 @@ namespace SOLRELIO.Network
         public static IChannelProvider GetChannelProvider(string name, IDPIApplication dpiApplication)
         {
             // Providers are cached per connection type name in a static map that is shared by
-            // every application instance and has no lock, so concurrent first calls for one name
-            // may each create an instance.
-            if (!_ChannelProviderMap.ContainsKey(name))
+            // every application instance and guarded by a lock, so concurrent first calls for one
+            // name create a single instance.
+            lock (_ChannelProviderMap)
             {
-                ChannelDefinition channelDefinition = dpiApplication.DeviceRegistry.Configuration.GetChannelDefinition(name);
-                if (channelDefinition != null)
+                if (!_ChannelProviderMap.ContainsKey(name))
                 {
-                    System.Type providerType = TypeLoader.LoadType(channelDefinition.ProviderType);
-                    if (providerType != null)
+                    ChannelDefinition channelDefinition = dpiApplication.DeviceRegistry.Configuration.GetChannelDefinition(name);
+                    if (channelDefinition != null)
                     {
-                        IChannelProvider channelProvider = System.Activator.CreateInstance(providerType) as IChannelProvider;
-                        // A failed lookup is not cached, so a missing definition, an unloadable
-                        // type or a type that does not implement IChannelProvider is tried again
-                        // on every call.
-                        if (channelProvider != null)
+                        System.Type providerType = TypeLoader.LoadType(channelDefinition.ProviderType);
+                        if (providerType != null)
                         {
-                            _ChannelProviderMap[name] = channelProvider;
+                            IChannelProvider channelProvider = System.Activator.CreateInstance(providerType) as IChannelProvider;
+                            // A failed lookup is not cached, so a missing definition, an unloadable
+                            // type or a type that does not implement IChannelProvider is tried again
+                            // on every call.
+                            if (channelProvider != null)
+                            {
+                                _ChannelProviderMap[name] = channelProvider;
+                            }
                         }
                     }
                 }
-            }
 
-            if (_ChannelProviderMap.ContainsKey(name))
-            {
-                return _ChannelProviderMap[name];
-            }
+                if (_ChannelProviderMap.ContainsKey(name))
+                {
+                    return _ChannelProviderMap[name];
+                }
             
-            // Null means no provider could be made for this name; callers must check it.
-            return null;
+                // Null means no provider could be made for this name; callers must check it.
+                return null;
+            }
         }
 
         /// <summary>
