@@ -181,8 +181,8 @@ namespace SOLRELIO.Network
         /// <value>The request queue.</value>
         private IPriorityQueue<Prio<Request>> RequestQueue
         {
-            // Only the swap of the queue reference is locked; the Add, DeleteMin and Delete calls
-            // made on the returned queue run without this lock.
+            // The getter and setter lock only the swap of the queue reference; callers take the
+            // same lock around the Add, DeleteMin and Delete calls made on the returned queue.
             get
             {
                 lock (_RequestQueueLock)
@@ -541,16 +541,19 @@ namespace SOLRELIO.Network
 
             // Each queued request is marked cancelled and completed so that callers polling
             // IsCompleted are released; the queue is left empty.
-            while (RequestQueue.Count > 0)
+            lock (_RequestQueueLock)
             {
-                Prio<Request> nextRequest = RequestQueue.DeleteMin();
-                if (nextRequest != null && nextRequest.data != null)
+                while (RequestQueue.Count > 0)
                 {
-                    DeviceReadWriteAsyncResult asyncResult = nextRequest.data.AsyncResult;
-                    if (asyncResult != null)
+                    Prio<Request> nextRequest = RequestQueue.DeleteMin();
+                    if (nextRequest != null && nextRequest.data != null)
                     {
-                        asyncResult.IsCompleted = true;
-                        asyncResult.CancelRequest = true;
+                        DeviceReadWriteAsyncResult asyncResult = nextRequest.data.AsyncResult;
+                        if (asyncResult != null)
+                        {
+                            asyncResult.IsCompleted = true;
+                            asyncResult.CancelRequest = true;
+                        }
                     }
                 }
             }
@@ -574,11 +577,18 @@ namespace SOLRELIO.Network
             {
                 try
                 {
-                    if (RequestQueue != null && RequestQueue.Count > 0)
+                    Prio<Request> nextRequest = null;
+                    lock (_RequestQueueLock)
                     {
-                        // DeleteMin removes the request with the lowest priority value, so a lower
-                        // Context.Priority runs sooner.
-                        Prio<Request> nextRequest = RequestQueue.DeleteMin();
+                        if (RequestQueue != null && RequestQueue.Count > 0)
+                        {
+                            // DeleteMin removes the request with the lowest priority value, so a lower
+                            // Context.Priority runs sooner.
+                            nextRequest = RequestQueue.DeleteMin();
+                        }
+                    }
+                    if (nextRequest != null)
+                    {
                         // continue still goes through finally, so even skipped entries cost one
                         // 200 ms sleep.
                         if (nextRequest == null) { continue; }
@@ -742,11 +752,14 @@ namespace SOLRELIO.Network
             // Context must be non-null here; its Priority orders the request in the queue, lower
             // values running first.
             var newsPrio = new Prio<Request>(readRequest, readRequest.Context.Priority);
-            if (RequestQueue.Add(ref handle, newsPrio))
+            lock (_RequestQueueLock)
             {
-                // The handle is stored on the entry so CancelRequests can later delete this one
-                // entry from the heap.
-                newsPrio.Handle = handle;
+                if (RequestQueue.Add(ref handle, newsPrio))
+                {
+                    // The handle is stored on the entry so CancelRequests can later delete this one
+                    // entry from the heap.
+                    newsPrio.Handle = handle;
+                }
             }
 
             return asyncResult;
@@ -906,9 +919,12 @@ namespace SOLRELIO.Network
             // Writes and reads share one queue, so the order between them is set only by their
             // priorities and by the heap.
             var writePrio = new Prio<Request>(writeRequest, writeRequest.Context.Priority);
-            if (RequestQueue.Add(ref handle, writePrio))
+            lock (_RequestQueueLock)
             {
-                writePrio.Handle = handle;
+                if (RequestQueue.Add(ref handle, writePrio))
+                {
+                    writePrio.Handle = handle;
+                }
             }
 
             return asyncResult;
@@ -954,27 +970,31 @@ namespace SOLRELIO.Network
         {
             // Matching requests are copied to a list first because they are deleted from the heap
             // below, which cannot be done while enumerating it.
-            List<Prio<Request>> cancelRequests = RequestQueue.Where(R => R.data.Context.SessionID == sessionID).ToList();
-            if (cancelRequests != null)
+            lock (_RequestQueueLock)
             {
-                foreach (Prio<Request> request in cancelRequests)
+                List<Prio<Request>> cancelRequests = RequestQueue.Where(R => R.data.Context.SessionID == sessionID).ToList();
+                if (cancelRequests != null)
                 {
-                    if (request != null)
+                    foreach (Prio<Request> request in cancelRequests)
                     {
-                        request.data.AsyncResult.CancelRequest = true;
-                        request.data.AsyncResult.IsCompleted = true;
-                        // Deletion goes by the handle saved at enqueue time, so each entry must
-                        // have a valid handle.
-                        RequestQueue.Delete(request.Handle);
+                        if (request != null)
+                        {
+                            request.data.AsyncResult.CancelRequest = true;
+                            request.data.AsyncResult.IsCompleted = true;
+                            // Deletion goes by the handle saved at enqueue time, so each entry must
+                            // have a valid handle.
+                            RequestQueue.Delete(request.Handle);
+                        }
                     }
                 }
             }
 
-            if (CurrentRequest != null)
+            Request current = CurrentRequest;
+            if (current != null && current.Context != null && current.Context.SessionID == sessionID)
             {
-                // The running request is flagged whatever its session is, so a request from
-                // another session also loses its callback.
-                CurrentRequest.AsyncResult.CancelRequest = true;
+                // The running request is flagged only when it belongs to this session, so it
+                // loses its callback.
+                current.AsyncResult.CancelRequest = true;
             }
 
             if (Channel != null)
@@ -1086,9 +1106,14 @@ namespace SOLRELIO.Network
         {
             if (disposing)
             {
-                // The worker is only signalled to stop and is not waited for, so it may still
-                // touch the queue after it is set to null below.
+                // The worker is signalled to stop and waited for, so it no longer touches the
+                // queue or the current request when they are disposed below.
                 _Isstopped = true;
+                Thread worker = _AsyncThread;
+                if (worker != null && worker != Thread.CurrentThread)
+                {
+                    worker.Join();
+                }
 
                 DisposeRequestQueue();
 
@@ -1146,8 +1171,7 @@ namespace SOLRELIO.Network
         {
             if (CurrentRequest != null)
             {
-                // The running request is disposed without waiting for the worker to finish with
-                // it.
+                // The last request is disposed after the worker has finished with it.
                 CurrentRequest.Dispose();
                 CurrentRequest = null;
             }
