@@ -108,7 +108,7 @@ namespace SOLRELIO.Controls
                     Alert _alert = new Alert(item, Context);
 
                     // Create Alert ActionButtons
-                    _alert.AlertActionsDefinition = ((ReadOnlyCollection<IConfigurationElement>)item.Children)[0] as AlertActionsDefinition;
+                    _alert.AlertActionsDefinition = ((ReadOnlyCollection<IConfigurationElement>)item.Children).FirstOrDefault() as AlertActionsDefinition;
 
                     if (_alert.AlertActionsDefinition != null && ((ReadOnlyCollection<IConfigurationElement>)_alert.AlertActionsDefinition.Children).Count > 0)
                     {
@@ -162,7 +162,7 @@ namespace SOLRELIO.Controls
                     {
                         // If the active or acknowledge value is null, the alert is skipped
                         // entirely. It stays in whatever group it was in, with its previous state.
-                        if (((ItemValue)((ResultValueItemsEventArgs)eventArgs).Response.ResultCollection[alertDefinition.ActiveItemName]).Value != null && ((ItemValue)((ResultValueItemsEventArgs)eventArgs).Response.ResultCollection[alertDefinition.AcknowledgeItemName]).Value != null)
+                        if (((ItemValue)((ResultValueItemsEventArgs)eventArgs).Response.ResultCollection[alertDefinition.ActiveItemName]).Value != null && ((ResultValueItemsEventArgs)eventArgs).Response.ResultCollection.Contains(alertDefinition.AcknowledgeItemName) && ((ItemValue)((ResultValueItemsEventArgs)eventArgs).Response.ResultCollection[alertDefinition.AcknowledgeItemName]).Value != null)
                         {
                             itemValue = Convert.ToBoolean(((ItemValue)((ResultValueItemsEventArgs)eventArgs).Response.ResultCollection[alertDefinition.ActiveItemName]).Value);
                             ackValue = Convert.ToBoolean(((ItemValue)((ResultValueItemsEventArgs)eventArgs).Response.ResultCollection[alertDefinition.AcknowledgeItemName]).Value);
