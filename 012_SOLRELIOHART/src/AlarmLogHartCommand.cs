@@ -60,6 +60,8 @@ namespace SOLRELIO.HART
 			Guard.CollectionNotNullOrEmpty(itemsToRead, "ItemCollection");
 			
 			StatusCode status = StatusCode.Bad;
+			StatusCode firstFailure = StatusCode.Bad;
+			bool groupFailed = false;
 			values = new ItemValueResultCollection();
             diagnosticInfo = new DiagnosticInfoCollection();
 
@@ -105,9 +107,14 @@ namespace SOLRELIO.HART
 
                 // Command
                 status = ExecuteCommand();
+                if (!groupFailed && !StatusCode.IsGood(status))
+                {
+                    firstFailure = status;
+                    groupFailed = true;
+                }
 
-                // A bad group leaves its items unset; status holds only the last group's outcome,
-                // and stays Bad when no item matched a tag.
+                // A bad group leaves its items unset and the first bad group's status is returned;
+                // status stays Bad when no item matched a tag.
                 if (StatusCode.IsGood(status))
                 {
                     foreach (HartParameterTag item in kvp.Value)
@@ -141,7 +148,7 @@ namespace SOLRELIO.HART
                     }
                 }
             }
-            return status;
+            return groupFailed ? firstFailure : status;
         }
 
         ///<summary>
