@@ -183,7 +183,8 @@ namespace SOLRELIO.HART
                 ErrorDefinition def = null;
                 // Device status codes defined on the command tag override the channel status; any
                 // non-"Error" classification becomes Good (0).
-                if (_Tag.CommandStatus.TryGetValue(asyncResult.Response.StatusCode.Code, out def))
+                if (asyncResult.Response.StatusCode != null
+                    && _Tag.CommandStatus.TryGetValue(asyncResult.Response.StatusCode.Code, out def))
                 {
                     status = new StatusCode(def);
                     if (status.Classification != "Error")
