@@ -93,9 +93,16 @@ namespace SOLRELIO.Modbus
 
                 try
                 {
-                    // A definition of another type gives null here, which GetItemValueResult
-                    // dereferences at once.
+                    // A definition of another type gives null here, and the item is then
+                    // reported as Bad.
                     var compositeIntDataItemDef = _DataSource.ModbusConfiguration.GetDataItemDefinition(((ItemIdentifier) itemToRead).Name) as CompositeIntegerCommandDefinition;
+                    if (compositeIntDataItemDef == null)
+                    {
+                        Log.Error(string.Format("CompositeIntegerReadCommand::Read: " +
+                            "CompositeIntegerCommandDefinition is not found for {0} ", itemToRead.Name));
+                        itemValueResult = new ItemValueResult {StatusCode = StatusCode.Bad, Name = itemToRead.Name};
+                        continue;
+                    }
                     itemValueResult = GetItemValueResult(compositeIntDataItemDef);
                     diagnosticInfo.StatusCode = itemValueResult.StatusCode;
 
