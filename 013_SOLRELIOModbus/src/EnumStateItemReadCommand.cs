@@ -64,9 +64,15 @@ namespace SOLRELIO.Modbus
                 
                 try
                 {
-                    // The "as" cast yields null for a non-enum definition, and the next lines then
-                    // throw NullReferenceException outside the catch.
+                    // The "as" cast yields null for a non-enum definition, and the item is then
+                    // reported as Bad.
                     EnumStateCommandDefinition parameter = _DataSource.ModbusConfiguration.GetDataItemDefinition(item.Name) as EnumStateCommandDefinition; ;                    
+                    if (parameter == null)
+                    {
+                        Log.Error(string.Format("EnumStateItemReadCommand::Read: EnumStateCommandDefinition is not found for {0} ", item.Name));
+                        itemResult = new ItemValueResult { StatusCode = StatusCode.Bad, Name = item.Name };
+                        continue;
+                    }
                     itemResult = GetItemValueResult(parameter);
 
                     StateItemDefinition stateItem = null;
@@ -99,8 +105,12 @@ namespace SOLRELIO.Modbus
                 {
                     Log.Error("Error while Configuring", exc);
 
-                    // itemResult is still null if GetItemValueResult threw, so this assignment can
-                    // throw.
+                    // itemResult is still null if GetItemValueResult threw, so a result is created
+                    // to carry the status.
+                    if (itemResult == null)
+                    {
+                        itemResult = new ItemValueResult { Name = item.Name };
+                    }
                     itemResult.StatusCode = exc.StatusCode;
                     diagnosticInfo = exc.DiagnosticInfo;
                 }
