@@ -119,6 +119,17 @@ namespace MeterVerification.Tests
         }
 
         [Fact]
+        public void FFDataSourceReadKeepsEachItemsStatusAndAnswersTheFailure()
+        {
+            // FlowCalFactor_Str10 is mapped but the server does not serve it.
+            ItemValueResultCollection values;
+            StatusCode status = Read(_F.FFSource, out values, "DeviceTypeCode", "FlowCalFactor_Str10", "AttachedCoreSoftwareRevision");
+            Assert.False(StatusCode.IsGood(status));
+            Assert.False(StatusCode.IsGood(values["FlowCalFactor_Str10"].StatusCode));
+            Assert.True(StatusCode.IsGood(values["AttachedCoreSoftwareRevision"].StatusCode));
+        }
+
+        [Fact]
         public void GroupReadOfAnOfflineDeviceAnswersCommunicationErrorAndMarksCommFail()
         {
             // Slip: the AMS comm error 0x8004F003 was compared with a constant outside Int32, so

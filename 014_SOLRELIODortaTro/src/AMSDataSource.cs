@@ -113,9 +113,9 @@ namespace SOLRELIO.DortaTro
                 if (tmpItemValueResultCollection != null)
                 {
 
-                    // Once a result is not good, status keeps that code and is copied onto every
-                    // later result in this loop, including results that were good. For example,
-                    // reading A good, B bad, C good leaves both B and C marked with B's code.
+                    // Once a result is not good, status keeps that code as the return value, while
+                    // every result keeps its own code. For example,
+                    // reading A good, B bad, C good returns B's code and leaves only B marked bad.
                     foreach (ItemValueResult itemResult in tmpItemValueResultCollection)
                     {
                         if (!StatusCode.IsGood(itemResult.StatusCode))
@@ -132,7 +132,7 @@ namespace SOLRELIO.DortaTro
                         {
                             i++;
                             values[index] = itemResult;
-                            values[index].StatusCode = status;
+                            values[index].StatusCode = itemResult.StatusCode;
                         }
 
                     }
@@ -152,8 +152,7 @@ namespace SOLRELIO.DortaTro
 
         /// <summary>
         /// Collection form of Read: returns one entry per requested item, in request order; only
-        /// Value is copied from the command's results, while each entry's own StatusCode is left as
-        /// the default.
+        /// Value and StatusCode are copied from the command's results.
         /// </summary>
         public override StatusCode Read(OperationContext context, ItemCollection itemsToRead, out ItemValueResultCollection values,
             out DiagnosticInfoCollection diagnosticInfo)
@@ -195,11 +194,14 @@ namespace SOLRELIO.DortaTro
                             {
                                 i++;
                                 values[itemResult.Name].Value = itemResult.Value;
+                                values[itemResult.Name].StatusCode = itemResult.StatusCode;
                             }
-                            // The return value is the status of the last result processed, so an
-                            // earlier bad item is hidden when a later one is good, and the overall
-                            // status from command.Read is overwritten whenever results come back.
-                            status = itemResult.StatusCode;
+                            // The return value is the status of the last bad result processed, or
+                            // the overall status from command.Read when every result is good.
+                            if (!StatusCode.IsGood(itemResult.StatusCode))
+                            {
+                                status = itemResult.StatusCode;
+                            }
                         }
                     }
                 }
@@ -218,7 +220,7 @@ namespace SOLRELIO.DortaTro
 
         /// <summary>
         /// Collection form of Write: every result starts as BadWaitingForResponse, and at the end
-        /// every result takes the single overall status, whatever it was per item.
+        /// every result takes the overall status if it is bad; otherwise per-item codes are kept.
         /// </summary>
         public override StatusCode Write(OperationContext context, ItemValueCollection itemsToWrite,
                                                       out  ItemResultCollection results, out DiagnosticInfoCollection diagnosticInfo)
@@ -275,11 +277,14 @@ namespace SOLRELIO.DortaTro
                 status = StatusCode.Bad;
             }
 
-            // This overwrites the per-item codes copied above, so callers only ever see the
-            // overall status on each item.
-            foreach (ItemResult itemResult in results)
+            // When the overall status is bad, this overwrites the per-item codes copied above, so
+            // callers see that status on each item.
+            if (!StatusCode.IsGood(status))
             {
-                itemResult.StatusCode = (StatusCode)status.Code;
+                foreach (ItemResult itemResult in results)
+                {
+                    itemResult.StatusCode = (StatusCode)status.Code;
+                }
             }
 
             if (command != null)
