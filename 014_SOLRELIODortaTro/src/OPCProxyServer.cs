@@ -437,6 +437,8 @@ namespace SOLRELIO.DortaTro
             }
             CancelSubscription(OpcClientGroup.Group);
             OpcClientGroup.Group.Dispose();
+            _Subscription.Remove(OpcClientGroup.Group);
+            _GroupCount -= 1;
             OpcClientGroup.Group = null;
             return returnValue;
         }
@@ -462,6 +464,8 @@ namespace SOLRELIO.DortaTro
             WriteHARTFrameItem(data,cmd,out response);
             CancelSubscription(newRawHartCmdOPCClientGrp.Group);
             newRawHartCmdOPCClientGrp.Group.Dispose();
+            _Subscription.Remove(newRawHartCmdOPCClientGrp.Group);
+            _GroupCount -= 1;
             newRawHartCmdOPCClientGrp.Group = null;
             RawCmdOPCClientGrp = null;
         }
