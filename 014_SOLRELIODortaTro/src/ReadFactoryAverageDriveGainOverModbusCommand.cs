@@ -55,7 +55,11 @@ namespace SOLRELIO.DortaTro
             addressWrites.Add(address);
 
             ItemResultCollection itemResults = new ItemResultCollection();
-            _HartDataSource.Write(context, addressWrites, out itemResults, out diagnosticInfo);
+            result = _HartDataSource.Write(context, addressWrites, out itemResults, out diagnosticInfo);
+            if (result != StatusCode.Good)
+            {
+                return result;
+            }
 
 
             //Read Mod Data Value
@@ -63,7 +67,11 @@ namespace SOLRELIO.DortaTro
             ItemValueResult ivRead = new ItemValueResult();
             DiagnosticInfo info = new DiagnosticInfo();
 
-            _HartDataSource.Read(context, new Item("ModbusDataValue"), out ivRead, out info);
+            result = _HartDataSource.Read(context, new Item("ModbusDataValue"), out ivRead, out info);
+            if (result != StatusCode.Good)
+            {
+                return result;
+            }
             // The value is always reported under FactoryAvgDriveGain, whatever item name was
             // requested.
             ItemValueResult ivResult = new ItemValueResult("FactoryAvgDriveGain");

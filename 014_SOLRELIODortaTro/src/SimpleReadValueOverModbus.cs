@@ -38,6 +38,10 @@ namespace SOLRELIO.DortaTro
             foreach (Item item in itemsToRead)
             {
                 HartParameterTag tag = _Tag.Request.Find(item.Name);
+                if (tag == null)
+                {
+                    continue;
+                }
                 // The definition's Value holds the Modbus start address, not a device reading.
                 VariableDefinition dataitem = Hartconfig.GetDataItemDefinition(tag.Name);
 
@@ -50,14 +54,22 @@ namespace SOLRELIO.DortaTro
                 writeValues.Add(writeValue);
 
                 ItemResultCollection resultWrite = new ItemResultCollection();
-                // The write results are not checked, and diagnosticInfo is overwritten on each
-                // pass, so only the last item's diagnostics reach the caller.
-                _HartDataSource.Write(context, writeValues, out resultWrite, out diagnosticInfo);
+                // A failed write skips the read, and diagnosticInfo is overwritten on each pass,
+                // so only the last item's diagnostics reach the caller.
+                StatusCode status = _HartDataSource.Write(context, writeValues, out resultWrite, out diagnosticInfo);
 
                 // read value from device.
                 ItemValueResult valueResult = new ItemValueResult();
                 DiagnosticInfo diagnostic = new DiagnosticInfo();
-                _HartDataSource.Read(context, new Item("ModbusDataValue"), out valueResult, out diagnostic);
+                if (StatusCode.IsGood(status))
+                {
+                    status = _HartDataSource.Read(context, new Item("ModbusDataValue"), out valueResult, out diagnostic);
+                }
+                if (!StatusCode.IsGood(status))
+                {
+                    result = status;
+                    continue;
+                }
 
                 ItemValueResult itemValueResult = new ItemValueResult(tag.Name);
 
@@ -71,7 +83,7 @@ namespace SOLRELIO.DortaTro
                 // Add result to successful results.
                 values.Add(itemValueResult);
             }
-            // Always Good; per-item failures are not reflected here.
+            // Good unless an item's write or read failed; such an item gets no value.
             return result;
         }
 
