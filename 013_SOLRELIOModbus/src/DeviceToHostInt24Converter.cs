@@ -16,12 +16,12 @@ namespace SOLRELIO.Modbus
             for (int x = 0; x < quantity; x++)
             {
                 value = value << 8;
-                // Three big-endian bytes with no sign extension, so the result always lies in
-                // 0..16777215.
+                // Three big-endian bytes; the result is sign-extended below, so 0xFFFFFF reads
+                // as -1.
                 value = value | ((byte)messageStream.ReadByte());
             }
 
-            dataItem.Value = (int)value;
+            dataItem.Value = (value << 8) >> 8;
         }
     }
 }

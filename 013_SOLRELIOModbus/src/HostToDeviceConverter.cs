@@ -108,7 +108,7 @@ namespace SOLRELIO.Modbus
     }
 
     /// <summary>
-    /// Three bytes, most significant first (0..16777215).
+    /// Three bytes, most significant first (-8388608..8388607).
     /// </summary>
     public class HostToDeviceInt24Converter : HostToDeviceConverter
     {

@@ -74,9 +74,11 @@ namespace SOLRELIO.DortaTro
                 ItemValueResult itemValueResult = new ItemValueResult(tag.Name);
 
                 // For 24-bit types only the low 24 bits are kept, e.g. 0x12ABCDEF becomes
-                // 0xABCDEF; the result is unsigned, so int24 values are not sign-extended.
-                if (dataitem.DataType.ToLower() == "int24" || dataitem.DataType.ToLower() == "uint24")
-                    itemValueResult.Value = Convert.ToUInt32(valueResult.Value) & 0xFFFFFF;
+                // 0xABCDEF; int24 values are then sign-extended, uint24 values stay unsigned.
+                if (dataitem.DataType.ToLower() == "int24")
+                    itemValueResult.Value = (int)(((Convert.ToInt64(valueResult.Value) & 0xFFFFFF) ^ 0x800000) - 0x800000);
+                else if (dataitem.DataType.ToLower() == "uint24")
+                    itemValueResult.Value = (uint)(Convert.ToInt64(valueResult.Value) & 0xFFFFFF);
                 else
                     itemValueResult.Value = valueResult.Value;
 
