@@ -47,7 +47,7 @@ namespace SOLRELIO.DortaTro
                         prop.SetValue(_HartDataSource, item.Value, null);
                 }
 
-                SOLRELIO.Common.VariableDefinition elementDeclaration = Hartconfig.GetDataItemDefinition(tag.Name);
+                SOLRELIO.Common.VariableDefinition elementDeclaration = tag != null ? Hartconfig.GetDataItemDefinition(tag.Name) : null;
                 if (elementDeclaration != null)
                 {
                     ItemResultCollection resultItems = new ItemResultCollection();
