@@ -1,176 +1,30 @@
 using System;
-using System.Collections;
-using System.Runtime.Remoting;
-using System.Runtime.Remoting.Channels;
-using System.Runtime.Remoting.Channels.Ipc;
-using System.Runtime.Serialization.Formatters;
-using System.Security.Principal;
-using System.Threading;
-using Velledex.AMS.Public.AmsAtTlb.Interop;
+using System.Windows;
+using Microsoft.Practices.Unity;
+using NLog;
+using NLog.Config;
+using NLog.Targets;
+using NLog.Targets.Wrappers;
 using SingleInstanceDemoApp.ConsoleApp;
-using SOLRELIO.DortaTro.WPFCore.COMWrapper;
 
 namespace MVScheduler
 {
-    /// <summary>
-    /// static class to manage instances of applications
-    /// </summary>
-    public static class ApplicationInstanceManager
+    public partial class App : Application
     {
-        #region Public Methods
-
+        #region Data
         /// <summary>
-        /// Creates a single instance application.
+        /// Log file
         /// </summary>
-        /// <param name="name">Name of the application.</param>
-        /// <param name="callback">Callback to be executed when activating first instance from another instance.</param>
-        /// <returns>Returns true if server instance.</returns>
-        public static bool CreateSingleInstance(string name, EventHandler<InstanceCallbackEventArgs> callback)
-        {
-            EventWaitHandle eventWaitHandle = null;
-            // The handle name joins the machine name and the given name, so only launches on this
-            // machine that pass the same name find each other.
-            string eventName = $"{Environment.MachineName}-{name}";
-            InstanceProxy.IsFirstInstance = false;
-            InstanceProxy.CommandLineArgs = Environment.GetCommandLineArgs();
-            try
-            {
-                // An existing handle means another instance has already created it; this launch
-                // then forwards its arguments, signals that instance and exits with code 0.
-                if (EventWaitHandle.TryOpenExisting(eventName, out eventWaitHandle))
-                {   
-                    DPI.Log.Info("MeterVerification SNAP-ON instance is already running");
-                    // Arguments are pushed over IPC before the handle is set, so the signalled
-                    // instance reads this launch's arguments and not stale ones.
-                    UpdateRemoteObject(name);
-                    if (eventWaitHandle != null)
-                        eventWaitHandle.Set();
-                    // Exit(0) ends the process here, so CreateSingleInstance never returns true or
-                    // false to a second instance.
-                    System.Environment.Exit(0);
-                }
-                else
-                {
-                    InstanceProxy.IsFirstInstance = true;
-                    DPI.Log.Info("Launching DPI");
-                    // AutoReset releases one waiting thread per Set, so each later launch triggers
-                    // one callback run.
-                    eventWaitHandle = new EventWaitHandle(false, EventResetMode.AutoReset, eventName);
-                    // The wait is registered with an infinite timeout and executeOnlyOnce false,
-                    // so the callback runs on a pool thread after every signal for the life of the
-                    // process.
-                    ThreadPool.RegisterWaitForSingleObject(eventWaitHandle, WaitOrTimerCallback, callback, -1, false);
-
-                    
-                    // Closing this reference leaves the registered wait in place; the wait keeps
-                    // its own reference to the handle.
-                    eventWaitHandle.Close();
-
-                    // This runs after the handle exists, so a launch that follows closely can find
-                    // the handle before the IPC service is registered; UpdateRemoteObject then
-                    // logs its error and the launch still exits.
-                    RegisterRemoteType(name);
-                }
-            }
-            catch (Exception ex)
-            {
-                // Any failure is only logged; the return value still reflects whether
-                // IsFirstInstance was set before the failure.
-                DPI.Log.Error("Exception occurred in SNAP-ON ApplicationInstanceManagerg", ex);
-            }
-            return InstanceProxy.IsFirstInstance;
-        }
-
-        #endregion // Public Methods
-
-        #region Private Methods
+        private static readonly Logger _Log = LogManager.GetLogger("App");
 
         /// <summary>
-        /// Updates the remote object.
+        /// Bootstrapper Instance 
         /// </summary>
-        /// <param name="uri">The URI.</param>
-        private static void UpdateRemoteObject(string uri)
-        {
-            try
-            {
-                IpcClientChannel clientChannel = new IpcClientChannel();
-                ChannelServices.RegisterChannel(clientChannel, true);
-
-                InstanceProxy proxy = Activator.GetObject(typeof(InstanceProxy), string.Format("ipc://{0}{1}/{1}", Environment.MachineName, uri)) as InstanceProxy;
-                if (proxy != null)
-                    proxy.SetCommandLineArgs(InstanceProxy.IsFirstInstance, InstanceProxy.CommandLineArgs);
-
-                // The client channel is unregistered right after the one call, so a later
-                // registration in this process does not clash with it.
-                ChannelServices.UnregisterChannel(clientChannel);
-            }
-            catch (Exception ex)
-            {
-                DPI.Log.Error("Error ", ex);
-            }
-        }
+        private static Bootstrapper BootStrapper = null;
+        #endregion
 
         /// <summary>
-        /// Registers the remote object.
-        /// </summary>
-        /// <param name="uri">The URI.</param>
-        private static void RegisterRemoteType(string uri)
-        {
-            try
-            {
-                IDictionary properties = new Hashtable();
-                // This port name must stay identical to the one built in UpdateRemoteObject, or
-                // clients cannot connect.
-                properties["portName"] = Environment.MachineName + uri;
-                using (WindowsIdentity currentIdentity = WindowsIdentity.GetCurrent())
-                {
-                    // Only the account running this instance is authorized on the pipe, so
-                    // launches by other users cannot pass their arguments.
-                    properties["authorizedGroup"] = currentIdentity.Name;
-                }
-
-                BinaryServerFormatterSinkProvider serverProvider = new BinaryServerFormatterSinkProvider();
-                // Low filter level limits which types the binary formatter will deserialize from
-                // clients.
-                serverProvider.TypeFilterLevel = TypeFilterLevel.Low;
-
-                IpcServerChannel clientChannel = new IpcServerChannel(properties, serverProvider);
-                ChannelServices.RegisterChannel(clientChannel, true);
-                // Singleton mode makes all clients share one InstanceProxy object.
-                RemotingConfiguration.RegisterWellKnownServiceType(typeof(InstanceProxy), uri, WellKnownObjectMode.Singleton);
-                // The channel is unregistered only when the Exited event of this process object is
-                // raised.
-                System.Diagnostics.Process.GetCurrentProcess().Exited += (sender, e) => { ChannelServices.UnregisterChannel(clientChannel); }; ;
-            }
-            catch (Exception ex)
-            {
-                DPI.Log.Error("Error ", ex);
-            }
-        }
-
-        /// <summary>
-        /// Waits the or timer callback.
-        /// </summary>
-        /// <param name="state">The state.</param>
-        /// <param name="timedOut">if set to <c>true</c> [timed out].</param>
-        private static void WaitOrTimerCallback(object state, bool timedOut)
-        {
-            // The state passed to the registered wait is the callback itself.
-            EventHandler<InstanceCallbackEventArgs> callback = state as EventHandler<InstanceCallbackEventArgs>;
-            if (callback == null)
-                return;
-
-            // The sender passed is the callback delegate, not an instance manager; arguments are
-            // read from the static InstanceProxy fields.
-            callback?.Invoke(state, new InstanceCallbackEventArgs(InstanceProxy.IsFirstInstance, InstanceProxy.CommandLineArgs));
-        }
-        #endregion // Private Methods
-    }
-
-    public static class AuditTrail
-    {
-        /// <summary>
-        /// These values are the status codes LogEvent can return; 5000 (0x1388) means success.
+        /// UTT/AMS Error codes
         /// </summary>
         public enum AmsAtTlb_0133_0001 : short
         {
@@ -190,170 +44,180 @@ namespace MVScheduler
             E_EWBP_INVALID_DATA_ENTERED = 5013,
             E_EWBP_SCHEMA_VALIDATION_FAILURE = 5014,
             E_EWBP_INVALID_ALERT_ID = 5015,
-            E_EWBP_INVALID_ALERT_TYPE = 5016
+            E_EWBP_INVALID_ALERT_TYPE = 5016,
         };
-
-        private enum AmsAtTlb_0133_0002 : short
-        {
-            S_EWI_METHOD_EXECUTION_SUCCESS = 5000,
-            E_EWI_METHOD_NOT_IMPLEMENTED = 5001
-        };
-        public static SOLRELIO.DortaTro.AMSDeviceIdentity Identity;
 
         /// <summary>
-        /// Writes the event for the AMS user of the device identity (the verification program's form).
+        /// DPI error codes
         /// </summary>
-        public static void WriteEventLog(string group, string cateogory, string auditReason)
+        private enum AmsAtTlb_0133_0002 : short
         {
-            WriteEventLog(group, cateogory, auditReason, Identity == null ? null : Identity.AMSUserName);
-        }
+            /// <summary>
+            /// These share numbers with the enum above, so only the enum type tells them apart.
+            /// </summary>
+            S_EWI_METHOD_EXECUTION_SUCCESS = 5000,
+            E_EWI_METHOD_NOT_IMPLEMENTED = 5001,
+        };
+        #region METHODS
 
-        public static void WriteEventLog(string group, string cateogory, string auditReason, string amsusername)
+        /// <summary>
+        /// To launch MV scheduler when launching from MV or MV scheduler standalone.
+        /// </summary>
+        /// <param name="e">Startup event.</param>
+        protected override void OnStartup(StartupEventArgs e)
         {
+            base.OnStartup(e);
+            _Log.Debug("\n\nEnter App.OnStartup!");
+
+            //Connect to the WCF service:
+            Global.WCFConnection.AutoReconnect = true;
+            Global.WCFConnection.Connect();
+
+            // Replaces any earlier NLog configuration. Messages logged before this call, including
+            // the entry message above, are not written to the rolling file.
+            Log();
+            AMSComLaunch.dispatcher = this.Dispatcher;
+            string[] currentArgv = System.Environment.GetCommandLineArgs();
+            for (int i = 0; i < currentArgv.Length; i++)
+            {
+                if (currentArgv[i].Contains("/u"))
+                {
+                    // Takes the text after the first two characters, so "/uoperator" gives
+                    // "operator". Matching arguments are checked in order, so the last one decides
+                    // launchMethod.
+                    AMSComLaunch.AMSUserName = currentArgv[i].Substring(2);
+                    Global.launchMethod = Global.LaunchMethod.CommandLineInterface;
+
+                }
+                if (currentArgv[i].Contains("/launchFromMV"))
+                {
+                    Global.launchMethod = Global.LaunchMethod.LaunchFrmMV;                        
+                    // Takes the text after the flag, so "/launchFromMVabc" gives "abc".
+                    Global.xmlDataFrmMV = currentArgv[i].Substring("/launchFromMV".Length);
+                }
+            }
+
+            if (Global.launchMethod == Global.LaunchMethod.COMInterface)
+            {
+                AMSComServer.Instance.Run();
+            }
+
+            // Runs after logging, WCF and the COM server have started. When another instance
+            // already holds the name, this process exits with code 1.
+            if (!ApplicationInstanceManager.CreateSingleInstance(System.Reflection.Assembly.GetExecutingAssembly().GetName().Name, SingleInstanceCallback))
+            {
+                try
+                {
+                    //another instance is already running: exit the current process.
+                    System.Environment.Exit(1);
+                }
+                catch (Exception ex1)
+                {
+                    _Log.Error(@"Exception Captured in AMSComLaunch:launchSnapOn", ex1);
+                    return;
+                }
+            }
 
             try
             {
-
-                // 0x1388 is 5000, the success value in both status enums.
-                short Response = 0x1388;
-                short SUCCESS = 0x1388;
-                Guid CatClsid = Guid.Empty;
-
-                string AmsIdentity = "";
-                // ProgID lookup fails on machines where the audit COM server is not registered;
-                // the exception is caught below and only logged at debug level.
-                int retval = COMNative.CLSIDFromProgID("AmsAtInter.EvtWriteIter", ref CatClsid);
-                if (retval != 0)
-                    throw new ApplicationException("CLSIDFromProgID failed w/err 0x" + retval.ToString("X"));
-
-                IIterByName eventCategory = (IIterByName)Activator.CreateInstance(Type.GetTypeFromCLSID(CatClsid));
-                IData data = (IData)eventCategory;
-
-                // The data and iterator refer to the same COM object, viewed through two
-                // interfaces.
-                if (data == null || eventCategory == null)
+                BootStrapper = new Bootstrapper();
+                // BeginInvoke defers Run until after OnStartup returns, so the licence key below
+                // is set before any chart can be created, and exceptions thrown by Run are not
+                // caught here.
+                Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    return;
-                }
+                    BootStrapper.Run(true);
+                }));
 
-                // Each field is set independently; a failed field is logged and the event is still
-                // sent.
-                Response = eventCategory.SetItemByName("EventCategoryProgID", cateogory);
-                if (Response != SUCCESS)
-                {
-                    DPI.Log.Error(string.Format("AuditTrail EventCat failed with error code = {0}", Response));
-                }
-
-                Response = eventCategory.SetItemByName("AmsUserName", amsusername);
-                if (Response != SUCCESS)
-                {
-                    DPI.Log.Error(string.Format("AuditTrail EventCat failed with error code = {0}", Response));
-                }
-
-                Response = eventCategory.SetItemByName("EventSourceApplication", "Meter Verification Scheduler");
-                if (Response != SUCCESS)
-                {
-                    DPI.Log.Error(string.Format("AuditTrail EventCat failed with error code = {0}", Response));
-                }
-
-                Response = eventCategory.SetItemByName("EventReason", auditReason);
-                if (Response != SUCCESS)
-                {
-                    DPI.Log.Error(string.Format("AuditTrail EventCat failed with error code = {0}", Response));
-                }
-
-                Response = eventCategory.SetItemByName("EventGroupProgID", group);
-                if (Response != SUCCESS)
-                {
-                    DPI.Log.Error(string.Format("AuditTrail EventCat failed with error code = {0}", Response));
-                }
-
-                // The identity field is always sent as an empty string.
-                Response = eventCategory.SetItemByName("950E42B3-FC4F-11d4-A746-006008AF8F0C", AmsIdentity);
-                if (Response != SUCCESS)
-                {
-                    DPI.Log.Error(string.Format("AuditTrail EventCat failed with error code = {0}", Response));
-                }
-
-                retval = COMNative.CLSIDFromProgID("AmsAtInter.EvtWriteBrokerProxy", ref CatClsid);
-                if (retval != 0)
-                    throw new ApplicationException("CLSIDFromProgID failed w/err 0x" + retval.ToString("X"));
-
-
-                IEventWriteBrokerProxy EventWriteBrokerProxy = (IEventWriteBrokerProxy)Activator.CreateInstance(Type.GetTypeFromCLSID(CatClsid));
-                short AMS_SUCCESS = 0x1388;
-
-                short lStatus = AMS_SUCCESS;
-                lStatus = EventWriteBrokerProxy.LogEvent(data);
-
-                // Known codes get a specific message; unknown codes go to the default branch with
-                // the raw value.
-                if (lStatus != AMS_SUCCESS)
-                {
-                    switch (lStatus)
-                    {
-                        case (short)AmsAtTlb_0133_0001.E_EWBP_AMS_SERVER_ACCESS_FAILURE:
-                            DPI.Log.Error("AMS ERROR: AMS server access Failure");
-                            break;
-                        case (short)AmsAtTlb_0133_0001.E_EWBP_SENDING_EVENT_TO_AMS_SERVER_FAILURE:
-                            DPI.Log.Error("AMS ERROR: Sending event to AMS server Failure");
-                            break;
-                        case (short)AmsAtTlb_0133_0001.E_EWBP_AMS_FILE_SERVER_NOT_FOUND:
-                            DPI.Log.Error("AMS ERROR: AMS File Server Not found");
-                            break;
-                        case (short)AmsAtTlb_0133_0001.E_EWBP_DLL_INITIALIZATION__FAILURE:
-                            DPI.Log.Error("AMS ERROR: DLL Initiatialization failure");
-                            break;
-                        case (short)AmsAtTlb_0133_0001.E_EWBP_AMS_DCI_OPERATION_FAILURE:
-                            DPI.Log.Error("AMS ERROR: AMS DCI Operation Failure");
-                            break;
-                        case (short)AmsAtTlb_0133_0001.E_EWBP_UNSUPPORTED_EVENT_CATEGORY:
-                            DPI.Log.Error("SNAPON ERROR: Unsupported event cateory");
-                            break;
-                        case (short)AmsAtTlb_0133_0001.E_EWBP_UNSUPPORTED_EVENT_GROUP:
-                            DPI.Log.Error("SNAPON ERROR: Unsupported event group");
-                            break;
-                        case (short)AmsAtTlb_0133_0001.E_EWBP_REQUIRED_EVENT_DETAILED_DATA_NOT_ENTERED:
-                            DPI.Log.Error("SNAPON ERROR: Reqd Event detail data not entered");
-                            break;
-                        case (short)AmsAtTlb_0133_0001.E_EWBP_WRONG_EVENT_DETAILED_DATA:
-                            DPI.Log.Error("SNAPON ERROR: Wrong Event detail data");
-                            break;
-                        case (short)AmsAtTlb_0133_0001.E_EWBP_UNSUPPORTED_EVENT_CATEGORY_TYPE:
-                            DPI.Log.Error("SNAPON ERROR: Wrong Event detail data");
-                            break;
-                        case (short)AmsAtTlb_0133_0001.E_EWBP_DEVICE_NOT_FOUND:
-                            DPI.Log.Error("Audit Trail ERROR: Device not found");
-                            break;
-                        case (short)AmsAtTlb_0133_0001.E_EWBP_DATABASE_ACCESS_FAILURE:
-                            DPI.Log.Error("Audit Trail ERROR: Database Access Failed");
-                            break;
-                        case (short)AmsAtTlb_0133_0001.E_EWBP_INVALID_DATA_ENTERED:
-                            DPI.Log.Error("Audit Trail ERROR: Invalid data entered");
-                            break;
-                        case (short)AmsAtTlb_0133_0001.E_EWBP_SCHEMA_VALIDATION_FAILURE:
-                            DPI.Log.Error("Audit Trail ERROR: Schema Validation Failure");
-                            break;
-                        case (short)AmsAtTlb_0133_0001.E_EWBP_INVALID_ALERT_ID:
-                            DPI.Log.Error("Audit Trail ERROR: Invalid Alert ID");
-                            break;
-                        case (short)AmsAtTlb_0133_0001.E_EWBP_INVALID_ALERT_TYPE:
-                            DPI.Log.Error("Audit Trail ERROR: Invalid Alert Type");
-                            break;
-                        default:
-                            DPI.Log.Error(string.Format(" Audit Trail write Failed with Error code = {0}", lStatus));
-                            break;
-                    }
-                }
+                SciChart.Charting.Visuals.SciChartSurface.SetRuntimeLicenseKey("<YOUR-SCICHART-RUNTIME-LICENSE-KEY>");
             }
             catch (Exception ex)
             {
+                _Log.Error(@"Exception Captured in AMSComLaunch:launchSnapOn", ex);
+            }
+            _Log.Debug("Exit App.OnStartup!\n\n");
+        }
 
-                // Failures are logged at debug level only, so an audit trail write never stops the
-                // caller.
-                DPI.Log.Debug("Exception occured in AuditTrail.WriteEventLog", ex);
+        /// <summary>
+        /// Process the exit event.
+        /// </summary>
+        /// <param name="e">Event.</param>
+        protected override void OnExit(ExitEventArgs e)
+        {
+            Global.WCFConnection.Disconnect();
+            base.OnExit(e);
+        }
+
+        private static void SingleInstanceCallback(object sender, InstanceCallbackEventArgs args)
+        {
+            if (args == null)
+            {
+                return;
+            }
+
+            try
+            {
+                // Invoke blocks until the window is activated on the UI thread.
+                Application.Current.Dispatcher.Invoke(new Action<Boolean>((x) =>
+                {
+                    // BootStrapper and its Container stay null until startup has built them. A
+                    // second launch arriving earlier does nothing.
+                    if (BootStrapper != null)
+                    {
+                        if (BootStrapper.Container != null)
+                        {
+                            try
+                            {
+                                var window = BootStrapper.Container.Resolve<MainWindow>("SchedulerMainWindow");
+                                if (window != null)
+                                {
+                                    window.Activate();
+                                }
+                            }
+                            catch (Exception ex)
+                            {
+                                _Log.Error(@"Exception Captured in AMSComLaunch:SingleInstanceCallback ", ex);
+                            }
+                        }
+                    }
+                }), true);
+            }
+            catch (Exception ex)
+            {
+                _Log.Error(@"Exception Captured in AMSComLaunch:SingleInstanceCallback ", ex);
             }
         }
 
+        /// <summary>
+        /// Set up logging
+        /// </summary>
+        private void Log()
+        {
+            LoggingConfiguration config = new LoggingConfiguration();
+            FileTarget file = new FileTarget();
+            config.AddTarget("file", file);
+
+            file.FileName = "${specialfolder:folder=CommonApplicationData}/GALRAVIO/AMS Snap-On/Meter Verification/logs/MVScheduler1.log";
+            file.ArchiveFileName = "${specialfolder:folder=CommonApplicationData}/GALRAVIO/AMS Snap-On/Meter Verification/logs/MVScheduler1.{#####}.log";
+            // 256000 bytes per file. With 20 archives (for example MVScheduler1.00000.log),
+            // archives take up at most about 5.1 MB on top of the current file.
+            file.ArchiveAboveSize = 256000;
+            file.MaxArchiveFiles = 20;
+            file.ArchiveNumbering = ArchiveNumberingMode.Rolling;
+            // A second instance logs to the same file before it exits, so more than one process
+            // can write to it.
+            file.ConcurrentWrites = true;
+
+            file.Layout = "${longdate} ${level} ${message}";
+            AsyncTargetWrapper asyncWrapper = new AsyncTargetWrapper(file);
+
+            // Registering under the same name replaces the plain file target. The rule writes
+            // through the async queue.
+            config.AddTarget("file", asyncWrapper);
+            LoggingRule rule = new LoggingRule("*", LogLevel.Debug, asyncWrapper);
+            config.LoggingRules.Add(rule);
+            LogManager.Configuration = config;
+        }
+        #endregion METHODS
     }
 }

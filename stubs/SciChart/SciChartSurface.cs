@@ -1,7 +1,7 @@
 // Replaces SciChart's chart control (namespace SciChart.Charting.Visuals): SciChartSurface as
 // 006 ConfidenceIntervalGraph.xaml/.cs uses it (XAxis/YAxis property elements, RenderableSeries,
-// Annotations, BorderThickness) and the licence-key call of 003 MainWindow.xaml.cs and 005
-// App.2.xaml.cs. It keeps what it is given; nothing is drawn.
+// Annotations, BorderThickness) and the licence-key call of 003 App.xaml.cs and 005
+// App.xaml.cs. It keeps what it is given; nothing is drawn.
 using System.Collections.ObjectModel;
 using System.Windows.Controls;
 using SciChart.Charting.Visuals.Annotations;

@@ -3,15 +3,15 @@
  * It holds only the ole32 function the project calls on a path that runs here:
  *
  *   CLSIDFromProgID   (001 COMWrapper COMNative; callers 004 AMSDeviceList.cs:24, AuditTrail.cs:80/158,
- *                      005 App.xaml.cs:217/270)
+ *                      005 InstanceManagerAndAuditTrail.cs:225/278)
  *
  * There is no COM and no class registry here, so no ProgID is registered: the CLSID is set to
  * CLSID_NULL and the answer is REGDB_E_CLASSNOTREG (0x80040154), as Windows answers for a ProgID
  * that is not in the registry. The callers then throw their own "CLSIDFromProgID failed w/err
  * 0x80040154" before Activator.CreateInstance(Type.GetTypeFromCLSID(..)) (which aborts Mono).
  * CoRegisterClassObject / CoResumeClassObjects / CoRevokeClassObject are not here: they are called
- * only from the COM server start in the WPF programs' OnStartup (003 MainWindow.xaml.cs:61, 005
- * App.2.xaml.cs:106), which does not run under Mono.
+ * only from the COM server start in the WPF programs' OnStartup (003 App.xaml.cs:45, 005
+ * App.xaml.cs:102), which does not run under Mono.
  */
 #include <stdint.h>
 #include <string.h>
