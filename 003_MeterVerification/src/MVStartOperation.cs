@@ -323,7 +323,6 @@ namespace MeterVerification
         private bool AbortMV()
         {
             ItemValueCollection itemValues = new ItemValueCollection();
-            // MVS-6227
             if (Device.Identity.DeviceTypeCode == 8006 ||
                 Device.Identity.DeviceTypeCode == 8007 ||
                 Device.Identity.DeviceTypeCode == 22272 ||

@@ -621,7 +621,6 @@ namespace SOLRELIO.DortaTro.Service
                         UInt16 OB_7XX = Convert.ToUInt16(valueResultCollection["OutputOptionBoard"].Value);
 
                         //In case of Coriolis & DP Flow, the Output Option Board Identification in the Device String.
-                        //Ref: JIRA: Help-285, DX22026-1608
 
                         if (Identity.DeviceTypeCode == AppConstants.CM_CMF_DeviceTypeCode || Identity.DeviceTypeCode == AppConstants.DP_DeviceTypeCode)
                         {
