@@ -101,7 +101,7 @@ namespace MeterVerification.Tests
             Assert.Equal(8192, Convert.ToInt32(values["DeviceTypeCode"].Value));
             Assert.Equal(3.4f, Convert.ToSingle(values["AttachedCoreSoftwareRevision"].Value));
 
-            // Slip: WriteOPCItem wrote to tag + "/Param/" + name, an item the server does not have.
+            // Mended: WriteOPCItem wrote to tag + "/Param/" + name, an item the server does not have.
             ItemResultCollection results;
             DiagnosticInfoCollection diags;
             SimulatedDevice device = SimulatedAmsServer.GetDevice(DeviceAccessFixture.FFDevice);
@@ -132,7 +132,7 @@ namespace MeterVerification.Tests
         [Fact]
         public void GroupReadOfAnOfflineDeviceAnswersCommunicationErrorAndMarksCommFail()
         {
-            // Slip: the AMS comm error 0x8004F003 was compared with a constant outside Int32, so
+            // Mended: the AMS comm error 0x8004F003 was compared with a constant outside Int32, so
             // group reads never answered 5101 and DDCommand never set COMMFAIL.
             SimulatedAmsServer.GetDevice(DeviceAccessFixture.FFDevice).Online = false;
             try
@@ -173,7 +173,7 @@ namespace MeterVerification.Tests
         [InlineData(HartFrameType.Long, 250, 64)]
         public void PassThroughReturnsTheReplyFrameWithTheResponseCodeBehindItsHeader(HartFrameType type, int command, int responseCode)
         {
-            // Slips: the response code was read at [8] also behind the 4-byte header of a short
+            // Mended: the response code was read at [8] also behind the 4-byte header of a short
             // frame, and ExecuteQuerySync returned the empty result it had queued.
             bool isLong = type == HartFrameType.Long;
             byte[] request = new HartFrame

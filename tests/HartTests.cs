@@ -176,7 +176,7 @@ namespace MeterVerification.Tests
         [Fact]
         public void ModbusOverHartReadCommandAnswersTheConfiguredValueOfTheItem()
         {
-            // Slip: the command answered the definition's name instead of its value.
+            // Mended: the command answered the definition's name instead of its value.
             HartConfiguration config = new HartConfiguration(_F.ConfigPath);
             config.DataSource = _F.DataSource;
             config.Initialize();

@@ -106,7 +106,7 @@ namespace MeterVerification.Tests
         [InlineData(true, false, "Failed")]
         public void BitStateReadAnswersTheMatchingStateWithGoodStatus(bool sensorFailure, bool zeroInProgress, string expected)
         {
-            // Slip: the bit-state read command returned Bad for every read.
+            // Mended: the bit-state read command returned Bad for every read.
             _F.Table.Set("input", 21, "bool", sensorFailure ? "1" : "0");
             _F.Table.Set("coil", 3, "bool", zeroInProgress ? "1" : "0");
             try
@@ -137,7 +137,7 @@ namespace MeterVerification.Tests
         [Fact]
         public void ExceptionReplyIsAnErrorResultWithoutRetries()
         {
-            // Slip: exception frames were never seen as errors (the request was retried until 5106).
+            // Mended: exception frames were never seen as errors (the request was retried until 5106).
             ModbusCommandDefinition missing = new ModbusCommandDefinition
             {
                 Name = "Missing", Address = 9999, Length = 2, LocationType = LocationType.HoldingRegister, HostToDeviceConverter = "Int16"
@@ -235,7 +235,7 @@ namespace MeterVerification.Tests
         [Fact]
         public void ChannelMasterWaitsForAReplySplitInsideTheMbapHeader()
         {
-            // Slip: a reply arriving in pieces reached `throw new Exception()` instead of waiting.
+            // Mended: a reply arriving in pieces reached `throw new Exception()` instead of waiting.
             IChannelResponse response = QueryLoopbackServer(stream =>
             {
                 byte[] request = new byte[12];
