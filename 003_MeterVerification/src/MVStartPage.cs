@@ -83,33 +83,33 @@ namespace MeterVerification
             // Checked before the history log is created, against the newest stored report.
             SetConfigurationChangeStatus();
             _SyncLiveData = new MVHistoryDataLog(MeterVerificationApplication.MeterVerificationContext, base.Controller.Device, false);
-            DataItem item = base.Controller.GetItem("TestName");
-            DataItem item2 = base.Controller.GetItem("NoteText");
-            DataItem item3 = base.Controller.GetItem("ReadOnlyTestName");
-            DataItem item4 = base.Controller.GetItem("ReadOnlyNoteText");
-            if (item != null)
+            DataItem testNameItem = base.Controller.GetItem("TestName");
+            DataItem noteItem = base.Controller.GetItem("NoteText");
+            DataItem readOnlyTestNameItem = base.Controller.GetItem("ReadOnlyTestName");
+            DataItem readOnlyNoteItem = base.Controller.GetItem("ReadOnlyNoteText");
+            if (testNameItem != null)
             {
                 // An empty or blank test name or note is shown as "not configured".
-                string text = Convert.ToString(item.Value);
-                if (string.IsNullOrWhiteSpace(text))
+                string testNameText = Convert.ToString(testNameItem.Value);
+                if (string.IsNullOrWhiteSpace(testNameText))
                 {
-                    text = base.Controller.ResourceProvider.GetString("NotConfigured");
+                    testNameText = base.Controller.ResourceProvider.GetString("NotConfigured");
                 }
-                if (item3 != null)
+                if (readOnlyTestNameItem != null)
                 {
-                    item3.SetValue(text);
+                    readOnlyTestNameItem.SetValue(testNameText);
                 }
             }
-            if (item2 != null)
+            if (noteItem != null)
             {
-                string text2 = Convert.ToString(item2.Value);
-                if (string.IsNullOrWhiteSpace(text2))
+                string noteText = Convert.ToString(noteItem.Value);
+                if (string.IsNullOrWhiteSpace(noteText))
                 {
-                    text2 = base.Controller.ResourceProvider.GetString("NotConfigured");
+                    noteText = base.Controller.ResourceProvider.GetString("NotConfigured");
                 }
-                if (item4 != null)
+                if (readOnlyNoteItem != null)
                 {
-                    item4.SetValue(text2);
+                    readOnlyNoteItem.SetValue(noteText);
                 }
             }
             // Polling runs on its own thread, so every UI change below goes through the
@@ -138,8 +138,8 @@ namespace MeterVerification
 
             _MVState = MVState.Idle;
             ChangeMVButtonState();
-            int num = 0;
-            int num2 = 0;
+            int progress = 0;
+            int retries = 0;
             // The loop lives until the application exits and always ends each finished run back in
             // Idle.
             while (!MeterVerificationApplication.Exit)
@@ -201,7 +201,7 @@ namespace MeterVerification
                             }
                             else
                             {
-                                num2 = 0;
+                                retries = 0;
                                 while (true)
                                 {
                                     if (ReadAlgorithmProgress() != 0)
@@ -211,7 +211,7 @@ namespace MeterVerification
                                     // The run never reported progress; after three retries or once
                                     // the device run counter has moved, the result is read to find
                                     // out why it stopped.
-                                    if (3 == num2 || _RunNumber != ReadRunCounter())
+                                    if (3 == retries || _RunNumber != ReadRunCounter())
                                     {
                                         Thread.Sleep(3000);
                                         _MVState = GetMVResultStatus();
@@ -226,7 +226,7 @@ namespace MeterVerification
                                         break;
                                     }
                                     Thread.Sleep(3000);
-                                    num2++;
+                                    retries++;
                                 }
                             }
                             // Output choices stay locked from here until the run ends in
@@ -236,10 +236,10 @@ namespace MeterVerification
                         }
 
                     case MVState.InProgress:
-                        num = ReadAlgorithmProgress();
+                        progress = ReadAlgorithmProgress();
                         // Progress drops back to zero when the algorithm ends, whether it finished
                         // or aborted; the result registers decide which.
-                        if (num == 0)
+                        if (progress == 0)
                         {
                             // Waits before reading the result so the device can finish writing its
                             // abort and stiffness values.
@@ -251,7 +251,7 @@ namespace MeterVerification
                         }
                         else
                         {
-                            UpdateProgressCtrl(num);
+                            UpdateProgressCtrl(progress);
                             Thread.Sleep(50);
                         }
                         break;
@@ -433,15 +433,15 @@ namespace MeterVerification
                 // run before the run number is read; other online devices use index 0.
                 if (_Device.Identity.DeviceTypeCode == 8006 || _Device.Identity.DeviceTypeCode == 8007 || _Device.Identity.DeviceTypeCode == 22272 || _Device.Identity.DeviceTypeCode == 8011 || _Device.Identity.DeviceTypeCode == 8012)
                 {
-                    int num = _Device.ReadValue<int>("LastMVRunIndexNumber");
-                    Log.Info("Setting Index: " + num + " for FCFVDatalog_Index.");
+                    int lastRunIndex = _Device.ReadValue<int>("LastMVRunIndexNumber");
+                    Log.Info("Setting Index: " + lastRunIndex + " for FCFVDatalog_Index.");
                     if (_Device.Identity.DeviceTypeCode == 22272)
                     {
-                        status = SetDataLogIndex(num);
+                        status = SetDataLogIndex(lastRunIndex);
                     }
                     else
                     {
-                        status = SetDataLogIndexModbus(num);
+                        status = SetDataLogIndexModbus(lastRunIndex);
                     }
                 }
                 else
@@ -488,26 +488,26 @@ namespace MeterVerification
                 ItemCollection itemCollection = new ItemCollection();
                 if (_Device.Identity.DeviceTypeCode == 8006 || _Device.Identity.DeviceTypeCode == 8007 || _Device.Identity.DeviceTypeCode == 22272 || _Device.Identity.DeviceTypeCode == 8011 || _Device.Identity.DeviceTypeCode == 8012)
                 {
-                    int num = 0;
-                    int num2 = 0;
+                    int lastRunIndex = 0;
+                    int reads = 0;
                     // Reads the last run index twice, three seconds apart, and keeps the second
                     // reading so the device has time to publish the index of the run that just
                     // ended.
                     do
                     {
-                        num = _Device.ReadValue<ushort>("LastMVRunIndexNumber");
+                        lastRunIndex = _Device.ReadValue<ushort>("LastMVRunIndexNumber");
                         Thread.Sleep(3000);
-                        num2++;
-                    } while (num2 < 2);
+                        reads++;
+                    } while (reads < 2);
                     // Type 22272 sets the log index through the plain write; the other types in
                     // this group use the Modbus index on the history log.
                     if (_Device.Identity.DeviceTypeCode == 8006 || _Device.Identity.DeviceTypeCode == 8007 || _Device.Identity.DeviceTypeCode == 8011 || _Device.Identity.DeviceTypeCode == 8012)
                     {
-                        _SyncLiveData.SetDataLogIndexModbus(num);
+                        _SyncLiveData.SetDataLogIndexModbus(lastRunIndex);
                     }
                     else
                     {
-                        SetDataLogIndex(num);
+                        SetDataLogIndex(lastRunIndex);
                     }
                     itemCollection.Add(new Item("FCFVDatalog_AbortCode"));
                 }
@@ -537,16 +537,16 @@ namespace MeterVerification
                     _AbortCode = Convert.ToInt16(output["AbortCode"].Value);
                 }
                 _AbortState = Convert.ToInt16(output["StateAtAbort"].Value);
-                int num3 = Convert.ToInt16(output["StiffnessOutOfLimitsLPO"].Value);
-                int num4 = Convert.ToInt16(output["StiffnessOutOfLimitsRPO"].Value);
+                int lpoOutOfLimits = Convert.ToInt16(output["StiffnessOutOfLimitsLPO"].Value);
+                int rpoOutOfLimits = Convert.ToInt16(output["StiffnessOutOfLimitsRPO"].Value);
                 // For type 8011 a run ending in state 15 with no abort code is also treated as
                 // complete, beside the state 16 every other type needs.
-                bool flag = _Identity.DeviceTypeCode == 8011 && _AbortCode == 0 && _AbortState == 15;
-                if ((_AbortCode == 0 && _AbortState == 16) || flag)
+                bool completedAtState15 = _Identity.DeviceTypeCode == 8011 && _AbortCode == 0 && _AbortState == 15;
+                if ((_AbortCode == 0 && _AbortState == 16) || completedAtState15)
                 {
                     if (_Device.Identity.DeviceTypeCode == 8006 || _Device.Identity.DeviceTypeCode == 8007 || _Device.Identity.DeviceTypeCode == 22272 || _Device.Identity.DeviceTypeCode == 8011 || _Device.Identity.DeviceTypeCode == 8012)
                     {
-                        if (num3 + num4 > 0)
+                        if (lpoOutOfLimits + rpoOutOfLimits > 0)
                         {
                             result = MVState.Failed;
                         }
@@ -555,7 +555,7 @@ namespace MeterVerification
                             result = MVState.Passed;
                         }
                     }
-                    else if (num3 == 0 & num4 == 0)
+                    else if (lpoOutOfLimits == 0 & rpoOutOfLimits == 0)
                     {
                         result = MVState.Passed;
                     }
@@ -935,15 +935,15 @@ namespace MeterVerification
             ItemValueResultCollection itemValueResultCollection = _SyncLiveData.SyncLiveData();
             if (itemValueResultCollection != null)
             {
-                foreach (ItemValueResult item2 in itemValueResultCollection)
+                foreach (ItemValueResult syncedItem in itemValueResultCollection)
                 {
-                    if (item2 != null && item2.Value != null)
+                    if (syncedItem != null && syncedItem.Value != null)
                     {
-                        AddDataItem(item2.Name, item2.Value);
+                        AddDataItem(syncedItem.Name, syncedItem.Value);
                     }
-                    else if (item2 != null && item2.Name != null)
+                    else if (syncedItem != null && syncedItem.Name != null)
                     {
-                        Log.Error(string.Format("MVStartPage->CollectMVData: Value of {0} not added to dataBase because of null value", item2.Name));
+                        Log.Error(string.Format("MVStartPage->CollectMVData: Value of {0} not added to dataBase because of null value", syncedItem.Name));
                     }
                     else
                     {
@@ -963,35 +963,34 @@ namespace MeterVerification
                     }
                     if (itemValueResultCollection.Contains("FCFVDatalog_AbortCode"))
                     {
-                        int result = 0;
-                        if (int.TryParse(Convert.ToString(itemValueResultCollection["FCFVDatalog_AbortCode"].Value), out result))
+                        int abortCode = 0;
+                        if (int.TryParse(Convert.ToString(itemValueResultCollection["FCFVDatalog_AbortCode"].Value), out abortCode))
                         {
-                            AddDataItem("AbortCode", result.ToString());
+                            AddDataItem("AbortCode", abortCode.ToString());
                         }
                     }
                     if (itemValueResultCollection.Contains("StateAtAbort"))
                     {
-                        int result2 = 0;
-                        if (int.TryParse(Convert.ToString(itemValueResultCollection["StateAtAbort"].Value), out result2))
+                        int stateAtAbort = 0;
+                        if (int.TryParse(Convert.ToString(itemValueResultCollection["StateAtAbort"].Value), out stateAtAbort))
                         {
-                            AddDataItem("AbortStatus", result2.ToString());
+                            AddDataItem("AbortStatus", stateAtAbort.ToString());
                         }
                     }
                     if (itemValueResultCollection.Contains("StiffnessOutOfLimitsLPO") && itemValueResultCollection.Contains("StiffnessOutOfLimitsRPO"))
                     {
-                        int result3;
-                        if (int.TryParse(Convert.ToString(itemValueResultCollection["StiffnessOutOfLimitsLPO"].Value), out result3))
+                        int lpoOutOfLimits;
+                        if (int.TryParse(Convert.ToString(itemValueResultCollection["StiffnessOutOfLimitsLPO"].Value), out lpoOutOfLimits))
                         {
-                            int result4;
-                            if (int.TryParse(Convert.ToString(itemValueResultCollection["StiffnessOutOfLimitsRPO"].Value), out result4))
+                            int rpoOutOfLimits;
+                            if (int.TryParse(Convert.ToString(itemValueResultCollection["StiffnessOutOfLimitsRPO"].Value), out rpoOutOfLimits))
                             {
-                                bool flag = default(bool);
                                 // For these device types the stored result is passed only when
                                 // both stiffness flags sum to zero or less; any positive flag on
                                 // either side marks the run failed.
-                                flag = ((result3 + result4 <= 0) ? true : false);
-                                _Report.Result = flag;
-                                AddDataItem("MVState", flag.ToString());
+                                bool passed = lpoOutOfLimits + rpoOutOfLimits <= 0;
+                                _Report.Result = passed;
+                                AddDataItem("MVState", passed.ToString());
                             }
                         }
                     }
@@ -1000,31 +999,30 @@ namespace MeterVerification
                 {
                     if (itemValueResultCollection.Contains("FCFVDatalog_Status"))
                     {
-                        int result5 = 0;
-                        if (int.TryParse(Convert.ToString(itemValueResultCollection["FCFVDatalog_Status"].Value), out result5))
+                        int statusWord = 0;
+                        if (int.TryParse(Convert.ToString(itemValueResultCollection["FCFVDatalog_Status"].Value), out statusWord))
                         {
                             // FCFVDatalog_Status packs the result into one word: bits 0-3 are the
                             // abort code, bits 4-6 the state at abort, bit 7 set means failed.
                             // Example: 0x95 gives abort code 5, state 1 and a failed result.
-                            int num = result5 & 0xF;
-                            AddDataItem("AbortCode", num.ToString());
-                            int num2 = result5 >> 4;
-                            num2 &= 7;
-                            AddDataItem("AbortStatus", num2.ToString());
-                            bool flag2 = default(bool);
+                            int statusAbortCode = statusWord & 0xF;
+                            AddDataItem("AbortCode", statusAbortCode.ToString());
+                            int statusStateAtAbort = statusWord >> 4;
+                            statusStateAtAbort &= 7;
+                            AddDataItem("AbortStatus", statusStateAtAbort.ToString());
                             // A clear bit 7 counts as passed, so a status whose abort bits are
                             // non-zero still stores MVState True when bit 7 is clear.
-                            flag2 = (((result5 & 0x80) == 128) ? false : true);
-                            _Report.Result = flag2;
-                            AddDataItem("MVState", flag2.ToString());
+                            bool passed = (statusWord & 0x80) != 0x80;
+                            _Report.Result = passed;
+                            AddDataItem("MVState", passed.ToString());
                         }
                     }
                     if (itemValueResultCollection.Contains("FCFVDatalog_RunNumber"))
                     {
-                        int result6 = 0;
-                        if (int.TryParse(Convert.ToString(itemValueResultCollection["FCFVDatalog_RunNumber"].Value), out result6))
+                        int runNumber = 0;
+                        if (int.TryParse(Convert.ToString(itemValueResultCollection["FCFVDatalog_RunNumber"].Value), out runNumber))
                         {
-                            _Report.RunNumber = result6;
+                            _Report.RunNumber = runNumber;
                         }
                     }
                 }
@@ -1041,52 +1039,42 @@ namespace MeterVerification
             {
                 if (itemValueResultCollection.Contains("AbortCode"))
                 {
-                    int result7 = 0;
-                    if (int.TryParse(Convert.ToString(itemValueResultCollection["AbortCode"].Value), out result7))
+                    int offlineAbortCode = 0;
+                    if (int.TryParse(Convert.ToString(itemValueResultCollection["AbortCode"].Value), out offlineAbortCode))
                     {
-                        AddDataItem("AbortCode", result7.ToString());
+                        AddDataItem("AbortCode", offlineAbortCode.ToString());
                     }
                 }
                 if (itemValueResultCollection.Contains("StateAtAbort"))
                 {
-                    int result8 = 0;
-                    if (int.TryParse(Convert.ToString(itemValueResultCollection["StateAtAbort"].Value), out result8))
+                    int offlineStateAtAbort = 0;
+                    if (int.TryParse(Convert.ToString(itemValueResultCollection["StateAtAbort"].Value), out offlineStateAtAbort))
                     {
-                        AddDataItem("AbortStatus", result8.ToString());
+                        AddDataItem("AbortStatus", offlineStateAtAbort.ToString());
                     }
                 }
                 if (itemValueResultCollection.Contains("StiffnessOutOfLimitsLPO") && itemValueResultCollection.Contains("StiffnessOutOfLimitsRPO"))
                 {
-                    int result9;
-                    if (int.TryParse(Convert.ToString(itemValueResultCollection["StiffnessOutOfLimitsLPO"].Value), out result9))
+                    int offlineLpoOutOfLimits;
+                    if (int.TryParse(Convert.ToString(itemValueResultCollection["StiffnessOutOfLimitsLPO"].Value), out offlineLpoOutOfLimits))
                     {
-                        int result10;
-                        if (int.TryParse(Convert.ToString(itemValueResultCollection["StiffnessOutOfLimitsRPO"].Value), out result10))
+                        int offlineRpoOutOfLimits;
+                        if (int.TryParse(Convert.ToString(itemValueResultCollection["StiffnessOutOfLimitsRPO"].Value), out offlineRpoOutOfLimits))
                         {
                             // For offline runs the result is passed only when both stiffness flags
                             // are exactly zero; a negative value also counts as failed here.
-                            bool flag3 = false;
-                            int arg;
-                            if (result9 == 0 && result10 == 0)
-                            {
-                                arg = 1;
-                            }
-                            else
-                            {
-                                arg = 0;
-                            }
-                            flag3 = ((byte)arg != 0);
-                            _Report.Result = flag3;
-                            AddDataItem("MVState", flag3.ToString());
+                            bool passed = offlineLpoOutOfLimits == 0 && offlineRpoOutOfLimits == 0;
+                            _Report.Result = passed;
+                            AddDataItem("MVState", passed.ToString());
                         }
                     }
                 }
                 if (itemValueResultCollection.Contains("FCFValidationCounter"))
                 {
-                    int result11 = 0;
-                    if (int.TryParse(Convert.ToString(itemValueResultCollection["FCFValidationCounter"].Value), out result11))
+                    int validationCounter = 0;
+                    if (int.TryParse(Convert.ToString(itemValueResultCollection["FCFValidationCounter"].Value), out validationCounter))
                     {
-                        _Report.RunNumber = result11;
+                        _Report.RunNumber = validationCounter;
                     }
                 }
             }
@@ -1249,8 +1237,8 @@ namespace MeterVerification
         {
             IsConfigChanged = false;
             IsZeroChanged = false;
-            string text = "";
-            string text2 = "";
+            string configChanges = "";
+            string zeroChanges = "";
             try
             {
                 MVReport latestReport = MeterVerificationApplication.MeterVerificationContext.GetLatestReport(_Identity.DeviceID, _Identity.SensorSerialNumber, _Identity.DeviceTypeCode);
@@ -1258,11 +1246,9 @@ namespace MeterVerification
                 {
                     return;
                 }
-                int? sourceType = latestReport.SourceType;
-                int num = 0;
                 // Reports with source type 0 are never compared, so no change is flagged against
                 // them.
-                if (sourceType.GetValueOrDefault() == num && sourceType.HasValue)
+                if (latestReport.SourceType == 0)
                 {
                     return;
                 }
@@ -1274,36 +1260,36 @@ namespace MeterVerification
                 string format = _ResourceProvider.GetString("TestValChangeFormat");
                 foreach (Item item in _Device.GetItemCollectionFromGroup("ConfigChangeVars"))
                 {
-                    MVData mVData = mVDataListForReport.Where((MVData I) => I.Name == item.Name).FirstOrDefault();
-                    if (mVData != null)
+                    MVData storedItem = mVDataListForReport.Where((MVData I) => I.Name == item.Name).FirstOrDefault();
+                    if (storedItem != null)
                     {
-                        VariableDefinition variableDefinition = _Device.GetVariableDefinition(mVData.Name);
+                        VariableDefinition variableDefinition = _Device.GetVariableDefinition(storedItem.Name);
                         if (variableDefinition != null && variableDefinition.DataType != null)
                         {
                             object result;
                             // Both values go through the device data type before they are
                             // compared, so the same number in a different text form is not a
                             // change.
-                            LanguageNeutralConvertor.ConvertValueToNativeType(variableDefinition.DataType, mVData.Value, out result);
-                            mVData.Value = result.ToString();
+                            LanguageNeutralConvertor.ConvertValueToNativeType(variableDefinition.DataType, storedItem.Value, out result);
+                            storedItem.Value = result.ToString();
                             LanguageNeutralConvertor.ConvertValueToNativeType(variableDefinition.DataType, base.Controller.GetValue(item.Name), out result);
-                            string text3 = result.ToString();
-                            if (mVData.Value != text3)
+                            string currentValue = result.ToString();
+                            if (storedItem.Value != currentValue)
                             {
                                 string itemLabel = _ResourceProvider.GetString(item.Name);
                                 string unitforItem = GetUnitforItem(item.Name);
-                                string text4 = string.Format(format, itemLabel, text3, unitforItem, mVData.Value, unitforItem);
+                                string change = string.Format(format, itemLabel, currentValue, unitforItem, storedItem.Value, unitforItem);
                                 // A changed zero offset is listed under zero changes; the factory
                                 // offset is left out of the config list and added below.
-                                if (mVData.Name == "FlowSignalOffsetAtZeroFlow")
+                                if (storedItem.Name == "FlowSignalOffsetAtZeroFlow")
                                 {
                                     IsZeroChanged = true;
-                                    text2 = text2 + text4 + Environment.NewLine;
+                                    zeroChanges = zeroChanges + change + Environment.NewLine;
                                 }
-                                else if (mVData.Name != "FactoryFlowSignalOffsetAtZeroFlow")
+                                else if (storedItem.Name != "FactoryFlowSignalOffsetAtZeroFlow")
                                 {
                                     IsConfigChanged = true;
-                                    text = text + text4 + Environment.NewLine;
+                                    configChanges = configChanges + change + Environment.NewLine;
                                 }
                             }
                         }
@@ -1313,20 +1299,20 @@ namespace MeterVerification
                 // devices.
                 if (IsZeroChanged && !Is8XX)
                 {
-                    MVData mVData2 = mVDataListForReport.Where((MVData I) => I.Name == "FactoryFlowSignalOffsetAtZeroFlow").FirstOrDefault();
-                    string text5 = Convert.ToString(base.Controller.GetValue("FactoryFlowSignalOffsetAtZeroFlow"));
-                    // Without a factory offset item in the newest report, mVData2 is null and
-                    // the factory offset is not listed.
-                    if (mVData2 != null && mVData2.Value != null && !string.IsNullOrEmpty(text5) && mVData2.Value != text5)
+                    MVData storedFactoryOffset = mVDataListForReport.Where((MVData I) => I.Name == "FactoryFlowSignalOffsetAtZeroFlow").FirstOrDefault();
+                    string factoryOffset = Convert.ToString(base.Controller.GetValue("FactoryFlowSignalOffsetAtZeroFlow"));
+                    // Without a factory offset item in the newest report, storedFactoryOffset is
+                    // null and the factory offset is not listed.
+                    if (storedFactoryOffset != null && storedFactoryOffset.Value != null && !string.IsNullOrEmpty(factoryOffset) && storedFactoryOffset.Value != factoryOffset)
                     {
                         string label = _ResourceProvider.GetString("FactoryFlowSignalOffsetAtZeroFlow");
-                        string unitforItem2 = GetUnitforItem("FactoryFlowSignalOffsetAtZeroFlow");
-                        string text6 = string.Format(format, label, text5, unitforItem2, mVData2.Value, unitforItem2);
-                        text2 += text6;
+                        string factoryOffsetUnit = GetUnitforItem("FactoryFlowSignalOffsetAtZeroFlow");
+                        string factoryOffsetChange = string.Format(format, label, factoryOffset, factoryOffsetUnit, storedFactoryOffset.Value, factoryOffsetUnit);
+                        zeroChanges += factoryOffsetChange;
                     }
                 }
-                ConfigChanged(IsConfigChanged, text);
-                ZeroChanged(IsZeroChanged, text2);
+                ConfigChanged(IsConfigChanged, configChanges);
+                ZeroChanged(IsZeroChanged, zeroChanges);
             }
             catch (Exception exception)
             {
