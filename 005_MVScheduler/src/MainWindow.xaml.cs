@@ -68,7 +68,7 @@ namespace MVScheduler
 
         #region Properties
 
-        private const int PressureTransmitterDeviceTypeCode = 8192;
+        private const int FieldbusTransmitterDeviceTypeCode = GalravioTransmitter.TYPE_2700_FIELDBUS;
 
         private string _MSGBoxTitle;
         private MainWindowViewModel _MainWindowViewModel;
@@ -673,7 +673,7 @@ namespace MVScheduler
             Devicetype = (Global.ParseAndGetDeviceTypeCode(mvtask.AMSDeviceInfo.AMSId, mvtask.AMSDeviceInfo.Protocol));
             // The transmitter tag field is shown only for this device type code with a revision
             // below 7; a DevRev that is not numeric throws and is not caught here.
-            if (Devicetype == PressureTransmitterDeviceTypeCode && System.Convert.ToInt16(mvtask.AMSDeviceInfo.DevRev) < 7)
+            if (Devicetype == FieldbusTransmitterDeviceTypeCode && System.Convert.ToInt16(mvtask.AMSDeviceInfo.DevRev) < 7)
             {
                 propertiesWindow.TxtTransmitterTag.Visibility = Visibility.Visible;
                 propertiesWindow.LblTransmiterTag.Visibility = Visibility.Visible;
