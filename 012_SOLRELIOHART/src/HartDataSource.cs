@@ -162,8 +162,8 @@ namespace SOLRELIO.HART
 				{
 					// Convert.ToInt32 throws on a non-numeric MASTER_TYPE, and the catch below
 					// then skips the identity, FDA and Modbus loading that follow.
-					int num = Convert.ToInt32(this._Channel.ConnectionProperties["MASTER_TYPE"]);
-					if (num == 1)
+					int masterType = Convert.ToInt32(this._Channel.ConnectionProperties["MASTER_TYPE"]);
+					if (masterType == 1)
 					{
 						this._MasterType = HartMasterType.PrimaryMaster;
 					}
@@ -266,7 +266,6 @@ namespace SOLRELIO.HART
 		{
 			Guard.ArgumentNotNull(context, "context");
 			Guard.CollectionNotNullOrEmpty(itemsToRead, "itemsToRead");
-			int num = 0;
 			StatusCode result = StatusCode.Good;
 			values = new ItemValueResult[itemsToRead.Count];
 			diagnosticInfos = new DiagnosticInfo[itemsToRead.Count];
@@ -274,20 +273,20 @@ namespace SOLRELIO.HART
 			{
 				foreach (Item item in itemsToRead)
 				{
-					ItemValueResult item2 = new ItemValueResult(new ItemIdentifier(item.Name))
+					ItemValueResult placeholder = new ItemValueResult(new ItemIdentifier(item.Name))
 					{
 						StatusCode = (StatusCode)5104
 					};
 					// IndexOf is searched once for each item, so a name that appears twice only
 					// fills the slot of its first occurrence.
-					int num2 = itemsToRead.IndexOf(item);
-					if (num2 < itemsToRead.Count)
+					int slot = itemsToRead.IndexOf(item);
+					if (slot < itemsToRead.Count)
 					{
-						values[num2] = item2;
+						values[slot] = placeholder;
 					}
 				}
-				Dictionary<string, List<string>> dictionary = new Dictionary<string, List<string>>();
-				foreach (Item item3 in itemsToRead)
+				Dictionary<string, List<string>> itemNamesByCommand = new Dictionary<string, List<string>>();
+				foreach (Item itemToRead in itemsToRead)
 				{
 					// Checked inside the loop, so an early return leaves the slots already filled
 					// with 5104.
@@ -295,40 +294,40 @@ namespace SOLRELIO.HART
 					{
 						return StatusCode.Bad;
 					}
-					HartCommandInfo readCommandNameForItem = this._Configuration.GetReadCommandNameForItem(item3.Name);
+					HartCommandInfo readCommandNameForItem = this._Configuration.GetReadCommandNameForItem(itemToRead.Name);
 					if (readCommandNameForItem == null || string.IsNullOrEmpty(readCommandNameForItem.CommandName))
 					{
-						Log.Error("Item not available " + item3.Name);
+						Log.Error("Item not available " + itemToRead.Name);
 					}
-					else if (dictionary.ContainsKey(readCommandNameForItem.CommandName))
+					else if (itemNamesByCommand.ContainsKey(readCommandNameForItem.CommandName))
 					{
-						if (!dictionary[readCommandNameForItem.CommandName].Contains(item3.Name))
+						if (!itemNamesByCommand[readCommandNameForItem.CommandName].Contains(itemToRead.Name))
 						{
-							dictionary[readCommandNameForItem.CommandName].Add(item3.Name);
+							itemNamesByCommand[readCommandNameForItem.CommandName].Add(itemToRead.Name);
 						}
 					}
 					else
 					{
-						List<string> list = new List<string>();
-						list.Add(item3.Name);
-						dictionary.Add(readCommandNameForItem.CommandName, list);
+						List<string> itemNames = new List<string>();
+						itemNames.Add(itemToRead.Name);
+						itemNamesByCommand.Add(readCommandNameForItem.CommandName, itemNames);
 					}
 				}
-				foreach (string current in dictionary.Keys)
+				foreach (string commandName in itemNamesByCommand.Keys)
 				{
 					if (this._Configuration == null)
 					{
 						return StatusCode.Bad;
 					}
-					HartCommand commandByName = this._Configuration.GetCommandByName(current);
+					HartCommand commandByName = this._Configuration.GetCommandByName(commandName);
 					if (commandByName != null)
 					{
 						ItemCollection itemCollection = new ItemCollection();
-						foreach (string current2 in dictionary[current])
+						foreach (string itemName in itemNamesByCommand[commandName])
 						{
-							Item item4 = new Item();
-							item4.Name = current2;
-							itemCollection.Add(item4);
+							Item commandItem = new Item();
+							commandItem.Name = itemName;
+							itemCollection.Add(commandItem);
 						}
 						ItemValueResultCollection itemValueResultCollection;
 						DiagnosticInfoCollection diagnosticInfoCollection = null;
@@ -339,21 +338,20 @@ namespace SOLRELIO.HART
 						{
 							result = statusCode;
 						}
-						foreach (Item current3 in itemCollection)
+						foreach (Item handledItem in itemCollection)
 						{
-							int num3 = itemsToRead.IndexOf(current3.Name);
-							if (num3 < values.Length)
+							int index = itemsToRead.IndexOf(handledItem.Name);
+							if (index < values.Length)
 							{
-								num++;
 								// The returned result object replaces the placeholder only when
 								// the command produced one for this name.
-								if (itemValueResultCollection != null && itemValueResultCollection.Contains(current3.Name) && itemValueResultCollection[current3.Name] != null)
+								if (itemValueResultCollection != null && itemValueResultCollection.Contains(handledItem.Name) && itemValueResultCollection[handledItem.Name] != null)
 								{
-									values[num3] = itemValueResultCollection[current3.Name];
+									values[index] = itemValueResultCollection[handledItem.Name];
 								}
 								// The command's status is applied even when the command returned
 								// no value for this item.
-								values[num3].StatusCode = statusCode;
+								values[index].StatusCode = statusCode;
 							}
 						}
 					}
@@ -379,52 +377,52 @@ namespace SOLRELIO.HART
 			values = new ItemValueResultCollection();
 			try
 			{
-				Dictionary<string, List<string>> dictionary = new Dictionary<string, List<string>>();
+				Dictionary<string, List<string>> itemNamesByCommand = new Dictionary<string, List<string>>();
 				foreach (Item item in itemsToRead)
 				{
-					ItemValueResult item2 = new ItemValueResult(new ItemIdentifier(item.Name));
-					values.Add(item2);
+					ItemValueResult placeholder = new ItemValueResult(new ItemIdentifier(item.Name));
+					values.Add(placeholder);
 				}
-				foreach (Item item3 in itemsToRead)
+				foreach (Item itemToRead in itemsToRead)
 				{
 					if (this._Configuration == null)
 					{
 						return StatusCode.Bad;
 					}
-					HartCommandInfo readCommandNameForItem = this._Configuration.GetReadCommandNameForItem(item3.Name);
+					HartCommandInfo readCommandNameForItem = this._Configuration.GetReadCommandNameForItem(itemToRead.Name);
 					if (readCommandNameForItem == null || string.IsNullOrEmpty(readCommandNameForItem.CommandName))
 					{
-						Log.Error("Item not available " + item3.Name);
+						Log.Error("Item not available " + itemToRead.Name);
 					}
-					else if (dictionary.ContainsKey(readCommandNameForItem.CommandName))
+					else if (itemNamesByCommand.ContainsKey(readCommandNameForItem.CommandName))
 					{
-						if (!dictionary[readCommandNameForItem.CommandName].Contains(item3.Name))
+						if (!itemNamesByCommand[readCommandNameForItem.CommandName].Contains(itemToRead.Name))
 						{
-							dictionary[readCommandNameForItem.CommandName].Add(item3.Name);
+							itemNamesByCommand[readCommandNameForItem.CommandName].Add(itemToRead.Name);
 						}
 					}
 					else
 					{
-						List<string> list = new List<string>();
-						list.Add(item3.Name);
-						dictionary.Add(readCommandNameForItem.CommandName, list);
+						List<string> itemNames = new List<string>();
+						itemNames.Add(itemToRead.Name);
+						itemNamesByCommand.Add(readCommandNameForItem.CommandName, itemNames);
 					}
 				}
-				foreach (string current in dictionary.Keys)
+				foreach (string commandName in itemNamesByCommand.Keys)
 				{
 					if (this._Configuration == null)
 					{
 						return StatusCode.Bad;
 					}
-					HartCommand commandByName = this._Configuration.GetCommandByName(current);
+					HartCommand commandByName = this._Configuration.GetCommandByName(commandName);
 					if (commandByName != null)
 					{
 						ItemCollection itemCollection = new ItemCollection();
-						foreach (string current2 in dictionary[current])
+						foreach (string itemName in itemNamesByCommand[commandName])
 						{
-							Item item4 = new Item();
-							item4.Name = current2;
-							itemCollection.Add(item4);
+							Item commandItem = new Item();
+							commandItem.Name = itemName;
+							itemCollection.Add(commandItem);
 						}
 						ItemValueResultCollection itemValueResultCollection;
 						// Diagnostics are overwritten on every command, so only those of the last
@@ -434,12 +432,12 @@ namespace SOLRELIO.HART
 						{
 							result = statusCode;
 						}
-						foreach (Item current3 in itemCollection)
+						foreach (Item handledItem in itemCollection)
 						{
-							ItemValueResult itemValueResult = values[current3.Name];
-							if (itemValueResultCollection != null && itemValueResultCollection.Contains(current3.Name) && itemValueResultCollection[current3.Name] != null)
+							ItemValueResult itemValueResult = values[handledItem.Name];
+							if (itemValueResultCollection != null && itemValueResultCollection.Contains(handledItem.Name) && itemValueResultCollection[handledItem.Name] != null)
 							{
-								itemValueResult.Value = itemValueResultCollection[current3.Name].Value;
+								itemValueResult.Value = itemValueResultCollection[handledItem.Name].Value;
 							}
 							itemValueResult.StatusCode = statusCode;
 						}
@@ -465,67 +463,67 @@ namespace SOLRELIO.HART
 			// Stays null unless a command is actually executed.
 			diagnosticInfo = null;
 			results = new ItemResultCollection();
-			Dictionary<string, List<string>> dictionary = new Dictionary<string, List<string>>();
+			Dictionary<string, List<string>> itemNamesByCommand = new Dictionary<string, List<string>>();
 			foreach (ItemValue item in itemsToWrite)
 			{
-				ItemResult item2 = new ItemResult
+				ItemResult placeholder = new ItemResult
 				{
 					Name = item.Name,
 					StatusCode = (StatusCode)5100
 				};
-				results.Add(item2);
+				results.Add(placeholder);
 			}
 			try
 			{
-				foreach (ItemValue item3 in itemsToWrite)
+				foreach (ItemValue itemToWrite in itemsToWrite)
 				{
 					if (this._Configuration == null)
 					{
 						Log.Error("HartDataSource->Write(collection): _Configuration is null 1");
 						return StatusCode.Bad;
 					}
-					HartCommandInfo writeCommandNameForItem = this._Configuration.GetWriteCommandNameForItem(item3.Name);
+					HartCommandInfo writeCommandNameForItem = this._Configuration.GetWriteCommandNameForItem(itemToWrite.Name);
 					if (writeCommandNameForItem == null)
 					{
-						Log.Error(string.Format("HartDataSource->Write(collection): Write HartCommandInfo is NULL for item {0}", item3.Name));
+						Log.Error(string.Format("HartDataSource->Write(collection): Write HartCommandInfo is NULL for item {0}", itemToWrite.Name));
 						return StatusCode.Bad;
 					}
-					if (dictionary.ContainsKey(writeCommandNameForItem.CommandName))
+					if (itemNamesByCommand.ContainsKey(writeCommandNameForItem.CommandName))
 					{
-						if (!dictionary[writeCommandNameForItem.CommandName].Contains(item3.Name))
+						if (!itemNamesByCommand[writeCommandNameForItem.CommandName].Contains(itemToWrite.Name))
 						{
-							dictionary[writeCommandNameForItem.CommandName].Add(item3.Name);
+							itemNamesByCommand[writeCommandNameForItem.CommandName].Add(itemToWrite.Name);
 						}
 					}
 					else
 					{
-						List<string> list = new List<string>();
-						list.Add(item3.Name);
-						dictionary.Add(writeCommandNameForItem.CommandName, list);
+						List<string> itemNames = new List<string>();
+						itemNames.Add(itemToWrite.Name);
+						itemNamesByCommand.Add(writeCommandNameForItem.CommandName, itemNames);
 					}
 				}
-				foreach (string current in dictionary.Keys)
+				foreach (string commandName in itemNamesByCommand.Keys)
 				{
 					if (this._Configuration == null)
 					{
 						Log.Error("HartDataSource->Write(collection): _Configuration is null 2");
 						return StatusCode.Bad;
 					}
-					HartCommand commandByName = this._Configuration.GetCommandByName(current);
+					HartCommand commandByName = this._Configuration.GetCommandByName(commandName);
 					if (commandByName != null)
 					{
 						ItemValueCollection itemValueCollection = new ItemValueCollection();
-						foreach (string current2 in dictionary[current])
+						foreach (string itemName in itemNamesByCommand[commandName])
 						{
 							// The indexer by name returns the caller's value object, so the
 							// command writes the original values.
-							itemValueCollection.Add(itemsToWrite[current2]);
+							itemValueCollection.Add(itemsToWrite[itemName]);
 						}
 						ItemResultCollection itemResultCollection;
 						StatusCode statusCode = commandByName.Write(context, itemValueCollection, out itemResultCollection, out diagnosticInfo);
-						foreach (ItemValue current3 in itemValueCollection)
+						foreach (ItemValue handledItem in itemValueCollection)
 						{
-							ItemResult itemResult = results[current3.Name];
+							ItemResult itemResult = results[handledItem.Name];
 							itemResult.StatusCode = statusCode;
 						}
 						if (StatusCode.IsError(statusCode))
@@ -551,76 +549,76 @@ namespace SOLRELIO.HART
 			Guard.ArgumentNotNull(context, "context");
 			Guard.CollectionNotNullOrEmpty(itemsToWrite, "itemsToWrite");
 			StatusCode result = StatusCode.Good;
-			Dictionary<string, List<string>> dictionary = new Dictionary<string, List<string>>();
+			Dictionary<string, List<string>> itemNamesByCommand = new Dictionary<string, List<string>>();
 			foreach (ItemValue item in itemsToWrite)
 			{
-				int num = itemsToWrite.IndexOf(item);
-				if (num < results.Length)
+				int slot = itemsToWrite.IndexOf(item);
+				if (slot < results.Length)
 				{
 					ItemResult itemResult = new ItemResult();
 					itemResult.Name = item.Name;
 					itemResult.StatusCode = (StatusCode)5100;
-					results[num] = itemResult;
+					results[slot] = itemResult;
 				}
 			}
 			try
 			{
-				foreach (ItemValue item2 in itemsToWrite)
+				foreach (ItemValue itemToWrite in itemsToWrite)
 				{
 					if (this._Configuration == null)
 					{
 						Log.Error("HartDataSource->Write(coll array): _Configuration is null 1");
 						return StatusCode.Bad;
 					}
-					HartCommandInfo writeCommandNameForItem = this._Configuration.GetWriteCommandNameForItem(item2.Name);
+					HartCommandInfo writeCommandNameForItem = this._Configuration.GetWriteCommandNameForItem(itemToWrite.Name);
 					if (writeCommandNameForItem == null)
 					{
-						Log.Error(string.Format("HartDataSource->Write(coll array): Write HartCommandInfo is NULL for item {0}", item2.Name));
+						Log.Error(string.Format("HartDataSource->Write(coll array): Write HartCommandInfo is NULL for item {0}", itemToWrite.Name));
 						// An item with no write command returns 5104 here, where the collection
 						// overload returns Bad.
 						return (StatusCode)5104;
 					}
-					if (dictionary.ContainsKey(writeCommandNameForItem.CommandName))
+					if (itemNamesByCommand.ContainsKey(writeCommandNameForItem.CommandName))
 					{
-						if (!dictionary[writeCommandNameForItem.CommandName].Contains(item2.Name))
+						if (!itemNamesByCommand[writeCommandNameForItem.CommandName].Contains(itemToWrite.Name))
 						{
-							dictionary[writeCommandNameForItem.CommandName].Add(item2.Name);
+							itemNamesByCommand[writeCommandNameForItem.CommandName].Add(itemToWrite.Name);
 						}
 					}
 					else
 					{
-						List<string> list = new List<string>();
-						list.Add(item2.Name);
-						dictionary.Add(writeCommandNameForItem.CommandName, list);
+						List<string> itemNames = new List<string>();
+						itemNames.Add(itemToWrite.Name);
+						itemNamesByCommand.Add(writeCommandNameForItem.CommandName, itemNames);
 					}
 				}
-				foreach (string current in dictionary.Keys)
+				foreach (string commandName in itemNamesByCommand.Keys)
 				{
 					if (this._Configuration == null)
 					{
 						Log.Error("HartDataSource->Write(coll array): _Configuration is null 2");
 						return StatusCode.Bad;
 					}
-					HartCommand commandByName = this._Configuration.GetCommandByName(current);
+					HartCommand commandByName = this._Configuration.GetCommandByName(commandName);
 					if (commandByName != null)
 					{
 						ItemValueCollection itemValueCollection = new ItemValueCollection();
-						foreach (string current2 in dictionary[current])
+						foreach (string itemName in itemNamesByCommand[commandName])
 						{
-							itemValueCollection.Add(itemsToWrite[current2]);
+							itemValueCollection.Add(itemsToWrite[itemName]);
 						}
 						ItemResultCollection itemResultCollection = null;
 						DiagnosticInfoCollection diagnosticInfoCollection = null;
 						StatusCode statusCode = commandByName.Write(context, itemValueCollection, out itemResultCollection, out diagnosticInfoCollection);
-						foreach (ItemValue current3 in itemValueCollection)
+						foreach (ItemValue handledItem in itemValueCollection)
 						{
-							ItemValue itemValue = itemsToWrite[current3.Name];
-							int num2 = itemsToWrite.IndexOf(itemValue);
+							ItemValue itemValue = itemsToWrite[handledItem.Name];
+							int index = itemsToWrite.IndexOf(itemValue);
 							// Guards against a missing name and against a results array shorter
 							// than the input.
-							if (num2 != -1 && num2 < results.Length)
+							if (index != -1 && index < results.Length)
 							{
-								ItemResult itemResult = results[num2];
+								ItemResult itemResult = results[index];
 								itemResult.StatusCode = statusCode;
 							}
 						}
