@@ -1802,10 +1802,10 @@ namespace SOLRELIO.DortaTro.Service
                                 if (formatter != null)
                                 {
                                     string anempty = "0.0000";
-                                    string item1 = formatter.Format(itemValueResultCollection["FLOCAL1"].Value, anempty);
+                                    string flowCal1 = formatter.Format(itemValueResultCollection["FLOCAL1"].Value, anempty);
                                     anempty = "0.00";
-                                    string item2 = Convert.ToString(itemValueResultCollection["FLOCAL2"].Value);
-                                    itemValue.Value = item1 + item2;
+                                    string flowCal2 = Convert.ToString(itemValueResultCollection["FLOCAL2"].Value);
+                                    itemValue.Value = flowCal1 + flowCal2;
                                     AddDataItem(itemValue.Name, itemValue.Value);
                                 }
                             }

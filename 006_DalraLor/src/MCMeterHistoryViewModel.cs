@@ -119,20 +119,20 @@ namespace DalraLor
 
             if (this._AllReports != null && this._AllReports.Count > 0)
             {
-                bool flag = false;
+                bool idSeen = false;
                 foreach (MVReport MVReport in this._AllReports)
                 {
-                    // Once the matching ID is seen, flag stays true, so that report and every
+                    // Once the matching ID is seen, idSeen stays true, so that report and every
                     // older one after it are listed.
                     if (id != "MeterStatus")
                     {
                         if (MVReport.ID == id)
                         {
-                            flag = true;
+                            idSeen = true;
 
                         }
 
-                        if (flag == false)
+                        if (idSeen == false)
                         {
                             continue;
                         }

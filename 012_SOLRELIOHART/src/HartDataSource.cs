@@ -123,9 +123,9 @@ namespace SOLRELIO.HART
 				}
 				if (this._IndexItemValueCache != null)
 				{
-					foreach (KeyValuePair<string, object> current in this._IndexItemValueCache)
+					foreach (KeyValuePair<string, object> cachedItem in this._IndexItemValueCache)
 					{
-						IDisposable disposable = current.Value as IDisposable;
+						IDisposable disposable = cachedItem.Value as IDisposable;
 						if (disposable != null)
 						{
 							disposable.Dispose();

@@ -833,12 +833,12 @@ namespace SOLRELIO.Client
             // Polling runs on a dedicated background thread, not on the BackgroundWorker. It keeps
             // running until Stop sets _Isstopped (Dispose does not set that flag), but does not
             // keep the process alive.
-            Thread item2 = new Thread(new ThreadStart(SubscriptionThread));
-            item2.Name = "Subscription Thread:" + Guid.NewGuid();
-            item2.IsBackground = true;
+            Thread subscriptionThread = new Thread(new ThreadStart(SubscriptionThread));
+            subscriptionThread.Name = "Subscription Thread:" + Guid.NewGuid();
+            subscriptionThread.IsBackground = true;
 
 
-            item2.Start();
+            subscriptionThread.Start();
 
             // This spins until SubscriptionThread has set _SubscriptionStarted, so the caller
             // blocks in 200 ms steps. If the thread never starts, the loop never ends. The flag is
