@@ -152,7 +152,7 @@ namespace SOLRELIO.HART
             // values unchanged.
             if (valueTobeUpdated != null)
             {
-				if (StatusCode.IsGood((StatusCode)status.Code))
+				if (StatusCode.IsGood(status))
 				{
 					foreach (string key in valueTobeUpdated.Keys)
 					{

@@ -334,7 +334,7 @@ namespace SOLRELIO.HART
 						StatusCode statusCode = commandByName.Read(context, itemCollection, out itemValueResultCollection, out diagnosticInfoCollection);
 						// The overall result holds the last error returned by any command; good
 						// statuses never overwrite it.
-						if (StatusCode.IsError((StatusCode)statusCode.Code))
+						if (StatusCode.IsError(statusCode))
 						{
 							result = statusCode;
 						}
