@@ -246,7 +246,6 @@ namespace SOLRELIO.DortaTro.Service
                 }
                 else
                 {
-                    deviceNode = new System.Windows.Forms.TreeNode();
                     deviceNode = this.ParseDeviceNode(node, serverName);
                 }
             }

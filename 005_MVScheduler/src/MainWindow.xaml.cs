@@ -669,8 +669,7 @@ namespace MVScheduler
                 propertiesWindow.TxtTestName.Text = propertiesWindow.TxtNote.Text = Global.GetString("NotConfigured");
             }
 
-            int Devicetype = new int();
-            Devicetype = (Global.ParseAndGetDeviceTypeCode(mvtask.AMSDeviceInfo.AMSId, mvtask.AMSDeviceInfo.Protocol));
+            int Devicetype = Global.ParseAndGetDeviceTypeCode(mvtask.AMSDeviceInfo.AMSId, mvtask.AMSDeviceInfo.Protocol);
             // The transmitter tag field is shown only for this device type code with a revision
             // below 7; a DevRev that is not numeric throws and is not caught here.
             if (Devicetype == FieldbusTransmitterDeviceTypeCode && System.Convert.ToInt16(mvtask.AMSDeviceInfo.DevRev) < 7)

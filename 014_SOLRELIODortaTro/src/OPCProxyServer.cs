@@ -489,8 +489,7 @@ namespace SOLRELIO.DortaTro
 
                 foreach (Opc.Da.BrowseElement elmt in elements)
                 {
-                    TreeNode newnode = new TreeNode();
-                    newnode = rootnode.Nodes.Add(elmt.Name);
+                    TreeNode newnode = rootnode.Nodes.Add(elmt.Name);
                     newnode.Name = elmt.ItemName;
 
                     // Children of a node whose text is "Device" are added but not browsed further,
