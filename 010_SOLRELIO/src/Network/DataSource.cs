@@ -591,8 +591,6 @@ namespace SOLRELIO.Network
                     {
                         // continue still goes through finally, so even skipped entries cost one
                         // 200 ms sleep.
-                        if (nextRequest == null) { continue; }
-                        
                         CurrentRequest = nextRequest.data;
                         if (CurrentRequest == null) { continue; }
                         if (CurrentRequest.AsyncResult == null) { continue; }
