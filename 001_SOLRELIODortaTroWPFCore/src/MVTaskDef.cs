@@ -22,8 +22,8 @@ namespace SOLRELIO.DortaTro.WPFCore
         }
 
         /// <summary>
-        /// Reads only the current element's attributes and never advances past the element, and a
-        /// repeated name overwrites the earlier value.
+        /// Reads the current element's attributes, a repeated name overwriting the earlier value,
+        /// and then moves past the element.
         /// </summary>
         public void ReadXml(XmlReader reader)
         {
@@ -31,6 +31,8 @@ namespace SOLRELIO.DortaTro.WPFCore
             {
                 this[reader.Name] = reader.Value;
             }
+            reader.MoveToElement();
+            reader.Skip();
         }
 
         public void WriteXml(XmlWriter writer)
