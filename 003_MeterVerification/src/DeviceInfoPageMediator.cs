@@ -22,7 +22,7 @@ namespace MeterVerification
     /// subscription, and on online devices copies up to 20 history runs from the meter into the
     /// local store on a worker thread.
     /// </summary>
-    public class DeviceInfoPageMediator : WidgetMediatorBase
+    public class DeviceInfoPageMediator : WidgetMediatorBase, IDisposable
     {
         #region Private Variables
         private DeviceRegistry deviceRegistry { get; set; }
@@ -104,7 +104,7 @@ namespace MeterVerification
                         {
                             devicecommunicationstatus.Visible = true;
                             _DeviceWidget.HideControl(_DeviceWidget.GetControl("ScreenWaitTxt"));
-                            if (!SyncCompleted)
+                            if (IsOnlineMV && !SyncCompleted)
                             {
                                 _DeviceWidget.HideControl(_DeviceWidget.GetControl("SyncDataWait"));
                                 commstats = true;
@@ -117,8 +117,9 @@ namespace MeterVerification
                         {
                             devicecommunicationstatus.Visible = false;
                             // commstats is never reset, so once set it makes the progress text
-                            // reappear on every later pass where the link is not 1.
-                            if (commstats)
+                            // reappear on every later pass where the link is not 1, until the
+                            // sync has completed.
+                            if (commstats && !SyncCompleted)
                             {
                                 _DeviceWidget.ShowControl(_DeviceWidget.GetControl("SyncDataWait"));
                             }
@@ -222,6 +223,15 @@ namespace MeterVerification
             {
                 Log.Error("DeviceInfoPageMediator:HideCommunicationsStatus - Exception message - ", Ex);
             }
+        }
+
+        /// <summary>
+        /// Ends the status thread when the widget is disposed, for devices without online sync and
+        /// syncs that ended before HideCommunicationsStatus.
+        /// </summary>
+        public void Dispose()
+        {
+            Communicationstatuscheck.Abort();
         }
 
         /// <summary>
@@ -486,153 +496,161 @@ namespace MeterVerification
         private void SyncGen5HistoryData()
         {
             Log.Debug("DeviceInfoPageMediator:SyncGen5HistoryData Worker thread entry");
-            AMSDeviceIdentity _Identity = _Device.Identity as AMSDeviceIdentity;
-            StaticTextBlock MVReadingProgress = _DeviceWidget.GetControl("SyncDataWait") as StaticTextBlock;  
-            string formatter = _DeviceWidget.ResourceProvider.GetString("SyncData");
-            // The Gen5 log is a ring of 20 slots. Reading starts at the last written slot and
-            // moves backwards, wrapping from 0 to 19.
-            ushort InitialIndex = _Device.ReadValue<ushort>("LastMVRunIndexNumber");
-            ushort ChangedIndex = InitialIndex;
-            int RunCount = 0;
-            int CountOfRuns = 20;
-            int i;
-            StatusCode status1;
-
-            for (i = 0; i <= 19; i++)
+            try
             {
-                if (StopSync || MeterVerificationApplication.Exit)
-                {
-                    break;
-                }
-                // Equivalent to InitialIndex mod 20. The adding of 20 keeps a start value of 0
-                // valid; decrementing 0 wraps the ushort to 65535, which is then replaced with 19.
-                // Example: start 2 reads slots 2, 1, 0, 19, 18.
-                int Index = (CountOfRuns + InitialIndex) % CountOfRuns;
-                InitialIndex--;
-                if (InitialIndex == 65535)
-                {
-                    InitialIndex = (ushort)(CountOfRuns - 1);
-                }
-                // Meter has to sync data log index first only then we can read the data
-                if ((_Identity.DeviceTypeCode == (int)AppConstants.DeviceType.CODE_5700) ||
-                    (_Identity.DeviceTypeCode == (int)AppConstants.DeviceType.CODE_Special5700) ||
-                    (_Identity.DeviceTypeCode == (int)AppConstants.DeviceType.CODE_5700HART) ||
-                    (_Identity.DeviceTypeCode == (int)AppConstants.DeviceType.CODE_5700PA))
-                {
-                    _DBData.SetDataLogIndexModbus(Index);
-                }
-                else
-                {
-                    _DBData.SetDataLogIndex(Index);
-                }
-                // Waits one second after the index write before reading the selected run.
-                System.Threading.Thread.Sleep(1000);
+                AMSDeviceIdentity _Identity = _Device.Identity as AMSDeviceIdentity;
+                StaticTextBlock MVReadingProgress = _DeviceWidget.GetControl("SyncDataWait") as StaticTextBlock;  
+                string formatter = _DeviceWidget.ResourceProvider.GetString("SyncData");
+                // The Gen5 log is a ring of 20 slots. Reading starts at the last written slot and
+                // moves backwards, wrapping from 0 to 19.
+                ushort InitialIndex = _Device.ReadValue<ushort>("LastMVRunIndexNumber");
+                ushort ChangedIndex = InitialIndex;
+                int RunCount = 0;
+                int CountOfRuns = 20;
+                int i;
+                StatusCode status1;
 
-                MVReport uploadedReportWithData = _DBData.SyncGen5Data();
-                uploadedReportWithData.AMSTag = _Identity.AMSTag;
-
-                // The same RunCount calculation as in the legacy sync, but here it only feeds the
-                // progress text; this loop always runs up to 20 slots unless a stop condition
-                // breaks it.
-                if (0 == i)
+                for (i = 0; i <= 19; i++)
                 {
-                    RunCount = _DBData.RunNumber;
-                    int oldMVRun = _DBData.OnlineMaxRunNumber;
-                    if (oldMVRun < RunCount && oldMVRun > 0)
+                    if (StopSync || MeterVerificationApplication.Exit)
                     {
-                        RunCount -= oldMVRun;
+                        break;
                     }
-                    if (RunCount > 20)
-                        RunCount = 20;
-                }
-
-                //As per GAP-406-FIND-MV-Gen5 history log does not clear when user cancels the Sync operation
-                if (_DBData.IsReportExists || Convert.ToInt32(uploadedReportWithData.RunNumber) == 0)
-                {
-                    break;
-                }
-
-                //Set MODBUS var for SPecial 5700, 5700, 5700HART, Need to set after report get Created
-                _DBData.SyncGen5DataModbusOvrHARTVars(uploadedReportWithData);
-                if ((uploadedReportWithData.CPHartUniqueID != null) && (uploadedReportWithData.SensorSerialNumber != null))
-                {
-                    // This adds to the field lstReport, not a local list, so reports collected by
-                    // an earlier call on the same mediator are saved again.
-                    lstReport.Add(uploadedReportWithData);
-                    MVReadingProgress.SetLabelText(string.Format(formatter, i + 1, RunCount));
-                }
-            }
-
-            if (lstReport.Count > 0)
-            {
-                try
-                {
-                    // The value read here is discarded; a failure is only logged.
-                    string FinalAssemblyNumber = _Device.ReadValue<string>("FinalAssemblyNumber");
-                }
-                catch (Exception ex)
-                {
-                    Log.Error("Exception Captured", ex);
-                }
-
-                foreach (MVReport mvReport in lstReport.OrderBy(Run => Convert.ToInt32(Run.RunNumber)).ToList())
-                {
-                    //This is resiquired to differentiate online synced reports
-                    mvReport.SourceType = (int)MeterVerificationHelpers.MVReportSource.MVReportSourceType.MVVerReportSource_Online;
-                    MeterVerificationApplication.MeterVerificationContext.AddReport(mvReport);
-
-                    string DeviceDiscription = deviceRegistry.Configuration.GetDeviceDefinition(_Device.Identity.VendorCode.ToString(),
-                                        _Device.Identity.DeviceTypeCode.ToString(), _Device.Identity.SoftwareRevision.ToString(), _Device.Identity.DeviceType.ToLower()).Descriptor;
-                    MVDeviceInfo deviceInfo = new MVDeviceInfo()
+                    // Equivalent to InitialIndex mod 20. The adding of 20 keeps a start value of 0
+                    // valid; decrementing 0 wraps the ushort to 65535, which is then replaced with 19.
+                    // Example: start 2 reads slots 2, 1, 0, 19, 18.
+                    int Index = (CountOfRuns + InitialIndex) % CountOfRuns;
+                    InitialIndex--;
+                    if (InitialIndex == 65535)
                     {
-                        ReportID = mvReport.ID,
-                        TransmitterRevision = _Identity.SoftwareRevision,
-                        TransmitterModel = DeviceDiscription,
-                        TransmitterSerialNumber = Convert.ToString(_DeviceWidget.GetValue("FinalAssemblyNumber")),
-                        SensorModel = Convert.ToString(_DeviceWidget.GetValue("SensorType_Str16")),
-                        Tag = Convert.ToString(_DeviceWidget.GetValue("Tag_Str8")),
-                        Manufacturer = _Identity.VendorName,
-                        Protocol = _Identity.DeviceType,
-                    };
-                    //Save device information to device info table in DB
-                    MeterVerificationApplication.MeterVerificationContext.AddDeviceInfo(deviceInfo);
-                    MeterVerificationApplication.MeterVerificationContext.Save();
-                }
-            }
-
-            if (!StopSync)
-            {
-                if ((_DBData.OnlineMaxRunNumber != 0) || (lstReport.Count > 0))
-                {
-                    if (SMVLicenseType != null)
+                        InitialIndex = (ushort)(CountOfRuns - 1);
+                    }
+                    // Meter has to sync data log index first only then we can read the data
+                    if ((_Identity.DeviceTypeCode == (int)AppConstants.DeviceType.CODE_5700) ||
+                        (_Identity.DeviceTypeCode == (int)AppConstants.DeviceType.CODE_Special5700) ||
+                        (_Identity.DeviceTypeCode == (int)AppConstants.DeviceType.CODE_5700HART) ||
+                        (_Identity.DeviceTypeCode == (int)AppConstants.DeviceType.CODE_5700PA))
                     {
-                        if (SMVLicenseType != AppConstants.SMVLicenseType.Basic.ToString())
+                        _DBData.SetDataLogIndexModbus(Index);
+                    }
+                    else
+                    {
+                        _DBData.SetDataLogIndex(Index);
+                    }
+                    // Waits one second after the index write before reading the selected run.
+                    System.Threading.Thread.Sleep(1000);
+
+                    MVReport uploadedReportWithData = _DBData.SyncGen5Data();
+                    uploadedReportWithData.AMSTag = _Identity.AMSTag;
+
+                    // The same RunCount calculation as in the legacy sync, but here it only feeds the
+                    // progress text; this loop always runs up to 20 slots unless a stop condition
+                    // breaks it.
+                    if (0 == i)
+                    {
+                        RunCount = _DBData.RunNumber;
+                        int oldMVRun = _DBData.OnlineMaxRunNumber;
+                        if (oldMVRun < RunCount && oldMVRun > 0)
                         {
-                            (_DeviceWidget.GetControl("ViewPreviousButtonResults") as ButtonControl).Enabled = true;
+                            RunCount -= oldMVRun;
+                        }
+                        if (RunCount > 20)
+                            RunCount = 20;
+                    }
+
+                    //As per GAP-406-FIND-MV-Gen5 history log does not clear when user cancels the Sync operation
+                    if (_DBData.IsReportExists || Convert.ToInt32(uploadedReportWithData.RunNumber) == 0)
+                    {
+                        break;
+                    }
+
+                    //Set MODBUS var for SPecial 5700, 5700, 5700HART, Need to set after report get Created
+                    _DBData.SyncGen5DataModbusOvrHARTVars(uploadedReportWithData);
+                    if ((uploadedReportWithData.CPHartUniqueID != null) && (uploadedReportWithData.SensorSerialNumber != null))
+                    {
+                        // This adds to the field lstReport, not a local list, so reports collected by
+                        // an earlier call on the same mediator are saved again.
+                        lstReport.Add(uploadedReportWithData);
+                        MVReadingProgress.SetLabelText(string.Format(formatter, i + 1, RunCount));
+                    }
+                }
+
+                if (lstReport.Count > 0)
+                {
+                    try
+                    {
+                        // The value read here is discarded; a failure is only logged.
+                        string FinalAssemblyNumber = _Device.ReadValue<string>("FinalAssemblyNumber");
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.Error("Exception Captured", ex);
+                    }
+
+                    foreach (MVReport mvReport in lstReport.OrderBy(Run => Convert.ToInt32(Run.RunNumber)).ToList())
+                    {
+                        //This is resiquired to differentiate online synced reports
+                        mvReport.SourceType = (int)MeterVerificationHelpers.MVReportSource.MVReportSourceType.MVVerReportSource_Online;
+                        MeterVerificationApplication.MeterVerificationContext.AddReport(mvReport);
+
+                        string DeviceDiscription = deviceRegistry.Configuration.GetDeviceDefinition(_Device.Identity.VendorCode.ToString(),
+                                            _Device.Identity.DeviceTypeCode.ToString(), _Device.Identity.SoftwareRevision.ToString(), _Device.Identity.DeviceType.ToLower()).Descriptor;
+                        MVDeviceInfo deviceInfo = new MVDeviceInfo()
+                        {
+                            ReportID = mvReport.ID,
+                            TransmitterRevision = _Identity.SoftwareRevision,
+                            TransmitterModel = DeviceDiscription,
+                            TransmitterSerialNumber = Convert.ToString(_DeviceWidget.GetValue("FinalAssemblyNumber")),
+                            SensorModel = Convert.ToString(_DeviceWidget.GetValue("SensorType_Str16")),
+                            Tag = Convert.ToString(_DeviceWidget.GetValue("Tag_Str8")),
+                            Manufacturer = _Identity.VendorName,
+                            Protocol = _Identity.DeviceType,
+                        };
+                        //Save device information to device info table in DB
+                        MeterVerificationApplication.MeterVerificationContext.AddDeviceInfo(deviceInfo);
+                        MeterVerificationApplication.MeterVerificationContext.Save();
+                    }
+                }
+
+                if (!StopSync)
+                {
+                    if ((_DBData.OnlineMaxRunNumber != 0) || (lstReport.Count > 0))
+                    {
+                        if (SMVLicenseType != null)
+                        {
+                            if (SMVLicenseType != AppConstants.SMVLicenseType.Basic.ToString())
+                            {
+                                (_DeviceWidget.GetControl("ViewPreviousButtonResults") as ButtonControl).Enabled = true;
+                            }
                         }
                     }
                 }
+                _DeviceWidget.HideControl(_DeviceWidget.GetControl("SyncDataWait"));
+                HideCommunicationsStatus();
+                // Set Back the address to Initial, so that user see the same screen before importing data
+                status1 = StatusCode.Bad;
+                // For 5700, special 5700 and 5700 HART
+                if ((_Identity.DeviceTypeCode == (int)AppConstants.DeviceType.CODE_5700) ||
+                    (_Identity.DeviceTypeCode == (int)AppConstants.DeviceType.CODE_Special5700) || 
+                    (_Identity.DeviceTypeCode == (int)AppConstants.DeviceType.CODE_5700HART) ||
+                    (_Identity.DeviceTypeCode == (int)AppConstants.DeviceType.CODE_5700PA))
+                {
+                    // The index captured before the loop is written back so the meter shows the same
+                    // run it showed before the import. The result is only logged.
+                    status1 = _DBData.SetDataLogIndexModbus((int)ChangedIndex);
+                }
+                // For 2400, 2700 and 2500
+                else
+                {
+                    status1 = _DBData.SetDataLogIndex((int)ChangedIndex);
+                }
+                Log.Info("DeviceInfoPageMediator:: SyncGen5HistoryData()()-> FCFVDatalog_Index Setting Status: " + status1);
             }
-            _DeviceWidget.HideControl(_DeviceWidget.GetControl("SyncDataWait"));
-            HideCommunicationsStatus();
-            // Set Back the address to Initial, so that user see the same screen before importing data
-            status1 = StatusCode.Bad;
-            // For 5700, special 5700 and 5700 HART
-            if ((_Identity.DeviceTypeCode == (int)AppConstants.DeviceType.CODE_5700) ||
-                (_Identity.DeviceTypeCode == (int)AppConstants.DeviceType.CODE_Special5700) || 
-                (_Identity.DeviceTypeCode == (int)AppConstants.DeviceType.CODE_5700HART) ||
-                (_Identity.DeviceTypeCode == (int)AppConstants.DeviceType.CODE_5700PA))
+            catch (Exception Ex)
             {
-                // The index captured before the loop is written back so the meter shows the same
-                // run it showed before the import. The result is only logged.
-                status1 = _DBData.SetDataLogIndexModbus((int)ChangedIndex);
+                Log.Error("DeviceInfoPageMediator:SyncGen5HistoryData - Exception message - ", Ex);
             }
-            // For 2400, 2700 and 2500
-            else
-            {
-                status1 = _DBData.SetDataLogIndex((int)ChangedIndex);
-            }
-            Log.Info("DeviceInfoPageMediator:: SyncGen5HistoryData()()-> FCFVDatalog_Index Setting Status: " + status1);
+            // Set even when an exception occurred, as in the legacy sync.
             SyncCompleted = true;
             Log.Debug("DeviceInfoPageMediator:SyncGen5HistoryData Worker thread exit");
         }
