@@ -111,6 +111,17 @@ namespace MeterVerification.Tests
         }
 
         [Fact]
+        public void ARunWithoutATaskDefinitionEndsAndSignalsItsManager()
+        {
+            // Mended: the error handling dereferenced the missing definition and the exception left the worker thread.
+            object executer = Activator.CreateInstance(Service.GetType("SOLRELIO.DortaTro.Service.MVTaskExecuter"));
+            ManualResetEvent done = new ManualResetEvent(false);
+            Call(executer, "Initialize", StartService(), done);
+            Call(executer, "Run");
+            Assert.True(done.WaitOne(0));
+        }
+
+        [Fact]
         public void StepsOfARunBehindTheLicenceCheckStoreThePassedResultAndItsReport()
         {
             CommonDataFiles.CreateStore();

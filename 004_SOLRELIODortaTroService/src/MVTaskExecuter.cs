@@ -1093,7 +1093,7 @@ namespace SOLRELIO.DortaTro.Service
             }
             catch (Exception ex)
             {
-                Log.Error($"MVTaskExecuter->Run: Exception occurred in performing MeterVerification. AMSTag - {MVDefinition.Name}, Schedule Time - {MVDefinition.Trigger.LastTriggerTime}, Exception - {ex}");
+                Log.Error($"MVTaskExecuter->Run: Exception occurred in performing MeterVerification. AMSTag - {MVDefinition?.Name}, Schedule Time - {MVDefinition?.Trigger?.LastTriggerTime}, Exception - {ex}");
                 SetThreadExitEvent();
             }
             finally
