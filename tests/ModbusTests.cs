@@ -135,6 +135,25 @@ namespace MeterVerification.Tests
         }
 
         [Fact]
+        public void CompositeStringWriteFillsBothBytesOfASharedRegisterAndALoneLastCharacter()
+        {
+            // Mended: the second child of a shared register threw, and later registers took the wrong read data.
+            try
+            {
+                ItemResult[] results = new ItemResult[1];
+                DiagnosticInfo[] diags = new DiagnosticInfo[1];
+                StatusCode status = _F.DataSource.Write(new OperationContext(), new ItemValueCollection { new ItemValue("MeterCode", "ABC") }, ref results, ref diags);
+                Assert.True(StatusCode.IsGood(status));
+                Assert.Equal(new ushort[] { 0x4241, 0x0043 }, _F.Table.ReadRegisters(false, 430, 2));
+            }
+            finally
+            {
+                _F.Table.Set("holding", 430, "uint16", "67");
+                _F.Table.Set("holding", 431, "uint16", "77");
+            }
+        }
+
+        [Fact]
         public void ExceptionReplyIsAnErrorResultWithoutRetries()
         {
             // Mended: exception frames were never seen as errors (the request was retried until 5106).

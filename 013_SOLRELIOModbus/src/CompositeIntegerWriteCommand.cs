@@ -85,12 +85,16 @@ namespace SOLRELIO.Modbus
                     }
                 }
 
-                // Each register is written in turn, and the status and result come from the last
-                // write.
+                // Each register is written in turn, and the status and result come from the first
+                // failed write, or from the last one when all succeed.
                 foreach (var modbusItemValue in modbusItemValueCollection)
                 {
-                    statusCode = _DataSource.Write(context, modbusItemValue, out modbusExceptionResponse, out diagnosticInfo);
-                    result.StatusCode = modbusExceptionResponse.StatusCode;
+                    var writeStatus = _DataSource.Write(context, modbusItemValue, out modbusExceptionResponse, out diagnosticInfo);
+                    if (StatusCode.IsGood(statusCode))
+                    {
+                        statusCode = writeStatus;
+                        result.StatusCode = modbusExceptionResponse.StatusCode;
+                    }
                 }
 
                 if (!StatusCode.IsGood(statusCode))

@@ -68,13 +68,14 @@ namespace SOLRELIO.Modbus
                     {
                         modbusItemValue = new ModbusItemValue(modbusCommandDefinition);
                         modbusItemValueCollection.Add(modbusItemValue);
-                        // Read results are taken by position, which only matches when each child
-                        // has its own distinct register in the same order as the read request.
+                        // Read results are taken by position: the read request holds each register
+                        // once, in the order the children first name it.
                         var val = modbusResultCollection[readCmdIndex].Value as byte[];
                         if (val != null)
                         {
                             modbusItemValue.Value = val.Reverse().ToArray();
                         }
+                        readCmdIndex++;
                     }
 
                     byte[] bytes = null;
@@ -99,7 +100,8 @@ namespace SOLRELIO.Modbus
                     // A two-byte child replaces the whole register.
                     if (byteItemDefinition.Length == 2)
                     {
-                        tmp = bytes;
+                        // A single character left for the child fills the low byte.
+                        tmp = bytes.Length < 2 ? new byte[] { bytes[0], 0 } : bytes;
                     }
                     else
                     {
@@ -112,20 +114,26 @@ namespace SOLRELIO.Modbus
                         }
                     }
 
-                    modbusItemValue.Value = GetHostValue(tmp, modbusCommandDefinition.DeviceToHostConverter);
+                    // The register keeps its bytes until it is written, so a later child of the
+                    // same register finds them.
+                    modbusItemValue.Value = tmp;
 
                     // Advances by the child's byte length, so a character's position in the text
                     // depends on the byte layout of the children.
                     index += byteItemDefinition.Length;
-                    readCmdIndex++;
                 }
 
                 foreach (var modbusItemValue in modbusItemValueCollection)
                 {
-                    // As in the integer write, the status reported comes from the last register
-                    // written.
-                    statusCode = _DataSource.Write(context, modbusItemValue, out modbusExceptionResponse, out diagnosticInfo);
-                    result.StatusCode = modbusExceptionResponse.StatusCode;
+                    modbusItemValue.Value = GetHostValue(modbusItemValue.Value as byte[], modbusItemValue.Tag.DeviceToHostConverter);
+                    // As in the integer write, the first failed register write gives the status
+                    // reported.
+                    var writeStatus = _DataSource.Write(context, modbusItemValue, out modbusExceptionResponse, out diagnosticInfo);
+                    if (StatusCode.IsGood(statusCode))
+                    {
+                        statusCode = writeStatus;
+                        result.StatusCode = modbusExceptionResponse.StatusCode;
+                    }
                 }
 
                 if (!StatusCode.IsGood(statusCode))
