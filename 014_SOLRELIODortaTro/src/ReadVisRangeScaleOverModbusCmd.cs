@@ -60,9 +60,9 @@ namespace SOLRELIO.DortaTro
             ItemValueResult ivRead = new ItemValueResult();
             DiagnosticInfo info = new DiagnosticInfo();
 
-            // Unlike the other fixed reads, this value is taken from ModbusFloatValue rather than
-            // ModbusDataValue. The read happens after float type 4 and address 4172 are selected.
-            _HartDataSource.Read(context, new Item("ModbusFloatValue"), out ivRead, out info);
+            // As in the other fixed reads, the value is ModbusDataValue, read after float type 4
+            // and address 4172 are selected.
+            _HartDataSource.Read(context, new Item("ModbusDataValue"), out ivRead, out info);
             // The result is always named DEN_ViscRangeScale_Hart, whatever item was requested.
             ItemValueResult ivResult = new ItemValueResult("DEN_ViscRangeScale_Hart");
             ivResult.Value = ivRead.Value;
