@@ -178,7 +178,8 @@ namespace SOLRELIO.Controls
                 }
 
                 //Resize the control height for WaveOptionSet
-                if (ctrDef.TypeOf == "WaveOptionSet" && ctrDef.Children.Count > 0)
+                if (ctrDef.TypeOf == "WaveOptionSet" && ctrDef.Children.Count > 0
+                    && (string.IsNullOrWhiteSpace(ctrDef.IncludeIf) || Device.IsFeatureSetMatch(ctrDef.IncludeIf)))
                 {
 
                     WaveOptionSetDefinition waveOptionSetDefinition = ctrDef as WaveOptionSetDefinition;
