@@ -162,6 +162,21 @@ namespace MeterVerification.Tests
         }
 
         [Fact]
+        public void SchedulerHistoryKeepsTheRunsAfterAnAbortedRunWithoutAReport()
+        {
+            // Mended: an aborted run looked up any report of its tag, and without one the refresh stopped there.
+            MeterVerificationContext store = new MeterVerificationContext();
+            store.AddMVSchedulerTaskStatusInfo(new MVSchedulerHistory { TaskID = "t", AMSTag = "FT-101", TaskRunTime = Nine.AddHours(1), TaskStatusCode = 4, ReasonCode = 3 });
+            store.AddMVSchedulerTaskStatusInfo(new MVSchedulerHistory { TaskID = "t", AMSTag = "FT-101", TaskRunTime = Nine, TaskStatusCode = 4, ReasonCode = 0 });
+            store.Save();
+            store.Dispose();
+
+            MVScheduler.MainWindowViewModel window = new MVScheduler.MainWindowViewModel();
+            window.UpdateSchedulerHistoryWindow();
+            Assert.Equal(new[] { Nine.AddHours(1), Nine }, window.SchedulerHistoryList.Select(h => h.schedulerHistoryTime));
+        }
+
+        [Fact]
         public void AShareLoginWithoutNetworkReportsTheErrorText()
         {
             string language = Path.Combine(Path.GetTempPath(), "StoreTests.lang");

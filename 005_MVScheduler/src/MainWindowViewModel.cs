@@ -497,11 +497,10 @@ namespace MVScheduler
                     if (mvSchedulerHistory.TaskStatusCode == 4 && mvSchedulerHistory.ReasonCode > 0 && mvSchedulerHistory.ReasonCode != -1)
                     {
                         string abortReason, abortRecommendation;
-                        // The model comes from the first report with the same tag, not from a
-                        // report tied to this run. If either lookup finds nothing, this throws and
-                        // the refresh stops with the rows added so far.
-                        string currentRecordsMVReportID = mvreports.Where(r => r.AMSTag == mvSchedulerHistory.AMSTag).FirstOrDefault().ID;
-                        string transmitterModel = deviceInfoList.Where(r => r.ReportID == currentRecordsMVReportID).FirstOrDefault().TransmitterModel;
+                        // The model comes from the report stored by this run, which has the run's
+                        // tag and time. Without a report or device info row the model is null.
+                        string currentRecordsMVReportID = mvreports?.Where(r => r.AMSTag == mvSchedulerHistory.AMSTag && r.DateTime == mvSchedulerHistory.TaskRunTime).FirstOrDefault()?.ID;
+                        string transmitterModel = deviceInfoList.Where(r => r.ReportID == currentRecordsMVReportID).FirstOrDefault()?.TransmitterModel;
                         if (!string.IsNullOrWhiteSpace(transmitterModel) && transmitterModel.Contains("4200"))
                         {
                             abortReason = Global.GetEnumStringForCode("4200AbortCodeMessages", mvSchedulerHistory.ReasonCode.ToString());
