@@ -65,6 +65,16 @@ namespace MeterVerification.Tests
         }
 
         [Fact]
+        public void DeviceReadIsBadWhenItsDataSourceThrows()
+        {
+            // Mended: the device answered Good with no results. An empty request makes the data source throw.
+            ItemValueResultCollection values;
+            DiagnosticInfoCollection diags;
+            Assert.False(StatusCode.IsGood(new ClientFDADevice(null, _F.DataSource).Read(new OperationContext(), new ItemCollection(), out values, out diags)));
+            Assert.Empty(values);
+        }
+
+        [Fact]
         public void CancelRequestsDropsTheQueuedRequestsOfThatSessionOnly()
         {
             OperationContext holder = new OperationContext { SessionID = Guid.NewGuid() };

@@ -831,8 +831,7 @@ namespace SOLRELIO.Client
             _VariableChangeNotifyWorker.RunWorkerAsync();
 
             // Polling runs on a dedicated background thread, not on the BackgroundWorker. It keeps
-            // running until Stop sets _Isstopped (Dispose does not set that flag), but does not
-            // keep the process alive.
+            // running until Stop or Dispose sets _Isstopped, but does not keep the process alive.
             Thread subscriptionThread = new Thread(new ThreadStart(SubscriptionThread));
             subscriptionThread.Name = "Subscription Thread:" + Guid.NewGuid();
             subscriptionThread.IsBackground = true;
@@ -1134,14 +1133,12 @@ namespace SOLRELIO.Client
                             PropertyDefinition pdEnum = dataValueItem.GetElement("Enum") as PropertyDefinition;
                             EnumVariableDefinition enumDef = FDADeviceConfiguration.GetDataItemTag(pdEnum.Value) as EnumVariableDefinition;
 
-                            if (enumDef != null)
+                            // A failed unit read gives no value, so no enum item is matched.
+                            if (enumDef != null && value != null && value.Value != null)
                             {
                                 ElementDefinition enumChild = null;
                                 foreach (ElementDefinition child in enumDef.Children)
                                 {
-                                    // This lookup assumes the unit read produced a value. If the
-                                    // read failed, value or value.Value may be null, and ToString
-                                    // then throws.
                                     if (child.Value.ToString() == value.Value.ToString())
                                     {
                                         enumChild = child;
@@ -1248,12 +1245,13 @@ namespace SOLRELIO.Client
 
             try
             {
-                // If the data source throws, the status stays Good and values stays an array of
-                // nulls. The caller then receives an empty result collection with a good status.
+                // If the data source throws, values stays an array of nulls. The caller then
+                // receives an empty result collection with a bad status.
                 status = _DataSource.Read(context, itemsToRead, out values, out diagInfo);
             }
             catch (Exception ex)
             {
+                status = StatusCode.Bad;
                 Log.Error(string.Format("ClientFDADevice->Read: Exception occured while read from datasource for item {0}, {1}", itemsToRead.ToString(), ex));
             }
 
@@ -1954,6 +1952,8 @@ namespace SOLRELIO.Client
         {
             if (disposable)
             {
+                // Ends the polling thread and the worker loop, as Stop does.
+                _Isstopped = true;
                 if (_SubscriptionCollection != null)
                 {
                     _SubscriptionCollection.Dispose();
@@ -1969,7 +1969,7 @@ namespace SOLRELIO.Client
                 if (_VariableChangeNotifyWorker != null)
                 {
                     // CancelAsync only requests cancellation. The DoWork loop checks _Isstopped,
-                    // not CancellationPending, so the worker keeps running until Stop is called.
+                    // not CancellationPending; it was set above.
                     _VariableChangeNotifyWorker.CancelAsync();
                     _VariableChangeNotifyWorker.DoWork -= new DoWorkEventHandler(_VariableChangeNotifyWorker_DoWork);
                     _VariableChangeNotifyWorker.ProgressChanged -= new ProgressChangedEventHandler(_VariableChangeNotifyWorker_ProgressChanged);
