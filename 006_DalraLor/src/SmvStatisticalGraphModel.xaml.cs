@@ -392,7 +392,7 @@ namespace DalraLor
             if (String.IsNullOrEmpty(iconFilePath)) return null;
             try
             {
-                using (Stream stream = File.Open(iconFilePath, FileMode.Open))
+                using (Stream stream = File.Open(iconFilePath, FileMode.Open, FileAccess.Read))
                 {
                     if (stream != null)
                         return BitmapFrame.Create(
