@@ -162,18 +162,26 @@ namespace MeterVerification.Tests
         }
 
         [Fact]
-        public void SchedulerHistoryKeepsTheRunsAfterAnAbortedRunWithoutAReport()
+        public void HistoryListsKeepTheRunsAfterAnAbortedRunWithoutAReportOrDeviceInfo()
         {
-            // Mended: an aborted run looked up any report of its tag, and without one the refresh stopped there.
+            // Mended: an aborted run looked up any report of its tag (scheduler history) or a device info row (results);
+            // without one the refresh stopped there.
             MeterVerificationContext store = new MeterVerificationContext();
             store.AddMVSchedulerTaskStatusInfo(new MVSchedulerHistory { TaskID = "t", AMSTag = "FT-101", TaskRunTime = Nine.AddHours(1), TaskStatusCode = 4, ReasonCode = 3 });
             store.AddMVSchedulerTaskStatusInfo(new MVSchedulerHistory { TaskID = "t", AMSTag = "FT-101", TaskRunTime = Nine, TaskStatusCode = 4, ReasonCode = 0 });
             store.Save();
-            store.Dispose();
-
             MVScheduler.MainWindowViewModel window = new MVScheduler.MainWindowViewModel();
             window.UpdateSchedulerHistoryWindow();
             Assert.Equal(new[] { Nine.AddHours(1), Nine }, window.SchedulerHistoryList.Select(h => h.schedulerHistoryTime));
+
+            store.AddReport(Report("r1", 1, Nine, 2));
+            store.AddMVData(new MVData { ReportID = "r1", Name = "AbortCode", Value = "0" });
+            store.AddReport(Report("r2", 2, Nine.AddHours(1), 2));
+            store.AddMVData(new MVData { ReportID = "r2", Name = "AbortCode", Value = "3" });
+            store.Save();
+            store.Dispose();
+            window.UpdateHistoryWindow();
+            Assert.Equal(new[] { Nine.AddHours(1), Nine }, window.HistoryList.Select(h => h.HistoryTime));
         }
 
         [Fact]

@@ -433,9 +433,8 @@ namespace MVScheduler
                         {
                             var ams = Global.GetAMSInfoByTag(history.AMSTag);
                             string abortReason, abortRecommendation;
-                            // Every aborted report needs a device info row with its ID. Without
-                            // one, this line throws and the refresh stops at the current row.
-                            string transmitterModel = deviceInfoList.Where(r => r.ReportID == mvReport.ID).FirstOrDefault().TransmitterModel;
+                            // Without a device info row for the report the model is null.
+                            string transmitterModel = deviceInfoList.Where(r => r.ReportID == mvReport.ID).FirstOrDefault()?.TransmitterModel;
                             // Transmitter models whose name contains "4200" take their reason and
                             // recommendation texts from separate message tables.
                             if (!string.IsNullOrWhiteSpace(transmitterModel) && transmitterModel.Contains("4200"))
